@@ -1,0 +1,13 @@
+namespace VelbeRa.Fennofen.Dto
+{
+
+    public enum AuthenticationType
+    {
+        /// <summary>
+        /// Values start at 1, so default(AuthenticationType), which is 0, is not a named member.
+        /// </summary>
+        Forms = 1,
+        Saml = 2
+
+    }
+}

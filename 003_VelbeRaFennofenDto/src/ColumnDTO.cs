@@ -1,0 +1,15 @@
+using VelbeRa.Fennofen.Dto.Attributes;
+
+namespace VelbeRa.Fennofen.Dto
+{
+	/// <summary>
+	/// Version 2 adds the field type of the column.
+	/// </summary>
+	[DtoVersion(typeof(ColumnDTO), 2)]
+	public class ColumnDTO : ColumnDTOV1
+	{
+		#region Other Properties
+		public ItemFieldTypeDTO FieldType { get; set; }
+		#endregion
+	}
+}

@@ -1,0 +1,13 @@
+using VelbeRa.Fennofen.Dto.Attributes;
+
+namespace VelbeRa.Fennofen.Dto
+{
+	/// <summary>
+	/// Version 2 adds the exception type name.
+	/// </summary>
+	[DtoVersion(typeof(ErrorResponse), 2)]
+	public class ErrorResponse : ErrorResponseV1
+	{
+		public string ExceptionType { get; set; }
+	}
+}

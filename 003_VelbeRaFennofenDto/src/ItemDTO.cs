@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using VelbeRa.Fennofen.Dto.Attributes;
+
+namespace VelbeRa.Fennofen.Dto
+{
+	/// <summary>
+	/// Version 5 adds child items; ChildItems nests the same type, so the tree can be any depth.
+	/// </summary>
+	[DtoVersion(typeof(ItemDTO), 5)]
+	public class ItemDTO: ItemDTOV4
+	{
+		#region Other Properties
+		public bool HasChildren { get; set; }
+		public List<ItemDTO> ChildItems { get; set; }
+		#endregion
+	}
+}

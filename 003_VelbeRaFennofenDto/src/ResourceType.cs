@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Collections.Generic;
+
+namespace VelbeRa.Fennofen.Dto
+{
+    /// <summary>
+    /// Written as member names. The numbers are fixed explicitly, so adding members does not shift
+    /// them.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum ResourceType
+    {
+
+        WorkspaceCoverPage = 0,
+        List = 1,
+        Selection = 2,
+        Item = 3,
+        WorkspaceTutorial = 4,
+        Indicator = 5,
+        ContentTab = 6,
+        CNI = 7,
+
+    }
+}

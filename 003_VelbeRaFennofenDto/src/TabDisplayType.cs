@@ -1,0 +1,12 @@
+namespace VelbeRa.Fennofen.Dto
+{
+    /// <summary>
+    /// Values start at 1, so the default 0 is unnamed. With no string converter here, the numbers
+    /// are what is written.
+    /// </summary>
+    public enum TabDisplayType
+    {
+        Step = 1,
+        Tab = 2
+    }
+}

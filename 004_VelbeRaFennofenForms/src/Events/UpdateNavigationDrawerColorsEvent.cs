@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace VelbeRa.Fennofen.Forms.Events
+{
+    /// <summary>
+    /// Prism event with no payload. Subscribers receive no arguments.
+    /// </summary>
+    public class UpdateNavigationDrawerColorsEvent: PubSubEvent
+    {
+    }
+}

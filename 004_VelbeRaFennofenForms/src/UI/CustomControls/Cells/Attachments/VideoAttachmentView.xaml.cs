@@ -1,0 +1,11 @@
+namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Cells.Attachments
+{
+    public partial class VideoAttachmentView
+    {
+        public VideoAttachmentView()
+        {
+            // Loads the XAML; missing converter or font resources throw here.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using VelbeRa.Fennofen.Forms.Converters;
+using VelbeRa.Fennofen.Forms.Models.Question.AnswerModels;
+using VelbeRa.Controls.Localization;
+using Xamarin.Forms.Xaml;
+using VelbeRa.Fennofen.Forms.ViewModels.ItemDetails.Steps.Questions.Details.Answers;
+
+namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.Details.Answers
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NumberAnswerTemplate
+    {
+        public NumberAnswerTemplate()
+        {
+            // NumbersConverter and InvertBoolenConverter must already be in application resources,
+            // or loading this XAML fails.
+            InitializeComponent();
+        }
+    }
+}
