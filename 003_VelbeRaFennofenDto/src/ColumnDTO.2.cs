@@ -12,7 +12,7 @@ namespace VelbeRa.Fennofen.Dto
     /// one converter.
     /// </summary>
     [ConverterKey("columnDTO")]
-    public class ColumnDTO: ColumnDTOV1
+    public partial class ColumnDTO: ColumnDTOV1
     {
         public ItemFieldTypeDTO FieldType { get; set; }
     }
@@ -22,6 +22,8 @@ namespace VelbeRa.Fennofen.Dto
     /// version can pass through it.
     /// </summary>
     [ConverterKey("columnDTO")]
+    [Converter(typeof(ColumnDTOConverter), 1)]
+    [DeserializationProxy(typeof(ColumnDTO))]
     public class ColumnDTOV1: BaseDto
     {
         /// <summary>

@@ -6,10 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// Version 2 adds the field type of the column.
 	/// </summary>
 	[DtoVersion(typeof(ColumnDTO), 2)]
-	public class ColumnDTO : ColumnDTOV1
+	public partial class ColumnDTO : ColumnDTOV1
 	{
-		#region Other Properties
-		public ItemFieldTypeDTO FieldType { get; set; }
-		#endregion
 	}
 }

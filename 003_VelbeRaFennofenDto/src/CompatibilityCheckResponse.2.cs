@@ -63,7 +63,7 @@ namespace VelbeRa.Fennofen.Dto
     /// deserialization proxy.
     /// </summary>
     [ConverterKey("compatibilityCheckResponse")]
-    public class CompatibilityCheckResponse : CompatibilityCheckResponseV1
+    public partial class CompatibilityCheckResponse : CompatibilityCheckResponseV1
     {
         /// <summary>
         /// Instantiates a new instance of the <see cref="CompatibilityCheckResponse"/> class.

@@ -53,7 +53,7 @@ namespace VelbeRa.Fennofen.Dto
     /// id 0.
     /// </summary>
     [ConverterKey("createBookmarkRequest")]
-    public class CreateBookmarkRequest : CreateBookmarkRequestV1
+    public partial class CreateBookmarkRequest : CreateBookmarkRequestV1
     {
         /// <summary>
         /// Id of the workspace into which the bookmark is supposed to be put                                

@@ -6,8 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// WorkspaceId is null for bookmarks that do not belong to a workspace.
 	/// </summary>
 	[DtoVersion(typeof(CreateBookmarkRequest), 2)]
-	public class CreateBookmarkRequest : CreateBookmarkRequestV1
+	public partial class CreateBookmarkRequest : CreateBookmarkRequestV1
 	{
-		public int? WorkspaceId { get; set; }
 	}
 }

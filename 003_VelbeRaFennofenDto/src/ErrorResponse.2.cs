@@ -10,7 +10,7 @@ namespace VelbeRa.Fennofen.Dto
     /// This class represents error response sent from the server.
     /// </summary>
     [ConverterKey("errorResponse")]
-    public class ErrorResponse: ErrorResponseV1
+    public partial class ErrorResponse: ErrorResponseV1
     {
         /// <summary>
         ///     Exception type to ensure correct deserialization on client side

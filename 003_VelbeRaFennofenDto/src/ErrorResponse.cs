@@ -6,8 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// Version 2 adds the exception type name.
 	/// </summary>
 	[DtoVersion(typeof(ErrorResponse), 2)]
-	public class ErrorResponse : ErrorResponseV1
+	public partial class ErrorResponse : ErrorResponseV1
 	{
-		public string ExceptionType { get; set; }
 	}
 }

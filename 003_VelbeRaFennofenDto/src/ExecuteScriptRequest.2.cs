@@ -42,7 +42,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets a collection of script context parameters.
         /// </summary>
-        public List<ScriptParameterDTO> Parameters { get; set; } = new List<ScriptParameterDTO>();
+        public List<ScriptParameterDTOV1> Parameters { get; set; } = new List<ScriptParameterDTOV1>();
     }
 
     /// <summary>
@@ -62,7 +62,7 @@ namespace VelbeRa.Fennofen.Dto
     /// This is the newest, version 3 shape.
     /// </summary>
     [ConverterKey("executeScriptRequest")]
-    public class ExecuteScriptRequest : ExecuteScriptRequestV2
+    public partial class ExecuteScriptRequest : ExecuteScriptRequestV2
     {
         /// <summary>
         /// Gets or sets the id of list.
@@ -125,7 +125,7 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
             toDto.ListScriptId = fromDto.ListScriptId;
             // Each script parameter is converted to the compatible version on its own. This throws
             // if Parameters is null, which cannot happen while the initializer default is kept.
-            toDto.Parameters = fromDto.Parameters.Select(s => DtoConfigurator.DtoConverter.ConvertToCompatible<ScriptParameterDTO>(s))
+            toDto.Parameters = fromDto.Parameters.Select(s => DtoConfigurator.DtoConverter.ConvertToCompatible<ScriptParameterDTOV1>(s))
                 .ToList();
         }
 

@@ -6,9 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// Version 3 adds FennofenListId as a string.
 	/// </summary>
 	[DtoVersion(typeof(ExecuteScriptRequest), 3)]
-	public class ExecuteScriptRequest : ExecuteScriptRequestV2
+	public partial class ExecuteScriptRequest : ExecuteScriptRequestV2
 	{
-		public string FennofenListId { get; set; }
-
 	}
 }

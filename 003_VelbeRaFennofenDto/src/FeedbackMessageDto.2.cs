@@ -44,13 +44,8 @@ namespace VelbeRa.Fennofen.Dto
     /// through a V1 reference sees the base list instead.
     /// </summary>
     [ConverterKey("feedbackMessageDto")]
-    public class FeedbackMessageDto : FeedbackMessageDtoV1
+    public partial class FeedbackMessageDto : FeedbackMessageDtoV1
     {
-        /// <summary>
-        /// Gets or sets the list of message infos.
-        /// </summary>
-        public new List<FeedbackMessageInfoDto> Messages { get; set; }
-
         /// <summary>
         /// Gets or sets the item identifier.
         /// </summary>

@@ -32,7 +32,7 @@ namespace VelbeRa.Fennofen.Dto
     /// non-null for older payloads.
     /// </summary>
     [ConverterKey("feedbackMessageInfoDto")]
-    public class FeedbackMessageInfoDto : FeedbackMessageInfoDtoV1
+    public partial class FeedbackMessageInfoDto : FeedbackMessageInfoDtoV1
     {
         /// <summary>
         /// Used for storing page GUID to allow cross-page bindings

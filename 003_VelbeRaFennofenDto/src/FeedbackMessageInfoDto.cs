@@ -6,8 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// Version 2 adds a page identifier.
 	/// </summary>
 	[DtoVersion(typeof(FeedbackMessageInfoDto), 2)]
-	public class FeedbackMessageInfoDto : FeedbackMessageInfoDtoV1
+	public partial class FeedbackMessageInfoDto : FeedbackMessageInfoDtoV1
 	{
-		public string PageGuid { get; set; }
 	}
 }

@@ -43,7 +43,7 @@ namespace VelbeRa.Fennofen.Dto
     /// should check it rather than rely on Criterias being empty.
     /// </summary>
     [ConverterKey("filterDTO")]
-    public class FilterDTO : FilterDTOV1
+    public partial class FilterDTO : FilterDTOV1
     {
         /// <summary>
         ///     Gets or sets has filtering criteria flag.

@@ -14,5 +14,7 @@ namespace VelbeRa.Fennofen.Dto
         CurrentTimeSheet = 5,
         Tutorial = 6,
         WelcomePage = 7,
+        Welcomepage = WelcomePage,
+        LastVisitedList = LastVisited,
     }
 }

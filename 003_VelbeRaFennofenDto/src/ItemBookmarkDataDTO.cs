@@ -10,6 +10,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// </summary>
 	[DtoVersion(typeof(ItemBookmarkDataDTO), 2)]
 	[JsonConverter(typeof(ItemBookmarkDataDTOConverter))]
+	[Processing.Converters.ConverterKey("itemBookmarkDataDTO")]
 	public class ItemBookmarkDataDTO : ItemBookmarkDataDTOV1
 	{
 		#region Public Properties

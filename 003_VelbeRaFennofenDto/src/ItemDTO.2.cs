@@ -19,7 +19,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets action button fields.
         /// </summary>
-        public List<List<ToolBarActionButtonDTO>> ActionButtonFields { get; set; }
+        public List<ActionButtonFieldDTO> ActionButtonFields { get; set; }
 
         /// <summary>
         /// Gets or sets attachments.
@@ -66,7 +66,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets item properties.
         /// </summary>
-        public List<List<ItemPropertyDTO>> Properties { get; set; } = new List<List<ItemPropertyDTO>>();
+        public List<ItemPropertyDTO> Properties { get; set; } = new List<ItemPropertyDTO>();
 
         /// <summary>
         /// Gets or sets tabs info.
@@ -138,7 +138,7 @@ namespace VelbeRa.Fennofen.Dto
     /// version.
     /// </summary>
     [ConverterKey("itemDTO")]
-    public class ItemDTO : ItemDTOV4
+    public partial class ItemDTO : ItemDTOV4
     {
         /// <summary>
         /// Gets or sets whether the item has child items.

@@ -7,11 +7,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// Version 5 adds child items; ChildItems nests the same type, so the tree can be any depth.
 	/// </summary>
 	[DtoVersion(typeof(ItemDTO), 5)]
-	public class ItemDTO: ItemDTOV4
+	public partial class ItemDTO: ItemDTOV4
 	{
-		#region Other Properties
-		public bool HasChildren { get; set; }
-		public List<ItemDTO> ChildItems { get; set; }
-		#endregion
 	}
 }

@@ -44,7 +44,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets item identifier.
         /// </summary>
-        public int ItemId { get; set; }
+        public int? ItemId { get; set; }
 
         /// <summary>
         /// Gets or sets location value.
@@ -54,12 +54,12 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets the picker identifier.
         /// </summary>
-        public int? PickerId { get; set; }
+        public string PickerId { get; set; }
 
         /// <summary>
         /// Gets or sets the property identifier.
         /// </summary>
-        public int PropertyId { get; set; }
+        public string PropertyId { get; set; }
 
         /// <summary>
         /// Gets or sets the label which is displayed on the screen.
@@ -84,7 +84,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets the value.
         /// </summary>
-        public string Value { get; set; }
+        public object Value { get; set; }
 
         /// <summary>
         /// Gets or sets the identifier of the value.
@@ -125,10 +125,10 @@ namespace VelbeRa.Fennofen.Dto
     }
 
     /// <summary>
-    /// The newest version adds no members. It only exists so that version 4 has its own type.
+    /// The newest version; its one added member, NumberOfChildItems, is in ItemPropertyDTO.cs.
     /// </summary>
     [ConverterKey("itemPropertyDTO")]
-    public class ItemPropertyDTO : ItemPropertyDTOV3
+    public partial class ItemPropertyDTO : ItemPropertyDTOV3
     {
     }
 }

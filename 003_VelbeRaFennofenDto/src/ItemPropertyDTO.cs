@@ -6,7 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// Version 4 adds a child item count.
 	/// </summary>
 	[DtoVersion(typeof(ItemPropertyDTO), 4)]
-	public class ItemPropertyDTO: ItemPropertyDTOV3
+	public partial class ItemPropertyDTO: ItemPropertyDTOV3
 	{
 		#region Other Properties
 		public int NumberOfChildItems { get; set; }

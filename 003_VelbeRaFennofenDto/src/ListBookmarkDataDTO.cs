@@ -9,6 +9,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// </summary>
 	[DtoVersion(typeof(ListBookmarkDataDTO), 2)]
 	[JsonConverter(typeof(ListBookmarkDataDTOConverter))]
+	[Processing.Converters.ConverterKey("listBookmarkDataDTO")]
 	public class ListBookmarkDataDTO : ListBookmarkDataDTOV1
 	{
 		#region Public Properties

@@ -55,7 +55,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         ///     List columns.
         /// </summary>
-        public List<ColumnDTOV1> Columns { get; set; }
+        public List<ColumnDTO> Columns { get; set; }
 
         /// <summary>
         ///     List picker values
@@ -70,7 +70,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// List Tabs
         /// </summary>
-        public List<TabDTO> Tabs { get; set; }
+        public List<TabModel> Tabs { get; set; }
 
         /// <summary>
         /// List of nested child lists associated with any item of this list.
@@ -166,7 +166,7 @@ namespace VelbeRa.Fennofen.Dto
     /// This is the newest, version 7 shape.
     /// </summary>
     [ConverterKey("listDTO")]
-    public class ListDTO : ListDTOV6
+    public partial class ListDTO : ListDTOV6
     {
         /// <summary>
         ///     Indicated whether list or provider item type

@@ -6,15 +6,15 @@ namespace VelbeRa.Fennofen.Dto
     /// Version 7 adds ItemType on top of everything ListDTOV6 carries.
     /// </summary>
     [DtoVersion(typeof (ListDTO), 7)]
-    public class ListDTO : ListDTOV6
+    public partial class ListDTO : ListDTOV6
     {
         public ListDTO() { }
 
-        public ListDTO(string id, string code, string label)
-            : base(id, code, label)
+        public ListDTO(int id, string code, string label)
         {
+            Id = id;
+            Code = code;
+            Label = label;
         }
-
-        public ItemType ItemType { get; set; }
     }
 }

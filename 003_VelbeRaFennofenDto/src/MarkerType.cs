@@ -7,6 +7,8 @@ namespace VelbeRa.Fennofen.Dto
     public enum MarkerType
     {
         Cluster,
-        Pin
+        Pin,
+        Marker = Pin,
+        LocationMarker
     }
 }

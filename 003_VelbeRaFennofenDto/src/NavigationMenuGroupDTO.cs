@@ -30,7 +30,7 @@ namespace VelbeRa.Fennofen.Dto
     /// Version 2 adds Workspace.
     /// </summary>
     [ConverterKey("navigationMenuGroupDTO")]
-    public class NavigationMenuGroup: NavigationMenuGroupV1
+    public partial class NavigationMenuGroup: NavigationMenuGroupV1
     {
         /// <summary>
         /// Workspace associated with navigation group

@@ -5,13 +5,8 @@ namespace VelbeRa.Fennofen.Dto
 {
 	//V2
 	[DtoVersion(typeof(NavigationMenuGroup), 2)]
-	public class NavigationMenuGroup : NavigationMenuGroupV1
+	public partial class NavigationMenuGroup : NavigationMenuGroupV1
 	{
-		#region Public Properties
-
-		public WorkspaceDTO Workspace { get; set; }
-
-		#endregion Public Properties
 	}
 
 	/// <summary>

@@ -20,7 +20,7 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets picker identifier.
         /// </summary>
-        public int PickerId { get; set; }
+        public string PickerId { get; set; }
 
         /// <summary>
         /// Gets or sets bool value indicating whether offline fetching is possible.
@@ -30,12 +30,12 @@ namespace VelbeRa.Fennofen.Dto
         /// <summary>
         /// Gets or sets picker values.
         /// </summary>
-        public List<Value> Values { get; set; } = new List<Value>();
+        public List<PickerValueModel> Values { get; set; } = new List<PickerValueModel>();
 
         /// <summary>
         /// Gets or sets groups.
         /// </summary>
-        public List<PickerGroup> Groups { get; set; } = new List<PickerGroup>();
+        public List<PickerGroupModel> Groups { get; set; } = new List<PickerGroupModel>();
     }
 
     /// <summary>
@@ -57,7 +57,7 @@ namespace VelbeRa.Fennofen.Dto
     /// The newest, version 3 shape. It adds item values and a filter.
     /// </summary>
     [ConverterKey("pickerModel")]
-    public class PickerModel : PickerModelV2
+    public partial class PickerModel : PickerModelV2
     {
         /// <summary>
         /// Gets or sets the collection of item values (items for which the filter parameter query matched).

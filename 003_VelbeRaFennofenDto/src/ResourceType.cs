@@ -20,6 +20,19 @@ namespace VelbeRa.Fennofen.Dto
         Indicator = 5,
         ContentTab = 6,
         CNI = 7,
+        Cni = CNI,
+        Workspace = WorkspaceCoverPage,
+        TutorialPage = WorkspaceTutorial,
+        All = 8,
+        Instruction = 9,
+        ResourceFile = 10,
+        ResourceLink = 11,
+        Iframe = 12,
+        File = 13,
+        Meeting = 14,
+        ModuleOrGroup = 15,
+        Action = 16,
+        Concept = 17,
 
     }
 }

@@ -7,6 +7,11 @@ namespace VelbeRa.Fennofen.Dto
     public enum TabDisplayType
     {
         Step = 1,
-        Tab = 2
+        Tab = 2,
+        Panel = 3,
+        Closed = 4,
+        Opened = 5,
+        Default = 6,
+        Custom = 7
     }
 }

@@ -8,6 +8,13 @@ namespace VelbeRa.Fennofen.Dto
     {
         Fields = 1,
         Childen = 2,
-        Signature = 3
+        Signature = 3,
+        Child = Childen,
+        Summary = 4,
+        Custom = 5,
+        List = 6,
+        Info = 7,
+        Job = 8,
+        Map = 9
     }
 }

@@ -87,6 +87,43 @@ namespace VelbeRa.Fennofen.Dto.Features
         /// <summary>
         ///     Sorting per column on List page
         /// </summary>
-        SortingOnListPage = 840
+        SortingOnListPage = 840,
+
+        /// <summary>
+        /// Names the app reads. Most name a server feature above and share its number; the
+        /// others (900 on) are switches the server sends under those numbers.
+        /// </summary>
+        WelcomeScreen = WelcomePage,
+        ENABLE_WELCOME_MESSAGES = WelcomePage,
+        ENABLE_WORKSPACE_COVER_PAGE = WorkspaceCoverPage,
+        ENABLE_WORKSPACE_COVER_PAGE_REGULAR_USER_VIEW = WorkspaceCoverPrivs,
+        MobileCoverPagesPrivilegesV1 = WorkspaceCoverPrivs,
+        Mobile_Bug_362_Ios_Grid_Tiles_Order = OrderedGridTiles,
+        Shortcut = Shortcuts,
+        NOTIFICATIONS = Notifications,
+        ACTIVITY_CENTER = Notifications,
+        MapView = Map,
+        Geomap = Map,
+        InactivityCounter = UserInactivity,
+        InactivityTimer = UserInactivity,
+        ForceLoggedInUserOut = UserInactivity,
+        LastVisitedHomePage = LastVisitedListOnHomePage,
+        CheckForRequiredFild = RequiredFields,
+        FDeviceImageAnnotation = ImageAnnotation,
+        ANNOTATE_PICTURES_ENABLED = ImageAnnotation,
+        INTERACTIVE_ATTACHMENT_DELETE = DeleteAttachments,
+        ATTACHMENTS_UPLOAD = AttachmentsOnCni,
+        CanAddAttachmentsOnCreate = AttachmentsOnCni,
+        UFF_69 = StateTransitions,
+        UFF_72 = StateTransitionsWithOfflineParameters,
+        actionButtons = ListActionButtons,
+        EasySortCollections = SortingOnListPage,
+        AbdKveri = 900,
+        DisableConfirmationPopup = 901,
+        FFennofenModelActions = 902,
+        Mobile_Bug_481_Don_t_show_Cover_page_if_coverpage_option_is_turned_off_in_portal = 903,
+        NewItemAddition = 904,
+        PickerSimpleFilter = 905,
+        USE_BACKEND_CREATE_PENDING_ITEM_PROPERTIES_2 = 906
     }
 }
