@@ -13,7 +13,6 @@ using VelbeRa.Controls.TabView;
 using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Dto.Features;
-using VelbeRa.Fennofen.Forms.Models.Analytics;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList;
 using Xamarin.Forms;

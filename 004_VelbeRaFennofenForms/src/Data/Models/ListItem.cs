@@ -4,6 +4,7 @@ using VelbeRa.Controls.Mvvm;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Data.Models.Scripting;
+using Item = VelbeRa.Fennofen.Core.Models.Item;
 
 namespace VelbeRa.Fennofen.Forms.Data.Models
 {

@@ -2,6 +2,7 @@ using System;
 using Prism.Mvvm;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Forms.Data.Models.Scripting;
+using Item = VelbeRa.Fennofen.Core.Models.Item;
 using VelbeRa.Fennofen.Forms.UI.Popups.ActivityCenter.Enums;
 using Xamarin.Forms;
 

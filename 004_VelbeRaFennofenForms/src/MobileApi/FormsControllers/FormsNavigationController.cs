@@ -25,7 +25,6 @@ using VelbeRa.Fennofen.Forms.UI.Popups.CollectionSettingsPopup;
 using VelbeRa.Fennofen.Forms.UI.Popups.CollectionSettingsPopup.Partials;
 using VelbeRa.Fennofen.Forms.UI.Popups.CreateChildItem;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
-using VelbeRa.Fennofen.Forms.UI.Pages.Cards;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 using VelbeRa.Fennofen.Core.Services.ControlsService;

@@ -12,7 +12,6 @@ using VelbeRa.Fennofen.Core.Services.AppLinksService.AppLinks;
 using VelbeRa.Fennofen.Core.Services.EntityService;
 using VelbeRa.Fennofen.Core.Services.ListService.Interfaces;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
-using VelbeRa.Fennofen.Forms.Exceptions;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.Services.NavigationHandler;
 using VelbeRa.Fennofen.Forms.UI.Commands;

@@ -11,8 +11,6 @@ using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.Services.NavigationHandler;
 using VelbeRa.Fennofen.Forms.UI.Commands;
-using VelbeRa.Fennofen.Forms.UI.Pages.EntityExplore;
-using VelbeRa.Fennofen.Forms.UI.Pages.EntityInfo;
 
 namespace VelbeRa.Fennofen.Forms.Services.AppLinkActions
 {

@@ -4,13 +4,9 @@ using System.Threading.Tasks;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Services.ControlsService;
-using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Views.ItemRelationPicker;
-using VelbeRa.Fennofen.Forms.UI.Services.PageServices;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
-using VelbeRa.Fennofen.Forms.UI.ViewModels.Fields.ItemFields;
 using VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2;
 using VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers;
-using VelbeRa.Fennofen.Forms.UI.ViewModels.TimeTracking;
 
 namespace VelbeRa.Fennofen.Forms.UI.Builders
 {

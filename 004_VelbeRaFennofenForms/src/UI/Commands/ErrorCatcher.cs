@@ -18,7 +18,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
     /// Runs user actions, logs failures, and shows an error dialog, skipping cancellations and
     /// no-active-profile errors.
     /// </summary>
-    public class ErrorCatcher
+    public partial class ErrorCatcher
     {
         private readonly IMessagingCenter _messagingCenter;
         private readonly IAnalytics _analytics;

@@ -46,7 +46,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
     /// Command whose Execute runs the base command through ErrorCatcher, so exceptions are handled,
     /// not thrown.
     /// </summary>
-    public class ErrorCommand : Command
+    public partial class ErrorCommand : Command
     {
         private readonly Action<Exception> _catchAction;
         private readonly Action _finallyAction;

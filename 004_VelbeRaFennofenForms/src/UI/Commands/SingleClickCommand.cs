@@ -93,12 +93,14 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
     /// </summary>
     /// <typeparam name="T">Type of the argument passed in the command.</typeparam>
     [SuppressMessage("ReSharper", "ClassNeverInstantiated.Global")]
-    public class SingleClickCommandAsync<T> : SingleClickCommandAsync
+    public partial class SingleClickCommandAsync<T> : SingleClickCommandAsync
     {
         /// <inheritdoc cref="SingleClickCommand{T}" />
-        public SingleClickCommandAsync(Func<T, Task> command, bool shouldResetLastClick = false, Func<Exception, Task> catchAction = null, Action finallyAction = null, string message = null, bool showError = true)
+        public SingleClickCommandAsync(Func<T, Task> command, bool shouldResetLastClick = false, Func<Exception, Task> catchAction = null, Action finallyAction = null, string message = null, bool showError = true, bool enableDoubleTap = false, bool isRunningSafe = false)
             : base(o => command((T) o), CommandExtensions.IsValidParameter<T>, shouldResetLastClick, catchAction, finallyAction, message, showError)
         {
+            EnableDoubleTap = enableDoubleTap;
+            IsRunningSafe = isRunningSafe;
             if (command == null)
                 throw new ArgumentNullException(nameof(command));
         }
@@ -119,7 +121,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
     ///     Represents an asynchronous ICommand that can only be executed by a single click. Subsequent execution within the
     ///     following 3 seconds are ignored.
     /// </summary>
-    public class SingleClickCommandAsync : ErrorCommandAsync
+    public partial class SingleClickCommandAsync : ErrorCommandAsync
     {
         /// <summary>
         /// Separate static from the synchronous class: async commands block only each other, for 3
@@ -151,7 +153,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
         /// <param name="finallyAction">Action to execute after the catch action was executed.</param>
         /// <param name="message">Progressbar message to show.</param>
         public SingleClickCommandAsync(Func<Task> command, bool shouldResetLastClick = false, Func<Exception, Task> catchAction = null,
-            Action finallyAction = null, string message = null, bool showError = true) : base(command, catchAction, finallyAction, message, showError)
+            Action finallyAction = null, string message = null, bool showError = true, Action onFinalize = null) : base(command, catchAction, finallyAction ?? onFinalize, message, showError)
         {
             Initialize(shouldResetLastClick);
         }
@@ -180,21 +182,22 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
         /// <param name="finallyAction">Action to execute after the catch action was executed.</param>
         /// <param name="message">Progressbar message to show.</param>
         public SingleClickCommandAsync(Func<object, Task> command, bool shouldResetLastClick = false, Func<Exception, Task> catchAction = null,
-            Action finallyAction = null, string message = null, bool showError = true) : base(command, catchAction, finallyAction, message, showError)
+            Action finallyAction = null, string message = null, bool showError = true, bool immediate = true) : base(command, catchAction, finallyAction, message, showError)
         {
+            Immediate = immediate;
             Initialize(shouldResetLastClick);
         }
 
         /// <inheritdoc />
         public override async Task ExecuteAsync(object parameter)
         {
-            if (!_lastClick.HasValue || (DateTime.Now - _lastClick.Value).TotalSeconds > 3)
+            if (EnableDoubleTap || !_lastClick.HasValue || (DateTime.Now - _lastClick.Value).TotalSeconds > 3)
             {
                 // Set before awaiting, so a second tap during a long-running command more than 3
                 // seconds after the first is allowed through and may run at the same time.
                 _lastClick = DateTime.Now;
 
-                await base.ExecuteAsync(parameter);
+                await ExecuteGuardedAsync(parameter);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using VelbeRa.Fennofen.Core.Models;
-using VelbeRa.Fennofen.Forms.UI.Cells;
 using ListView = Xamarin.Forms.ListView;
 
 namespace VelbeRa.Fennofen.Forms.UI.CustomControls

@@ -32,7 +32,6 @@ using VelbeRa.Fennofen.Forms.Extensions;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
-using VelbeRa.Fennofen.Forms.UI.ViewModels.Popup;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using MediaFile = VelbeRa.Fennofen.Core.Models.MediaFile;

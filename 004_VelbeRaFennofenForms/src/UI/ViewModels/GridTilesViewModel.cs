@@ -41,9 +41,7 @@ using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 using VelbeRa.Fennofen.Forms.UI.Pages.ListPage;
 using VelbeRa.Fennofen.Forms.UI.Pages.WorkspaceCover;
-using VelbeRa.Fennofen.Forms.UI.Popups.ActionButtonParameters;
 using VelbeRa.Fennofen.Forms.UI.Popups.CreateItem;
-using VelbeRa.Fennofen.Forms.UI.Services.NotificationService;
 using Xamarin.Forms;
 
 namespace VelbeRa.Fennofen.Forms.UI.ViewModels

@@ -47,6 +47,8 @@ using VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ValuePickers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
+using Profile = VelbeRa.Fennofen.Core.Entities.Profile;
 
 namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 {

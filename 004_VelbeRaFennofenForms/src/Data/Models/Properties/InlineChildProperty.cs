@@ -13,7 +13,6 @@ using VelbeRa.Fennofen.Core.Services.ItemService;
 using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Extensions;
-using VelbeRa.Fennofen.Forms.Services.DeviceService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;

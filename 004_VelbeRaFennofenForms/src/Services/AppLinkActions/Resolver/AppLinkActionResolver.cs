@@ -4,7 +4,6 @@ using VelbeRa.Fennofen.Core.Services.AppLinksService;
 using VelbeRa.Fennofen.Core.Services.AppLinksService.AppLinks;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
-using VelbeRa.Fennofen.Forms.Services.GuidanceService;
 using VelbeRa.Fennofen.Forms.Services.NavigationHandler;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 

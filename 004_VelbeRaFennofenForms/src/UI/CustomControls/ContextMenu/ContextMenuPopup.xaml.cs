@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace VelbeRa.Fennofen.Forms.UI.CustomControls.ContextMenu
 {
-    [XamlFilePath("UI\\CustomControls\\ContextMenu\\ContextMenuPopup.xaml")]
     public partial class ContextMenuPopup : BasePopup<ContextMenuItem>
     {
         /// <summary>

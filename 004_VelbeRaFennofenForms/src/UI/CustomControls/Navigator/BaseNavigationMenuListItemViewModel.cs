@@ -4,7 +4,6 @@ using System;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Common;
-using VelbeRa.Fennofen.Forms.Resources;
 using VelbeRa.Fennofen.Forms.UI.Pages.ListPage;
 using Xamarin.Forms;
 using VelbeRa.Fennofen.Core.Navigation;

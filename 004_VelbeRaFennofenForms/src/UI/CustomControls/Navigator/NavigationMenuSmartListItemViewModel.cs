@@ -1,5 +1,4 @@
 using Prism.Events;
-using VelbeRa.Fennofen.Forms.Resources;
 
 namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Navigator
 {

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
-using VelbeRa.Fennofen.Forms.Resources;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace VelbeRa.Fennofen.Forms.UI.CustomControls.ToggleSelector
 {
-    [XamlFilePath("UI\\CustomControls\\ToggleSelector\\ToggleSelector.xaml")]
     public partial class ToggleSelector
     {
         /// <summary>

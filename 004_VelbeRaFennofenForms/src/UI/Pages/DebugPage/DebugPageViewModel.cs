@@ -28,7 +28,6 @@ using VelbeRa.Fennofen.Forms.MemoryDiagnostics;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList;
-using VelbeRa.Fennofen.Forms.UI.Pages.TileDetails;
 using VelbeRa.Fennofen.Forms.UI.TestPages;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using Xamarin.Forms;

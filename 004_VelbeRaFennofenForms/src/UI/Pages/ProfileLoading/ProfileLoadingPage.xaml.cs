@@ -1,6 +1,4 @@
 using VelbeRa.Fennofen.Forms.Common;
-using VelbeRa.Fennofen.Forms.Data.ModelProxies;
-using VelbeRa.Fennofen.Forms.Data.Models.Popups;
 using VelbeRa.Fennofen.Forms.Services;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Popups;

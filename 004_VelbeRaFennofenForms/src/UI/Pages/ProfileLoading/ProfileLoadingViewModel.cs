@@ -10,7 +10,6 @@ using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.RestClient;
 using VelbeRa.Fennofen.Core.Services.AppLinksService;
 using VelbeRa.Fennofen.Forms.Data.Models.Profiles;
-using VelbeRa.Fennofen.Forms.Forms;
 using VelbeRa.Fennofen.Forms.Services.NavigationHandler;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList;

@@ -4,7 +4,6 @@ using VelbeRa.Controls.Utils.SizeUtils;
 using VelbeRa.Fennofen.Forms.Common;
 using VelbeRa.Fennofen.Forms.MemoryDiagnostics;
 using VelbeRa.Fennofen.Forms.Services;
-using VelbeRa.Fennofen.Forms.UI.StatusIndicators.Login;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.DebugRainbows;

@@ -34,8 +34,6 @@ using VelbeRa.Fennofen.Forms.Extensions;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.Services.MessagingService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
-using VelbeRa.Fennofen.Forms.UI.Pages.AttachmentDetail;
-using VelbeRa.Fennofen.Forms.UI.Pages.CreateContactForList;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using VelbeRa.Fennofen.Forms.Validation;

@@ -30,7 +30,7 @@ using VelbeRa.Fennofen.Forms.Services.MessagingService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
-using VelbeRa.Fennofen.LocalizationResources;
+using LocalizationResources;
 
 namespace VelbeRa.Fennofen.Forms.UI.Popups.RequiredFieldsPopup
 {

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace VelbeRa.Fennofen.Forms.UI.Popups.TabsPopup
 {
-	[XamlFilePath("UI\\Popups\\TabsPopup\\TabsPopup.xaml")]
 	public partial class TabsPopup : BasePopup
 	{
 		TaskCompletionSource<TabItem> _taskCompletionSource;

@@ -1,7 +1,5 @@
 using System;
 using VelbeRa.Controls.Localization;
-using VelbeRa.Fennofen.Forms.Resources.Localization;
-using VelbeRa.Fennofen.Forms.UI.CustomControls.Selectors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

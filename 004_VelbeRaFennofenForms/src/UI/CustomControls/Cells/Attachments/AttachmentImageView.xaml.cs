@@ -1,9 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
-using VelbeRa.Fennofen.Forms.UI.Base;
-using VelbeRa.Fennofen.Forms.UI.CustomControls.Cells.Base;
-using VelbeRa.Fennofen.Forms.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

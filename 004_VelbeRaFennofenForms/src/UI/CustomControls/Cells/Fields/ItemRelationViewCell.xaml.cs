@@ -6,9 +6,6 @@ using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
-using VelbeRa.Fennofen.Forms.UI.Pages.Picklist;
-using VelbeRa.Fennofen.Forms.UtilityServices.Device;
-using VelbeRa.Fennofen.Forms.UtilityServices.Logging;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using VelbeRa.Controls.Utils;
-using VelbeRa.Fennofen.Forms.Data.Models.Base;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.UIFramework.Controls;
 using Xamarin.Forms.Xaml;

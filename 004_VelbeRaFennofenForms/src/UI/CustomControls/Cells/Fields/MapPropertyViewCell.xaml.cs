@@ -1,5 +1,4 @@
 using VelbeRa.Fennofen.Core.Navigation;
-using VelbeRa.Fennofen.Forms.Data.Models.Base;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.Fennofen.Forms.UI.CustomControls.Maps;
 using Xamarin.Forms.Xaml;

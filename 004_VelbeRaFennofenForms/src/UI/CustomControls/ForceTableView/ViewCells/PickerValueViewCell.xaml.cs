@@ -1,5 +1,4 @@
 using System;
-using Velbera.Fennofen.Dto.GenericData;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Forms.UI.CustomControls.Cells;
 using Xamarin.Forms;

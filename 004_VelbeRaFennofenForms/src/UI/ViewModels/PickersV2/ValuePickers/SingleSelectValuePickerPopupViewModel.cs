@@ -6,7 +6,6 @@ using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.Services.PickerService;
-using VelbeRa.Fennofen.Forms.CustomControlEvents;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.Fennofen.Forms.Extensions;
 using VelbeRa.Fennofen.Forms.Services.DialogService;

@@ -19,7 +19,6 @@ using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Popups.CreateChildItem;
-using VelbeRa.Fennofen.Forms.UI.Utils;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList
 {

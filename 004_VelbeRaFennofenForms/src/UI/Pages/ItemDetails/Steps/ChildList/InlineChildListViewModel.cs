@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Plugin.Connectivity.Abstractions;
 using Prism.Navigation;
 using VelbeRa.Fennofen.Core.Analytics;
-using VelbeRa.Fennofen.Core.Common.Constants;
+using VelbeRa.Fennofen.Core.Common;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;

@@ -18,7 +18,6 @@ using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Extensions;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
-using VelbeRa.Fennofen.Forms.UI.Views.Controls.ActionButtonView.StateTransitionActionButton;
 using Prism.Navigation;
 using Prism.Events;
 using VelbeRa.Fennofen.Forms.Services.PropertyChangedListener;
@@ -30,7 +29,6 @@ using VelbeRa.Controls;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Dto.Enums;
-using VelbeRa.Fennofen.Forms.UI.Views;
 using VelbeRa.Fennofen.Core.Configuration;
 using VelbeRa.Fennofen.Core.Toolbox;
 

@@ -17,7 +17,6 @@ using VelbeRa.Fennofen.Forms.Services.PropertyChangedListener;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.Details;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.List;
-using VelbeRa.Fennofen.Forms.UI.SummaryPopup;
 using VelbeRa.Fennofen.Core.Models;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions

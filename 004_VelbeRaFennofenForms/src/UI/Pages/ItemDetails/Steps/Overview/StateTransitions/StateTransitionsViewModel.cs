@@ -35,7 +35,6 @@ using VelbeRa.Fennofen.Core.Models.Reports;
 using VelbeRa.Fennofen.Core.Synchronization.Jobs.Notifications;
 using VelbeRa.Fennofen.Core.Models.FlowControl;
 using VelbeRa.Fennofen.Core.Toolbox;
-using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.BaseViewModel;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview.StateTransitions
 {

@@ -13,10 +13,8 @@ using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Dto;
-using VelbeRa.Fennofen.Forms.Data.Extensions;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.Fennofen.Forms.UI.Commands;
-using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.MetadataStep;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.Details;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 

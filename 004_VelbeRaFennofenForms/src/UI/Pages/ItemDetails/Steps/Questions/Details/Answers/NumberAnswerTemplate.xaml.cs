@@ -1,8 +1,5 @@
-using VelbeRa.Fennofen.Forms.Converters;
-using VelbeRa.Fennofen.Forms.Models.Question.AnswerModels;
 using VelbeRa.Controls.Localization;
 using Xamarin.Forms.Xaml;
-using VelbeRa.Fennofen.Forms.ViewModels.ItemDetails.Steps.Questions.Details.Answers;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.Details.Answers
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VelbeRa.Fennofen.Forms.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+using Prism.Events;
+using VelbeRa.Fennofen.Core.Analytics;
+using VelbeRa.Fennofen.Core.DI;
+using VelbeRa.Fennofen.Core.Models;
+using VelbeRa.Fennofen.Core.Services.NetworkStateService;
+using VelbeRa.Fennofen.Dto;
+using VelbeRa.Fennofen.Forms.Services.DialogService;
+using VelbeRa.Fennofen.Forms.UI.Commands;
+using VelbeRa.Fennofen.Forms.UI.CustomControls.Pickers;
+using VelbeRa.Fennofen.Forms.UI.ViewModels;
+
+namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
+{
+    /// <summary>A field with several chosen values (SelectedValueIds, or external ids) out of a picker.</summary>
+    public class MultiSelectProperty : BasePickerProperty
+    {
+        public MultiSelectProperty(ItemProperty property, IEventAggregator eventAggregator, IDialogService dialogService,
+            IAnalytics analytics, ErrorCatcher errorCatcher) : base(property)
+        {
+            ViewModel = new MultiSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
+        }
+
+        /// <summary>A field not bound to the event bus (UI test page): the app's aggregator is used.</summary>
+        public MultiSelectProperty(ItemProperty property, INetworkStateService networkStateService, IDialogService dialogService,
+            IAnalytics analytics, ErrorCatcher errorCatcher)
+            : this(property, AppContainer.Container.Resolve<IEventAggregator>(), dialogService, analytics, errorCatcher)
+        {
+        }
+
+        public MultiSelectProperty(ScriptParameterDTO parameter, IEventAggregator eventAggregator, IDialogService dialogService,
+            IAnalytics analytics, ErrorCatcher errorCatcher) : base(parameter)
+        {
+            PickerStore = parameter.Picker;
+            ViewModel = new MultiSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
+        }
+
+        public MultiSelectPickerViewModel ViewModel { get; }
+
+        public string PlaceholderText => ReadOnly ? string.Empty : LocalizationResources.AppResources.Enter_answer;
+
+        public Xamarin.Forms.Color TextColor => ReadOnly ? Xamarin.Forms.Color.Gray : Xamarin.Forms.Color.Black;
+
+        public bool IsPlaceholderVisible => !IsHasValue;
+
+        /// <summary>Shows the chosen labels on one line, cut at the end, instead of wrapping.</summary>
+        public bool TruncateLabel { get; set; }
+
+        public override bool IsHasValue => SelectedValueIds?.Count > 0 || SelectedExternalIds?.Count > 0;
+
+        /// <summary>Tells listeners (the save pipeline) that the chosen values changed.</summary>
+        public new void OnValueChanged() => base.OnValueChanged();
+
+        /// <summary>The field's text from a value picker: the labels of the chosen values.</summary>
+        public void MakeTypedValue(PickerModelCore model)
+        {
+            var values = model?.Values ?? new List<PickerValueModelCore>();
+            TypedValue = string.Join(", ", values.Where(v => IsExternal
+                    ? SelectedExternalIds?.Contains(v.Label) == true
+                    : SelectedValueIds?.Contains(v.Id) == true)
+                .Select(v => v.Label));
+        }
+
+        /// <summary>The field's text from an item picker: the titles of the chosen records.</summary>
+        public void MakeTypedValue(List<ListItemViewModel> items)
+        {
+            TypedValue = string.Join(", ", (items ?? new List<ListItemViewModel>()).Select(i => i.Value));
+        }
+    }
+}

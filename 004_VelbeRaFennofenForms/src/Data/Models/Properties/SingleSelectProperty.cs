@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using Prism.Events;
+using VelbeRa.Fennofen.Core.Analytics;
+using VelbeRa.Fennofen.Core.DI;
+using VelbeRa.Fennofen.Core.Models;
+using VelbeRa.Fennofen.Core.Services.NetworkStateService;
+using VelbeRa.Fennofen.Dto;
+using VelbeRa.Fennofen.Forms.Services.DialogService;
+using VelbeRa.Fennofen.Forms.UI.Commands;
+using VelbeRa.Fennofen.Forms.UI.CustomControls.Pickers;
+
+namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
+{
+    /// <summary>A field with one chosen value (ValueId, or an external id) out of a picker.</summary>
+    public class SingleSelectProperty : BasePickerProperty
+    {
+        public SingleSelectProperty(ItemProperty property, IEventAggregator eventAggregator, IDialogService dialogService,
+            IAnalytics analytics, ErrorCatcher errorCatcher) : base(property)
+        {
+            ViewModel = new SingleSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
+        }
+
+        /// <summary>A field not bound to the event bus (UI test page): the app's aggregator is used.</summary>
+        public SingleSelectProperty(ItemProperty property, INetworkStateService networkStateService, IDialogService dialogService,
+            IAnalytics analytics, ErrorCatcher errorCatcher)
+            : this(property, AppContainer.Container.Resolve<IEventAggregator>(), dialogService, analytics, errorCatcher)
+        {
+        }
+
+        public SingleSelectProperty(ScriptParameterDTO parameter, IEventAggregator eventAggregator, IDialogService dialogService,
+            IAnalytics analytics, ErrorCatcher errorCatcher) : base(parameter)
+        {
+            PickerStore = parameter.Picker;
+            ViewModel = new SingleSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
+        }
+
+        public SingleSelectPickerViewModel ViewModel { get; }
+
+        public override bool IsHasValue => (ValueId.HasValue && ValueId != 0) || SelectedExternalIds?.Count > 0 || !string.IsNullOrEmpty(TypedValue);
+
+        public string PlaceholderText => ReadOnly ? string.Empty : LocalizationResources.AppResources.Enter_answer;
+
+        public Xamarin.Forms.Color TextColor => ReadOnly ? Xamarin.Forms.Color.Gray : Xamarin.Forms.Color.Black;
+
+        public bool IsPlaceholderVisible => !IsHasValue;
+
+        /// <summary>Takes the value chosen in a picker (all null clears the field) and saves it.</summary>
+        public void UpdateValue(string value, int? valueId, string externalValueId)
+        {
+            ValueId = valueId;
+            SelectedExternalIds = string.IsNullOrEmpty(externalValueId) ? new List<string>() : new List<string> { externalValueId };
+            TypedValue = value;
+            Value = value;
+            NotifyValueChanged();
+            base.OnValueChanged();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
+{
+    public enum PageOrientation
+    {
+        Portrait,
+        Landscape
+    }
+}

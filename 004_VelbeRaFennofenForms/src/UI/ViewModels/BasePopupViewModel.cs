@@ -1,0 +1,95 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Prism.Events;
+using Prism.Navigation;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using VelbeRa.Fennofen.Core.Analytics;
+using VelbeRa.Fennofen.Core.Services.ItemService;
+using VelbeRa.Fennofen.Core.Services.ListService;
+using VelbeRa.Fennofen.Core.Services.NetworkStateService;
+using VelbeRa.Fennofen.Core.Services.UpdateService;
+using VelbeRa.Fennofen.Dto.Features;
+using VelbeRa.Fennofen.Forms.Services.DialogService;
+using VelbeRa.Fennofen.Forms.UI.Commands;
+using VelbeRa.Fennofen.Forms.UI.CustomControls.Popups;
+
+namespace VelbeRa.Fennofen.Forms.UI.ViewModels
+{
+    /// <summary>
+    /// Base of the popup view models. A popup hands its result to whoever opened it with
+    /// NavigateToAndGetResult through SetPopupResult, which also closes it.
+    /// </summary>
+    public class BasePopupViewModel : NavigationViewModel
+    {
+        /// <summary>Wrong PINs in a row after which PIN entry is blocked for one minute.</summary>
+        protected const int IncorrectPinAttemptsBeforeBlockProfileOne = 3;
+
+        /// <summary>Wrong PINs in a row after which PIN entry is blocked for five minutes.</summary>
+        protected const int IncorrectPinAttemptsBeforeBlockProfileTwo = 5;
+
+        private bool _isClosing;
+
+        public BasePopupViewModel(INavigationService navigationService, IDialogService dialogService, IAnalytics analytics,
+            ErrorCatcher errorCatcher, IItemService itemService = null, IUpdateService updateService = null,
+            INetworkStateService networkStateService = null, IFeatureChecker featureChecker = null, IListService listService = null,
+            object popupPageCreatorFactory = null, object modalSlidingPopupPageCreatorFactory = null,
+            IEventAggregator eventAggregator = null)
+            : base(navigationService, analytics, errorCatcher, dialogService, eventAggregator, featureChecker, itemService,
+                listService, networkStateService, updateService)
+        {
+        }
+
+        /// <summary>The popup page showing this view model, when it is on the popup stack.</summary>
+        protected PopupPage PopupPage => PopupNavigation.Instance.PopupStack.LastOrDefault(p => p.BindingContext == this);
+
+        /// <summary>
+        /// Completes the result the opener awaits and closes the popup. While the popup is already
+        /// closing itself (background tap, back button) it is closed only when forceClose is set.
+        /// </summary>
+        public async Task SetPopupResult<TResult>(TResult result, bool forceClose = false) where TResult : class
+        {
+            var page = PopupPage;
+            switch (page)
+            {
+                case BasePopup<TResult> popup:
+                    popup.SetResult(result);
+                    break;
+                case BaseDialogPopup<TResult> dialogPopup:
+                    dialogPopup.SetResult(result);
+                    break;
+                default:
+                    page?.GetType().GetMethod("SetResult")?.Invoke(page, new object[] { result });
+                    break;
+            }
+
+            if (page != null && (forceClose || !_isClosing))
+            {
+                _isClosing = true;
+                await NavigateBack();
+            }
+        }
+
+        /// <summary>Called by the popup when it closes without a choice (background tap or back button).</summary>
+        public virtual void PopupOnClosed(bool withoutSelection = true)
+        {
+            _isClosing = true;
+        }
+
+        protected async void GoBack()
+        {
+            await NavigateBack();
+        }
+
+        protected Task ClearPopupStack()
+        {
+            return NavigationService.ClearPopupStackAsync();
+        }
+
+        public override void OnAppearing()
+        {
+            _isClosing = false;
+            base.OnAppearing();
+        }
+    }
+}

@@ -1,0 +1,177 @@
+// Stand-in for touch and keyboard input on the phone: taps on elements and dialog buttons, typing into fields.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace Phone
+{
+    public partial class TextPhone
+    {
+        /// <summary>An element shown on screen by AutomationId, x:Name or visible text.</summary>
+        Element Find(string key)
+        {
+            Render(false);
+            return _targets.FirstOrDefault(t => t.Element.AutomationId == key).Element
+                ?? _targets.FirstOrDefault(t => t.Element.StyleId == key).Element
+                ?? _targets.FirstOrDefault(t => t.Text == key).Element
+                ?? _targets.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase)).Element;
+        }
+
+        void Answer(string button)
+        {
+            var dialog = _dialogs[_dialogs.Count - 1];
+            _dialogs.Remove(dialog);
+            dialog.Answer(button);
+        }
+
+        bool Tap(string key)
+        {
+            if (_dialogs.Count > 0)
+            {
+                var button = _dialogs[_dialogs.Count - 1].Buttons.FirstOrDefault(b => string.Equals(b, key, StringComparison.OrdinalIgnoreCase));
+                if (button == null)
+                {
+                    _out.WriteLine($"the dialog has no button '{key}'");
+                    return false;
+                }
+                Answer(button);
+                return true;
+            }
+            var target = Find(key);
+            if (target == null)
+            {
+                _out.WriteLine($"no element '{key}' on this screen");
+                return false;
+            }
+            for (var element = target; element != null; element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsEnabled)
+                {
+                    _out.WriteLine($"'{key}' is disabled");
+                    return false;
+                }
+                switch (element)
+                {
+                    case MenuItem item:
+                        ((IMenuItemController)item).Activate();
+                        return true;
+                    case Page tab when element == target && tab.Parent is MultiPage<Page> tabs:
+                        tabs.CurrentPage = tab;
+                        return true;
+                    case IButtonController button:
+                        button.SendClicked();
+                        return true;
+                    case Switch toggle:
+                        toggle.IsToggled = !toggle.IsToggled;
+                        return true;
+                    case CheckBox check:
+                        check.IsChecked = !check.IsChecked;
+                        return true;
+                    case RadioButton radio:
+                        radio.IsChecked = true;
+                        return true;
+                    case Picker picker:
+                        _dialogs.Add(new Dialog(picker.Title, null, picker.Items.Concat(new[] { "Cancel" }), b =>
+                        {
+                            if (b != null && b != "Cancel")
+                                picker.SelectedIndex = picker.Items.IndexOf(b);
+                        }));
+                        return true;
+                    case View view when Tappable(view):
+                        foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired <= 1))
+                            gesture.SendTapped(view);
+                        return true;
+                    case Cell cell when cell.Parent is ListView list && _rows.TryGetValue(cell, out var row):
+                        list.NotifyRowTapped(row.Group, row.Index, cell);
+                        return true;
+                    case View item when item.Parent is SelectableItemsView items && item.BindingContext != null:
+                        if (items.SelectionMode == SelectionMode.Single)
+                            items.SelectedItem = item.BindingContext;
+                        else if (items.SelectionMode == SelectionMode.Multiple && !items.SelectedItems.Remove(item.BindingContext))
+                            items.SelectedItems.Add(item.BindingContext);
+                        return true;
+                    case Page _:
+                        element = null;
+                        break;
+                }
+                if (element == null)
+                    break;
+            }
+            _out.WriteLine($"nothing happens on tapping '{key}'");
+            return true;
+        }
+
+        /// <summary>type &lt;id&gt; &lt;text&gt;: the text into a field (then done), a picker's choice, a value, or a web page's message.</summary>
+        bool TypeInto(string argument)
+        {
+            var space = argument.IndexOf(' ');
+            var key = space < 0 ? argument : argument.Substring(0, space);
+            var text = space < 0 ? "" : argument.Substring(space + 1);
+            if (_dialogs.Count > 0 && _dialogs[_dialogs.Count - 1].Input != null)
+            {
+                _dialogs[_dialogs.Count - 1].Input = text;
+                return true;
+            }
+            var target = Find(key);
+            if (target == null)
+            {
+                _out.WriteLine($"no element '{key}' on this screen");
+                return false;
+            }
+            var number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value);
+            switch (target)
+            {
+                case Entry entry:
+                    entry.Text = text;
+                    ((IEntryController)entry).SendCompleted();
+                    return true;
+                case SearchBar search:
+                    search.Text = text;
+                    ((ISearchBarController)search).OnSearchButtonPressed();
+                    return true;
+                case Editor editor:
+                    editor.Text = text;
+                    return true;
+                case Picker picker when picker.Items.Contains(text):
+                    picker.SelectedIndex = picker.Items.IndexOf(text);
+                    return true;
+                case DatePicker date when DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var day):
+                    date.Date = day;
+                    return true;
+                case TimePicker time when TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out var at):
+                    time.Time = at;
+                    return true;
+                case Slider slider when number:
+                    slider.Value = value;
+                    return true;
+                case Stepper stepper when number:
+                    stepper.Value = value;
+                    return true;
+                case Switch toggle:
+                    toggle.IsToggled = text == "on" || text == "true";
+                    return true;
+                case CheckBox check:
+                    check.IsChecked = text == "on" || text == "true";
+                    return true;
+                case WebView page:
+                    // The page's answer through its JavaScript bridge: InvokeAction(message), or the view's Command.
+                    var invoke = page.GetType().GetMethod("InvokeAction", new[] { typeof(string) });
+                    if (invoke != null)
+                        invoke.Invoke(page, new object[] { text });
+                    else if (page.GetType().GetProperty("Command")?.GetValue(page) is ICommand command)
+                        command.Execute(text);
+                    else
+                    {
+                        _out.WriteLine($"the page in '{key}' sends no messages");
+                        return false;
+                    }
+                    return true;
+                default:
+                    _out.WriteLine($"can't type '{text}' into {target.GetType().Name} '{key}'");
+                    return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init installs the device's platform services
+// (main-thread queue, timers, ticker, named sizes, system resources) as the Android platform does.
+using System;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms
+{
+    public static partial class Forms
+    {
+        static string[] s_flags = new string[0];
+
+        public static bool IsInitialized { get; private set; }
+
+        /// <summary>Called by the Android head as Init(activity, bundle); the text device needs no arguments.</summary>
+        public static void Init(params object[] args)
+        {
+            DeviceHost.MainThread.BindToCurrentThread();
+            if (IsInitialized)
+                return;
+            Device.PlatformServices = new DevicePlatformServices();
+            Device.Info = new DeviceScreenInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            Device.SetFlags(s_flags);
+            DependencyService.Register<ISystemResourcesProvider, DeviceResourcesProvider>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute), typeof(ExportFontAttribute) });
+            IsInitialized = true;
+        }
+
+        public static void SetFlags(params string[] flags)
+        {
+            if (IsInitialized)
+                throw new InvalidOperationException("SetFlags must be called before Init");
+            s_flags = flags ?? new string[0];
+        }
+    }
+}
