@@ -18,9 +18,17 @@ namespace VelbeRa.Fennofen.Core
         public static string Oauth2HeaderPrefix => "Bearer ";
         public static int MaxIncorrectPinAttemptsBeforeDeleteProfile => 5;
 
-        /// <summary>Screen size in device-independent units; the platform head sets it at start.</summary>
-        public static int DisplayScreenWidth { get; set; } = 360;
-        public static int DisplayScreenHeight { get; set; } = 640;
+        /// <summary>Screen width in device-independent units, read from the device display.</summary>
+        public static double DisplayScreenWidth => ScreenSize(true);
+
+        public static double DisplayScreenHeight => ScreenSize(false);
+
+        private static double ScreenSize(bool width)
+        {
+            var info = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
+            var density = info.Density > 0 ? info.Density : 1;
+            return (width ? info.Width : info.Height) / density;
+        }
     }
 }
 
@@ -55,6 +63,9 @@ namespace VelbeRa.Fennofen.Core
             registry.RegisterSingleton<IUserActivityService, UserActivityService>();
             registry.RegisterSingleton<ISettingsService, SettingsService>();
             registry.RegisterSingleton<IFileService, FileService>();
+            CoreServices.Register(registry);
+            CoreDataServices.Register(registry);
+            CoreSync.Register(registry);
         }
     }
 }
@@ -215,11 +226,15 @@ namespace VelbeRa.Fennofen.Core.Exceptions
     }
 }
 
-namespace VelbeRa.Fennofen.Core.Common
+namespace VelbeRa.Fennofen
 {
     using System.Linq;
 
-    /// <summary>Field ids with a fixed role on the item screens.</summary>
+    /// <summary>
+    /// Field ids with a fixed role on the item screens. The app names it as Core.Common's
+    /// Constants, but Core.Common.Constants is also a namespace (WebViewActionStrings), and a
+    /// namespace and a class cannot share a name; in the app's root namespace every caller finds it.
+    /// </summary>
     public static class Constants
     {
         /// <summary>The fields shown in the item header rather than in a tab (title, number, status, ...).</summary>
@@ -231,15 +246,18 @@ namespace VelbeRa.Fennofen.Core.Common
         /// <summary>The header fields that hold dates (created, modified).</summary>
         public static HashSet<string> DateTimeProps { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "sf4", "sf5" };
     }
+}
 
+namespace VelbeRa.Fennofen.Core.Common.Constants
+{
     /// <summary>
-    /// Messages posted into the embedded web views. (Kept in Core.Common: a namespace
-    /// Core.Common.Constants cannot exist beside the class Constants.)
+    /// Actions of the messages the app posts into its web views (the class Constants is in the
+    /// root namespace so that this namespace can exist).
     /// </summary>
     public static class WebViewActionStrings
     {
-        public static string ItemSync => "itemSync";
-        public static string Refresh => "refresh";
+        /// <summary>An item was synchronised; the data is its id, so the page reloads that card.</summary>
+        public const string ItemSync = "ItemSync";
     }
 }
 

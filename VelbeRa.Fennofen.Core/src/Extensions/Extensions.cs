@@ -326,8 +326,6 @@ namespace VelbeRa.Fennofen.Core.Extensions
         public static MediaFile ToMediaFile(this Xamarin.Essentials.FileResult file) => file == null ? null : new MediaFile(file.FullPath);
 
         public static MediaFile ToMediaFile(this Plugin.Media.Abstractions.MediaFile file) => file == null ? null : new MediaFile(file.Path);
-
-        public static MediaFile ToMediaFile(this MediaFile file) => file;
     }
 
     public static class DateTimeExtensions

@@ -252,8 +252,14 @@ namespace VelbeRa.Fennofen.Core.Models
                 ItemsPerPage = dto.ItemsPerPage <= 0 ? PageSize : dto.ItemsPerPage,
                 TotalNumberOfItems = dto.TotalNumberOfItems,
                 HasFilteringCriteria = dto.HasFilteringCriteria,
-                Criteria = dto.Criterias?.Select(c => c == null ? null : JObject.FromObject(c).ToObject<ItemProperty>()).Where(c => c != null).ToList()
-                           ?? new List<ItemProperty>()
+                Criteria = dto.Criterias?.Where(c => c != null).Select(c => new ItemProperty
+                {
+                    PropertyId = c.PropertyId,
+                    Value = c.Value,
+                    ValueId = c.ValueId,
+                    SelectedValueIds = c.SelectedValueIds?.ToList() ?? new List<int>(),
+                    SelectedExternalIds = c.SelectedExternalIds?.ToList() ?? new List<string>()
+                }).ToList() ?? new List<ItemProperty>()
             };
         }
 
@@ -315,73 +321,6 @@ namespace VelbeRa.Fennofen.Core.Models
         public string WorkspaceScreenLabel { get; set; }
     }
 
-    /// <summary>A shortcut tile; Data holds what it opens (OpenItemShortcut, ActionButtonShortcut, ...).</summary>
-    public class Shortcut : GridItem
-    {
-        public Shortcut()
-        {
-            Type = GridTileType.ShortcutGridTile;
-        }
-
-        public object Data { get; set; }
-    }
-
-    public class OpenItemShortcut
-    {
-        public int ItemId { get; set; }
-        public int ListId { get; set; }
-        public ItemType ItemType { get; set; }
-    }
-
-    public class OpenWorkspaceShortcut
-    {
-        public int WorkspaceId { get; set; }
-        public bool OpenTutorialPage { get; set; }
-    }
-
-    public class OpenListShortcut
-    {
-        public int ListId { get; set; }
-        public ItemType ItemType { get; set; }
-    }
-
-    public class OpenCollectionShortcut
-    {
-        public int SelectionId { get; set; }
-        public int WorkspaceId { get; set; }
-    }
-
-    public class CreateItemShortcut
-    {
-        public int ListId { get; set; }
-    }
-
-    public class CreateChildShortcut
-    {
-        public int ParentId { get; set; }
-        public int ListId { get; set; }
-    }
-
-    public class ActionButtonShortcut
-    {
-        public int ListScriptId { get; set; }
-        public int ScriptId { get; set; }
-        public int ItemId { get; set; }
-        public int ListId { get; set; }
-        public int SelectionId { get; set; }
-        public bool HasParameters { get; set; }
-    }
-
-    public class DownloadAttachmentShortcut
-    {
-        public int AttachmentId { get; set; }
-    }
-
-    public class ExternalShortcutLink
-    {
-        public string Url { get; set; }
-    }
-
     public class WorkspaceModel
     {
         public int ServerId { get; set; }
@@ -417,8 +356,19 @@ namespace VelbeRa.Fennofen.Core.Models
         public bool HasParameters { get; set; }
         public bool ShowParameters { get; set; }
 
-        /// <summary>Copies the fields of the server button that carry the same names.</summary>
-        public static ActionButton FromDTO(ActionButtonDTO dto) => dto == null ? null : JObject.FromObject(dto).ToObject<ActionButton>();
+        /// <summary>The server's button; an unknown colour number falls back to the first colour.</summary>
+        public static ActionButton FromDTO(ActionButtonDTO dto) => dto == null
+            ? null
+            : new ActionButton
+            {
+                Id = dto.Id,
+                ButtonCaption = dto.ButtonCaption,
+                ListScriptId = dto.ListScriptId,
+                ScriptId = dto.ScriptId,
+                HasParameters = dto.HasParameters,
+                IsButtonHidden = dto.IsButtonHidden,
+                Color = Enum.IsDefined(typeof(ActionButtonColor), dto.Color) ? (ActionButtonColor)dto.Color : ActionButtonColor.CTA1
+            };
     }
 
     public class ActionButtonWithParameters
@@ -764,5 +714,84 @@ namespace VelbeRa.Fennofen.Core.Models.Synchronization
         public int AttachmentId { get; set; }
         public int ItemId { get; set; }
         public string Description { get; set; }
+    }
+}
+
+namespace VelbeRa.Fennofen
+{
+    using VelbeRa.Fennofen.Dto;
+
+    /// <summary>
+    /// A shortcut tile (the app names it as a Core.Models type, but Core.Models.Shortcut is the
+    /// namespace of the shortcut kinds, so the class lives in the app's root namespace); Data holds what it opens (OpenItemShortcut, ActionButtonShortcut, ...).</summary>
+    public class Shortcut : Core.Models.GridItem
+    {
+        public Shortcut()
+        {
+            Type = GridTileType.ShortcutGridTile;
+        }
+
+        public object Data { get; set; }
+    }
+}
+
+namespace VelbeRa.Fennofen.Core.Models.Shortcut
+{
+    using VelbeRa.Fennofen.Dto;
+
+    public class OpenItemShortcut
+    {
+        public int ItemId { get; set; }
+        public int ListId { get; set; }
+        public ItemType ItemType { get; set; }
+    }
+
+    public class OpenWorkspaceShortcut
+    {
+        public int WorkspaceId { get; set; }
+        public bool OpenTutorialPage { get; set; }
+    }
+
+    public class OpenListShortcut
+    {
+        public int ListId { get; set; }
+        public ItemType ItemType { get; set; }
+    }
+
+    public class OpenCollectionShortcut
+    {
+        public int SelectionId { get; set; }
+        public int WorkspaceId { get; set; }
+    }
+
+    public class CreateItemShortcut
+    {
+        public int ListId { get; set; }
+    }
+
+    public class CreateChildShortcut
+    {
+        public int ParentId { get; set; }
+        public int ListId { get; set; }
+    }
+
+    public class ActionButtonShortcut
+    {
+        public int ListScriptId { get; set; }
+        public int ScriptId { get; set; }
+        public int ItemId { get; set; }
+        public int ListId { get; set; }
+        public int SelectionId { get; set; }
+        public bool HasParameters { get; set; }
+    }
+
+    public class DownloadAttachmentShortcut
+    {
+        public int AttachmentId { get; set; }
+    }
+
+    public class ExternalShortcutLink
+    {
+        public string Url { get; set; }
     }
 }

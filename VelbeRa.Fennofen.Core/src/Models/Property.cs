@@ -135,6 +135,7 @@ namespace VelbeRa.Fennofen.Core.Models
             PropertyId = parameter.ParameterId;
             _label = parameter.ScreenLabel;
             DtoType = parameter.Type;
+            Description = parameter.Explanation;
             _isRequired = parameter.IsRequired;
             _value = parameter.Value;
             _originalValue = SnapshotValue();

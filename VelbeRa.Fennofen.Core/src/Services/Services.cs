@@ -301,6 +301,9 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         Task<Item> GetUpdatedItemByServerId(int serverId);
         Task<ItemType> GetItemType(int serverId);
         Task<List<Item>> GetChildItems(Item parent, int listId, bool fromRemote, bool includeNested);
+
+        /// <summary>The items of a list ("list12") or smart list: fetched from the server (and kept) or the device's copies.</summary>
+        Task<List<Item>> GetListItems(string listId, bool fromRemote);
         Task<int> GetChildItemsCount(int parentItemId, int childListId);
         Task<TabInfo> GetTabInfo(int itemId, int listId);
         Task<bool> IsItemLocked(int itemId);
@@ -514,10 +517,9 @@ namespace VelbeRa.Fennofen.Core.Services.NotificationsAlertService
 
 namespace VelbeRa.Fennofen.Core.Services.PermissionService
 {
+    /// <summary>The platform's runtime permission handling (the app asks through Plugin.Permissions; nothing calls this directly).</summary>
     public interface IPermissionService
     {
-        Task<PermissionStatus> CheckPermissionStatus(Permission permission);
-        Task<PermissionStatus> RequestPermission(Permission permission);
     }
 }
 

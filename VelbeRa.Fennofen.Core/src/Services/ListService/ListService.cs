@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using SQLite;
+using VelbeRa.Fennofen.Core.Entities;
+using VelbeRa.Fennofen.Core.Exceptions;
+using VelbeRa.Fennofen.Core.Extensions;
+using VelbeRa.Fennofen.Core.Models;
+using VelbeRa.Fennofen.Core.Services.ItemService;
+using VelbeRa.Fennofen.Core.Services.ProfileService;
+using VelbeRa.Fennofen.Dto;
+
+namespace VelbeRa.Fennofen.Core.Services.ListService
+{
+    /// <summary>The filter and sorting the user set on a list, kept on the device.</summary>
+    public class ListSettingsEntity
+    {
+        [PrimaryKey]
+        public string ListId { get; set; }
+        public string SerializedFilter { get; set; }
+        public string SerializedSorting { get; set; }
+    }
+
+    /// <summary>
+    /// Lists: their definitions (cached on the device), the navigation menu and a workspace's
+    /// lists, create-item fields, list scripts, and the filter and sorting per list, set on the
+    /// device and then sent to the server.
+    /// </summary>
+    public class ListService : IListService
+    {
+        private readonly ItemStore _store;
+        private readonly IProfileService _profileService;
+        private readonly ListScripts _scripts;
+        private readonly IItemFieldFactory _fieldFactory;
+
+        public ListService(ItemStore store, IProfileService profileService, ListScripts scripts, IItemFieldFactory fieldFactory = null)
+        {
+            _store = store;
+            _profileService = profileService;
+            _scripts = scripts;
+            _fieldFactory = fieldFactory;
+        }
+
+        public async Task<ListEntity> GetListById(string listId)
+        {
+            var list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(listId)).ConfigureAwait(false);
+            if (list == null && listId.IsListId())
+            {
+                await GetListByServerListId(listId.ToRemoteListId()).ConfigureAwait(false);
+                list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(listId)).ConfigureAwait(false);
+            }
+
+            return list;
+        }
+
+        /// <summary>The list's definition from the server, stored for offline use; offline the stored one.</summary>
+        public async Task<ListDTO> GetListByServerListId(int serverListId)
+        {
+            try
+            {
+                var dto = await _store.Rest.Get<ListDTO>($"lists/{serverListId}").ConfigureAwait(false);
+                await _store.Local<ListEntity, int>(c => c.InsertOrReplace(new ListEntity
+                {
+                    Id = serverListId.ToFennofenListId(), ServerListId = serverListId, Label = dto.Label, Workspace = dto.WorkspaceName, WorkspaceId = dto.WorkspaceId,
+                    CanCreateItem = dto.CreateItemInfo?.HideCreateButton != true, ShowAttachmentsOnCni = dto.AreAttachmentsAvailableOnCni, Columns = dto.Columns,
+                    ActionButtons = dto.ToolBarActionButtons?.Select(b => new ListActionButton { ScriptId = b.ListScriptId, ButtonCaption = b.ButtonCaption, HasParameters = b.HasParameters }).ToList(),
+                    CreateItemInfo = new CreateItemInfo { HideCreateButton = dto.CreateItemInfo?.HideCreateButton },
+                    LastUpdateDateTime = c.Find<ListEntity>(serverListId.ToFennofenListId())?.LastUpdateDateTime
+                })).ConfigureAwait(false);
+                return dto;
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            {
+                var list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(serverListId.ToFennofenListId())).ConfigureAwait(false) ?? throw e;
+                return new ListDTO(serverListId, null, list.Label) { ServerListId = serverListId, WorkspaceId = list.WorkspaceId, WorkspaceName = list.Workspace, Columns = list.Columns };
+            }
+        }
+
+        public Task<NavigationMenuModel> GetNavigationMenu(string searchText, int workspacesLimit) =>
+            _store.Rest.Get<NavigationMenuModel>($"navigation?search={Uri.EscapeDataString(searchText ?? string.Empty)}&limit={workspacesLimit}");
+
+        public async Task<List<ListEntity>> GetListsByWorkspaceIdAndFilter(int workspaceId, int limit, int offset, string filter, bool includeSmartLists)
+        {
+            var lists = await _store.Rest.Get<List<NavigationMenuItem>>(
+                $"workspaces/{workspaceId}/lists?limit={limit}&offset={offset}&filter={Uri.EscapeDataString(filter ?? string.Empty)}&includeSmartLists={includeSmartLists}").ConfigureAwait(false);
+            return lists.Select(l => new ListEntity { Id = l.ListId, ServerListId = l.ListId.GetListOrSmartListId(), Label = l.Label, WorkspaceId = workspaceId }).ToList();
+        }
+
+        /// <summary>A list offers itself when items can be created in it; a smart list offers the stored lists that can.</summary>
+        public async Task<IEnumerable<ListEntity>> GetListsForItemCreation(string smartListId)
+        {
+            if (!smartListId.IsSmartListId())
+            {
+                var list = await GetListById(smartListId).ConfigureAwait(false);
+                return list?.CanCreateItem == true ? new[] { list } : new ListEntity[0];
+            }
+
+            return await _store.Local<ListEntity, List<ListEntity>>(c => c.Table<ListEntity>().Where(l => l.CanCreateItem).ToList()
+                .Where(l => !l.IsSmartList).ToList()).ConfigureAwait(false);
+        }
+
+        public Task RefreshListStructure(int serverListId) => GetListByServerListId(serverListId);
+
+        public async Task RefreshSmartlistForItemCreation(ListEntity smartList, bool force)
+        {
+            foreach (var list in (await GetListsForItemCreation(smartList.Id).ConfigureAwait(false)).Where(l => force || l.LastUpdateDateTime == null))
+            {
+                await RefreshListStructure(list.ServerListId).ConfigureAwait(false);
+            }
+        }
+
+        public async Task UpdateLastVisitedListId(int serverListId)
+        {
+            var profile = _profileService.CurrentProfile ?? throw new NoActiveProfileException();
+            profile.UserData.LastVisitedListId = serverListId.ToFennofenListId();
+            await _profileService.Save(profile);
+        }
+
+        public Task UpdateLastUpdateTime(string listId) => _store.Local<ListEntity, int>(c =>
+            c.Execute("UPDATE ListEntity SET LastUpdateDateTime = ? WHERE Id = ?", DateTime.Now, listId));
+
+        public Task<IEnumerable<IProperty>> GetCreateItemProperties(string listId) => GetCreateItemPropertiesRemote(listId);
+
+        /// <summary>The list's creation fields, preset with the given (field id, value) pairs.</summary>
+        public async Task<IEnumerable<IProperty>> GetCreateItemPropertiesRemote(string listId, int parentItemServerId = 0, List<(string, string)> properties = null)
+        {
+            var query = parentItemServerId > 0 ? $"?parentItemId={parentItemServerId}" : string.Empty;
+            var model = await _store.Rest.Get<CreateItemModel>($"lists/{listId.ToRemoteListId()}/create-item{query}").ConfigureAwait(false);
+            return (model.Properties ?? Enumerable.Empty<ItemPropertyDTO>()).Select(p =>
+            {
+                var field = p.ToItemProperty();
+                var preset = properties?.FirstOrDefault(v => v.Item1 == field.PropertyId);
+                field.Value = preset?.Item2 ?? field.Value;
+                return _fieldFactory?.GetCreateItemField(field);
+            }).Where(p => p != null).ToList();
+        }
+
+        public async Task<IReadOnlyCollection<IProperty>> GetListScriptParameters(string listId, int listScriptId)
+        {
+            var response = await _store.Rest.Get<ScriptParameterResponse>($"lists/{listId.ToRemoteListId()}/scripts/{listScriptId}/parameters").ConfigureAwait(false);
+            return _fieldFactory == null ? new List<IProperty>() : response.Parameters.Select(_fieldFactory.GetScriptParameter).Where(p => p != null).ToList();
+        }
+
+        /// <summary>Runs the list's script for the list itself; a script answer naming fields is refused (no item to set them on).</summary>
+        public async Task<bool> TryExecuteListActionButton(string listId, ActionButtonWithParameters actionButtonWithParameters)
+        {
+            var list = await GetListById(listId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
+            var result = await _scripts.Run(list.ServerListId, actionButtonWithParameters, ("List", list)).ConfigureAwait(false);
+            return result.Count == 0;
+        }
+
+        public async Task<FilterModel> GetFilter(string listId) =>
+            SerializeHelperFilter((await Settings(listId).ConfigureAwait(false))?.SerializedFilter) ?? new FilterModel();
+
+        /// <summary>The fields with a value become the list's criteria.</summary>
+        public Task SetFilter(IEnumerable<IProperty> filterProperties, string listId)
+        {
+            var criteria = (filterProperties ?? Enumerable.Empty<IProperty>()).Where(p => p.IsHasValue).Select(p => p.ToItemPropertyModel()).ToList();
+            return SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(new FilterModel { Criteria = criteria, HasFilteringCriteria = criteria.Count > 0 }));
+        }
+
+        public async Task ResetFilter(string listId)
+        {
+            await SaveSettings(listId, s => s.SerializedFilter = null).ConfigureAwait(false);
+            await UpdateFilter(listId).ConfigureAwait(false);
+        }
+
+        /// <summary>Sends the list's filter to the server; its answer (with the number of matching items) is kept.</summary>
+        public async Task<FilterModel> UpdateFilter(string listId)
+        {
+            var filter = await GetFilter(listId).ConfigureAwait(false);
+            var dto = await _store.Rest.Post<FilterDTO>($"lists/{listId.ToRemoteListId()}/filter", new FilterDTO
+            {
+                CurrentPage = filter.CurrentPage, ItemsPerPage = filter.ItemsPerPage, HasFilteringCriteria = filter.Criteria.Count > 0,
+                Criterias = filter.Criteria.Select(c => new Criteria
+                {
+                    PropertyId = c.PropertyId, Value = c.Value, ValueId = c.ValueId, SelectedValueIds = c.SelectedValueIds ?? new List<int>(), SelectedExternalIds = c.SelectedExternalIds ?? new List<string>()
+                }).ToList()
+            }).ConfigureAwait(false);
+            filter.TotalNumberOfItems = dto.TotalNumberOfItems;
+            await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
+            return filter;
+        }
+
+        public async Task<SortingModel> GetSorting(string listId) =>
+            Serialization.SerializeHelper.Deserialize<SortingModel>((await Settings(listId).ConfigureAwait(false))?.SerializedSorting) ?? new SortingModel();
+
+        /// <summary>The chosen field becomes the list's one sort field.</summary>
+        public async Task SetSorting(SortModel sortModel, string listId)
+        {
+            var sorting = await GetSorting(listId).ConfigureAwait(false);
+            sorting.SortFields = sortModel == null || string.IsNullOrEmpty(sortModel.FieldId) ? new List<SortModel>() : new List<SortModel> { sortModel };
+            await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting)).ConfigureAwait(false);
+        }
+
+        public async Task ResetSorting(string listId)
+        {
+            var sorting = await GetSorting(listId).ConfigureAwait(false);
+            sorting.SortFields = new List<SortModel>();
+            await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting)).ConfigureAwait(false);
+            await UpdateSorting(listId).ConfigureAwait(false);
+        }
+
+        /// <summary>Sends the list's sorting to the server; it answers with it and the list's own sorting.</summary>
+        public async Task<SortingModel> UpdateSorting(string listId)
+        {
+            var sorting = await GetSorting(listId).ConfigureAwait(false);
+            var answer = await _store.Rest.Post<SortingModel>($"lists/{listId.ToRemoteListId()}/sorting",
+                sorting.SortFields.Select(f => new { f.FieldId, f.Ascending, f.Sequence }).ToList()).ConfigureAwait(false);
+            await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(answer)).ConfigureAwait(false);
+            return answer;
+        }
+
+        private static FilterModel SerializeHelperFilter(string json) => Serialization.SerializeHelper.Deserialize<FilterModel>(json);
+
+        private Task<ListSettingsEntity> Settings(string listId) => _store.Local<ListSettingsEntity, ListSettingsEntity>(c => c.Find<ListSettingsEntity>(listId));
+
+        private Task<int> SaveSettings(string listId, Action<ListSettingsEntity> change) => _store.Local<ListSettingsEntity, int>(c =>
+        {
+            var settings = c.Find<ListSettingsEntity>(listId) ?? new ListSettingsEntity { ListId = listId };
+            change(settings);
+            return c.InsertOrReplace(settings);
+        });
+    }
+}

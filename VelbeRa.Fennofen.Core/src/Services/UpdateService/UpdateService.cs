@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using VelbeRa.Fennofen.Core.Exceptions;
+using VelbeRa.Fennofen.Core.Models;
+using VelbeRa.Fennofen.Core.Models.Synchronization;
+using VelbeRa.Fennofen.Core.Services.AttachmentService;
+using VelbeRa.Fennofen.Core.Services.ItemService;
+using VelbeRa.Fennofen.Dto;
+
+namespace VelbeRa.Fennofen.Core.Services.UpdateService
+{
+    /// <summary>
+    /// Changes made on the item screens: stored on the device and sent to the server at once
+    /// (kept as not synchronised when there is no connection, undone when the server refuses).
+    /// </summary>
+    public class UpdateService : IUpdateService
+    {
+        private readonly ItemStore _store;
+        private readonly IItemService _itemService;
+        private readonly IAttachmentService _attachments;
+
+        public UpdateService(ItemStore store, IItemService itemService, IAttachmentService attachments)
+        {
+            _store = store;
+            _itemService = itemService;
+            _attachments = attachments;
+        }
+
+        public Task UpdateItemField(IProperty property) => Update(property.ItemId ?? 0, property.ToItemPropertyModel());
+
+        public Task UpdateItemField(PropertyUpdateRequest request) => Update(request.ItemId, new ItemProperty
+        {
+            PropertyId = request.PropertyId, ItemId = request.ItemId, Value = request.Value, ValueId = request.ValueId, SelectedValueIds = request.SelectedValueIds
+        });
+
+        /// <summary>An answer is a field change of the question item; an attachment answer is uploaded first.</summary>
+        public async Task UpdateAuditQuestion(int auditId, IProperty property, bool isAttachment)
+        {
+            if (isAttachment && property.Value is string path && !string.IsNullOrEmpty(path))
+            {
+                await _itemService.SaveNewAttachment(property.ItemId ?? 0, path, null, 0, property.PropertyId).ConfigureAwait(false);
+                return;
+            }
+
+            await UpdateItemField(property).ConfigureAwait(false);
+        }
+
+        /// <summary>Uploads an attachment the device recorded before (e.g. while the item was not on the server yet).</summary>
+        public async Task CreateItemAttachment(UploadAttachmentData data)
+        {
+            var attachment = await _attachments.GetAttachmentById(data.AttachmentId).ConfigureAwait(false)
+                             ?? throw new ValidationException($"There is no attachment {data.AttachmentId}.");
+            await _itemService.SaveNewAttachment(data.ItemId, attachment.LocalFilePath, data.Description, attachment.Id, attachment.CustomFieldId).ConfigureAwait(false);
+        }
+
+        /// <summary>Creates the child item on the server under its parent and stores it; returns its local id.</summary>
+        public async Task<int> CreateNewChildItem(int childListServerId, string title, int parentItemId, int parentItemServerId, ItemUpdateRequest request)
+        {
+            var properties = (request?.Properties ?? new List<ItemPropertyDTO>()).Select(p => p.ToItemProperty()).ToList();
+            if (!string.IsNullOrEmpty(title) && properties.All(p => p.PropertyId != "sf2"))
+            {
+                properties.Add(new ItemProperty { PropertyId = "sf2", Value = title });
+            }
+
+            var parent = await _itemService.GetByAvailableId(parentItemId, parentItemServerId).ConfigureAwait(false)
+                         ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
+            var item = await ((ItemService.ItemService)_itemService).Create(childListServerId, parent.ServerId, properties).ConfigureAwait(false);
+            item.ParentId = parent.Id;
+            return _store.Save(item).Id;
+        }
+
+        private async Task Update(int itemId, ItemProperty change)
+        {
+            var item = await _itemService.GetById(itemId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
+            await _store.UpdateFields(item, new[] { change }).ConfigureAwait(false);
+        }
+    }
+}
