@@ -63,6 +63,8 @@ namespace VelbeRa.Fennofen.Core
             registry.RegisterSingleton<IUserActivityService, UserActivityService>();
             registry.RegisterSingleton<ISettingsService, SettingsService>();
             registry.RegisterSingleton<IFileService, FileService>();
+            registry.RegisterSingleton<Services.AppLinksService.IAppLinksService, Services.AppLinksService.AppLinksService>();
+            registry.RegisterSingleton<MobileApi.Controllers.Interfaces.IItemsController, MobileApi.Controllers.ItemsController>();
             CoreServices.Register(registry);
             CoreDataServices.Register(registry);
             CoreSync.Register(registry);

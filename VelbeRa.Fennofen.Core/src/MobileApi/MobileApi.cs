@@ -39,7 +39,7 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
         public abstract string BaseRoute { get; }
 
         /// <summary>Puts this controller into the module; by default one instance serves every request.</summary>
-        public virtual void RegisterController(WebApiModule module) => module.WithController(() => this);
+        public virtual void RegisterController(WebApiModule module) => module.RegisterController(GetType(), () => this);
     }
 }
 

@@ -110,10 +110,10 @@ namespace VelbeRa.Fennofen.Core.Services.AppLinksService.AppLinks
 
     public static class AppLinkRoutes
     {
-        public const string Workspace = "workspace";
-        public const string Item = "item";
+        public const string Workspace = "workspace/";
+        public const string Item = "item/";
         public const string Profile = "profile";
-        public const string Dashboard = "dashboard";
+        public const string Dashboard = "dashboard/";
         public const string Collection = "collection";
         public const string Login = "login";
     }
