@@ -155,18 +155,7 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
         public virtual void OnDestroy() { }
         public void StopSelf() => StopService(new Intent(this, GetType()));
-        public void StartForeground(int id, Notification notification) => Application.Say($"service {GetType().Name} in foreground: {notification}");
-        public void StopForeground(bool removeNotification) { }
     }
-
-    public class Notification : Java.Lang.Object
-    {
-        public string Title { get; set; }
-        public string Text { get; set; }
-        public override string ToString() => $"notification '{Title}': {Text}";
-    }
-
-    public class AlertDialog : Java.Lang.Object { }
 }
 
 namespace Android.App.AppSearch

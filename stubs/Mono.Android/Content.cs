@@ -19,8 +19,6 @@ namespace Android.Content
         public const string TelephonyService = "phone";
         public const string InputMethodService = "input_method";
         public const string WindowService = "window";
-        public const string NotificationService = "notification";
-        public const string VibratorService = "vibrator";
 
         private static readonly Dictionary<string, object> SystemServices = new Dictionary<string, object>();
         private static readonly Dictionary<Type, Service> RunningServices = new Dictionary<Type, Service>();
@@ -34,9 +32,6 @@ namespace Android.Content
 
         public Java.IO.File FilesDir => Folder("files");
         public Java.IO.File CacheDir => Folder("cache");
-        public Java.IO.File ExternalCacheDir => Folder("sdcard/Android/data/" + PackageName + "/cache");
-        public Java.IO.File GetExternalFilesDir(string type) => Folder("sdcard/Android/data/" + PackageName + "/files" + (type == null ? "" : "/" + type));
-        public Java.IO.File GetDir(string name, FileCreationMode mode) => Folder("app_" + name);
 
         internal static Java.IO.File Folder(string relative)
         {
@@ -119,8 +114,6 @@ namespace Android.Content
         public ActivityNotFoundException(string message) : base(message) { }
     }
 
-    public enum FileCreationMode { Private = 0, Append = 32768 }
-
     public class ComponentName : Java.Lang.Object
     {
         public ComponentName(string package, string className) { PackageName = package; ClassName = className; }
@@ -134,13 +127,8 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionMain = "android.intent.action.MAIN";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraStream = "android.intent.extra.STREAM";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
@@ -170,7 +158,6 @@ namespace Android.Content
         public string GetStringExtra(string name) => Extras?.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => Extras == null ? defaultValue : Extras.GetInt(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras == null ? defaultValue : Extras.GetBoolean(name, defaultValue);
-        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER").PutExtra("android.intent.extra.INTENT", target).PutExtra("android.intent.extra.TITLE", title);
 
         public override string ToString()
         {
@@ -187,7 +174,6 @@ namespace Android.Content
     public static class ContentUris
     {
         public static Net.Uri WithAppendedId(Net.Uri contentUri, long id) => Net.Uri.Parse(contentUri.ToString().TrimEnd('/') + "/" + id);
-        public static long ParseId(Net.Uri uri) => long.TryParse(uri.LastPathSegment, out var id) ? id : -1;
     }
 
     /// <summary>
@@ -216,7 +202,6 @@ namespace Android.Content
         }
 
         public Stream OpenInputStream(Net.Uri uri) => File.OpenRead(FileOf(uri) ?? throw new Java.IO.IOException("No content provider for " + uri));
-        public Stream OpenOutputStream(Net.Uri uri) => File.Create(FileOf(uri) ?? throw new Java.IO.IOException("No content provider for " + uri));
 
         public ParcelFileDescriptor OpenFileDescriptor(Net.Uri uri, string mode)
         {
@@ -224,8 +209,6 @@ namespace Android.Content
             if (file == null || !File.Exists(file)) throw new Java.IO.IOException("No such file: " + uri);
             return new ParcelFileDescriptor(new Java.IO.FileDescriptor(file));
         }
-
-        public string GetType(Net.Uri uri) => null;
     }
 }
 
@@ -281,27 +264,13 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
-        private readonly int[][] _states;
-        private readonly int[] _colors;
-
         public ColorStateList(int[][] states, int[] colors)
         {
-            _states = states;
-            _colors = colors;
             // As Android: the colour of the first state set that is empty, else the first colour.
             var i = Array.FindIndex(states, s => s.Length == 0);
             DefaultColor = colors.Length == 0 ? 0 : colors[i < 0 ? 0 : i];
         }
 
         public int DefaultColor { get; }
-
-        public int GetColorForState(int[] stateSet, int defaultColor)
-        {
-            for (var i = 0; i < _states.Length; i++)
-                if (_states[i].All(s => s < 0 ? !stateSet.Contains(-s) : stateSet.Contains(s))) return _colors[i];
-            return defaultColor;
-        }
-
-        public static ColorStateList ValueOf(Graphics.Color color) => new ColorStateList(new[] { new int[0] }, new int[] { color });
     }
 }

@@ -47,8 +47,6 @@ namespace Android
         {
             public const int StateFocused = 16842908;
             public const int StatePressed = 16842919;
-            public const int StateSelected = 16842913;
-            public const int StateEnabled = 16842910;
         }
     }
 }

@@ -290,7 +290,6 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public void GetMetrics(DisplayMetrics outMetrics) => outMetrics.CopyFrom(Content.Res.Resources.System.DisplayMetrics);
-        public void GetRealMetrics(DisplayMetrics outMetrics) => GetMetrics(outMetrics);
     }
 }
 

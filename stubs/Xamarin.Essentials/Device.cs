@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Essentials' device facts (DeviceInfo, DeviceDisplay, AppInfo, Platform, MainThread):
 // an Android 13 phone whose UI thread is Xamarin.Forms' main thread.
 using System;
-using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
@@ -16,7 +15,6 @@ namespace Xamarin.Essentials
         public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
         public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
         public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
-        public static DevicePlatform Create(string name) => new DevicePlatform(name);
         public bool Equals(DevicePlatform other) => ToString() == other.ToString();
         public override bool Equals(object obj) => obj is DevicePlatform p && Equals(p);
         public override int GetHashCode() => ToString().GetHashCode();
@@ -25,27 +23,11 @@ namespace Xamarin.Essentials
         public static bool operator !=(DevicePlatform a, DevicePlatform b) => !a.Equals(b);
     }
 
-    public readonly struct DeviceIdiom
-    {
-        private readonly string _name;
-        private DeviceIdiom(string name) { _name = name; }
-        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-        public override string ToString() => _name ?? "Unknown";
-    }
-
-    public enum DeviceType { Unknown = 0, Physical = 1, Virtual = 2 }
-
     public static class DeviceInfo
     {
         public static DevicePlatform Platform => DevicePlatform.Android;
         public static string VersionString => Build.VERSION.Release;
         public static Version Version => new Version(int.Parse(VersionString), 0);
-        public static string Model => Build.Model;
-        public static string Manufacturer => Build.Manufacturer;
-        public static string Name => Build.Model;
-        public static DeviceIdiom Idiom => DeviceIdiom.Phone;
-        public static DeviceType DeviceType => DeviceType.Physical;
     }
 
     public enum DisplayOrientation { Unknown = 0, Portrait = 1, Landscape = 2 }
@@ -76,11 +58,9 @@ namespace Xamarin.Essentials
     public static class AppInfo
     {
         public static string PackageName => Application.Context.PackageName;
-        public static string Name => "VelbeRa";
         /// <summary>The version of the installed app: the assembly of its activity.</summary>
         public static Version Version => (Platform.CurrentActivity?.GetType().Assembly ?? System.Reflection.Assembly.GetEntryAssembly())?.GetName().Version ?? new Version(1, 0);
         public static string VersionString => Version.ToString(3);
-        public static string BuildString => Version.Revision < 0 ? "0" : Version.Revision.ToString();
         public static void ShowSettingsUI() => Application.Say("opens the settings of app " + PackageName);
     }
 
@@ -108,11 +88,6 @@ namespace Xamarin.Essentials
             if (IsMainThread) action();
             else Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
         }
-
-        public static Task InvokeOnMainThreadAsync(Action action) => Xamarin.Forms.Device.InvokeOnMainThreadAsync(action);
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => Xamarin.Forms.Device.InvokeOnMainThreadAsync(func);
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => Xamarin.Forms.Device.InvokeOnMainThreadAsync(funcTask);
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => Xamarin.Forms.Device.InvokeOnMainThreadAsync(funcTask);
     }
 
     public class PermissionException : UnauthorizedAccessException
