@@ -36,12 +36,14 @@ namespace FennofenServer
             }
 
             builder.Services.AddSingleton(ServerData.Load(dataPath ?? Path.Combine(AppContext.BaseDirectory, "data.json")));
+            builder.Services.AddSignalR();
 
             var app = builder.Build();
             var data = app.Services.GetRequiredService<ServerData>();
             InstallationRoutes.Map(app, data);
             SessionRoutes.Map(app, data);
             UserRoutes.Map(app, data);
+            ContentRoutes.Map(app, data, dataPath ?? Path.Combine(AppContext.BaseDirectory, "data.json"));
 
             await app.StartAsync();
             return app;

@@ -39,6 +39,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
         private readonly Subject<IJobNotification> _notifications = new Subject<IJobNotification>();
         private readonly Subject<string> _syncMessage = new Subject<string>();
         private int _running;
+        private volatile bool _kicked;
         private bool _started;
 
         public JobManager(IDatabaseService database, INetworkStateService network, IProfileBasedRestClient restClient, IStorageService storage, ISignalRService signalR)
@@ -132,15 +133,20 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
 
         private Job Handler(JobInfo job) => _jobs.TryGetValue(job.JobType, out var handler) ? handler : null;
 
-        /// <summary>Starts the runner unless it runs already; it stops when the queue is empty or the server out of reach.</summary>
+        /// <summary>
+        /// Starts the runner unless it runs already; it stops when the queue is empty or the server
+        /// out of reach, and starts again on the next job, start or return of the server.
+        /// </summary>
         private void Run()
         {
+            _kicked = true;
             if (_started && Interlocked.CompareExchange(ref _running, 1, 0) == 0)
             {
                 Task.Run(async () =>
                 {
                     try
                     {
+                        _kicked = false;
                         while (await RunNext().ConfigureAwait(false))
                         {
                         }
@@ -152,7 +158,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
                     }
 
                     // A job added while the runner was finishing is not left waiting.
-                    if (_network.IsNetworkConnectedAndServerReachable() && HasJobsInQueue())
+                    if (_kicked)
                     {
                         Run();
                     }
@@ -163,16 +169,26 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
         /// <summary>Runs the oldest waiting job; false when there is none to run now.</summary>
         private async Task<bool> RunNext()
         {
-            var job = _database.IsInitialized && _network.IsNetworkConnectedAndServerReachable()
-                ? Query(jobs => jobs.Where(IsWaiting).OrderBy(j => j.Id).FirstOrDefault())
-                : null;
+            // Taken in one step, so that a change queued meanwhile is not merged into a running job.
+            var job = _network.IsNetworkConnectedAndServerReachable() ? WithJobs((c, jobs) =>
+            {
+                var next = jobs.Where(IsWaiting).OrderBy(j => j.Id).FirstOrDefault();
+                if (next != null)
+                {
+                    next.Status = JobStatus.Executing;
+                    next.Time = DateTime.Now;
+                    c.Update(next);
+                }
+
+                return next;
+            }) : null;
             if (job == null)
             {
                 return false;
             }
 
             _status.OnNext(JobManagerStatus.JobSyncInProgress);
-            Save(job, JobStatus.Executing);
+            _jobStatusChanged.OnNext(Snapshot(job, JobStatus.Executing));
             try
             {
                 var handler = Handler(job) ?? throw new FennofenException($"Jobs of type {job.JobType} cannot run on this device.");
@@ -182,9 +198,11 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
             }
             catch (FennofenApiException e) when (IsOutOfReach(e))
             {
-                // Tried again when the server can be reached (or the user signed in) again.
+                // Tried again when the server can be reached (or the user signed in) again; the
+                // network service is asked to look, so that it reports the server's return.
                 job.Attempts++;
                 Save(job, JobStatus.Pending);
+                _ = (_network as Services.NetworkStateService.NetworkStateService)?.CheckServer();
                 return false;
             }
             catch (Exception e)

@@ -94,10 +94,11 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
         public override JobType[] Types => new[] { JobType.ItemSynchronization, JobType.UpdateItemField };
 
         /// <summary>
-        /// The job for changed fields of a stored item, made before the change is stored (the
-        /// item's values are kept to undo it); keyed by item and first field ("12_sf7").
+        /// The job for changed fields of a stored item, keyed by item and first field ("12_sf7").
+        /// original: the fields before the change (by default the item's values: make the job
+        /// before the change is applied).
         /// </summary>
-        public static JobInfo Create(Item item, params ItemProperty[] changed) => new JobInfo
+        public static JobInfo Create(Item item, IList<ItemProperty> changed, IEnumerable<ItemProperty> original = null) => new JobInfo
         {
             JobType = JobType.ItemSynchronization,
             ItemId = item.Id,
@@ -106,7 +107,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
             SerializedData = JsonConvert.SerializeObject(new ItemSynchronizationData
             {
                 Properties = changed.ToList(),
-                Original = changed.Select(p => item.GetProperty(p.PropertyId)).Where(p => p != null).ToList()
+                Original = (original ?? item.Properties).Where(o => changed.Any(p => p.PropertyId == o.PropertyId)).ToList()
             })
         };
 

@@ -152,48 +152,66 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             return result.Count == 0;
         }
 
-        public async Task<FilterModel> GetFilter(string listId) =>
-            SerializeHelperFilter((await Settings(listId).ConfigureAwait(false))?.SerializedFilter) ?? new FilterModel();
-
-        /// <summary>The fields with a value become the list's criteria.</summary>
-        public Task SetFilter(IEnumerable<IProperty> filterProperties, string listId)
+        /// <summary>The list's filter as kept on the device; the first time as the server gives it (its filterable fields).</summary>
+        public async Task<FilterModel> GetFilter(string listId)
         {
-            var criteria = (filterProperties ?? Enumerable.Empty<IProperty>()).Where(p => p.IsHasValue).Select(p => p.ToItemPropertyModel()).ToList();
-            return SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(new FilterModel { Criteria = criteria, HasFilteringCriteria = criteria.Count > 0 }));
+            var stored = Serialization.SerializeHelper.Deserialize<FilterModel>((await Settings(listId).ConfigureAwait(false))?.SerializedFilter);
+            return stored ?? await Offline(() => Remote(listId, "filter", null), new FilterModel()).ConfigureAwait(false);
+        }
+
+        /// <summary>The popup's fields become the list's criteria (those with a value filter); the server gets them when it can.</summary>
+        public async Task SetFilter(IEnumerable<IProperty> filterProperties, string listId)
+        {
+            var criteria = (filterProperties ?? Enumerable.Empty<IProperty>()).Select(p => p.ToItemPropertyModel()).ToList();
+            var filter = new FilterModel { Criteria = criteria, HasFilteringCriteria = (filterProperties ?? Enumerable.Empty<IProperty>()).Any(p => p.IsHasValue) };
+            await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
+            await Offline(() => UpdateFilter(listId), filter).ConfigureAwait(false);
         }
 
         public async Task ResetFilter(string listId)
         {
-            await SaveSettings(listId, s => s.SerializedFilter = null).ConfigureAwait(false);
-            await UpdateFilter(listId).ConfigureAwait(false);
+            var filter = await GetFilter(listId).ConfigureAwait(false);
+            filter.Criteria.ForEach(c =>
+            {
+                c.Value = null;
+                c.ValueId = null;
+                c.SelectedValueIds = new List<int>();
+                c.SelectedExternalIds = new List<string>();
+            });
+            filter.HasFilteringCriteria = false;
+            await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
+            await Offline(() => UpdateFilter(listId), filter).ConfigureAwait(false);
         }
 
-        /// <summary>Sends the list's filter to the server; its answer (with the number of matching items) is kept.</summary>
+        /// <summary>Sends the device's criteria to the server and keeps its answer (fields, values and the number of matching items).</summary>
         public async Task<FilterModel> UpdateFilter(string listId)
         {
-            var filter = await GetFilter(listId).ConfigureAwait(false);
-            var dto = await _store.Rest.Post<FilterDTO>($"lists/{listId.ToRemoteListId()}/filter", new FilterDTO
+            var stored = Serialization.SerializeHelper.Deserialize<FilterModel>((await Settings(listId).ConfigureAwait(false))?.SerializedFilter);
+            var request = stored == null ? null : new FilterDTO
             {
-                CurrentPage = filter.CurrentPage, ItemsPerPage = filter.ItemsPerPage, HasFilteringCriteria = filter.Criteria.Count > 0,
-                Criterias = filter.Criteria.Select(c => new Criteria
+                CurrentPage = stored.CurrentPage, ItemsPerPage = stored.ItemsPerPage, HasFilteringCriteria = stored.HasFilteringCriteria,
+                Criterias = stored.Criteria.Select(c => new Criteria
                 {
                     PropertyId = c.PropertyId, Value = c.Value, ValueId = c.ValueId, SelectedValueIds = c.SelectedValueIds ?? new List<int>(), SelectedExternalIds = c.SelectedExternalIds ?? new List<string>()
                 }).ToList()
-            }).ConfigureAwait(false);
-            filter.TotalNumberOfItems = dto.TotalNumberOfItems;
-            await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
-            return filter;
+            };
+            return await Remote(listId, "filter", request).ConfigureAwait(false);
         }
 
+        /// <summary>The list's sorting as kept on the device; the first time as the server gives it.</summary>
         public async Task<SortingModel> GetSorting(string listId) =>
-            Serialization.SerializeHelper.Deserialize<SortingModel>((await Settings(listId).ConfigureAwait(false))?.SerializedSorting) ?? new SortingModel();
+            Serialization.SerializeHelper.Deserialize<SortingModel>((await Settings(listId).ConfigureAwait(false))?.SerializedSorting)
+            ?? await Offline(() => _store.Rest.Get<SortingModel>($"lists/{listId.ToRemoteListId()}/sorting"), new SortingModel()).ConfigureAwait(false);
 
-        /// <summary>The chosen field becomes the list's one sort field.</summary>
+        /// <summary>The chosen field becomes the list's one sort field; the server gets it when it can.</summary>
         public async Task SetSorting(SortModel sortModel, string listId)
         {
             var sorting = await GetSorting(listId).ConfigureAwait(false);
-            sorting.SortFields = sortModel == null || string.IsNullOrEmpty(sortModel.FieldId) ? new List<SortModel>() : new List<SortModel> { sortModel };
+            sortModel.ListId = listId;
+            sortModel.Columns = sortModel.Columns?.Count > 0 ? sortModel.Columns : sorting.OriginalSortFields.FirstOrDefault()?.Columns ?? new List<ColumnDTO>();
+            sorting.SortFields = string.IsNullOrEmpty(sortModel.FieldId) ? new List<SortModel>() : new List<SortModel> { sortModel };
             await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting)).ConfigureAwait(false);
+            await Offline(() => UpdateSorting(listId), sorting).ConfigureAwait(false);
         }
 
         public async Task ResetSorting(string listId)
@@ -201,10 +219,10 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             var sorting = await GetSorting(listId).ConfigureAwait(false);
             sorting.SortFields = new List<SortModel>();
             await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting)).ConfigureAwait(false);
-            await UpdateSorting(listId).ConfigureAwait(false);
+            await Offline(() => UpdateSorting(listId), sorting).ConfigureAwait(false);
         }
 
-        /// <summary>Sends the list's sorting to the server; it answers with it and the list's own sorting.</summary>
+        /// <summary>Sends the device's sorting to the server; it answers with it (else the list's own) and the list's own, which are kept.</summary>
         public async Task<SortingModel> UpdateSorting(string listId)
         {
             var sorting = await GetSorting(listId).ConfigureAwait(false);
@@ -214,9 +232,42 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             return answer;
         }
 
-        private static FilterModel SerializeHelperFilter(string json) => Serialization.SerializeHelper.Deserialize<FilterModel>(json);
+        private async Task<FilterModel> Remote(string listId, string route, FilterDTO request)
+        {
+            var path = $"lists/{listId.ToRemoteListId()}/{route}";
+            var answer = request == null ? await _store.Rest.Get<FilterResponse>(path).ConfigureAwait(false) : await _store.Rest.Post<FilterResponse>(path, request).ConfigureAwait(false);
+            var filter = new FilterModel
+            {
+                CurrentPage = answer.CurrentPage, ItemsPerPage = answer.ItemsPerPage, TotalNumberOfItems = answer.TotalNumberOfItems, HasFilteringCriteria = answer.HasFilteringCriteria,
+                Criteria = (answer.Criterias ?? new List<ItemPropertyDTO>()).Select(c => c.ToItemProperty()).ToList()
+            };
+            await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
+            return filter;
+        }
+
+        /// <summary>The server's answer; without a connection the fallback.</summary>
+        private static async Task<T> Offline<T>(Func<Task<T>> remote, T fallback)
+        {
+            try
+            {
+                return await remote().ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            {
+                return fallback;
+            }
+        }
 
         private Task<ListSettingsEntity> Settings(string listId) => _store.Local<ListSettingsEntity, ListSettingsEntity>(c => c.Find<ListSettingsEntity>(listId));
+
+        private class FilterResponse
+        {
+            public int CurrentPage { get; set; }
+            public int ItemsPerPage { get; set; }
+            public int TotalNumberOfItems { get; set; }
+            public bool HasFilteringCriteria { get; set; }
+            public List<ItemPropertyDTO> Criterias { get; set; }
+        }
 
         private Task<int> SaveSettings(string listId, Action<ListSettingsEntity> change) => _store.Local<ListSettingsEntity, int>(c =>
         {
