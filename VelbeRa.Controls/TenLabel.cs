@@ -9,7 +9,7 @@ namespace VelbeRa.Controls
     public class TenLabel : Label
     {
         public static readonly BindableProperty LetterSpacingProperty = BindableProperty.Create(nameof(LetterSpacing), typeof(double), typeof(TenLabel), 0d,
-            propertyChanged: (b, o, n) => ((TenLabel)b).CharacterSpacing = (double)n);
+            propertyChanged: (b, o, n) => ((TenLabel)b).CharacterSpacing = ToCharacterSpacing((double)n));
 
         public static readonly BindableProperty HasHoverEffectProperty = BindableProperty.Create(nameof(HasHoverEffect), typeof(bool), typeof(TenLabel), false);
 
@@ -34,6 +34,9 @@ namespace VelbeRa.Controls
             get => (bool)GetValue(IsFocusedProperty);
             set => SetValue(IsFocusedProperty, value);
         }
+
+        /// <summary>Letter spacing in units, or in hundredths of a unit when written as a whole number (65 = 0.65).</summary>
+        public static double ToCharacterSpacing(double letterSpacing) => letterSpacing >= 1 ? letterSpacing / 100 : letterSpacing;
 
         /// <summary>Drops a width set earlier so the label measures its text again.</summary>
         public void ResetWidthRequest() => WidthRequest = -1;

@@ -64,15 +64,57 @@ namespace VelbeRa.Controls.Layouts
         }
     }
 
-    /// <summary>A ForceFrame drawn with a dashed border (placeholder tiles).</summary>
+    /// <summary>
+    /// A ForceFrame drawn with a dashed border (placeholder tiles): its content sits over a
+    /// dashed rectangle in BorderColor (gray when none is set) with the frame's corner radius.
+    /// </summary>
     public class DashedBorderForceFrame : ForceFrame
     {
-        public static readonly BindableProperty DashLengthProperty = BindableProperty.Create(nameof(DashLength), typeof(double), typeof(DashedBorderForceFrame), 6d);
-
-        public double DashLength
+        private readonly Xamarin.Forms.Shapes.Rectangle _border = new Xamarin.Forms.Shapes.Rectangle
         {
-            get => (double)GetValue(DashLengthProperty);
-            set => SetValue(DashLengthProperty, value);
+            StrokeThickness = 1,
+            StrokeDashArray = new Xamarin.Forms.DoubleCollection { 4, 4 },
+            InputTransparent = true
+        };
+
+        private bool _wrapping;
+
+        public DashedBorderForceFrame()
+        {
+            HasShadow = false;
+            UpdateBorder();
+        }
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (_border == null)
+                return;
+
+            if (propertyName == ContentProperty.PropertyName && !_wrapping)
+                WrapContent();
+            else if (propertyName == BorderColorProperty.PropertyName || propertyName == CornerRadiusProperty.PropertyName)
+                UpdateBorder();
+        }
+
+        private void WrapContent()
+        {
+            var content = Content;
+            if (content != null && content.Parent is Grid host && host.Children.Contains(_border))
+                return;
+
+            _wrapping = true;
+            var grid = new Grid { Children = { _border } };
+            if (content != null)
+                grid.Children.Add(content);
+            Content = grid;
+            _wrapping = false;
+        }
+
+        private void UpdateBorder()
+        {
+            _border.Stroke = new SolidColorBrush(BorderColor == Color.Default || BorderColor == Color.Transparent ? Color.Gray : BorderColor);
+            _border.RadiusX = _border.RadiusY = CornerRadius;
         }
     }
 

@@ -52,6 +52,19 @@ namespace VelbeRa.Controls.Mvvm
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Raises PropertyChanged for each name; with no names, once for all properties.</summary>
+        protected void RaiseAllPropertyChanged(params string[] propertyNames)
+        {
+            if (propertyNames == null || propertyNames.Length == 0)
+            {
+                RaisePropertyChanged(string.Empty);
+                return;
+            }
+
+            foreach (var propertyName in propertyNames)
+                RaisePropertyChanged(propertyName);
+        }
+
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs args)
         {
             PropertyChanged?.Invoke(this, args);

@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using VelbeRa.Fennofen.Core.DomainObjects;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 
 namespace VelbeRa.Fennofen.Forms.Extensions
@@ -55,12 +54,19 @@ namespace VelbeRa.Fennofen.Forms.Extensions
             Action finallyAction = null,
             Func<Exception, Task> catchAction = null,
             string message = null,
-            bool showError = true)
+            bool showError = true,
+            bool dontAwait = false,
+            bool catchSynchronous = false)
         {
+            // catchSynchronous turns an exception thrown before the handler's first await into a
+            // faulted task, so the wrapper handles it like any other failure. dontAwait starts the
+            // handler and lets the wrapper go on at once.
+            var handler = catchSynchronous ? (x => { try { return onNext(x); } catch (Exception ex) { return Task.FromException(ex); } }) : onNext;
+            if (dontAwait) { var started = handler; handler = x => { started(x); return Task.CompletedTask; }; }
             // The wrapper is built before subscribing, so no element is observed until
             // WrapActionAsync completes. The task's result is the subscription itself, not the
             // completion of any handler.
-            return observable.Subscribe(await errorCatcher.WrapActionAsync(onNext, finallyAction, catchAction, message, showError));
+            return observable.Subscribe(await errorCatcher.WrapActionAsync(handler, finallyAction, catchAction, message, showError));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VelbeRa.Fennofen.Core.DI;
-using VelbeRa.Fennofen.Core.Utils;
 using Xamarin.Forms;
 
 namespace VelbeRa.Fennofen.Forms.Utils

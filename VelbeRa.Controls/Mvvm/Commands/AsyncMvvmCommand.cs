@@ -35,7 +35,7 @@ namespace VelbeRa.Controls.Mvvm.Commands
             ChangeCanExecute();
             try
             {
-                await base.ExecuteAsync(parameter);
+                await ExecuteCoreAsync(parameter);
             }
             finally
             {

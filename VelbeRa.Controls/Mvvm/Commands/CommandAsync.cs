@@ -32,8 +32,11 @@ namespace VelbeRa.Controls.Mvvm.Commands
 
         public virtual Task ExecuteAsync(object parameter)
         {
-            return CanExecute(parameter) ? _execute(parameter) ?? Task.CompletedTask : Task.CompletedTask;
+            return CanExecute(parameter) ? ExecuteCoreAsync(parameter) : Task.CompletedTask;
         }
+
+        /// <summary>Runs the wrapped function without asking CanExecute.</summary>
+        protected Task ExecuteCoreAsync(object parameter) => _execute(parameter) ?? Task.CompletedTask;
 
         public async void Execute(object parameter)
         {

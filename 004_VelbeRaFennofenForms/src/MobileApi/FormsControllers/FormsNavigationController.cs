@@ -8,7 +8,6 @@ using MoreLinq;
 using Prism.Common;
 using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Analytics.Utils;
-using VelbeRa.Fennofen.Core.MobileApi.Http;
 using VelbeRa.Fennofen.Core.MobileApi.Controllers;
 using VelbeRa.Fennofen.Core.MobileApi.Controllers.Interfaces;
 using VelbeRa.Fennofen.Forms.Common;
@@ -17,8 +16,6 @@ using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Models;
-using VelbeRa.Fennofen.Dto.DataServices;
-using VelbeRa.Fennofen.Dto.Questions.Enums;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI;
 using VelbeRa.Fennofen.Forms.UI.Popups.CollectionSettingsPopup;
@@ -28,7 +25,7 @@ using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 using VelbeRa.Fennofen.Core.Services.ControlsService;
-using LocalizationResources = LocalizationResources.AppResources;
+using LocalizationResources;
 using VelbeRa.Fennofen.Dto.Features;
 
 namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
@@ -148,7 +145,7 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
 
                 // Nothing changed: the response is "None" and neither the stored settings nor the
                 // last update time are touched.
-                if (navigationResult.FilterCommandType == FilterCommandType.None && navigationResult.SortOrder == SortView.SortOrder.None)
+                if (navigationResult.FilterCommandType == FilterCommandType.None && navigationResult.SortOrder == SortOrder.None)
                 {
                     return new NavigateResponse { Data = commandType.ToString() };
                 }
@@ -162,14 +159,14 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
                     await _listService.SetFilter(navigationResult.FilterProperties, listId);
                 }
 
-                if (navigationResult.SortOrder != SortView.SortOrder.None)
+                if (navigationResult.SortOrder != SortOrder.None)
                 {
                     // The popup yields one sort field, so it is stored at sequence 0.
                     var sortFieldModel = new SortModel()
                     {
                         FieldId = navigationResult.SortFieldId,
                         Sequence = 0,
-                        Ascending = navigationResult.SortOrder == SortView.SortOrder.Ascending
+                        Ascending = navigationResult.SortOrder == SortOrder.Ascending
                     };
 
                     await _listService.SetSorting(sortFieldModel, listId);
@@ -236,8 +233,8 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
             // We need to check if the app has connectivity and the server is reachable for deciding the source for data.
             return new ResourceDataResponse
             {
-                SearchPlaceholder = _networkStateService.IsNetworkConnectedAndServerReachable() ? LocalizationResources.SearchItemsRemote : LocalizationResources.SearchItemsLocal,
-                NoSearchResultMessage = LocalizationResources.NoSearchResult,
+                SearchPlaceholder = _networkStateService.IsNetworkConnectedAndServerReachable() ? AppResources.SearchItemsRemote : AppResources.SearchItemsLocal,
+                NoSearchResultMessage = AppResources.NoSearchResult,
                 IsConnectionAvailable = _networkStateService.IsNetworkConnectedAndServerReachable(),
             };
         }
@@ -258,7 +255,7 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                await _dialogService.ShowErrorAsync(LocalizationResources.Unknown_error, "");
+                await _dialogService.ShowErrorAsync(AppResources.Unknown_error, "");
                 return "Server Error";
             }
             return "OK";
@@ -276,20 +273,20 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
             switch (errorCode)
             {
                 case FETCH_ITEMS:
-                    errorMessage = LocalizationResources.FetchItemsError;
+                    errorMessage = AppResources.FetchItemsError;
                     break;
                 case SCAN_BARCODE:
-                    errorMessage = LocalizationResources.ScanBarcodeError;
+                    errorMessage = AppResources.ScanBarcodeError;
                     break;
                 case NAVIGATING_TO_ITEM:
-                    errorMessage = LocalizationResources.NavigatingToItemError;
+                    errorMessage = AppResources.NavigatingToItemError;
                     break;
                 case ADVANCED_FILTER:
-                    errorMessage = LocalizationResources.AdvancedFilterError;
+                    errorMessage = AppResources.AdvancedFilterError;
                     break;
                 // Empty or unknown codes fall back to the generic message.
                 default:
-                    errorMessage = LocalizationResources.Unknown_error;
+                    errorMessage = AppResources.Unknown_error;
                     break;
             }
         }

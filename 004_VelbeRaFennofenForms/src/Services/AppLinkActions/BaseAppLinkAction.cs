@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using LocalizationResources;
 using Prism.Navigation;
 using VelbeRa.Fennofen.Core.Exceptions;
-using VelbeRa.Fennofen.Core.Exceptions.Base;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Services.AppLinksService;

@@ -9,8 +9,6 @@ using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.Services.AppLinksService;
 using VelbeRa.Fennofen.Core.Services.AppLinksService.AppLinks;
-using VelbeRa.Fennofen.Core.Services.EntityService;
-using VelbeRa.Fennofen.Core.Services.ListService.Interfaces;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.Services.NavigationHandler;

@@ -24,6 +24,40 @@ namespace VelbeRa.Fennofen.Forms.UI.Commands
             }
         }
 
+        /// <summary>Runs the task; a failure is logged and, unless silent, shown; the result is then the default.</summary>
+        public async Task<TResult> WrapAsync<TResult>(Func<Task<TResult>> commandAction, bool silent)
+        {
+            try
+            {
+                return await commandAction();
+            }
+            catch (Exception ex)
+            {
+                await HandleExceptionAsync(ex, null, null, !silent);
+                return default;
+            }
+        }
+
+        /// <summary>Runs the function; a failure is logged and, unless silent, shown; the result is then the default.</summary>
+        public TResult WrapResult<TResult>(Func<TResult> commandAction, bool silent)
+        {
+            try
+            {
+                return commandAction();
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex, null, null, !silent);
+                return default;
+            }
+        }
+
+        /// <summary>Runs the task; a failure is shown and handed to catchAction.</summary>
+        public Task WrapAsync(Func<Task> commandAction, Func<Exception, Task> catchAction)
+        {
+            return WrapAsync(commandAction, null, catchAction);
+        }
+
         /// <summary>Runs action; a failure is shown and handed to onError, and onFinalize runs in any case.</summary>
         public async void Wrap(Action action, Func<Exception, Task> onError, Action onFinalize = null)
         {

@@ -302,7 +302,7 @@ namespace VelbeRa.Fennofen.Forms.UI.TestPages
                     ScreenLabel = desc,
                     ItemFieldType = ItemFieldTypeDTO.SINGLESELECT,
                     PickerId = i.ToString()
-                }, NetworkStateService, DialogService, Analytics, ErrorCatcher)
+                }, AppContainer.Resolve<IEventAggregator>(), DialogService, Analytics, ErrorCatcher)
                 {
                     PickerStore = new PickerModel()
                     {
@@ -329,7 +329,7 @@ namespace VelbeRa.Fennofen.Forms.UI.TestPages
                     ScreenLabel = desc,
                     ItemFieldType = ItemFieldTypeDTO.MULTISELECT,
                     PickerId = i.ToString()
-                }, NetworkStateService, DialogService, analytics, ErrorCatcher)
+                }, AppContainer.Resolve<IEventAggregator>(), DialogService, analytics, ErrorCatcher)
                 {
                     // Only Ids 1 and 2 are distinct. The other ten values all share Id 3, so
                     // anything that matches by Id cannot tell them apart.
@@ -375,14 +375,14 @@ namespace VelbeRa.Fennofen.Forms.UI.TestPages
                 ScreenLabel = "ItemRelation",
                 Value = 150,
                 ItemFieldType = ItemFieldTypeDTO.ITEM_RELATION
-            }, NetworkStateService));
+            }, AppContainer.Resolve<IEventAggregator>()));
             Properties.Add(new ItemRelationProperty(new ItemProperty
             {
                 Description = "",
                 PropertyId = "ItemRelationEmpty",
                 ScreenLabel = "ItemRelationEmpty",
                 ItemFieldType = ItemFieldTypeDTO.ITEM_RELATION
-            }, NetworkStateService));
+            }, AppContainer.Resolve<IEventAggregator>()));
             // The value is an HTML string given to the RTF field.
             Properties.Add(new RtfProperty(new ItemProperty()
             {
@@ -391,7 +391,7 @@ namespace VelbeRa.Fennofen.Forms.UI.TestPages
                 ScreenLabel = "RtfPropertySample",
                 ItemFieldType = ItemFieldTypeDTO.RTF,
                 Value = "<html><head></head><body><h1>Hello Rtf</h1></body></html>"
-            }, NetworkStateService));
+            }, AppContainer.Resolve<IEventAggregator>()));
             Properties.Add(new LabelProperty(new ItemProperty
             {
                 Description = "The end",

@@ -11,6 +11,7 @@ using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
+using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.Services.Feedback;
 using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
@@ -37,7 +38,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
     public abstract class FennofenViewModel : NavigationViewModel
     {
         private readonly IFeedbackServiceBase _feedbackService;
-        private readonly IMessagingService _messagingService;
+        protected readonly IMessagingService _messagingService;
 
         protected FennofenViewModel(ErrorCatcher errorCatcher, IDialogService dialogService)
             : base(null, null, errorCatcher, dialogService)

@@ -12,18 +12,15 @@ using Prism.Navigation;
 using Prism.Services;
 using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Extensions;
-using VelbeRa.Fennofen.Data.Repositories;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Common;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Services;
-using VelbeRa.Fennofen.Core.Services.Search;
 using VelbeRa.Fennofen.Forms.UI.Pages;
 using VelbeRa.Fennofen.Forms.UI.Pages.ListPage;
 using VelbeRa.Fennofen.Forms.UI.Popups;
 using VelbeRa.Fennofen.Forms.Services;
 using VelbeRa.Fennofen.Forms.Utils;
-using VelbeRa.Fennofen.Core.Models.Planning;
 using Xamarin.Forms;
 using PopupNavigation = Rg.Plugins.Popup.Services.PopupNavigation;
 

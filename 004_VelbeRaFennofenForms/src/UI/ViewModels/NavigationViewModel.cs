@@ -210,7 +210,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             }
         }
 
-        public async Task<TResult> NavigateToAndGetResult<TModel, TResult>(object parameters) where TResult : class
+        public async Task<TResult> NavigateToAndGetResult<TModel, TResult>(object parameters = null) where TResult : class
         {
             await NavigateTo<TModel>(parameters);
             // The popup is looked up after navigation finishes; the last BasePopup<TResult> on the

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Dto;
-using VelbeRa.UIFramework.Preferences;
 using ItemFieldTypeDTO = VelbeRa.Fennofen.Dto.ItemFieldTypeDTO;
 using LocationValue = VelbeRa.Fennofen.Dto.LocationValue;
 

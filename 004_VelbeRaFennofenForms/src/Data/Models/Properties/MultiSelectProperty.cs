@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Prism.Events;
 using VelbeRa.Fennofen.Core.Analytics;
-using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Models;
-using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
@@ -22,12 +20,6 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
             ViewModel = new MultiSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
         }
 
-        /// <summary>A field not bound to the event bus (UI test page): the app's aggregator is used.</summary>
-        public MultiSelectProperty(ItemProperty property, INetworkStateService networkStateService, IDialogService dialogService,
-            IAnalytics analytics, ErrorCatcher errorCatcher)
-            : this(property, AppContainer.Container.Resolve<IEventAggregator>(), dialogService, analytics, errorCatcher)
-        {
-        }
 
         public MultiSelectProperty(ScriptParameterDTO parameter, IEventAggregator eventAggregator, IDialogService dialogService,
             IAnalytics analytics, ErrorCatcher errorCatcher) : base(parameter)
@@ -58,7 +50,7 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
             var values = model?.Values ?? new List<PickerValueModelCore>();
             TypedValue = string.Join(", ", values.Where(v => IsExternal
                     ? SelectedExternalIds?.Contains(v.Label) == true
-                    : SelectedValueIds?.Contains(v.Id) == true)
+                    : v.Id.HasValue && SelectedValueIds?.Contains(v.Id.Value) == true)
                 .Select(v => v.Label));
         }
 

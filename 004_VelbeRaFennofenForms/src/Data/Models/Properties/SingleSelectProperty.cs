@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Prism.Events;
 using VelbeRa.Fennofen.Core.Analytics;
-using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Models;
-using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
@@ -20,12 +18,6 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
             ViewModel = new SingleSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
         }
 
-        /// <summary>A field not bound to the event bus (UI test page): the app's aggregator is used.</summary>
-        public SingleSelectProperty(ItemProperty property, INetworkStateService networkStateService, IDialogService dialogService,
-            IAnalytics analytics, ErrorCatcher errorCatcher)
-            : this(property, AppContainer.Container.Resolve<IEventAggregator>(), dialogService, analytics, errorCatcher)
-        {
-        }
 
         public SingleSelectProperty(ScriptParameterDTO parameter, IEventAggregator eventAggregator, IDialogService dialogService,
             IAnalytics analytics, ErrorCatcher errorCatcher) : base(parameter)

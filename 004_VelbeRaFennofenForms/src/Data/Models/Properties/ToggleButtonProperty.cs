@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using VelbeRa.Fennofen.Core.Models;
+using VelbeRa.Fennofen.Dto;
 using Xamarin.Forms;
 
 namespace VelbeRa.Fennofen.Forms.Data.Models.Properties

@@ -327,7 +327,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
                 {
                     // Two or more positions are fitted into one bounding box with 100 as the
                     // padding value passed to the bounds update.
-                    var b = Bounds.FromPositions(VisibleAreaOnMap);
+                    var b = Xamarin.Forms.GoogleMaps.Bounds.FromPositions(VisibleAreaOnMap);
                     await MoveCamera(CameraUpdateFactory.NewBounds(b, 100));
                 }
             }

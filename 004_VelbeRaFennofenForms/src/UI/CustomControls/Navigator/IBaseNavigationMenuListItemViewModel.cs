@@ -9,7 +9,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Navigator
         NavigationMenuItem Item { get; set; }
         string ListId { get; }
         string Label { get; }
-        Color CellBackgroundColor { get; }
+        Color CellBackgroundColor { get; set; }
         string AutomationId { get; }
         void GoToList();
     }

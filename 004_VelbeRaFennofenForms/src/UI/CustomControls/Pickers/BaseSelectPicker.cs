@@ -28,6 +28,29 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Pickers
             set => SetValue(StartLoadingAnimationProperty, value);
         }
 
+        /// <summary>False keeps a chosen value from being cleared: the field is then treated as required.</summary>
+        public static readonly BindableProperty CanBeUncheckedProperty =
+            BindableProperty.Create(nameof(CanBeUnchecked), typeof(bool), typeof(BaseSelectPicker), true,
+                propertyChanged: (b, o, n) => ((BaseSelectPicker)b).ApplyCanBeUnchecked());
+
+        public bool CanBeUnchecked
+        {
+            get => (bool)GetValue(CanBeUncheckedProperty);
+            set => SetValue(CanBeUncheckedProperty, value);
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            ApplyCanBeUnchecked();
+        }
+
+        private void ApplyCanBeUnchecked()
+        {
+            if (!CanBeUnchecked && BindingContext is VelbeRa.Fennofen.Core.Models.IProperty property)
+                property.IsRequired = true;
+        }
+
         public bool IsReadOnly
         {
             get => (bool)GetValue(IsReadOnlyProperty);

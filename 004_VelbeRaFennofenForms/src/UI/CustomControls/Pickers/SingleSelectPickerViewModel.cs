@@ -57,11 +57,11 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Pickers
             // picker.
             if (_pickerProperty.DtoType == ItemFieldTypeDTO.Item)
             {
-                eventAggregator?.NavigateTo<SingleSelectItemPickerPopupViewModel>(_pickerProperty);
+                EventAggregator?.NavigateTo<SingleSelectItemPickerPopupViewModel>(_pickerProperty);
             }
             else
             {
-                eventAggregator?.NavigateTo<SingleSelectValuePickerPopupViewModel>(_pickerProperty);
+                EventAggregator?.NavigateTo<SingleSelectValuePickerPopupViewModel>(_pickerProperty);
             }
 
             // The flag is cleared as soon as navigation has been requested, so a later tap can

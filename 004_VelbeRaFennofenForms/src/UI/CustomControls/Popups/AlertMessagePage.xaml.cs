@@ -1,4 +1,3 @@
-using VelbeRa.Fennofen.UI.ApplicationResources;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

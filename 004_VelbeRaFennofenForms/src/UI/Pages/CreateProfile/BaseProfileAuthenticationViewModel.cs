@@ -6,7 +6,6 @@ using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Localization;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Services;
-using VelbeRa.Fennofen.Core.Services.AuthorizationService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Forms.Data.Models.Profiles;
 using VelbeRa.Fennofen.Forms.Services.DialogService;

@@ -12,7 +12,6 @@ using VelbeRa.Fennofen.Core.Services.AttachmentService;
 using VelbeRa.Fennofen.Core.Services.ItemService;
 using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
-using VelbeRa.Fennofen.Dto.Data.Field;
 using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;

@@ -7,7 +7,6 @@ using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Analytics.Utils;
 using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Extensions;
-using VelbeRa.Fennofen.Core.Utils;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Common;
@@ -46,14 +45,11 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using VelbeRa.Fennofen.Core.Common;
-using VelbeRa.Fennofen.Core.Common;
-using VelbeRa.Fennofen.Core.Entities.JsonConverters;
+using VelbeRa.Fennofen.Core.Common.Constants;
 using VelbeRa.Fennofen.Core.MobileApi;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.RestClient;
-using VelbeRa.Fennofen.Core.Services.AppSettingsService;
-using VelbeRa.Fennofen.Core.Services.FeatureService;
 using VelbeRa.Fennofen.Core.Services.Feedback;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
@@ -252,7 +248,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage
       {
         // Four placeholder rows are shown while returning, so the list is never blank before the
         // web view refreshes.
-        Items = LoadingItemViewModel.Create(_viewResolver, NavigationService, 4, 0).ToObservableCollection();
+        Items = LoadingItemViewModel.Create(EventAggregator, NavigationService, 4, 0).ToObservableCollection();
         // The click guard is cleared so the first tap after coming back is not swallowed as a
         // repeat of the tap that navigated away.
         SingleClickCommandAsync.ResetLastClick();
@@ -709,7 +705,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage
       // ErrorCatcher may return null if the load fails, and the next call dereferences it.
       var item = await ErrorCatcher.WrapAsync(async () => await _itemService.GetById(message.ItemId));
       item.DeserializeNestedObjects();
-      var updatedItem = new ListItemViewModel(item, List, _viewResolver, NavigationService);
+      var updatedItem = new ListItemViewModel(item, List, EventAggregator, NavigationService);
       // The row is replaced in place at the same index so its position in the list is kept.
       var itemIndex = Items.IndexOf(existingItem);
 

@@ -2,7 +2,6 @@ using VelbeRa.Fennofen.Forms.Common;
 using VelbeRa.Fennofen.Forms.Services;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Popups;
-using VelbeRa.UIFramework.Xamarin.Controls.Modals;
 using Xamarin.Forms;
 using Xamarin.Forms.DebugRainbows;
 using Xamarin.Forms.Xaml;

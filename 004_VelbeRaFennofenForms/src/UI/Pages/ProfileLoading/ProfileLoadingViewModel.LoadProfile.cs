@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using VelbeRa.Fennofen.Core.Entities;
+using VelbeRa.Fennofen.Core.Reactive;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading
 {

@@ -30,6 +30,7 @@ using VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList.CustomProfiles;
 using VelbeRa.Fennofen.Forms.UI.Pages.ProfilesPinManagement;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using Xamarin.Forms;
+using Command = Xamarin.Forms.Command;
 using ErrorCatcher = VelbeRa.Fennofen.Forms.UI.Commands.ErrorCatcher;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList

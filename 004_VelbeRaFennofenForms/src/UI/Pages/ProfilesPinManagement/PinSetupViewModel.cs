@@ -15,7 +15,6 @@ using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading;
 using VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList;
-using VelbeRa.UIFramework.Core;
 using Xamarin.Forms;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesPinManagement;

@@ -18,7 +18,6 @@ using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Forms.Data.Models.Profiles;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
-using VelbeRa.Fennofen.Forms.UI.Navigation;
 using VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading;
 using Xamarin.Forms;
 

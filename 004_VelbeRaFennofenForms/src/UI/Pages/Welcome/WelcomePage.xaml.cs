@@ -38,7 +38,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.Welcome
 
             NavigationPage.SetHasNavigationBar(this, false);
 
-            InitPanels(defaultExpandedPanel: 1, shouldShowOnlyFirstPanel: true, showPageHeader: false);
+            InitPanels(showPageHeader: false);
+            ShouldShowOnlyFirstPanel = true;
 
             // Registers the page so its lifetime can be tracked; the binding context is registered
             // separately when it is set.

@@ -22,7 +22,6 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.Welcome
     using Core.Services.ShortcutService;
     using Core.Services.UserActivityService;
     using Core.Synchronization.JobManager;
-    using Dto.Extensions;
     using Dto.Features;
     using Forms.Services.DialogService;
     using Forms.Services.MessagingService;

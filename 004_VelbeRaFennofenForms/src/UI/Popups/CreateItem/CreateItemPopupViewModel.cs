@@ -26,7 +26,6 @@ using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
-using VelbeRa.Fennofen.Core.Utils;
 using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Data.Models;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;

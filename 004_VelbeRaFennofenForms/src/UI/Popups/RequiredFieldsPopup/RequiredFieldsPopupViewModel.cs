@@ -12,7 +12,6 @@ using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Models.FlowControl;
-using VelbeRa.Fennofen.Core.Models.ItemFields;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.Services;

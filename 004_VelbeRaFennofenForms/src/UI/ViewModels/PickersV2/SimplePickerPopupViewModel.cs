@@ -103,7 +103,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2
             {
                 // A null Groups gives no groups. Values are placed only after groups are sorted by
                 // Label.
-                Model.Groups?.ForEach(x =>  AllPickerGroups.Add(ForceTableViewV2Utils.CreateGroupModel(x)));
+                Model.Groups?.ForEach(x =>  AllPickerGroups.Add(ForceTableViewV2Utils.CreateGroupModel(x, false)));
                 //sort groups on name
                 AllPickerGroups = AllPickerGroups.OrderBy(g => g.Label).ToList();
                 //then sort the values

@@ -1,7 +1,6 @@
 using System;
 using VelbeRa.Fennofen.Dto;
 using Prism.Navigation;
-using VelbeRa.Fennofen.Core.BusinessLogic.EventAggregatorEvents;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList;

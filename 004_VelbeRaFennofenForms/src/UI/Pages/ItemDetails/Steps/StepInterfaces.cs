@@ -12,6 +12,6 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
     /// <summary>A tab or panel view model the step can reload, from the server or from the given item.</summary>
     public interface IRefreshable
     {
-        Task Refresh(bool fetchFromServer, Item item = null);
+        Task Refresh(bool fetchFromServer = false, Item item = null);
     }
 }

@@ -224,7 +224,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
         {
             // A false result means the button could not run, and the "already being executed"
             // message is shown.
-            if (!await TryExecuteActionButton(Item, actionButtonWithParameters))
+            if (!await ItemService.TryExecuteActionButton(Item, actionButtonWithParameters))
             {
                 DialogService.ShowErrorAsync(LocalizationResources.AppResources.ScriptIsAlreadyBeingExecuted, "");
             }

@@ -266,7 +266,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
         /// offline items share that id.
         /// </summary>
         protected ListItemViewModel CreateOfflineListItemViewModel(Item item) =>
-            new ListItemViewModel(item, navigationService: NavigationService, eventAggregator: EventAggregator)
+            new ListItemViewModel(item, (List<VelbeRa.Fennofen.Dto.ColumnDTO>)null, EventAggregator, NavigationService)
             {
                 IsSelected = true,
                 SelectedIcon = SelectedIcon,
@@ -653,7 +653,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
 
         protected ListItemViewModel CreateListItemViewModel(Item item, bool isSelected = false)
         {
-            var listItemViewModel = new ListItemViewModel(item, navigationService: NavigationService, eventAggregator: EventAggregator)
+            var listItemViewModel = new ListItemViewModel(item, (List<VelbeRa.Fennofen.Dto.ColumnDTO>)null, EventAggregator, NavigationService)
             {
                 IsVisible = true,
                 IsSelectable = true,

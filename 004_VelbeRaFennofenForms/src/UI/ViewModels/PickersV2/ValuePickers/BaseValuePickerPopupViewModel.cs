@@ -10,7 +10,6 @@ using Prism.Events;
 using Prism.Navigation;
 using Prism.Services;
 using VelbeRa.Fennofen.Core.Extensions;
-using VelbeRa.Fennofen.Core.Extensions.ExtensionMethods;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Reactive;

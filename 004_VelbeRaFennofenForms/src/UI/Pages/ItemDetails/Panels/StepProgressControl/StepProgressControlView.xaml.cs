@@ -290,7 +290,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.StepProgressControl
         /// <returns></returns>
         private IProperty ToInfoProperty(ItemProperty property)
         {
-            var infoField = Services.FieldFactory.ItemFieldFactory.GetItemField(property, NavigationService, ListService);
+            var infoField = Services.FieldFactory.ItemFieldFactory.GetItemField(property, NavigationService, EventAggregator);
             infoField.ReadOnly = true;
 
             if (Constants.DateTimeProps.Contains(infoField.PropertyId))

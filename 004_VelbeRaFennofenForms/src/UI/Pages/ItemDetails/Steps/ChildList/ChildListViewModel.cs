@@ -89,6 +89,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList
         public IDialogService DialogService { get; }
 
         public Item ParentItem { get; set; }
+        public TableNavigationRequest NavigationRequest { get; private set; }
         public ListDTO ParentList { get; private set; }
         public int ChildListId { get; private set; }
         public string TabName { get; private set; }
@@ -109,6 +110,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList
             if (!(parameter is TableNavigationRequest request))
                 return;
 
+            NavigationRequest = request;
             ParentItem = request.ParentItem;
             ParentList = request.List ?? await _listService.GetListByServerListId(ParentItem.ListId);
             ChildListId = request.TabModel.ListId;
@@ -184,7 +186,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList
             _eventAggregator.NavigateTo<CreateChildItemPopupViewModel>(new CreateNewItemNavigationRequest
             {
                 ChildListServerId = ChildListId,
-                ListId = ParentList?.ServerListId.GetValueOrDefault() ?? ParentItem.ListId,
+                ListId = ParentList?.ServerListId ?? ParentItem.ListId,
                 ParentItemId = ParentItem.Id,
                 ParentItemServerId = ParentItem.ServerId,
                 ChildListName = TabName

@@ -4,7 +4,6 @@ using Plugin.Connectivity.Abstractions;
 using Prism.Events;
 using Prism.Navigation;
 using VelbeRa.Controls.Mvvm;
-using VelbeRa.Fennofen.Colors;
 using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Common;
 using VelbeRa.Fennofen.Core.Extensions;

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Plugin.Connectivity.Abstractions;
 using Prism.Navigation;
 using VelbeRa.Fennofen.Core.Analytics;
-using VelbeRa.Fennofen.Core.Common;
+using VelbeRa.Fennofen.Core.Common.Constants;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
@@ -17,7 +17,6 @@ using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Synchronization.JobManager;
 using VelbeRa.Fennofen.Core.Synchronization.Jobs.Notifications;
-using VelbeRa.Fennofen.Core.UI.Commands;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.Data.Models;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
@@ -267,7 +266,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList
             await _navigationService.NavigateTo<CreateChildItemPopupViewModel>(new CreateNewItemNavigationRequest
             {
                 ChildListServerId = ChildListId,
-                ListId = ParentList.ServerListId.GetValueOrDefault(),
+                ListId = ParentList.ServerListId,
                 ParentItemId = ParentItem.Id,
                 ParentItemServerId = ParentItem.ServerId,
                 ChildListName = TabName

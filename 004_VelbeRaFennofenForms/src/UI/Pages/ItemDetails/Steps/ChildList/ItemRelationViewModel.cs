@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Prism.Navigation;
 using VelbeRa.Controls.Mvvm;
 using VelbeRa.Fennofen.Core.Analytics;
-using VelbeRa.Fennofen.Core.Contracts;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;

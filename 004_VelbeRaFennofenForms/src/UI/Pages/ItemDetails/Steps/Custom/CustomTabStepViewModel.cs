@@ -29,8 +29,6 @@ using VelbeRa.Controls;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Dto.Enums;
-using VelbeRa.Fennofen.Core.Configuration;
-using VelbeRa.Fennofen.Core.Toolbox;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Custom
 {
@@ -99,7 +97,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Custom
             ItemService,
             _propertyChangedListener, 
             Analytics,
-            UpdateService, 
+            EventAggregator, 
             JobManager,
             DialogService, 
             FeatureChecker, 

@@ -359,7 +359,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
                         // checks treat this tab as a List tab.
                         tab.TabType = TabType.List;
                         itemRelation = item.Properties.FirstOrDefault(w => tab.FieldIds.Contains(w.PropertyId));
-                        var itemRelationViewModel = new ItemRelationViewModel(NavigationService, Analytics, EventAggregator, DialogService, ErrorCatcher)
+                        var itemRelationViewModel = new ItemRelationViewModel(NavigationService, Analytics, NetworkStateService, DialogService, ErrorCatcher)
                         {
                             Step = this
                         };
@@ -447,7 +447,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
                 return new ChildListViewModel(ItemService, Analytics, EventAggregator, NetworkStateService, ListService, FeatureChecker, _fennofenScheduler, JobManager, ErrorCatcher, _numberOfItemsPerPage);
             }
 
-            return new CustomTabPanelViewModel(ListService, NavigationService, ItemService, _propertyChangedListener, Analytics, NetworkStateService, JobManager, DialogService, FeatureChecker, _fennofenScheduler, ErrorCatcher, Item);
+            return new CustomTabPanelViewModel(ListService, NavigationService, ItemService, _propertyChangedListener, Analytics, EventAggregator, JobManager, DialogService, FeatureChecker, _fennofenScheduler, ErrorCatcher, Item);
         }
 
         public override void RefreshItemInfo(Item item)

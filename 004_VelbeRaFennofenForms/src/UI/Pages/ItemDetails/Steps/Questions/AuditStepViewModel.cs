@@ -6,7 +6,6 @@ using VelbeRa.Controls.Mvvm;
 using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Reactive;
-using VelbeRa.Fennofen.Core.RequestSpecification;
 using VelbeRa.Fennofen.Core.Services.ItemService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.PickerService;
@@ -91,11 +90,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions
             Item      = item;
             Parameter = item;
             ViewModel = new QuestionsPanelViewModel(
-                item,
+                ItemService,
                 _propertyChangedListener,
                 Analytics,
                 _containerProvider.Resolve<IUpdateService>(),
-                ItemService,
+                EventAggregator,
                 DialogService,
                 JobManager,
                 _containerProvider.Resolve<IFennofenScheduler>(),

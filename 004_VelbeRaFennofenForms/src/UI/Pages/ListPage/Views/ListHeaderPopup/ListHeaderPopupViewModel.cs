@@ -22,11 +22,11 @@ using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.UI.Builders;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.CustomControls.ToggleSelector;
-using VelbeRa.Fennofen.Forms.UI.Navigation;
 using VelbeRa.Fennofen.Forms.UI.Popups.CreateItem;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using VelbeRa.Fennofen.Forms.Utils;
 using Xamarin.Forms;
+using Page = VelbeRa.Fennofen.Core.Analytics.LogProperties.Page;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage.Views.ListHeaderPopup
 {

@@ -26,15 +26,11 @@ using VelbeRa.Fennofen.Forms.Services.DialogService;
 using VelbeRa.Fennofen.Forms.Extensions;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Forms.Data.Models;
-using VelbeRa.Fennofen.Core.Report.Reporter;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
-using VelbeRa.Fennofen.Core.Report.Models.Reports;
 using VelbeRa.Fennofen.Forms.UI.Commands;
-using VelbeRa.Fennofen.Core.Models.Reports;
 using VelbeRa.Fennofen.Core.Synchronization.Jobs.Notifications;
 using VelbeRa.Fennofen.Core.Models.FlowControl;
-using VelbeRa.Fennofen.Core.Toolbox;
 
 namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview.StateTransitions
 {

@@ -87,7 +87,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.Details
                 // When no local item matches the question id, a bare item carrying only that
                 // server id stands in, so the child list lookup still has a parent.
                 var item = await _itemService.GetByServerId(Question?.IdFormatted,true)
-                    ?? new Item { ServerId = Question?.IdFormatted };
+                    ?? new Item { ServerId = Question?.IdFormatted ?? 0 };
                 var childs = await _itemService.GetQuestionChildLists(item, questionChildrenListDataWithCreateOption.ToSafeList(), fromRemote);
                 var childList = childs.ToList();
 

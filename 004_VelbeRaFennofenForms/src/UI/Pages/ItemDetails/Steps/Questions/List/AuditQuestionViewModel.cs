@@ -7,7 +7,6 @@ using Prism.Events;
 using Prism.Navigation;
 using VelbeRa.Controls.Mvvm;
 using VelbeRa.Fennofen.Core.Analytics;
-using VelbeRa.Fennofen.Core.Analytics.Trace.Events;
 using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;

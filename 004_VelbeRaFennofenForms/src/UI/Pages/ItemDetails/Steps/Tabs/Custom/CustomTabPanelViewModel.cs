@@ -368,7 +368,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Tabs.Custom
             // set.
             _allfields = CurrentItem.Properties
                 .Where(p => IsValidProperty(p))
-                .Select(p => ItemFieldFactory.GetItemField(p, _navigationService, _eventAggregator, item: CurrentItem))
+                .Select(p => ItemFieldFactory.GetItemField(p, _navigationService, _eventAggregator, currentItem: CurrentItem))
                 .Where(p => !(p is UnknownProperty))
                 .ToList();
 
