@@ -307,6 +307,7 @@ namespace FennofenServer
             var content = ContentData.Load(dataPath);
             ListRoutes.Map(app, data, content);
             ItemRoutes.Map(app, data, content);
+            ItemRoutes.MapAudits(app, data, content);
             PickerRoutes.Map(app, data, content);
             TileRoutes.Map(app, data, content);
             SearchRoutes.Map(app, data, content);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using VelbeRa.Fennofen.Dto;
@@ -64,8 +65,16 @@ namespace FennofenServer
                         return ServerHost.Error(StatusCodes.Status400BadRequest, $"{readOnly.PropertyId} is read-only.");
                     }
 
-                    var error = content.Update(item, body?.Properties);
-                    return error == null ? ServerHost.Dto(item) : ServerHost.Error(StatusCodes.Status400BadRequest, error);
+                    var before = item.Properties.FirstOrDefault(p => p.PropertyId == ContentData.StatusField)?.ValueId;
+                    var snapshot = Newtonsoft.Json.JsonConvert.SerializeObject(item.Properties);
+                    var error = content.Update(item, body?.Properties) ?? Transition(content, item, before);
+                    if (error != null)
+                    {
+                        item.Properties = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ItemPropertyDTO>>(snapshot);
+                        return ServerHost.Error(StatusCodes.Status400BadRequest, error);
+                    }
+
+                    return ServerHost.Dto(item);
                 }));
             });
 
@@ -100,6 +109,16 @@ namespace FennofenServer
             app.MapGet(api + "/required-fields", (HttpRequest request, int id, int? toStatusId) => data.Auth(request, content, () => WithItem(content, id, item =>
                 ServerHost.Dto((Open(content, item).FirstOrDefault(t => t.ToStatusId == toStatusId)?.RequiredFields ?? new List<string>())
                     .Where(f => !Filled(item.Properties.FirstOrDefault(p => p.PropertyId == f))).ToList()))));
+
+            // A text field as a page for the app's web view, which carries the token in the query (btoken "Bearer  x" or ctoken "x").
+            app.MapGet(api + "/fields/{field}.html", (HttpRequest request, int id, string field, string btoken, string ctoken) =>
+            {
+                request.Headers.Authorization = "Bearer " + (ctoken ?? btoken?.Substring(Math.Min(btoken.Length, "Bearer".Length)).Trim());
+                return data.Auth(request, content, () => WithItem(content, id, item =>
+                    item.Properties.FirstOrDefault(p => string.Equals(p.PropertyId, field, StringComparison.OrdinalIgnoreCase)) is ItemPropertyDTO p
+                        ? Results.Content($"<html><body><h3>{WebUtility.HtmlEncode(p.ScreenLabel)}</h3><div>{WebUtility.HtmlEncode(content.Text(p)).Replace("\n", "<br/>")}</div></body></html>", "text/html")
+                        : ContentRoutes.NotFound("The field")));
+            });
 
             app.MapPost(api + "/comments", async (HttpRequest request, int id) =>
             {
@@ -157,6 +176,33 @@ namespace FennofenServer
             })));
         }
 
+        /// <summary>Sets the answer field (by its field id) of a question of the audit; answers with the whole audit.</summary>
+        public static void MapAudits(WebApplication app, ServerData data, ContentData content) =>
+            app.MapPost(ServerHost.Api + "/audits/{auditId:int}/answers", async (HttpRequest request, int auditId) =>
+            {
+                var answer = await request.ReadDto<ItemPropertyDTO>();
+                return data.Auth(request, content, () =>
+                {
+                    var item = content.Items.FirstOrDefault(i => i.Audit?.Id == auditId);
+                    if (item == null)
+                    {
+                        return ContentRoutes.NotFound("The audit");
+                    }
+
+                    var field = Questions(item.Audit.Root).SelectMany(q => q.AnswerFields ?? new List<ItemPropertyDTO>()).FirstOrDefault(f => f.PropertyId == answer?.PropertyId);
+                    if (field == null)
+                    {
+                        return ServerHost.Error(StatusCodes.Status400BadRequest, $"The audit has no answer {answer?.PropertyId}.");
+                    }
+
+                    (field.Value, field.ValueId, field.SelectedValueIds) = (answer.Value, answer.ValueId, answer.SelectedValueIds ?? new List<int>());
+                    return ServerHost.Dto(item.Audit);
+                });
+            });
+
+        private static IEnumerable<QuestionModel> Questions(TopicModel topic) =>
+            topic == null ? Enumerable.Empty<QuestionModel>() : topic.Questions.Concat(topic.Topics.SelectMany(Questions));
+
         private static IResult WithItem(ContentData content, int id, Func<ItemDTO, IResult> route) =>
             content.Item(id) is ItemDTO item ? route(item) : ContentRoutes.NotFound("The item");
 
@@ -165,6 +211,21 @@ namespace FennofenServer
             var status = item.Properties.FirstOrDefault(p => p.PropertyId == ContentData.StatusField)?.ValueId;
             return content.List(item.ListId ?? 0)?.Transitions.Where(t => t.ToStatusId != status && (t.FromStatusIds.Count == 0 || status.HasValue && t.FromStatusIds.Contains(status.Value)))
                    ?? Enumerable.Empty<ServerTransition>();
+        }
+
+        /// <summary>A status change must be one of the list's transitions, with its required fields filled; null when it is.</summary>
+        private static string Transition(ContentData content, ItemDTO item, int? before)
+        {
+            var after = item.Properties.FirstOrDefault(p => p.PropertyId == ContentData.StatusField)?.ValueId;
+            var transitions = content.List(item.ListId ?? 0)?.Transitions ?? new List<ServerTransition>();
+            if (after == before || transitions.Count == 0)
+            {
+                return null;
+            }
+
+            var transition = transitions.FirstOrDefault(t => t.ToStatusId == after && (t.FromStatusIds.Count == 0 || before.HasValue && t.FromStatusIds.Contains(before.Value)));
+            var missing = transition?.RequiredFields.Select(f => item.Properties.FirstOrDefault(p => p.PropertyId == f)).FirstOrDefault(p => !Filled(p));
+            return transition == null ? "The item cannot move to that status." : missing != null ? $"{missing.ScreenLabel} is required." : null;
         }
 
         private static bool Filled(ItemPropertyDTO p) =>

@@ -98,7 +98,7 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
                 PageSize = pageSize,
                 TotalCount = items.Count,
                 HasMore = items.Count > page * pageSize,
-                IsFiltered = filter?.Criteria?.Count > 0,
+                IsFiltered = filter?.HasFilteringCriteria == true,
                 Items = sorted.Skip((page - 1) * pageSize).Take(pageSize).Select(i => ToCard(i, columns)).ToList()
             };
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -7,6 +8,9 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using VelbeRa.Fennofen.Core.Entities;
+using VelbeRa.Fennofen.Core.Synchronization.Jobs;
 using VelbeRa.Fennofen.Core.Exceptions;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
@@ -42,7 +46,7 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
         public IObservable<Attachment> OnImageRemoved => _removed.AsObservable();
         public IObservable<Attachment> OnAttachmentRemoving => _removing.AsObservable();
 
-        /// <summary>The item's attachments; images the device lacks are downloaded as thumbnails first.</summary>
+        /// <summary>The item's attachments and comments, newest first; images the device lacks are downloaded as thumbnails first.</summary>
         public async Task<List<Attachment>> GetAttachmentThumbnails(Item item)
         {
             var rows = await _store.Local<Attachment, List<Attachment>>(c => c.Table<Attachment>().Where(a => a.ItemId == item.Id).ToList()).ConfigureAwait(false);
@@ -61,6 +65,7 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
                 attachments.Add(attachment);
             }
 
+            attachments.AddRange(await Comments(item).ConfigureAwait(false));
             return attachments.OrderByDescending(a => a.CreationDate).ToList();
         }
 
@@ -115,9 +120,9 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
 
         /// <summary>
         /// Records the file as an attachment of the item (or fills the row attachmentId names) and
-        /// uploads it; an item the server does not know yet keeps it for later.
+        /// queues its upload; with now, uploads it at once and gives it its server id.
         /// </summary>
-        public async Task<Attachment> Upload(int itemId, string path, string description, int attachmentId = 0, string propertyId = null)
+        public async Task<Attachment> Upload(int itemId, string path, string description, int attachmentId = 0, string propertyId = null, bool now = false)
         {
             if (!_files.Exists(path))
             {
@@ -132,7 +137,7 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
             attachment.FileName = Path.GetFileName(path);
             attachment.Description = description ?? attachment.Description;
             attachment.CustomFieldId = propertyId ?? attachment.CustomFieldId;
-            if (!item.IsNew)
+            if (now)
             {
                 var uploaded = await _store.Rest.Post<AttachmentDTO>($"items/{item.ServerId}/attachments", new AttachmentUploadRequest
                 {
@@ -145,10 +150,35 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
             }
 
             await Save(attachment).ConfigureAwait(false);
+            if (!now)
+            {
+                await _store.Jobs.Add(new JobInfo
+                {
+                    JobType = JobType.UploadAttachment, ItemId = item.Id, AlternativeId = attachment.Id.ToString(CultureInfo.InvariantCulture), DisplayTitle = attachment.FileName
+                }).ConfigureAwait(false);
+            }
+
             var typed = attachment.ResolveType();
             _added.OnNext(typed);
             return typed;
         }
+
+        /// <summary>Marks the attachment as going and queues its deletion on the server and the device.</summary>
+        public Task QueueDelete(Attachment attachment)
+        {
+            attachment.IsDeleting = true;
+            _removing.OnNext(attachment);
+            return _store.Jobs.Add(new JobInfo
+            {
+                JobType = JobType.DeleteAttachment, ItemId = attachment.ItemId, AlternativeId = "delete_" + attachment.Id, DisplayTitle = attachment.DisplayText,
+                SerializedData = JsonConvert.SerializeObject(new DeleteAttachmentData { ItemId = attachment.ItemId, AttachmentId = attachment.Id, ServerId = attachment.ServerId, PropertyId = attachment.CustomFieldId })
+            });
+        }
+
+        /// <summary>The item's comments as feed entries.</summary>
+        public Task<List<CommentAttachment>> Comments(Item item) => _store.Local<Comment, List<CommentAttachment>>(c => c.Table<Comment>().Where(m => m.ItemId == item.Id).ToList()
+            .Select(m => new CommentAttachment { Id = m.Id, ServerId = m.ServerId, ItemId = m.ItemId, Description = m.Description, CreatedBy = m.CreatedBy, CreationDate = m.CreationDate, MimeType = "comment" })
+            .ToList());
 
         private async Task<string> Download(Attachment attachment, string folder, CancellationToken cancellationToken)
         {

@@ -1,4 +1,5 @@
 using Prism.Ioc;
+using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Core.Services.AttachmentService;
 using VelbeRa.Fennofen.Core.Services.BookmarkService;
 using VelbeRa.Fennofen.Core.Services.GridService;
@@ -33,6 +34,9 @@ namespace VelbeRa.Fennofen.Core
             registry.RegisterSingleton<IMapService, MapService>();
             registry.RegisterSingleton<IMapServiceRemote, MapServiceRemote>();
             registry.RegisterSingleton<ILocationService, LocationService>();
+
+            // Reads the features the loaded profile's server reported (DtoConfigurator.UpdateFeaturesList).
+            registry.RegisterInstance<IFeatureChecker>(new FeatureChecker());
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Dynamic;
-using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -135,12 +133,13 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
 
         public async Task<TabInfo> GetTabInfo(int itemId, int listId)
         {
-            var parent = await GetById(itemId).ConfigureAwait(false);
+            var parent = await GetById(itemId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
             var children = await GetChildItems(parent, listId, !parent.IsNew, false).ConfigureAwait(false);
             return new TabInfo { ListId = listId, NumberOfChildItems = children.Count };
         }
 
-        public Task<bool> IsItemLocked(int itemId) => Task.FromResult(_store.IsBusy(itemId));
+        /// <summary>An item is locked while changes of it wait in the queue.</summary>
+        public Task<bool> IsItemLocked(int itemId) => Task.FromResult(_store.Jobs.HasJobsInQueue(itemId));
 
         public async Task<bool> IsItemReadOnly(int itemId) => (await GetById(itemId).ConfigureAwait(false))?.IsReadOnly ?? true;
 
@@ -167,9 +166,20 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             }
         }
 
+        /// <summary>Creates the item on the server; without a connection on the device, queued for the server.</summary>
         public IObservable<Item> CreateItem(ListEntity list, ListEntity smartList, List<IProperty> properties) => Observable.FromAsync(async () =>
         {
-            var item = await Create(list.ServerListId, null, properties.ToItemProperties()).ConfigureAwait(false);
+            var fields = properties.ToItemProperties().ToList();
+            Item item;
+            try
+            {
+                item = await Create(list.ServerListId, null, fields).ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            {
+                item = await Queue(new Item { ListId = list.ServerListId, ListName = list.Label, WorkspaceName = list.Workspace, Properties = fields }).ConfigureAwait(false);
+            }
+
             item.IsNewItemCreated = true;
             return item;
         });
@@ -182,15 +192,18 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             return _store.Store(await _store.Rest.Post<ItemDTO>($"lists/{serverListId}/items{query}", request).ConfigureAwait(false));
         }
 
-        public async Task TriggerDeleteItem(Item item)
+        /// <summary>Stores an item made on the device and queues its creation on the server.</summary>
+        public async Task<Item> Queue(Item item)
         {
-            if (!item.IsNew)
-            {
-                await _store.Rest.Send<object>(System.Net.Http.HttpMethod.Delete, $"items/{item.ServerId}", null).ConfigureAwait(false);
-            }
-
-            _store.Delete(item);
+            item.Title = ItemStore.Text(item.GetProperty("sf2")?.Value);
+            item.SyncStatus = SyncStatus.NotSynced;
+            _store.Save(item);
+            await _store.Jobs.Add(new JobInfo { JobType = JobType.CreateItem, ItemId = item.Id, DisplayTitle = item.Title }).ConfigureAwait(false);
+            return item;
         }
+
+        /// <summary>Queues the deletion on the server and then on the device.</summary>
+        public Task TriggerDeleteItem(Item item) => _store.Jobs.Add(new JobInfo { JobType = JobType.DeleteItem, ItemId = item.Id, DisplayTitle = item.Title });
 
         public async Task SaveItemProperty(PropertyUpdateRequest request)
         {
@@ -204,15 +217,38 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             return item?.GetProperty(propertyId);
         }
 
+        /// <summary>Stores the comment and sends it; without a connection it waits on the device (CreateItemAttachment sends it later).</summary>
         public async Task SaveComment(Comment comment)
         {
-            var item = await GetById(comment.ItemId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-            var saved = await _store.Rest.Post<CommentDTO>($"items/{item.ServerId}/comments", new CommentDTO { Description = comment.Description, PersonToNotifyId = comment.PersonIdToNotify })
-                .ConfigureAwait(false);
-            comment.ServerId = saved.Id;
-            comment.CreatedBy = saved.CreatedBy;
-            comment.CreationDate = saved.CreationDate;
             await _store.Local<Comment, int>(c => comment.Id == 0 ? c.Insert(comment) : c.Update(comment)).ConfigureAwait(false);
+            try
+            {
+                await SendComment(comment.Id).ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            {
+            }
+        }
+
+        /// <summary>Sends a stored comment the server does not have yet; false when there is no such comment.</summary>
+        public async Task<bool> SendComment(int commentId)
+        {
+            var comment = await _store.Local<Comment, Comment>(c => c.Find<Comment>(commentId)).ConfigureAwait(false);
+            if (comment == null)
+            {
+                return false;
+            }
+
+            if (comment.ServerId == null)
+            {
+                var item = await GetById(comment.ItemId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
+                var saved = await _store.Rest.Post<CommentDTO>($"items/{item.ServerId}/comments", new CommentDTO { Description = comment.Description, PersonToNotifyId = comment.PersonIdToNotify })
+                    .ConfigureAwait(false);
+                (comment.ServerId, comment.CreatedBy, comment.CreationDate) = (saved.Id, saved.CreatedBy, saved.CreationDate);
+                await _store.Local<Comment, int>(c => c.Update(comment)).ConfigureAwait(false);
+            }
+
+            return true;
         }
 
         public Task<Attachment> SaveNewAttachment(int itemId, string path, string description, int attachmentId = 0, string propertyId = null) =>
@@ -233,7 +269,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         {
             attachment.ItemId = itemId;
             attachment.CustomFieldId = propertyId ?? attachment.CustomFieldId;
-            return _attachments.DeleteAttachment(attachment);
+            return _attachments.QueueDelete(attachment);
         }
 
         public async Task<IReadOnlyCollection<IProperty>> GetScriptParameters(int listScriptId, Item item)
@@ -273,7 +309,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             var ids = new List<int>();
             foreach (var attachment in attachmentData.Attachments)
             {
-                ids.Add((await _attachments.Upload(item.Id, attachment.LocalFilePath, attachment.Description, attachment.Id).ConfigureAwait(false)).ServerId ?? 0);
+                ids.Add((await _attachments.Upload(item.Id, attachment.LocalFilePath, attachment.Description, attachment.Id, null, true).ConfigureAwait(false)).ServerId ?? 0);
             }
 
             var parameter = actionButtonWithParameters.ScriptParameters?.FirstOrDefault(p => p.Code == attachmentData.Code);
@@ -307,11 +343,29 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         public Task<List<string>> GetRequiredFieldsIds(int itemServerId, int? toItemStatusId) =>
             _store.Rest.Get<List<string>>($"items/{itemServerId}/required-fields?toStatusId={toItemStatusId}");
 
-        /// <summary>The audit of the audit item with the server id (questions as the server gives them).</summary>
-        public async Task<AuditModel> GetAudit(int auditId) => (await GetByServerId(auditId, true).ConfigureAwait(false))?.Audit;
+        /// <summary>The audit as the device keeps it (stored with its item).</summary>
+        public Task<AuditModel> GetAudit(int auditId) => Task.Run(() => _store.FindAudit(auditId));
 
-        /// <summary>An answer is a field change of the question item.</summary>
-        public Task SaveAuditQuestion(int auditId, PropertyUpdateRequest request) => SaveItemProperty(request);
+        public Task SaveAuditQuestion(int auditId, PropertyUpdateRequest request) => SaveAuditAnswer(auditId, ToChange(request));
+
+        /// <summary>
+        /// Sets the answer (an answer field of one of the audit's questions) on the server and keeps
+        /// the audit it answers with; without a connection the answer is set in the kept audit.
+        /// </summary>
+        public async Task SaveAuditAnswer(int auditId, ItemProperty answer)
+        {
+            try
+            {
+                _store.SaveAudit(await _store.Rest.Post<AuditModel>($"audits/{auditId}/answers", answer.ToDto()).ConfigureAwait(false));
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            {
+                var audit = _store.FindAudit(auditId) ?? throw e;
+                var field = Questions(audit.Root).SelectMany(q => q.AnswerFields).FirstOrDefault(f => f.PropertyId == answer.PropertyId) ?? throw e;
+                (field.Value, field.ValueId, field.SelectedValueIds) = (answer.Value, answer.ValueId, answer.SelectedValueIds ?? new List<int>());
+                _store.SaveAudit(audit);
+            }
+        }
 
         public async Task<IEnumerable<QuestionChildList>> GetQuestionChildLists(Item item, List<QuestionChildrenData> childLists, bool fromRemote)
         {
@@ -334,6 +388,9 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
 
             return lists;
         }
+
+        private static IEnumerable<QuestionModel> Questions(TopicModel topic) =>
+            topic == null ? Enumerable.Empty<QuestionModel>() : topic.Questions.Concat(topic.Topics.SelectMany(Questions));
 
         private static ItemProperty ToChange(PropertyUpdateRequest request) => new ItemProperty
         {
@@ -377,7 +434,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
     }
 
     /// <summary>
-    /// The lists' scripts, downloaded from the server once per profile session into the scripting
+    /// The lists' scripts, downloaded from the server once per loaded profile into the scripting
     /// part's storage and run there: run(context) gets the item or list, "listScriptId" and the
     /// parameters by code, and returns the fields to set ({ sf7: 3 }) or nothing.
     /// </summary>
@@ -386,6 +443,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         private readonly ItemStore _store;
         private readonly ScriptRunner _runner = new ScriptRunner();
         private Task _loaded;
+        private int _profileId;
 
         public ListScripts(ItemStore store)
         {
@@ -397,7 +455,13 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
 
         public async Task<IDictionary<string, object>> Run(int serverListId, ActionButtonWithParameters button, (string Name, object Value) subject)
         {
-            await (_loaded ?? (_loaded = _runner.ScriptStorage.Init())).ConfigureAwait(false);
+            if (_loaded == null || _loaded.IsFaulted || _profileId != _store.Db.ProfileId)
+            {
+                _profileId = _store.Db.ProfileId;
+                _loaded = _runner.ScriptStorage.Init();
+            }
+
+            await _loaded.ConfigureAwait(false);
             var context = new ScriptContext { ListId = serverListId };
             context.ScriptParameters.SetParameter(subject.Name, subject.Value).SetParameter("listScriptId", button.ActionButton.ListScriptId);
             (button.ScriptParameters ?? new List<ScriptParameter>()).ForEach(p => context.ScriptParameters.SetParameter(p.Code ?? p.ParameterId, p.Value));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -12,6 +11,8 @@ using VelbeRa.Fennofen.Core.Exceptions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.RestClient;
 using VelbeRa.Fennofen.Core.Services.Database;
+using VelbeRa.Fennofen.Core.Synchronization.JobManager;
+using VelbeRa.Fennofen.Core.Synchronization.Jobs;
 using VelbeRa.Fennofen.Dto;
 
 namespace VelbeRa.Fennofen.Core.Services.ItemService
@@ -23,16 +24,18 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
     /// </summary>
     public class ItemStore
     {
-        private readonly ConcurrentDictionary<int, int> _busy = new ConcurrentDictionary<int, int>();
-
-        public ItemStore(IDatabaseService database, IProfileBasedRestClient restClient)
+        public ItemStore(IDatabaseService database, IProfileBasedRestClient restClient, IJobManager jobManager)
         {
             Db = (SingleProfileDatabaseService)database;
             Rest = (ProfileBasedRestClient)restClient;
+            Jobs = jobManager;
         }
 
         public SingleProfileDatabaseService Db { get; }
         public ProfileBasedRestClient Rest { get; }
+
+        /// <summary>The queue that takes the device's changes to the server.</summary>
+        public IJobManager Jobs { get; }
 
         /// <summary>Runs the work on the profile's database off the caller's thread.</summary>
         public Task<TResult> Local<T, TResult>(Func<SQLiteConnection, TResult> work) => Task.Run(() => Db.Run<T, TResult>(work));
@@ -68,6 +71,10 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             item.ParentId = (item.ParentServerId.HasValue ? FindByServerId(item.ParentServerId.Value)?.Id : null) ?? existing?.ParentId;
             item.LastModified = DateTime.Now;
             Save(item);
+            if (dto.Audit != null)
+            {
+                SaveAudit(dto.Audit);
+            }
 
             Db.Run<Comment, int>(c => c.Execute("DELETE FROM Comment WHERE ItemId = ? AND ServerId IS NOT NULL", item.Id));
             Db.Run<Comment, int>(c => c.InsertAll((dto.Comments ?? new List<CommentDTO>()).Select(m => new Comment
@@ -75,12 +82,13 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
                 ServerId = m.Id, ItemId = item.Id, Description = m.Description, CreatedBy = m.CreatedBy, CreationDate = m.CreationDate, PersonIdToNotify = m.PersonToNotifyId
             })));
 
-            var serverIds = (dto.Attachments ?? new List<AttachmentDTO>()).Select(a => (int?)a.Id).ToList();
+            var attachments = dto.Attachments ?? new List<AttachmentDTO>();
+            var serverIds = attachments.Select(a => (int?)a.Id).ToList();
             Db.Run<Attachment, int>(c =>
             {
                 var known = c.Table<Attachment>().Where(a => a.ItemId == item.Id).ToList();
                 known.Where(a => a.ServerId.HasValue && !serverIds.Contains(a.ServerId)).ToList().ForEach(a => c.Delete<Attachment>(a.Id));
-                return c.InsertAll(dto.Attachments.Where(a => known.All(k => k.ServerId != a.Id)).Select(a => new Attachment
+                return c.InsertAll(attachments.Where(a => known.All(k => k.ServerId != a.Id)).Select(a => new Attachment
                 {
                     ServerId = a.Id, ItemId = item.Id, FileName = a.Filename, CreatedBy = a.CreatedBy, CreationDate = a.CreationDate,
                     CustomFieldId = a.CustomFieldId?.ToString(CultureInfo.InvariantCulture)
@@ -89,19 +97,26 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             return item;
         }
 
+        public void SaveAudit(AuditModel audit) =>
+            Db.Run<AuditEntity, int>(c => c.InsertOrReplace(new AuditEntity { Id = audit.Id, SerializedQuestions = DtoConfigurator.DtoConverter.DtoToJson(audit) }));
+
+        public AuditModel FindAudit(int auditId)
+        {
+            var entity = Db.Run<AuditEntity, AuditEntity>(c => c.Find<AuditEntity>(auditId));
+            return entity == null ? null : DtoConfigurator.DtoConverter.JsonToDto<AuditModel>(entity.SerializedQuestions);
+        }
+
         /// <summary>Reads the item again from the server and stores it.</summary>
         public async Task<Item> Fetch(int serverId) => Store(await Rest.Get<ItemDTO>($"items/{serverId}").ConfigureAwait(false));
 
-        public bool IsBusy(int itemId) => _busy.TryGetValue(itemId, out var count) && count > 0;
-
         /// <summary>
-        /// Changes fields of the item: first on the device, then on the server, whose answer is
-        /// stored. Without a connection (or for an item the server does not know yet) the change
-        /// stays on the device, marked as not synchronised; a change the server refuses is undone.
+        /// Changes fields of the item on the device and queues the change for the server (whose
+        /// answer replaces the item, or whose refusal undoes the change). An item the server does
+        /// not have yet takes its fields along when it is created.
         /// </summary>
         public async Task<Item> UpdateFields(Item item, IList<ItemProperty> changes)
         {
-            var original = JsonConvert.SerializeObject(item.Properties);
+            var original = JsonConvert.DeserializeObject<List<ItemProperty>>(JsonConvert.SerializeObject(item.Properties));
             foreach (var change in changes)
             {
                 var field = item.GetProperty(change.PropertyId) ?? throw new ValidationException($"The item has no field {change.PropertyId}.");
@@ -112,34 +127,14 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
                 field.LocationValue = change.LocationValue;
             }
 
+            item.SyncStatus = SyncStatus.NotSynced;
             Save(item);
-            if (item.IsNew)
+            if (!item.IsNew)
             {
-                item.SyncStatus = SyncStatus.NotSynced;
-                return Save(item);
+                await Jobs.Add(ItemSynchronizationJob.Create(item, changes, original)).ConfigureAwait(false);
             }
 
-            _busy.AddOrUpdate(item.Id, 1, (k, v) => v + 1);
-            try
-            {
-                var request = new ItemUpdateRequest { Properties = changes.Select(c => c.ToDto()).ToList() };
-                return Store(await Rest.Post<ItemDTO>($"items/{item.ServerId}/fields", request).ConfigureAwait(false));
-            }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
-            {
-                item.SyncStatus = SyncStatus.NotSynced;
-                return Save(item);
-            }
-            catch (FennofenApiException)
-            {
-                item.Properties = JsonConvert.DeserializeObject<List<ItemProperty>>(original);
-                Save(item);
-                throw;
-            }
-            finally
-            {
-                _busy.AddOrUpdate(item.Id, 0, (k, v) => v - 1);
-            }
+            return item;
         }
 
         /// <summary>True when a field's text holds the search text (an empty text matches all).</summary>

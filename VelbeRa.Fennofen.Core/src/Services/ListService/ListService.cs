@@ -164,8 +164,7 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
         {
             var criteria = (filterProperties ?? Enumerable.Empty<IProperty>()).Select(p => p.ToItemPropertyModel()).ToList();
             var filter = new FilterModel { Criteria = criteria, HasFilteringCriteria = (filterProperties ?? Enumerable.Empty<IProperty>()).Any(p => p.IsHasValue) };
-            await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
-            await Offline(() => UpdateFilter(listId), filter).ConfigureAwait(false);
+            await Change(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter), () => UpdateFilter(listId)).ConfigureAwait(false);
         }
 
         public async Task ResetFilter(string listId)
@@ -210,8 +209,7 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             sortModel.ListId = listId;
             sortModel.Columns = sortModel.Columns?.Count > 0 ? sortModel.Columns : sorting.OriginalSortFields.FirstOrDefault()?.Columns ?? new List<ColumnDTO>();
             sorting.SortFields = string.IsNullOrEmpty(sortModel.FieldId) ? new List<SortModel>() : new List<SortModel> { sortModel };
-            await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting)).ConfigureAwait(false);
-            await Offline(() => UpdateSorting(listId), sorting).ConfigureAwait(false);
+            await Change(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting), () => UpdateSorting(listId)).ConfigureAwait(false);
         }
 
         public async Task ResetSorting(string listId)
@@ -243,6 +241,22 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             };
             await SaveSettings(listId, s => s.SerializedFilter = JsonConvert.SerializeObject(filter)).ConfigureAwait(false);
             return filter;
+        }
+
+        /// <summary>Stores the change and sends it; without a connection it waits on the device, refused it is undone.</summary>
+        private async Task Change<T>(string listId, Action<ListSettingsEntity> change, Func<Task<T>> send)
+        {
+            var before = await Settings(listId).ConfigureAwait(false);
+            await SaveSettings(listId, change).ConfigureAwait(false);
+            try
+            {
+                await Offline(send, default(T)).ConfigureAwait(false);
+            }
+            catch (FennofenApiException)
+            {
+                await SaveSettings(listId, s => (s.SerializedFilter, s.SerializedSorting) = (before?.SerializedFilter, before?.SerializedSorting)).ConfigureAwait(false);
+                throw;
+            }
         }
 
         /// <summary>The server's answer; without a connection the fallback.</summary>

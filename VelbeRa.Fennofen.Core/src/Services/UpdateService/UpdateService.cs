@@ -34,7 +34,7 @@ namespace VelbeRa.Fennofen.Core.Services.UpdateService
             PropertyId = request.PropertyId, ItemId = request.ItemId, Value = request.Value, ValueId = request.ValueId, SelectedValueIds = request.SelectedValueIds
         });
 
-        /// <summary>An answer is a field change of the question item; an attachment answer is uploaded first.</summary>
+        /// <summary>An answer is set in the audit; an attachment answer is uploaded to the audit item.</summary>
         public async Task UpdateAuditQuestion(int auditId, IProperty property, bool isAttachment)
         {
             if (isAttachment && property.Value is string path && !string.IsNullOrEmpty(path))
@@ -43,18 +43,23 @@ namespace VelbeRa.Fennofen.Core.Services.UpdateService
                 return;
             }
 
-            await UpdateItemField(property).ConfigureAwait(false);
+            await Items.SaveAuditAnswer(auditId, property.ToItemPropertyModel()).ConfigureAwait(false);
         }
 
-        /// <summary>Uploads an attachment the device recorded before (e.g. while the item was not on the server yet).</summary>
+        /// <summary>Sends a comment, or queues the upload of an attachment, the device recorded before (by its local id).</summary>
         public async Task CreateItemAttachment(UploadAttachmentData data)
         {
+            if (await Items.SendComment(data.AttachmentId).ConfigureAwait(false))
+            {
+                return;
+            }
+
             var attachment = await _attachments.GetAttachmentById(data.AttachmentId).ConfigureAwait(false)
                              ?? throw new ValidationException($"There is no attachment {data.AttachmentId}.");
             await _itemService.SaveNewAttachment(data.ItemId, attachment.LocalFilePath, data.Description, attachment.Id, attachment.CustomFieldId).ConfigureAwait(false);
         }
 
-        /// <summary>Creates the child item on the server under its parent and stores it; returns its local id.</summary>
+        /// <summary>Creates the child item on the device under its parent and queues it for the server; returns its local id.</summary>
         public async Task<int> CreateNewChildItem(int childListServerId, string title, int parentItemId, int parentItemServerId, ItemUpdateRequest request)
         {
             var properties = (request?.Properties ?? new List<ItemPropertyDTO>()).Select(p => p.ToItemProperty()).ToList();
@@ -65,10 +70,14 @@ namespace VelbeRa.Fennofen.Core.Services.UpdateService
 
             var parent = await _itemService.GetByAvailableId(parentItemId, parentItemServerId).ConfigureAwait(false)
                          ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-            var item = await ((ItemService.ItemService)_itemService).Create(childListServerId, parent.ServerId, properties).ConfigureAwait(false);
-            item.ParentId = parent.Id;
-            return _store.Save(item).Id;
+            var item = await Items.Queue(new Item
+            {
+                ListId = childListServerId, ParentId = parent.Id, ParentServerId = parent.IsNew ? (int?)null : parent.ServerId, Properties = properties
+            }).ConfigureAwait(false);
+            return item.Id;
         }
+
+        private ItemService.ItemService Items => (ItemService.ItemService)_itemService;
 
         private async Task Update(int itemId, ItemProperty change)
         {
