@@ -56,7 +56,7 @@ namespace VelbeRa.Fennofen.Core
             registry.RegisterSingleton<IEventBuilder, EventBuilder>();
             registry.RegisterSingleton<IEventStorage, EventStorage>();
             registry.RegisterSingleton<IAnalytics, AnalyticsService>();
-            registry.RegisterSingleton<IEventLogUploader, PendingEventLogUploader>();
+            registry.RegisterSingleton<IEventLogUploader, ServerEventLogUploader>();
             registry.RegisterSingleton<IAzureEventLogSync, AzureEventLogSync>();
             registry.RegisterSingleton<IFennofenScheduler, FennofenScheduler>();
             registry.RegisterSingleton<IControlsService, ControlsService>();

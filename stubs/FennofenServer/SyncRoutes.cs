@@ -1,4 +1,4 @@
-// Part of the Fennofen server stand-in: the user's notifications (list, read, acknowledge), attachment download
+// Part of the Fennofen server stand-in: the user's notifications (list, read, acknowledge), analytics uploads, attachment download
 // by id, and the SignalR feedback hub that pushes an UpdateItem message when an item's fields were updated.
 using System;
 using System.Collections.Generic;
@@ -42,6 +42,24 @@ namespace FennofenServer
                 notifications.RemoveAll(mine.Contains);
                 return Results.NoContent();
             }));
+
+            // The app's analytics events, kept in memory.
+            var events = new List<object>();
+            app.MapPost(ServerHost.Api + "/analytics/events", async (HttpRequest request) =>
+            {
+                if (data.Authenticate(request) == null)
+                {
+                    return ServerHost.Unauthorized();
+                }
+
+                var body = JsonConvert.DeserializeObject<List<object>>(await new StreamReader(request.Body).ReadToEndAsync());
+                lock (events)
+                {
+                    events.AddRange(body);
+                }
+
+                return Results.NoContent();
+            });
 
             // A download by the attachment's id alone (a shortcut knows no item): its name and content.
             app.MapGet(ServerHost.Api + "/attachments/{id:int}", (HttpRequest request, int id) => data.Auth(request, content, () =>

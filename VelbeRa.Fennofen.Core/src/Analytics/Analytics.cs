@@ -367,10 +367,35 @@ namespace VelbeRa.Fennofen.Core.Analytics.Sync
         public void Dispose() => _timer.Dispose();
     }
 
-    /// <summary>The uploader until the server client registers its own: nothing is sent, events stay pending.</summary>
-    public class PendingEventLogUploader : IEventLogUploader
+    /// <summary>Sends the events to the signed-in profile's server; without one, or when it refuses, they stay pending.</summary>
+    public class ServerEventLogUploader : IEventLogUploader
     {
-        public Task<bool> Upload(IReadOnlyList<EventLog> logs) => Task.FromResult(false);
+        private readonly RestClient.ProfileBasedRestClient _restClient;
+        private readonly Services.ProfileService.IProfileService _profileService;
+
+        public ServerEventLogUploader(RestClient.IProfileBasedRestClient restClient, Services.ProfileService.IProfileService profileService)
+        {
+            _restClient = (RestClient.ProfileBasedRestClient)restClient;
+            _profileService = profileService;
+        }
+
+        public async Task<bool> Upload(IReadOnlyList<EventLog> logs)
+        {
+            if (_profileService.CurrentProfile == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                await _restClient.Post<object>("analytics/events", logs).ConfigureAwait(false);
+                return true;
+            }
+            catch (Exceptions.FennofenApiException)
+            {
+                return false;
+            }
+        }
     }
 }
 

@@ -11,6 +11,9 @@ using Microsoft.AspNetCore.Builder;
 using Prism.DryIoc;
 using Prism.Ioc;
 using VelbeRa.Fennofen.Core;
+using VelbeRa.Fennofen.Core.Analytics.Data;
+using VelbeRa.Fennofen.Core.Analytics.Storage;
+using VelbeRa.Fennofen.Core.Analytics.Sync;
 using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Exceptions;
 using VelbeRa.Fennofen.Core.RestClient;
@@ -85,7 +88,7 @@ namespace Fennofen.Tests.CoreServices
 
             Assert.True(Profiles.UserIsLoggedIn);
             Assert.Same(profile, Profiles.CurrentProfile);
-            Assert.Equal(("127.0.0.1", 30, HomePageType.WelcomePage), (Profiles.CurrentDomain, profile.InactiveSessionDuration, profile.UserInfo.UserSettings.HomePageType));
+            Assert.Equal((_url.TrimEnd('/') + "/", 30, HomePageType.WelcomePage), (Profiles.CurrentDomain, profile.InactiveSessionDuration, profile.UserInfo.UserSettings.HomePageType));
             Assert.Equal("list1", Profiles.GetFirstChildInNavGroupByWorkspaceId(1).ListId);
             Assert.Equal("Inspections", Profiles.GetWorkspaceById(2).Label);
             Assert.True(_container.Resolve<IDatabaseService>().IsInitialized);
@@ -94,6 +97,20 @@ namespace Fennofen.Tests.CoreServices
 
             Assert.False(Profiles.UserIsLoggedIn);
             Assert.False(_container.Resolve<IDatabaseService>().IsInitialized);
+        }
+
+        [Fact]
+        public async Task StoredAnalyticsEventsGoToTheSignedInProfilesServer()
+        {
+            var storage = _container.Resolve<IEventStorage>();
+            await storage.Add(new EventLog { Message = "Opened list" });
+            var sync = _container.Resolve<IAzureEventLogSync>();
+            Assert.Equal(0, await sync.Sync());
+
+            await _container.Resolve<IProfileLoader>().LoadProfile(await SignIn());
+
+            Assert.True(await sync.Sync() > 0);
+            Assert.Empty(await storage.GetUnsynced(10));
         }
 
         [Fact]

@@ -138,7 +138,7 @@ namespace Fennofen.Tests.MobileApi
         [Fact]
         public async Task The_search_text_and_the_lists_filter_narrow_the_cards()
         {
-            var filter = new FilterModel { Criteria = { new ItemProperty { PropertyId = "f4", Value = "b" } } };
+            var filter = new FilterModel { HasFilteringCriteria = true, Criteria = { new ItemProperty { PropertyId = "f4", Value = "b" } } };
             var searches = new List<(string, FilterModel)>();
 
             var (_, page) = await Get("/api/items/list/list12?search=a", filter: filter, searches: searches);
