@@ -70,49 +70,36 @@ namespace VelbeRa.Controls.Layouts
     /// </summary>
     public class DashedBorderForceFrame : ForceFrame
     {
-        private readonly Xamarin.Forms.Shapes.Rectangle _border = new Xamarin.Forms.Shapes.Rectangle
-        {
-            StrokeThickness = 1,
-            StrokeDashArray = new Xamarin.Forms.DoubleCollection { 4, 4 },
-            InputTransparent = true
-        };
-
-        private bool _wrapping;
+        private Xamarin.Forms.Shapes.Rectangle _border;
 
         public DashedBorderForceFrame()
         {
             HasShadow = false;
-            UpdateBorder();
+            ControlTemplate = new ControlTemplate(() =>
+            {
+                _border = new Xamarin.Forms.Shapes.Rectangle
+                {
+                    StrokeThickness = 1,
+                    StrokeDashArray = new DoubleCollection { 4, 4 },
+                    InputTransparent = true
+                };
+                UpdateBorder();
+                return new Grid { Children = { _border, new ContentPresenter() } };
+            });
         }
 
         protected override void OnPropertyChanged(string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
-            if (_border == null)
-                return;
-
-            if (propertyName == ContentProperty.PropertyName && !_wrapping)
-                WrapContent();
-            else if (propertyName == BorderColorProperty.PropertyName || propertyName == CornerRadiusProperty.PropertyName)
+            if (propertyName == BorderColorProperty.PropertyName || propertyName == CornerRadiusProperty.PropertyName)
                 UpdateBorder();
-        }
-
-        private void WrapContent()
-        {
-            var content = Content;
-            if (content != null && content.Parent is Grid host && host.Children.Contains(_border))
-                return;
-
-            _wrapping = true;
-            var grid = new Grid { Children = { _border } };
-            if (content != null)
-                grid.Children.Add(content);
-            Content = grid;
-            _wrapping = false;
         }
 
         private void UpdateBorder()
         {
+            if (_border == null)
+                return;
+
             _border.Stroke = new SolidColorBrush(BorderColor == Color.Default || BorderColor == Color.Transparent ? Color.Gray : BorderColor);
             _border.RadiusX = _border.RadiusY = CornerRadius;
         }

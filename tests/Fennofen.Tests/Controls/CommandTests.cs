@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Windows.Input;
 using VelbeRa.Controls.Mvvm.Commands;
 using Xunit;
@@ -22,6 +23,24 @@ namespace Fennofen.Tests.Controls
             Assert.Equal(runs, command.CanExecute(parameter));
             command.Execute(parameter);
             Assert.Equal(runs, ran);
+        }
+
+        [Fact]
+        public async Task An_async_command_ignores_taps_while_it_runs()
+        {
+            var runs = 0;
+            var release = new TaskCompletionSource<bool>();
+            var command = new AsyncMvvmCommand(async () => { runs++; await release.Task; });
+
+            var first = command.ExecuteAsync(null);
+            command.Execute(null);
+            Assert.False(command.CanExecute(null));
+
+            release.SetResult(true);
+            await first;
+            await command.ExecuteAsync(null);
+
+            Assert.Equal(2, runs);
         }
     }
 }
