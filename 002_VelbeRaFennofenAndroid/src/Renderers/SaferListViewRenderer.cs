@@ -17,6 +17,7 @@ using AView = Android.Views.View;
 using Android.Views;
 using System.ComponentModel;
 using Android.Graphics;
+using Rect = Android.Graphics.Rect;
 using VelbeRa.Fennofen.Android.Renderers;
 
 namespace VelbeRa.Fennofen.Android.Renderers

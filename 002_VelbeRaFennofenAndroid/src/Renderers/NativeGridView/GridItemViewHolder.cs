@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using FFImageLoading;
-using FFImageLoading.Views;
 using Prism;
 using System;
 using System.Collections.Generic;

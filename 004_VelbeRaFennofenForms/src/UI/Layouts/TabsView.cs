@@ -18,7 +18,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts
 
         public static readonly BindableProperty CurrentTabProperty =
             BindableProperty.Create(nameof(CurrentTab), typeof(TabItem), typeof(TabsView), null, BindingMode.TwoWay,
-                propertyChanged: (b, o, n) => ((TabsView)b).Render());
+                propertyChanged: (b, o, n) => ((TabsView)b).OnCurrentTabChanged());
 
         public static readonly BindableProperty SwitchTabCommandProperty =
             BindableProperty.Create(nameof(SwitchTabCommand), typeof(ICommand), typeof(TabsView));
@@ -88,6 +88,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts
             Render();
         }
 
+        private void OnCurrentTabChanged() => Render();
+
+        /// <summary>The tab shown: the current one, or the first while none is current.</summary>
+        private TabItem ShownTab => CurrentTab ?? VisibleTabs.FirstOrDefault();
+
         /// <summary>Makes the tab current and tells the owner.</summary>
         public void SelectTab(TabItem tab)
         {
@@ -104,7 +109,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts
             _headers.Children.Clear();
             foreach (var tab in VisibleTabs)
             {
-                tab.IsCurrent = tab == CurrentTab;
+                tab.IsCurrent = tab == ShownTab;
                 var counter = tab.IsCurrent && !string.IsNullOrEmpty(ChildItemsCounter) ? ChildItemsCounter : tab.SubHeaderText;
                 var header = new Label
                 {
@@ -118,7 +123,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts
                 _headers.Children.Add(header);
             }
 
-            _body.Content = CurrentTab?.Content;
+            _body.Content = ShownTab?.Content;
         }
     }
 }

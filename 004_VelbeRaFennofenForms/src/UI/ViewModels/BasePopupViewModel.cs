@@ -66,7 +66,11 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             if (page != null && (forceClose || !_isClosing))
             {
                 _isClosing = true;
-                await NavigateBack();
+                // A popup closing itself (background tap, back key) may still be leaving the stack;
+                // only a popup still on top is closed here, so the one below is never popped.
+                await Task.Yield();
+                if (PopupNavigation.Instance.PopupStack.LastOrDefault() == page)
+                    await NavigateBack();
             }
         }
 

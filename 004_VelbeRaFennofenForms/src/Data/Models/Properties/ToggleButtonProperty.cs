@@ -15,11 +15,7 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
     /// </summary>
     public class ToggleButtonProperty : Property<string>
     {
-        private static readonly Color[] Palette =
-        {
-            Color.FromHex("#9E9E9E"), Color.FromHex("#4CAF50"), Color.FromHex("#F44336"), Color.FromHex("#FF9800"),
-            Color.FromHex("#2196F3"), Color.FromHex("#9C27B0"), Color.FromHex("#795548"), Color.FromHex("#607D8B")
-        };
+        private static readonly string[] Palette = { "#9E9E9E", "#4CAF50", "#F44336", "#FF9800", "#2196F3", "#9C27B0", "#795548", "#607D8B" };
 
         public ToggleButtonProperty(ItemProperty property) : base(property)
         {
@@ -38,6 +34,9 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
         public override string AutomationId => "AutomationId_ToggleField_" + Label;
 
         public override bool IsHasValue => ValueId.HasValue && ValueId != 0;
+
+        /// <summary>Server id of the chosen option; null when none is chosen.</summary>
+        public int? SelectedValueId => IsHasValue ? ValueId : null;
 
         private void Toggle(ToggleButtonModel button)
         {
@@ -71,12 +70,16 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
             public event PropertyChangedEventHandler PropertyChanged;
 
             public ToggleButtonOption Option { get; }
+            public int Id => Option.ServerId;
             public string CaptionText => Option.CaptionText;
+
+            /// <summary>The option's colour as a hex string.</summary>
+            public string Color => Palette[System.Math.Abs(Option.Color) % Palette.Length];
             public string AutomationId { get; }
             public bool IsVisible => true;
             public bool IsSelected { get; set; }
-            public Color BackgroundColor => IsSelected ? Palette[System.Math.Abs(Option.Color) % Palette.Length] : Color.FromHex("#EEEEEE");
-            public Color TextColor => IsSelected ? Color.White : Color.Black;
+            public Xamarin.Forms.Color BackgroundColor => Xamarin.Forms.Color.FromHex(IsSelected ? Color : "#EEEEEE");
+            public Xamarin.Forms.Color TextColor => IsSelected ? Xamarin.Forms.Color.White : Xamarin.Forms.Color.Black;
         }
     }
 }

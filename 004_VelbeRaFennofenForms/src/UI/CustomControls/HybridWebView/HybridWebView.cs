@@ -7,8 +7,9 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.HybridWebView
 {
     /// <summary>
     /// Web view hosting a page of the embedded web app. SourceUrl loads the page; each Message set
-    /// is posted to the page (window.onAppMessage); Command runs when the page has loaded and when
-    /// the page calls back through the platform's JavaScript bridge (with the data it sends).
+    /// is posted to the page (window.onAppMessage), those set while it loads once it has loaded.
+    /// Command runs when the page has loaded and when the page calls back through the platform's
+    /// JavaScript bridge (with the data it sends).
     /// </summary>
     public class HybridWebView : WebView
     {
@@ -23,6 +24,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.HybridWebView
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(HybridWebView));
 
+        private readonly System.Collections.Generic.List<WebViewMessage> _pending = new System.Collections.Generic.List<WebViewMessage>();
         private bool _isLoaded;
 
         public HybridWebView()
@@ -30,6 +32,15 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.HybridWebView
             Navigated += (s, e) =>
             {
                 _isLoaded = e.Result == WebNavigationResult.Success;
+                if (_isLoaded)
+                {
+                    // Messages set while the page was loading are delivered in their order.
+                    var pending = _pending.ToArray();
+                    _pending.Clear();
+                    foreach (var message in pending)
+                        PostMessage(message);
+                }
+
                 InvokeAction(null);
             };
         }
@@ -61,8 +72,13 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.HybridWebView
 
         private void PostMessage(WebViewMessage message)
         {
-            if (message == null || !_isLoaded)
+            if (message == null)
                 return;
+            if (!_isLoaded)
+            {
+                _pending.Add(message);
+                return;
+            }
 
             var json = JsonConvert.SerializeObject(message);
             Device.BeginInvokeOnMainThread(() => EvaluateJavaScriptAsync($"window.onAppMessage && window.onAppMessage({json});"));

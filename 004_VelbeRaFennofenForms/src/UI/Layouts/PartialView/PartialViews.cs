@@ -30,7 +30,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts.PartialView
             logoViewStack.GestureRecognizers.Add(doubleTap);
             Content = logoViewStack;
 
-            BindingContext = AppContainer.Container?.Resolve<LogoViewModel>();
+            // The logo opens the activity center and the debug page from whatever page shows it.
+            var viewModel = AppContainer.Container?.Resolve<LogoViewModel>();
+            if (viewModel != null && viewModel.NavigationService == null)
+                viewModel.NavigationService = AppContainer.Container.Resolve<Prism.Navigation.INavigationService>();
+            BindingContext = viewModel;
         }
     }
 

@@ -111,7 +111,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.ActivityCenter
 
             // The view model and the tab view receive the same collection instance, so both see
             // the same tab items.
-            _activityCenterPopupViewModel.TabItems                 = tabs;
+            if (_activityCenterPopupViewModel != null) _activityCenterPopupViewModel.TabItems = tabs;
             tabView.ItemSource = tabs;
         }
     }
