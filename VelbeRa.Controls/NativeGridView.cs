@@ -23,6 +23,8 @@ namespace VelbeRa.Controls
         public static readonly BindableProperty NavigateToCreateChildItemCommandProperty = Create<ICommand>(nameof(NavigateToCreateChildItemCommand), null);
         public static readonly BindableProperty ScanCommandProperty = Create<ICommand>(nameof(ScanCommand), null);
         public static readonly BindableProperty FilterCommandProperty = Create<ICommand>(nameof(FilterCommand), null);
+        public static readonly BindableProperty FilteringCommandProperty = Create<ICommand>(nameof(FilteringCommand), null);
+        public static readonly BindableProperty TabNameProperty = Create<string>(nameof(TabName), null);
 
         /// <summary>The scan button was pressed (sender: the native search field).</summary>
         public event EventHandler ScanClicked;
@@ -50,6 +52,9 @@ namespace VelbeRa.Controls
         public ICommand NavigateToCreateChildItemCommand { get => (ICommand)GetValue(NavigateToCreateChildItemCommandProperty); set => SetValue(NavigateToCreateChildItemCommandProperty, value); }
         public ICommand ScanCommand { get => (ICommand)GetValue(ScanCommandProperty); set => SetValue(ScanCommandProperty, value); }
         public ICommand FilterCommand { get => (ICommand)GetValue(FilterCommandProperty); set => SetValue(FilterCommandProperty, value); }
+        /// <summary>Runs with the search text once typing pauses.</summary>
+        public ICommand FilteringCommand { get => (ICommand)GetValue(FilteringCommandProperty); set => SetValue(FilteringCommandProperty, value); }
+        public string TabName { get => (string)GetValue(TabNameProperty); set => SetValue(TabNameProperty, value); }
 
         public void OnScanClickInvoke(object sender, EventArgs e)
         {

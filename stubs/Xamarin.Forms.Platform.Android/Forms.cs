@@ -23,6 +23,8 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlags(s_flags);
             DependencyService.Register<ISystemResourcesProvider, DeviceResourcesProvider>();
+            // Style sheets and XAML resources load through Xamarin.Forms.Xaml's ResourcesLoader, found among the loaded assemblies.
+            System.Reflection.Assembly.Load("Xamarin.Forms.Xaml");
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute), typeof(ExportFontAttribute) });
             IsInitialized = true;
         }

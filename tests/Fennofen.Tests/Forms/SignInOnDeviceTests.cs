@@ -35,7 +35,6 @@ namespace Fennofen.Tests.FormsApp
         public void AManualSignInOpensTheWelcomePageAndLoggingOutReturnsToTheProfiles()
         {
             using var phone = new TextPhone(new StringWriter(), _root);
-            RegisterXamlResourcesLoader();
             phone.Boot(() =>
             {
                 Xamarin.Forms.Forms.Init();
@@ -63,19 +62,6 @@ namespace Fennofen.Tests.FormsApp
             phone.Execute("tap Yes");
             Assert.Contains("=== ProfilesListPage ===", phone.LastScreen);
             Assert.Contains("[AutomationId_ProfileMGMT_ProfileCard_demo] \"demo\"", phone.LastScreen);
-        }
-
-        /// <summary>
-        /// Style sheets are read through Xamarin.Forms.Xaml's resource loader, which Forms finds only when
-        /// that assembly was loaded before Forms started (another app may have started Forms already).
-        /// </summary>
-        private static void RegisterXamlResourcesLoader()
-        {
-            var loader = typeof(Xamarin.Forms.Xaml.XamlCompilationAttribute).Assembly.GetType("Xamarin.Forms.Xaml.ResourcesLoader");
-            var contract = loader.GetInterfaces().Single(i => i.Name == "IResourcesLoader");
-            typeof(Xamarin.Forms.DependencyService).GetMethods()
-                .Single(m => m.Name == nameof(Xamarin.Forms.DependencyService.Register) && m.GetGenericArguments().Length == 2)
-                .MakeGenericMethod(contract, loader).Invoke(null, null);
         }
 
         /// <summary>The app's registrations with the phone's own services plain: storage in a folder, the rest doing nothing.</summary>
