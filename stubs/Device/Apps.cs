@@ -15,13 +15,16 @@ namespace Phone
         }
 
         /// <summary>
-        /// The default: the Fennofen app, started as Android starts it, by creating 002's MainActivity and calling
-        /// OnCreate (its Forms.Init and LoadApplication(new App(new Setup())) reach this device through DeviceHost).
-        /// To be wired once 002 builds on the Android stand-in.
+        /// The default: the Fennofen app, started as Android starts it: the system creates 002's MainActivity and
+        /// runs its OnCreate, whose Forms.Init and LoadApplication(new App(new Setup())) reach this device through
+        /// DeviceHost.
         /// </summary>
         public static void Fennofen()
         {
-            throw new NotSupportedException("the Fennofen app is not on this device yet: start Trace with --app trace");
+            var activity = new VelbeRa.Fennofen.Android.MainActivity();
+            // On Android the app's Personal folder is its files folder; .NET here takes Personal from XDG_DOCUMENTS_DIR.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", activity.FilesDir.AbsolutePath);
+            activity.PerformCreate();
         }
 
         public static Action ByName(string name)

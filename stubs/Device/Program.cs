@@ -21,7 +21,7 @@ namespace Phone
             var start = Apps.ByName(app);
             if (start == null)
             {
-                Console.Error.WriteLine($"unknown app '{app}' (known: trace; none for the Fennofen app)");
+                Console.Error.WriteLine($"unknown app '{app}' (known: trace; without --app: the Fennofen app)");
                 return 2;
             }
             using (var phone = new TextPhone(Console.Out, data))
