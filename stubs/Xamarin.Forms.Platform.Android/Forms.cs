@@ -29,10 +29,9 @@ namespace Xamarin.Forms
             IsInitialized = true;
         }
 
+        /// <summary>A phone starts its app once per process; the text device may start it again, so later flags are kept for the record only.</summary>
         public static void SetFlags(params string[] flags)
         {
-            if (IsInitialized)
-                throw new InvalidOperationException("SetFlags must be called before Init");
             s_flags = flags ?? new string[0];
         }
     }

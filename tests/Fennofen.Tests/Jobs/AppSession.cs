@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using FennofenServer;
+using Microsoft.AspNetCore.Builder;
+using Phone;
+using Xunit;
+
+namespace Fennofen.Tests.Jobs
+{
+    /// <summary>
+    /// The app as a user meets it: the server stand-in on a free loopback port, and the device stand-in starting
+    /// 002's MainActivity (Apps.Fennofen) with a fresh data folder. Tests drive it with the device's commands.
+    /// </summary>
+    public abstract class AppSession : IAsyncLifetime
+    {
+        protected WebApplication Server { get; private set; }
+        protected TextPhone Phone { get; private set; }
+        protected string Screen => Phone.LastScreen;
+        protected string ServerUrl => Server.BaseUrl();
+
+        public async Task InitializeAsync()
+        {
+            Server = await ServerHost.StartAsync("http://127.0.0.1:0");
+            Phone = new TextPhone(new StringWriter(), Path.Combine(Path.GetTempPath(), "fennofen-job-" + Guid.NewGuid().ToString("N")));
+            Phone.Boot(Apps.Fennofen);
+        }
+
+        public async Task DisposeAsync()
+        {
+            Phone.Dispose();
+            await Server.DisposeAsync();
+            try
+            {
+                Directory.Delete(Phone.DataDir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        /// <summary>Runs the commands in order; the screen after the last one is in Screen.</summary>
+        protected string Do(params string[] commands)
+        {
+            foreach (var command in commands)
+            {
+                Phone.Execute(command);
+            }
+
+            return Screen;
+        }
+
+        /// <summary>A new profile for the server with user demo and PIN 1234, up to the welcome page (its maintenance notice closed).</summary>
+        protected string SignIn() => Do(
+            "tap AutomationId_ProfileMGMT_CreateNewProfile", "tap AutomationId_ProfileMGMT_CreateProfileManually",
+            "type AutomationId_ProfileMGMT_SettingsPage_URL " + ServerUrl, "tap NEXT", "wait 1500",
+            "type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen",
+            "type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234", "wait 2000",
+            "back");
+    }
+}
