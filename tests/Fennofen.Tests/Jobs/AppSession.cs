@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using FennofenServer;
@@ -50,12 +51,28 @@ namespace Fennofen.Tests.Jobs
             return Screen;
         }
 
+        /// <summary>Lets the app work until the screen shows the text (or the time is up); the screen then.</summary>
+        protected string WaitFor(string text, int milliseconds = 20000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Screen.Contains(text) && clock.ElapsedMilliseconds < milliseconds)
+            {
+                Phone.Execute("wait 200");
+            }
+
+            return Screen;
+        }
+
         /// <summary>A new profile for the server with user demo and PIN 1234, up to the welcome page (its maintenance notice closed).</summary>
-        protected string SignIn() => Do(
-            "tap AutomationId_ProfileMGMT_CreateNewProfile", "tap AutomationId_ProfileMGMT_CreateProfileManually",
-            "type AutomationId_ProfileMGMT_SettingsPage_URL " + ServerUrl, "tap NEXT", "wait 1500",
-            "type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen",
-            "type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234", "wait 2000",
-            "back");
+        protected string SignIn()
+        {
+            Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "tap AutomationId_ProfileMGMT_CreateProfileManually",
+                "type AutomationId_ProfileMGMT_SettingsPage_URL " + ServerUrl, "tap NEXT");
+            WaitFor("AutomationId_ProfileMGMT_CustomLogin_UserName");
+            Do("type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen",
+                "type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234");
+            WaitFor("WelcomePage");
+            return Do("wait 500", "back");
+        }
     }
 }
