@@ -19,6 +19,14 @@ namespace Phone
                 ?? _targets.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase)).Element;
         }
 
+        static bool Inside(Element element, Element container)
+        {
+            for (var e = element.Parent; e != null; e = e.Parent)
+                if (e == container)
+                    return true;
+            return false;
+        }
+
         void Answer(string button)
         {
             var dialog = _dialogs[_dialogs.Count - 1];
@@ -26,7 +34,8 @@ namespace Phone
             dialog.Answer(button);
         }
 
-        bool Tap(string key)
+        /// <summary>tap (taps 1) or doubletap (taps 2) on an element or a dialog's button.</summary>
+        bool Tap(string key, int taps = 1)
         {
             if (_dialogs.Count > 0)
             {
@@ -45,6 +54,9 @@ namespace Phone
                 _out.WriteLine($"no element '{key}' on this screen");
                 return false;
             }
+            // A touch on a view that wraps a tappable content lands on that content.
+            if (target is ContentView wrapper && !Tappable(wrapper) && wrapper.Content is View content && Tappable(content))
+                target = content;
             for (var element = target; element != null; element = element.Parent)
             {
                 if (element is VisualElement visual && !visual.IsEnabled)
@@ -79,8 +91,8 @@ namespace Phone
                                 picker.SelectedIndex = picker.Items.IndexOf(b);
                         }));
                         return true;
-                    case View view when Tappable(view):
-                        foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired <= 1))
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => Math.Max(g.NumberOfTapsRequired, 1) == taps):
+                        foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => Math.Max(g.NumberOfTapsRequired, 1) == taps))
                             gesture.SendTapped(view);
                         return true;
                     case Cell cell when cell.Parent is ListView list && _rows.TryGetValue(cell, out var row):
@@ -107,6 +119,10 @@ namespace Phone
         bool TypeInto(string argument)
         {
             var space = argument.IndexOf(' ');
+            // An id may hold spaces (a field's label): when the first word names nothing, the longest leading words that do.
+            for (var cut = argument.LastIndexOf(' '); cut > space && Find(argument.Substring(0, space)) == null; cut = argument.LastIndexOf(' ', cut - 1))
+                if (Find(argument.Substring(0, cut)) != null)
+                    space = cut;
             var key = space < 0 ? argument : argument.Substring(0, space);
             var text = space < 0 ? "" : argument.Substring(space + 1);
             if (_dialogs.Count > 0 && _dialogs[_dialogs.Count - 1].Input != null)
@@ -120,6 +136,10 @@ namespace Phone
                 _out.WriteLine($"no element '{key}' on this screen");
                 return false;
             }
+            // A composite control (a layout around its field): the text goes to the first input inside it.
+            if (target is Layout)
+                target = _targets.Select(t => t.Element).FirstOrDefault(e =>
+                    (e is InputView || e is Picker || e is DatePicker || e is TimePicker) && Inside(e, target)) ?? target;
             var number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value);
             switch (target)
             {

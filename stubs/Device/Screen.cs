@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
@@ -158,6 +159,9 @@ namespace Phone
                 Walk(child, depth, screen, consume);
         }
 
+        /// <summary>Rows whose view was built: the renderer raises ItemAppearing once when a row first comes on screen.</summary>
+        readonly ConditionalWeakTable<Cell, object> _rowsShown = new ConditionalWeakTable<Cell, object>();
+
         void WalkList(ListView list, int depth, StringBuilder screen, bool consume)
         {
             var controller = (IListViewController)list;
@@ -168,6 +172,11 @@ namespace Phone
             {
                 var cell = group[i];
                 _rows[cell] = (g, i);
+                if (!_rowsShown.TryGetValue(cell, out _))
+                {
+                    _rowsShown.Add(cell, null);
+                    controller.SendCellAppearing(cell);
+                }
                 screen.Append(' ', depth * 2).AppendLine("Item" + (list.SelectedItem != null && Equals(list.SelectedItem, cell.BindingContext) ? " (selected)" : ""));
                 Walk(cell, depth + 1, screen, consume);
             }
@@ -307,6 +316,7 @@ namespace Phone
                 case ActivityIndicator busy: return busy.IsRunning ? $"{kind} busy" : null;
                 case Image image: return $"{kind} {Source(image.Source)}";
                 case WebView web: return $"{kind} {Url(web)}";
+                case Xamarin.Forms.GoogleMaps.Map map: return $"{kind} pins: {string.Join(", ", map.Pins.Where(p => p.IsVisible).Select(p => Quoted(p.Label)))}";
                 case TextCell cell: return $"{kind} {Quoted(cell.Text)}" + (string.IsNullOrEmpty(cell.Detail) ? "" : $" {Quoted(cell.Detail)}");
                 case SwitchCell cell: return $"{kind} {Quoted(cell.Text)} {(cell.On ? "on" : "off")}";
                 case EntryCell cell: return $"{kind} {Quoted(cell.Label)} {Quoted(cell.Text)}";

@@ -36,6 +36,12 @@ namespace Phone
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
             DeviceHost.DataDirectory = DataDir;
+            DeviceHost.Activity = null;
+            // A new phone process: animations an app that ran before left running stop with its ticker.
+            Ticker.SetDefault(new DeviceTicker());
+            ZXing.Mobile.ScannerCamera.FrameSource = null;
+            // A phone start is a new process: no popups of an app started before.
+            Rg.Plugins.Popup.Services.PopupNavigation.SetInstance(null);
             DeviceHost.ApplicationLoaded = Show;
             DeviceHost.Report = line => _out.WriteLine("[phone] " + line);
             DeviceHost.QuitRequested = () => Closed = true;
@@ -59,7 +65,7 @@ namespace Phone
         /// <summary>The app was quit or left by its last back press.</summary>
         public bool Closed { get; private set; }
 
-        /// <summary>The back key. Defaults to what Forms' Android activity does; a started activity may replace it.</summary>
+        /// <summary>The back key. Defaults to the started activity's OnBackPressed, else what Forms' Android activity does.</summary>
         public Action BackPressed { get; set; }
 
         /// <summary>The screen printed last.</summary>
@@ -90,14 +96,33 @@ namespace Phone
                 var show = true;
                 Safely(() =>
                 {
+                    // A touch or key reaches the activity first (Android's onUserInteraction).
+                    if (command == "tap" || command == "doubletap" || command == "type" || command == "back")
+                        DeviceHost.Activity?.DispatchUserInteraction();
                     switch (command)
                     {
                         case "tap": show = Tap(argument); break;
+                        case "doubletap": show = Tap(argument, 2); break;
                         case "type": show = TypeInto(argument); break;
                         case "back":
                             if (_dialogs.Count > 0) Answer(null);
-                            else (BackPressed ?? DefaultBack)();
+                            else (BackPressed ?? (DeviceHost.Activity == null ? DefaultBack : (Action)ActivityBack))();
                             break;
+                        case "camera": HoldBeforeCamera(argument); break;
+                        case "link":
+                            // A deep link opened elsewhere on the phone: Android hands it to the running single-top activity.
+                            if (DeviceHost.Activity == null) { _out.WriteLine("no activity takes links"); show = false; }
+                            else DeviceHost.Activity.PerformNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(argument)));
+                            break;
+                        case "sleep":
+                            // Home: the app stays in the background; the phone shows its home screen and status bar.
+                            App?.SendSleep();
+                            LastScreen = "=== home screen ===\n" + string.Concat(AndroidX.Core.App.NotificationManagerCompat.From(null).ActiveNotifications
+                                .Select(n => $"  Notification \"{Text(n.Title)}\" \"{Text(n.Text)}\"\n"));
+                            _out.Write(LastScreen);
+                            show = false;
+                            break;
+                        case "resume": App?.SendResume(); break;
                         case "show": break;
                         case "wait":
                             if (int.TryParse(argument, out var ms)) Pump(int.MaxValue, ms);
@@ -109,7 +134,7 @@ namespace Phone
                             show = false;
                             break;
                         default:
-                            _out.WriteLine($"unknown command '{command}': tap, type, back, show, wait, quit");
+                            _out.WriteLine($"unknown command '{command}': tap, doubletap, type, back, camera, sleep, resume, link, show, wait, quit");
                             show = false;
                             break;
                     }
@@ -178,6 +203,17 @@ namespace Phone
                 return;
             }
             _out.WriteLine("[phone] back on the first page: the app closes");
+            App?.SendSleep();
+            Closed = true;
+        }
+
+        /// <summary>Back through the started activity; when it finishes, the app goes to sleep and closes.</summary>
+        void ActivityBack()
+        {
+            var activity = DeviceHost.Activity;
+            activity.OnBackPressed();
+            if (!activity.IsFinishing)
+                return;
             App?.SendSleep();
             Closed = true;
         }

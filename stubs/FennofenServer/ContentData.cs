@@ -71,10 +71,13 @@ namespace FennofenServer
                 var value = item.Properties?.FirstOrDefault(p => p.PropertyId == f.PropertyId);
                 var field = JsonConvert.DeserializeObject<ItemPropertyDTO>(JsonConvert.SerializeObject(f));
                 field.ItemId = item.Id;
-                field.Value = value?.Value;
+                // A child-items field holds the id of its child list.
+                field.Value = value?.Value ?? (f.Type == ItemFieldTypeDTO.ChildItems ? Lists.FirstOrDefault(l => l.ParentListId == list.Id)?.Id.ToString() : null);
                 field.ValueId = value?.ValueId;
                 field.SelectedValueIds = value?.SelectedValueIds ?? new List<int>();
                 field.LocationValue = value?.LocationValue;
+                // A selection's value is its picker label, as Update stores it.
+                field.Value = field.Value ?? (field.ValueId.HasValue || field.SelectedValueIds.Count > 0 ? Text(field) : null);
                 return field;
             }).ToList();
             item.Title = Text(item.Properties.FirstOrDefault(p => p.PropertyId == TitleField));
@@ -99,9 +102,9 @@ namespace FennofenServer
                 field.ValueId = value.ValueId;
                 field.SelectedValueIds = value.SelectedValueIds ?? new List<int>();
                 field.LocationValue = value.LocationValue;
-                if (field.ValueId.HasValue && field.Value == null)
+                if ((field.ValueId.HasValue || field.SelectedValueIds.Count > 0) && field.Value == null)
                 {
-                    field.Value = Picker(field.PickerId)?.Values.FirstOrDefault(v => v.Id == field.ValueId)?.Label;
+                    field.Value = Text(field);
                 }
             }
 
@@ -221,6 +224,9 @@ namespace FennofenServer
         public List<ServerScript> Scripts { get; set; } = new List<ServerScript>();
         public List<ServerTransition> Transitions { get; set; } = new List<ServerTransition>();
 
+        /// <summary>The item page's tabs: the "sf3" overview panel, field tabs and child-list tabs.</summary>
+        public List<TabModel> Tabs { get; set; } = new List<TabModel>();
+
         /// <summary>The list's script (a JavaScript run(context) function) that the device runs for its action buttons.</summary>
         public string ScriptSource { get; set; }
 
@@ -232,17 +238,30 @@ namespace FennofenServer
             WorkspaceName = WorkspaceName,
             ItemType = ItemType,
             Columns = Columns,
+            Tabs = Tabs,
             IsMapAvailable = Fields.Any(f => f.Type == ItemFieldTypeDTO.Location),
             CreateItemInfo = new SimpleItemCreationInfoDTO { HideCreateButton = !CanCreateItem },
             AreCommentsAvailable = true,
             AreAttachmentsAvailable = true,
             AreAttachmentsAvailableForCreation = true,
             NestedLists = content.Lists.Where(l => l.ParentListId == Id).Select(l => new NestedListInfo { ListId = l.Id, Label = l.Label }).ToList(),
+            CreateChildItemInfo = ChildInfo(content.Lists.Where(l => l.ParentListId == Id)
+                .Select(l => new CreateChildItemModel
+                {
+                    ListId = l.Id, ListName = l.Label, HideCreateButton = !l.CanCreateItem, Properties = l.Fields.Where(f => l.CreateFields.Contains(f.PropertyId)).ToList()
+                })),
             ToolBarActionButtons = ActionButtons.Select(b => new ToolBarActionButtonDTO
             {
                 Id = b.Id, ButtonCaption = b.ButtonCaption, ListScriptId = b.ListScriptId, ScriptId = b.ScriptId, HasParameters = b.HasParameters
             }).ToList()
         };
+
+        private static ChildItemInfoDTO ChildInfo(IEnumerable<CreateChildItemModel> lists)
+        {
+            var info = new ChildItemInfoDTO();
+            info.AddRange(lists);
+            return info;
+        }
     }
 
     public class SortField
@@ -304,7 +323,7 @@ namespace FennofenServer
     {
         public static void Map(WebApplication app, ServerData data, string dataPath)
         {
-            var content = ContentData.Load(dataPath);
+            var content = data.Content = ContentData.Load(dataPath);
             ListRoutes.Map(app, data, content);
             ItemRoutes.Map(app, data, content);
             ItemRoutes.MapAudits(app, data, content);

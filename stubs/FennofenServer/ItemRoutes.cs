@@ -10,6 +10,12 @@ using VelbeRa.Fennofen.Dto;
 
 namespace FennofenServer
 {
+    /// <summary>A field update with the answers to the parameters of the state transition it makes.</summary>
+    public class FieldsUpdate : ItemUpdateRequest
+    {
+        public List<PropertyValue> Parameters { get; set; }
+    }
+
     public static class ItemRoutes
     {
         public static void Map(WebApplication app, ServerData data, ContentData content)
@@ -57,7 +63,7 @@ namespace FennofenServer
 
             app.MapPost(api + "/fields", async (HttpRequest request, int id) =>
             {
-                var body = await request.ReadDto<ItemUpdateRequest>();
+                var body = await request.ReadDto<FieldsUpdate>();
                 return data.Auth(request, content, () => WithItem(content, id, item =>
                 {
                     if (body?.Properties?.FirstOrDefault(p => item.Properties.FirstOrDefault(f => f.PropertyId == p.PropertyId)?.IsReadOnly == true) is ItemPropertyDTO readOnly)
@@ -72,6 +78,18 @@ namespace FennofenServer
                     {
                         item.Properties = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ItemPropertyDTO>>(snapshot);
                         return ServerHost.Error(StatusCodes.Status400BadRequest, error);
+                    }
+
+                    // The answers to the transition's parameters go into the item's history as a comment.
+                    var transition = content.List(item.ListId ?? 0)?.Transitions.FirstOrDefault(t => t.ToStatusId == item.Properties.FirstOrDefault(p => p.PropertyId == ContentData.StatusField)?.ValueId);
+                    if (body?.Parameters?.Count > 0 && transition != null && before != transition.ToStatusId)
+                    {
+                        item.Comments.Add(new CommentDTO
+                        {
+                            Id = content.NextId(), CreationDate = DateTime.UtcNow, CreatedBy = data.Authenticate(request).Name,
+                            Description = transition.Title + ": " + string.Join(", ", transition.Parameters.Select(p => p.ScreenLabel + ": "
+                                + body.Parameters.FirstOrDefault(a => a.Id?.ToString() == new string(p.ParameterId.Where(char.IsDigit).ToArray()))?.Value))
+                        });
                     }
 
                     return ServerHost.Dto(item);

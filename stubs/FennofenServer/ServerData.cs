@@ -22,6 +22,10 @@ namespace FennofenServer
         public List<ServerWorkspace> Workspaces { get; set; } = new List<ServerWorkspace>();
         public ServerMaintenance Maintenance { get; set; }
 
+        /// <summary>The installation's content (lists, items, ...), for setting up and checking it in-process.</summary>
+        [JsonIgnore]
+        public ContentData Content { get; set; }
+
         public static ServerData Load(string path) => JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(path));
 
         public ServerUser FindUser(string name, string password) =>

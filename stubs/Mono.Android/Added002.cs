@@ -118,6 +118,9 @@ namespace AndroidX.Core.App
             Android.App.Application.Say($"notification {id}: {notification.Title} - {notification.Text}");
         }
 
+        /// <summary>The notifications in the status bar, as the phone's notification shade lists them.</summary>
+        public List<Notification> ActiveNotifications { get { lock (_shown) return new List<Notification>(_shown.Values); } }
+
         public void Cancel(int id)
         {
             bool removed;
@@ -189,12 +192,15 @@ namespace Android.Provider
 
 namespace Java.Lang
 {
-    /// <summary>java.lang.System's properties: the phone's network proxy is the host's HTTP_PROXY (http.proxyHost/Port).</summary>
+    /// <summary>java.lang.System's properties: the phone's network proxy (http.proxyHost/Port) is NetworkProxy, else the host's HTTP_PROXY.</summary>
     public static class JavaSystem
     {
+        /// <summary>The proxy address set in the phone's network settings; unset, the host's HTTP_PROXY.</summary>
+        public static string NetworkProxy { get; set; }
+
         public static string GetProperty(string key)
         {
-            if (!System.Uri.TryCreate(System.Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "", UriKind.Absolute, out var proxy)) return null;
+            if (!System.Uri.TryCreate(NetworkProxy ?? System.Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "", UriKind.Absolute, out var proxy)) return null;
             return key == "http.proxyHost" ? proxy.Host : key == "http.proxyPort" ? proxy.Port.ToString() : null;
         }
     }

@@ -64,7 +64,11 @@ namespace Prism.Plugin.Popups
                 await PopupNavigation.PushAsync(popup);
             }
             else
+            {
+                // A page pushed from over popups closes them first (OnNavigatedFrom, Destroy).
+                await ClearPopups(CreateParameters(null, null, NavigationMode.New), false);
                 await base.DoPush(currentPage is PopupPage ? PageUtilities.GetCurrentPage(Application.Current.MainPage) : currentPage, page);
+            }
         }
 
         protected override async Task GoBackInternal(INavigationParameters parameters)

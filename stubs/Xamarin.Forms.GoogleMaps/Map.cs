@@ -87,8 +87,11 @@ namespace Xamarin.Forms.GoogleMaps
         private double ViewWidth => Width > 0 ? Width : DefaultWidth;
         private double ViewHeight => Height > 0 ? Height : DefaultHeight;
 
-        /// <summary>Moves as the native map does: move started, new camera and region, camera changed, idle.</summary>
-        private void MoveTo(Position target, double zoom)
+        /// <summary>
+        /// Moves as the native map does: later on the main thread (a map being built finishes its bindings first),
+        /// then move started, new camera and region, camera changed, idle.
+        /// </summary>
+        private void MoveTo(Position target, double zoom) => Device.BeginInvokeOnMainThread(() =>
         {
             zoom = Math.Max(0, Math.Min(MaxZoom, zoom));
             CameraMoveStarted?.Invoke(this, new CameraMoveStartedEventArgs(false));
@@ -97,7 +100,7 @@ namespace Xamarin.Forms.GoogleMaps
             SetValue(VisibleRegionPropertyKey, RegionFor(camera));
             CameraChanged?.Invoke(this, new CameraChangedEventArgs(camera));
             CameraIdled?.Invoke(this, new CameraIdledEventArgs(camera));
-        }
+        });
 
         private MapSpan RegionFor(CameraPosition camera)
         {

@@ -16,6 +16,9 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Shows what the phone does outside the app's screen (opening a URL, ...).</summary>
         public static Action<string> Report { get; set; } = Console.WriteLine;
 
+        /// <summary>The activity that loaded the shown application (none for an app started without one).</summary>
+        public static global::Android.App.Activity Activity { get; set; }
+
         /// <summary>Runs when the app asks to quit (Application.Quit).</summary>
         public static Action QuitRequested { get; set; }
 

@@ -98,8 +98,9 @@ namespace Xamarin.Forms.Platform.Android
     {
         Timer _timer;
 
+        // A ticker no longer the default (an app that ran before on the device) stops.
         protected override void EnableTimer() =>
-            _timer = new Timer(_ => DeviceHost.MainThread.Enqueue(() => SendSignals()), null, 0, 16);
+            _timer = new Timer(_ => { if (Default == this) DeviceHost.MainThread.Enqueue(() => SendSignals()); else DisableTimer(); }, null, 0, 16);
 
         protected override void DisableTimer()
         {

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init installs the device's platform services
-// (main-thread queue, timers, ticker, named sizes, system resources) as the Android platform does.
+// (main-thread queue, timers, ticker, named sizes, system resources, property store) as the Android platform does.
 using System;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -23,6 +23,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlags(s_flags);
             DependencyService.Register<ISystemResourcesProvider, DeviceResourcesProvider>();
+            DependencyService.Register<IDeserializer, Deserializer>();
             // Style sheets and XAML resources load through Xamarin.Forms.Xaml's ResourcesLoader, found among the loaded assemblies.
             System.Reflection.Assembly.Load("Xamarin.Forms.Xaml");
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute), typeof(ExportFontAttribute) });

@@ -30,6 +30,7 @@ namespace Xamarin.Forms.Platform.Android
             _application = application ?? throw new ArgumentNullException(nameof(application));
             if (AndroidAppLinks.Instance != null)
                 ((IApplicationController)application).SetAppIndexingProvider(AndroidAppLinks.Instance);
+            DeviceHost.Activity = this;
             DeviceHost.LoadApplication(application);
             CheckForAppLink(Intent);
         }

@@ -399,11 +399,12 @@ namespace VelbeRa.Fennofen.Core.Models
         Descending
     }
 
+    /// <summary>What a filter popup asks for; its callers name the one "set the filter" command three ways.</summary>
     public enum FilterCommandType
     {
         None,
         SetFilter,
-        Apply,
-        ApplyFilter
+        Apply = SetFilter,
+        ApplyFilter = SetFilter
     }
 }

@@ -24,11 +24,16 @@ namespace Fennofen.Tests.Jobs
         {
             Server = await ServerHost.StartAsync("http://127.0.0.1:0");
             Phone = new TextPhone(new StringWriter(), Path.Combine(Path.GetTempPath(), "fennofen-job-" + Guid.NewGuid().ToString("N")));
+            // A new app process: the three-second single-click guards (statics) start unset.
+            VelbeRa.Fennofen.Forms.UI.Commands.SingleClickCommand.ResetLastClick();
+            VelbeRa.Fennofen.Forms.UI.Commands.SingleClickCommandAsync.ResetLastClick();
             Phone.Boot(Apps.Fennofen);
         }
 
         public async Task DisposeAsync()
         {
+            // The app sleeps as the phone closes it, stopping its web server on the fixed port for the next test's app.
+            Phone.Execute("quit");
             Phone.Dispose();
             await Server.DisposeAsync();
             try
@@ -60,6 +65,17 @@ namespace Fennofen.Tests.Jobs
                 Phone.Execute("wait 200");
             }
 
+            return Screen;
+        }
+
+        /// <summary>Quits the app and starts it again on the same data folder, as a second start of the phone.</summary>
+        protected string Restart()
+        {
+            var dataDir = Phone.DataDir;
+            Do("quit");
+            Phone.Dispose();
+            Phone = new TextPhone(new StringWriter(), dataDir);
+            Phone.Boot(Apps.Fennofen);
             return Screen;
         }
 

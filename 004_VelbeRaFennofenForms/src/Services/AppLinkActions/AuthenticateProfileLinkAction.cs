@@ -54,14 +54,15 @@ namespace VelbeRa.Fennofen.Forms.Services.AppLinkActions
         {
             // The current profile is deactivated before the new one is created from the full link
             // URI; the created profile is marked as a QR login.
-            ProfileService.DeactivateCurrentProfile().SelectMany(_ => ProfileService.CreateWithQrData(CurrentAppLink.Uri.ToString())).Do(p =>
+            var link = CurrentAppLink.Uri.ToString();
+            ProfileService.DeactivateCurrentProfile().SelectMany(_ => ProfileService.CreateWithQrData(link)).Do(p =>
             {
                 p.ProfileType = ProfileType.QRLogin;
             }).SubscribeOn(_scheduler.TaskPool).ObserveOn(_scheduler.Dispatcher).Subscribe(OnProfileAuthenticated, e =>
             {
                 // HandleException is not awaited, so the navigation it starts runs unobserved.
                 HandleException(e);
-            }).Dispose();
+            });
 
             // The link is cleared straight after subscribing, not when the login finishes, so the
             // same link cannot be handled twice.

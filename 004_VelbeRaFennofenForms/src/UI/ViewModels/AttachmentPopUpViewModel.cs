@@ -74,8 +74,10 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             }
             else if (chosen == annotate)
             {
-                await SetPopupResult(_attachment, forceClose: true);
-                await NavigateTo<ImageAnnotationPageViewModel>(_attachment);
+                // Closing navigates back to this view model too, which clears _attachment.
+                var attachment = _attachment;
+                await SetPopupResult(attachment, forceClose: true);
+                await NavigateTo<ImageAnnotationPageViewModel>(attachment);
             }
         }
 

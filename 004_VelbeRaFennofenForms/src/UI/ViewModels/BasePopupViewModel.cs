@@ -68,7 +68,10 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                 _isClosing = true;
                 // A popup closing itself (background tap, back key) may still be leaving the stack;
                 // only a popup still on top is closed here, so the one below is never popped.
+                // A forced close waits a moment for a popup above that is still closing (a menu that chose for it).
                 await Task.Yield();
+                for (var i = 0; forceClose && i < 20 && PopupNavigation.Instance.PopupStack.Contains(page) && PopupNavigation.Instance.PopupStack.LastOrDefault() != page; i++)
+                    await Task.Delay(50);
                 if (PopupNavigation.Instance.PopupStack.LastOrDefault() == page)
                     await NavigateBack();
             }

@@ -117,6 +117,7 @@
     }
   };
   window.addEventListener('message', function (e) { window.receiveMessage(e.data); });
+  window.onAppMessage = window.receiveMessage; // HybridWebView posts here
 
   var searchTimer;
   searchBox.addEventListener('input', function () {

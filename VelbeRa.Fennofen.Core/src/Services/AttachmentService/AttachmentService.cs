@@ -16,6 +16,7 @@ using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Services.FileService;
 using VelbeRa.Fennofen.Core.Services.ItemService;
+using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.Storage;
 using VelbeRa.Fennofen.Dto;
 
@@ -31,12 +32,14 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
         private readonly ItemStore _store;
         private readonly IStorageService _storage;
         private readonly IFileService _files;
+        private readonly IProfileService _profiles;
         private readonly Subject<Attachment> _added = new Subject<Attachment>();
         private readonly Subject<Attachment> _removed = new Subject<Attachment>();
         private readonly Subject<Attachment> _removing = new Subject<Attachment>();
 
-        public AttachmentService(ItemStore store, IStorageService storage, IFileService files)
+        public AttachmentService(ItemStore store, IStorageService storage, IFileService files, IProfileService profiles)
         {
+            _profiles = profiles;
             _store = store;
             _storage = storage;
             _files = files;
@@ -130,7 +133,7 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
             }
 
             var item = _store.Find(itemId) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-            var attachment = (attachmentId > 0 ? await GetAttachmentById(attachmentId).ConfigureAwait(false) : null) ?? new Attachment { CreationDate = DateTime.Now };
+            var attachment = (attachmentId > 0 ? await GetAttachmentById(attachmentId).ConfigureAwait(false) : null) ?? new Attachment { CreationDate = DateTime.Now, CreatedBy = _profiles.CurrentProfile?.UserInfo?.Name };
             attachment.ItemId = item.Id;
             attachment.LocalFilePath = path;
             attachment.FullSizeImagePath = path;
@@ -159,6 +162,7 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
             }
 
             var typed = attachment.ResolveType();
+            typed.ThumbnailPath = _files.Exists(typed.ThumbnailPath) ? typed.ThumbnailPath : path;
             _added.OnNext(typed);
             return typed;
         }
@@ -175,9 +179,9 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
             });
         }
 
-        /// <summary>The item's comments as feed entries.</summary>
+        /// <summary>The item's comments as feed entries; their ids are negated, as the feed finds and removes attachments by id and comment rows count their own ids.</summary>
         public Task<List<CommentAttachment>> Comments(Item item) => _store.Local<Comment, List<CommentAttachment>>(c => c.Table<Comment>().Where(m => m.ItemId == item.Id).ToList()
-            .Select(m => new CommentAttachment { Id = m.Id, ServerId = m.ServerId, ItemId = m.ItemId, Description = m.Description, CreatedBy = m.CreatedBy, CreationDate = m.CreationDate, MimeType = "comment" })
+            .Select(m => new CommentAttachment { Id = -m.Id, ServerId = m.ServerId, ItemId = m.ItemId, Description = m.Description, CreatedBy = m.CreatedBy, CreationDate = m.CreationDate, MimeType = "comment" })
             .ToList());
 
         private async Task<string> Download(Attachment attachment, string folder, CancellationToken cancellationToken)

@@ -114,7 +114,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         /// answer replaces the item, or whose refusal undoes the change). An item the server does
         /// not have yet takes its fields along when it is created.
         /// </summary>
-        public async Task<Item> UpdateFields(Item item, IList<ItemProperty> changes)
+        public async Task<Item> UpdateFields(Item item, IList<ItemProperty> changes, List<PropertyValue> parameters = null)
         {
             var original = JsonConvert.DeserializeObject<List<ItemProperty>>(JsonConvert.SerializeObject(item.Properties));
             foreach (var change in changes)
@@ -131,7 +131,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             Save(item);
             if (!item.IsNew)
             {
-                await Jobs.Add(ItemSynchronizationJob.Create(item, changes, original)).ConfigureAwait(false);
+                await Jobs.Add(ItemSynchronizationJob.Create(item, changes, original, parameters)).ConfigureAwait(false);
             }
 
             return item;

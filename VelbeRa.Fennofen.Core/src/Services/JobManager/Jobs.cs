@@ -82,6 +82,9 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
     {
         public List<ItemProperty> Properties { get; set; } = new List<ItemProperty>();
         public List<ItemProperty> Original { get; set; } = new List<ItemProperty>();
+
+        /// <summary>The answers to the parameters of the state transition the change makes, if any.</summary>
+        public List<PropertyValue> Parameters { get; set; }
     }
 
     /// <summary>
@@ -98,7 +101,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
         /// original: the fields before the change (by default the item's values: make the job
         /// before the change is applied).
         /// </summary>
-        public static JobInfo Create(Item item, IList<ItemProperty> changed, IEnumerable<ItemProperty> original = null) => new JobInfo
+        public static JobInfo Create(Item item, IList<ItemProperty> changed, IEnumerable<ItemProperty> original = null, List<PropertyValue> parameters = null) => new JobInfo
         {
             JobType = JobType.ItemSynchronization,
             ItemId = item.Id,
@@ -107,7 +110,8 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
             SerializedData = JsonConvert.SerializeObject(new ItemSynchronizationData
             {
                 Properties = changed.ToList(),
-                Original = (original ?? item.Properties).Where(o => changed.Any(p => p.PropertyId == o.PropertyId)).ToList()
+                Original = (original ?? item.Properties).Where(o => changed.Any(p => p.PropertyId == o.PropertyId)).ToList(),
+                Parameters = parameters
             })
         };
 
@@ -116,7 +120,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
             var data = Data(job.SerializedData);
             var item = LoadItem(job.ItemId);
             var dto = await Rest.Post<ItemDTO>($"items/{ServerIdOf(item)}/fields",
-                new ItemUpdateRequest { Properties = data.Properties.Select(p => p.ToDto()).ToList() }).ConfigureAwait(false);
+                new { Properties = data.Properties.Select(p => p.ToDto()).ToList(), data.Parameters }).ConfigureAwait(false);
             Apply(item, dto);
             SaveItem(item);
             return new ItemStatusJobNotification { Item = item };

@@ -32,7 +32,7 @@ namespace VelbeRa.Fennofen.Core.Services.UpdateService
         public Task UpdateItemField(PropertyUpdateRequest request) => Update(request.ItemId, new ItemProperty
         {
             PropertyId = request.PropertyId, ItemId = request.ItemId, Value = request.Value, ValueId = request.ValueId, SelectedValueIds = request.SelectedValueIds
-        });
+        }, request.Parameters);
 
         /// <summary>An answer is set in the audit; an attachment answer is uploaded to the audit item.</summary>
         public async Task UpdateAuditQuestion(int auditId, IProperty property, bool isAttachment)
@@ -79,10 +79,10 @@ namespace VelbeRa.Fennofen.Core.Services.UpdateService
 
         private ItemService.ItemService Items => (ItemService.ItemService)_itemService;
 
-        private async Task Update(int itemId, ItemProperty change)
+        private async Task Update(int itemId, ItemProperty change, List<PropertyValue> parameters = null)
         {
             var item = await _itemService.GetById(itemId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-            await _store.UpdateFields(item, new[] { change }).ConfigureAwait(false);
+            await _store.UpdateFields(item, new[] { change }, parameters).ConfigureAwait(false);
         }
     }
 }

@@ -11,6 +11,7 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Navigation;
 using VelbeRa.Fennofen.Core.Analytics;
+using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Reactive;
@@ -23,8 +24,10 @@ using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Dto.Features;
+using VelbeRa.Fennofen.Forms.Data.Models.Properties;
 using VelbeRa.Fennofen.Forms.Extensions;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
+using VelbeRa.Fennofen.Forms.Services.FieldFactory;
 using VelbeRa.Fennofen.Forms.Services.MessagingService;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.CustomControls.Navigator;
@@ -171,6 +174,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
         {
             base.OnAppearing();
             SubscribeForTokenExpiration(_restClient, _scheduler);
+            FeedPanel.OnAppearing();
+        }
+
+        public override void OnDisappearing()
+        {
+            FeedPanel.OnDisappearing();
+            base.OnDisappearing();
         }
 
         public override void Destroy()
@@ -263,12 +273,19 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
             }
         }
 
-        private Task OpenHeaderPopup()
+        /// <summary>The header popup with the item's status field, its visible action buttons and its open state transitions.</summary>
+        private async Task OpenHeaderPopup()
         {
-            return NavigateTo<HeaderPopupViewModel>(new HeaderPopupModel
+            var status = CurrentItem?.Properties.FirstOrDefault(p => p.PropertyId.EqualsIgnoreCase("sf7"));
+            var transitions = CurrentItem == null ? null : await ErrorCatcher.WrapAsync(() => _itemService.GetStateTransitions(CurrentItem));
+            await NavigateTo<HeaderPopupViewModel>(new HeaderPopupModel
             {
                 ItemTitle = ItemTitle,
                 CurrentItem = CurrentItem,
+                Status = status == null ? null : ItemFieldFactory.GetItemField(status, NavigationService, EventAggregator, currentItem: CurrentItem) as SingleSelectProperty,
+                ToolBarActionButtons = CurrentItem?.ActionButtonFields.Where(f => !f.IsFieldHidden).Select(ActionButtonField.FromDTO)
+                    .SelectMany(f => f.ActionButtons.Where(b => !b.IsButtonHidden)).ToList(),
+                StateTransitions = transitions?.StateTransitions,
                 PanelPosition = CarouselPosition,
                 IsFeedPanelAvailable = IsFeedPanelAvailable
             });

@@ -6,7 +6,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading
         LoadProfile,
         VerifyNewQrProfile,
         VerifyExistingQrProfile,
-        RegisterNewUser,
-        LoginAsSuppliedUser
+        // A scanned QR code: a new profile (the popup's name for it) or a known one signing in again.
+        RegisterNewUser = VerifyNewQrProfile,
+        LoginAsSuppliedUser = VerifyExistingQrProfile
     }
 }

@@ -163,8 +163,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.Welcome
             _silentUpdate = true;
             UpdateWelcomeMessage();
 
-            // If we are navigating to this page by going back, we update the data.
-            if (parameters.GetNavigationMode() == NavigationMode.Back)
+            // If we are navigating to this page by going back, or its grid is still empty (first visit), we update the data.
+            if (parameters.GetNavigationMode() == NavigationMode.Back || GridItems.Count == 0)
             {
                 RefreshCommandInternal();
             }

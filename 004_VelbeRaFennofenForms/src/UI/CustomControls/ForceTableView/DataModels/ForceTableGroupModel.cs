@@ -19,7 +19,8 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.ForceTableView.DataModels
         public int SequenceNr { get; set; }
         public bool IsSelectable { get; set; }
         public bool IsSelected { get; set; }
-        public bool IsExpanded { get; set; }
+        /// <summary>Groups start open: without headers (a single group) their rows are only shown while expanded.</summary>
+        public bool IsExpanded { get; set; } = true;
         public ObservableCollection<T> GroupItems { get; set; } = new ObservableCollection<T>();
 
         public Color BackgroundColor { get; set; } = Color.Transparent;

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using FennofenServer;
+using Rg.Plugins.Popup.Services;
+using SignaturePad.Forms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Fennofen.Tests.Jobs
+{
+    [Collection("Device")]
+    public class FieldJobsTests : AppSession
+    {
+        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC";
+
+        private VelbeRa.Fennofen.Dto.ItemDTO PumpSeal => Server.Data().Content.Item(101);
+
+        /// <summary>Signs in and opens the "Replace pump seal" item's comments and attachments (the single-click guard let run out).</summary>
+        private string OpenFeed()
+        {
+            OpenItem();
+            return Do("tap AutomationId_ItemDetail_HeaderPopupButton", "tap AutomationId_HeaderView_AttachmentsAndComments", "wait 3500");
+        }
+
+        private string OpenItem()
+        {
+            SignIn();
+            Do("tap AutomationId_AppHeader_NavigatorButton", "tap AutomationId_WorkSpace_Navigator_Maintenance");
+            WaitFor("AutomationId_Tile_Replace pump seal");
+            Do("tap AutomationId_Tile_Replace pump seal");
+            WaitFor("AutomationId_Field_Tags");
+            return Do("wait 3000");
+        }
+
+        /// <summary>Puts a photo in the phone's gallery, picks it in the feed and sends it.</summary>
+        private string SendGalleryPhoto()
+        {
+            var gallery = Directory.CreateDirectory(Path.Combine(Phone.DataDir, "sdcard", "DCIM"));
+            File.WriteAllBytes(Path.Combine(gallery.FullName, "pump.png"), Convert.FromBase64String(Png));
+            return Do("tap AutomationId_FeedPanel_SelectImage", "tap Select picture", "wait 3000", "tap AutomationId_FeedPanel_Send", "wait 3500");
+        }
+
+        [Fact]
+        public void ACommentAndAGalleryPhotoAreSentFromTheItemsFeed()
+        {
+            Assert.Contains("AutomationId_FeedPanel_InputField", OpenFeed());
+            Assert.Contains("Seal kit ordered, arrives Tuesday.", Screen);
+
+            Do("type AutomationId_FeedPanel_InputField New seal fitted", "tap AutomationId_FeedPanel_Send", "wait 3500");
+            Assert.Contains("\"New seal fitted\"", Screen);
+            Assert.Contains(PumpSeal.Comments, c => c.Description == "New seal fitted" && c.CreatedBy == "demo");
+
+            SendGalleryPhoto();
+            Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump.png");
+            Assert.Contains("Label \"pump.png\"", Screen);
+            Assert.Contains("Seal kit ordered, arrives Tuesday.", Screen);
+            Assert.DoesNotContain("!! app error", Screen);
+        }
+
+        [Fact]
+        public void AnImageAttachmentOpensAndItsMenuDeletesIt()
+        {
+            OpenFeed();
+            SendGalleryPhoto();
+            Do("tap pump.png", "wait 3500");
+            Assert.Contains("[AutomationId_AttachmentPopUp_Title] \"PUMP.PNG\"", Screen);
+
+            Do("tap AutomationId_AttachmentPopUp_ContextMenuButton", "wait 500");
+            Assert.Contains("[AutomationId_AttachmentPopUp_Annotate] \"Annotate\"", Screen);
+            Do("tap AutomationId_AttachmentPopUp_Delete", "wait 3000");
+            Assert.Contains("=== ItemDetailsPage ===", Screen);
+            Assert.DoesNotContain("pump.png", Screen);
+            Assert.DoesNotContain(PumpSeal.Attachments, a => a.Filename == "pump.png");
+            Assert.Contains(PumpSeal.Attachments, a => a.Filename == "seal-spec.txt");
+        }
+
+        [Fact]
+        public void AnnotatingAnImageOpensItOnTheAnnotationPage()
+        {
+            OpenFeed();
+            SendGalleryPhoto();
+            Do("tap pump.png", "wait 3500", "tap AutomationId_AttachmentPopUp_ContextMenuButton", "wait 500", "tap AutomationId_AttachmentPopUp_Annotate");
+            Assert.Contains("=== ImageAnnotationPage ===", Screen);
+            Assert.Contains("js> setImageSrc('data:image/png;base64," + Png + "'", Screen);
+        }
+
+        [Fact]
+        public void AMultiSelectFieldsPickerSearchesAndAddsAValue()
+        {
+            Assert.Contains("[AutomationId_Field_Tags] \"Mechanical, Plumbing\"", OpenItem());
+
+            Do("tap AutomationId_Field_Tags", "wait 1500", "type AutomationId_SimpleFilter_SearchEntry saf", "wait 1500");
+            Assert.Contains("=== popup MultiSelectValuePickerPopup ===", Screen);
+            Assert.DoesNotContain("\"Electrical\"", Screen);
+
+            Do("tap Safety", "back", "wait 2500");
+            Assert.Contains("[AutomationId_Field_Tags] \"Mechanical, Safety, Plumbing\"", Screen);
+            Assert.Equal(new[] { 12, 13, 14 }, PumpSeal.Properties.First(p => p.PropertyId == "cf12").SelectedValueIds.OrderBy(i => i));
+        }
+
+        [Fact]
+        public void ASignatureDrawnOnThePadIsSavedWithWhoSigned()
+        {
+            OpenItem();
+            Do("tap AutomationId_Tab_Evidence", "wait 3500", "tap AutomationId_SignatureField_Signature");
+            WaitFor("=== popup SignaturePopUp ===");
+
+            // A finger on the pad: the device has no drawing command, so the stroke goes in through the pad's hook.
+            View Find(Element e) => e as SignaturePadView ?? ((IElementController)e).LogicalChildren.Select(Find).FirstOrDefault(v => v != null);
+            ((SignaturePadView)Find(PopupNavigation.Instance.PopupStack.Last())).AddStroke(new[] { new Point(5, 5), new Point(40, 25), new Point(80, 10) });
+            Do("type SignaturePopup_Person J. Smith", "back", "wait 3000");
+            Assert.Contains("=== ItemDetailsPage ===", Screen);
+            Assert.Contains("J. Smith", Newtonsoft.Json.JsonConvert.SerializeObject(PumpSeal.Properties.First(p => p.PropertyId == "cf15").Value));
+        }
+
+        [Fact]
+        public void ATransitionAsksItsParametersThenItsRequiredFieldsBeforeItRuns()
+        {
+            OpenItem();
+            Do("tap COMPLETE", "wait 2500");
+            Assert.Contains("=== popup ParametersPopUp ===", Screen);
+
+            Do("type AutomationId_Field_Completion note Seal replaced", "tap Automation_ScriptOverlay_Execute", "wait 3000");
+            Assert.Contains("[TitleLabel] \"Fill in Complete\"", Screen);
+            Assert.Equal(2, PumpSeal.Properties.First(p => p.PropertyId == "sf7").ValueId);
+
+            Do("type AutomationId_Field_Remark Fitted new seal", "wait 1000", "tap AutomationId_FlowControlButton_Proceed", "wait 3000");
+            Assert.Contains("=== ItemDetailsPage ===", Screen);
+            Assert.DoesNotContain("COMPLETE", Screen);
+            Assert.Equal(3, PumpSeal.Properties.First(p => p.PropertyId == "sf7").ValueId);
+            Assert.Equal("Fitted new seal", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf17")));
+        }
+    }
+}

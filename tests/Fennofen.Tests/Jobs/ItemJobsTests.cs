@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Fennofen.Tests.Jobs
+{
+    [Collection("Device")]
+    public class ItemJobsTests : AppSession
+    {
+        [Fact]
+        public void AnItemOpensWithItsStepsAndFieldsAndAnEditedFieldIsSavedOnTheServer()
+        {
+            SignIn();
+            Do("tap AutomationId_Tile_Fire extinguishers", "wait 2000");
+            Assert.Contains("[AutomationId_ItemDetailPage_Title] \"Check fire extinguishers\"", Screen);
+            Assert.Contains("[AutomationId_Tab_Evidence]", Screen);
+            Assert.Contains("[AutomationId_Field_Priority]\n                    Entry \"1\"", Screen);
+
+            Do("type AutomationId_Field_Remark Checked all floors", "wait 2000");
+            Assert.Equal("Checked all floors", (string)Field(ServerItem(102), "cf17"));
+
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "tap AutomationId_HeaderView_Steps");
+            Assert.Contains("[AutomationId_Steps_Overview]", Screen);
+            Assert.Contains("[AutomationId_Steps_Tasks]", Screen);
+            Assert.DoesNotContain("!! app error", Screen);
+        }
+
+        [Fact]
+        public void ChoosingAStatusInTheHeaderMenuRunsItsTransitionWithTheAnsweredParametersAndRequiredFields()
+        {
+            SignIn();
+            Do("tap AutomationId_Tile_Replace pump seal", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100");
+            Assert.Contains("[AutomationId_Field_Status] \"In progress\"", Screen);
+
+            Do("tap AutomationId_Field_Status", "wait 1500", "tap Done", "wait 2000");
+            Assert.Contains("=== popup ParametersPopUp", Screen);
+            Do("type AutomationId_Field_Completion note Seal replaced", "tap Automation_ScriptOverlay_Execute", "wait 1500");
+            Assert.Contains("[AutomationId_RequiredFields_PopupHeader]", Screen);
+            Do("type AutomationId_Field_Remark Seal swapped", "wait 2000", "tap AutomationId_FlowControlButton_Proceed", "wait 3000");
+
+            var item = ServerItem(101);
+            Assert.Equal(3, (int)Field(item, "sf7", "ValueId"));
+            Assert.Equal("Seal swapped", (string)Field(item, "cf17"));
+            Assert.Contains(item["Comments"], c => (string)c["Description"] == "Complete: Completion note: Seal replaced");
+        }
+
+        [Fact]
+        public void TheListHeaderCreatesAnItemOnceItsRequiredFieldsAreFilledAndOpensIt()
+        {
+            SignIn();
+            Do("tap AutomationId_Tile_Work orders", "wait 2000", "tap AutomationId_ListPage_HeaderPopupButton", "wait 3100",
+                "tap AutomationId_Listpage_CreateNewItemButton", "wait 3100", "tap AutomationId_FlowControlButton_Create and open", "wait 1000");
+            Assert.Contains("\"Fill in the fields Title\"", Screen);
+
+            Do("wait 2100", "back", "wait 1000", "back", "wait 1000", "type AutomationId_Field_Title Replace filter", "type AutomationId_Field_Priority 4",
+                "wait 500", "tap AutomationId_FlowControlButton_Create and open", "wait 3000");
+            Assert.Contains("[AutomationId_ItemDetailPage_Title] \"Replace filter\"", Screen);
+
+            Do("back", "wait 1000");
+            Assert.Contains("[AutomationId_ListPage_Title] \"Work orders\"", Screen);
+            var created = (JArray)ServerJson("lists/1/items?search=Replace filter")["Data"];
+            Assert.Equal("4", (string)Field((JObject)Assert.Single(created), "cf10"));
+        }
+
+        [Fact]
+        public void AChildListStepCreatesAChildItemUnderTheItem()
+        {
+            SignIn();
+            Do("tap AutomationId_Tile_Fire extinguishers", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 1000",
+                "tap AutomationId_HeaderView_Steps", "wait 3100", "tap AutomationId_Steps_Tasks", "wait 3100");
+            Assert.Contains("component=ChildListView&listId=4", Screen);
+
+            Do("tap AutomationId_ItemDetailPage_CreateNewItemButton", "wait 3100");
+            Assert.Contains("\"New Tasks of Check fire extinguishers\"", Screen);
+            Do("type AutomationId_Field_Title Refill extinguisher 3", "wait 500", "tap AutomationId_FlowControlButton_Create", "wait 3000");
+
+            var child = (JObject)Assert.Single((JArray)ServerJson("items/102/children?listId=4"));
+            Assert.Equal("Refill extinguisher 3", (string)child["Title"]);
+            Assert.DoesNotContain("=== popup CreateChildItemPopup", Screen);
+        }
+
+        private JObject ServerItem(int id) => (JObject)ServerJson("items/" + id);
+
+        /// <summary>What the server answers on one of its routes, as the signed-in user.</summary>
+        private JToken ServerJson(string route)
+        {
+            using (var http = new HttpClient { BaseAddress = new Uri(ServerUrl) })
+            {
+                var login = http.PostAsync("fennofen/api/session/login", new StringContent("{\"Login\":\"demo\",\"Password\":\"fennofen\"}", Encoding.UTF8, "application/json")).Result;
+                http.DefaultRequestHeaders.Add("Authorization", "Bearer " + JObject.Parse(login.Content.ReadAsStringAsync().Result)["AuthenticationToken"]);
+                return JToken.Parse(http.GetStringAsync("fennofen/api/" + route).Result);
+            }
+        }
+
+        private static JToken Field(JObject item, string propertyId, string member = "Value") =>
+            item["Properties"].First(p => (string)p["PropertyId"] == propertyId)[member];
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using VelbeRa.Fennofen.Core.MobileApi;
+using Xunit;
+
+namespace Fennofen.Tests.Jobs
+{
+    /// <summary>
+    /// A list's page, its header popup and the app's own web API. The device runs no JavaScript, so the tests ask the
+    /// app's web server on the loopback port what the embedded page would ask, while the phone keeps working.
+    /// </summary>
+    [Collection("Device")]
+    public class ListJobsTests : AppSession
+    {
+        private readonly HttpClient _http = new HttpClient { BaseAddress = new Uri(MobileApiParameters.BaseUrl), DefaultRequestHeaders = { ConnectionClose = true } };
+
+        // Taps closer than 3 s to the previous one are dropped by the app's single-click guard.
+        private string OpenList(string name)
+        {
+            Do("wait 3100", "tap AutomationId_AppHeader_NavigatorButton", "type AutomationId_General_SearchField " + name);
+            WaitFor("[AutomationId_List_Navigator_" + name + "]");
+            Do("wait 3100", "tap AutomationId_List_Navigator_" + name);
+            return WaitFor("[AutomationId_ListPage_Title] \"" + name);
+        }
+
+        /// <summary>Sends the page's request; the phone runs the commands meanwhile and then works on until the answer is in.</summary>
+        private string Api(string path, string body = null, params string[] meanwhile)
+        {
+            var request = body == null ? _http.GetStringAsync(path)
+                : _http.PostAsync(path, new StringContent(body, Encoding.UTF8, "application/json")).ContinueWith(t => t.Result.Content.ReadAsStringAsync()).Unwrap();
+            Do(meanwhile);
+            var clock = Stopwatch.StartNew();
+            while (!request.IsCompleted && clock.ElapsedMilliseconds < 20000)
+            {
+                Do("wait 100");
+            }
+
+            return request.Result;
+        }
+
+        private string[] Titles(string listId) =>
+            JObject.Parse(Api($"/api/items/list/{listId}?page=1&search=&fromServer=true"))["Items"].Select(i => (string)i["Title"]).ToArray();
+
+        [Fact]
+        public void AListShowsItsWebPageWhoseItemsRouteGivesTheCardsAndAListWithLocationsShowsItsMap()
+        {
+            SignIn();
+            OpenList("Work orders");
+            Assert.Contains("[AutomationId_ListPage_Title] \"Work orders\"", Screen);
+            Assert.Contains("HybridWebView [AutomationId_ListPageView] " + MobileApiParameters.BaseUrl + "/index.html?component=ListPageView&listId=list1", Screen);
+
+            Assert.Contains("app.js", Api("/index.html?component=ListPageView&listId=list1"));
+            var page = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"));
+            Assert.Equal(new[] { "Check fire extinguishers", "Lubricate conveyor", "Replace pump seal", "Fix lighting hall B" },
+                page["Items"].Select(i => (string)i["Title"]));
+            Assert.Equal("Open", (string)page["Items"][0]["Fields"].First(f => (string)f["Label"] == "Status")["Value"]);
+
+            OpenList("Sites");
+            Assert.Contains("VelbeRaMapView [map] pins: \"9301\", \"9302\"", Screen);
+            Assert.Contains("[AutomationId_MapView_LayerButton]", Screen);
+            Assert.DoesNotContain("!! app error", Screen);
+        }
+
+        [Fact]
+        public void TheListHeaderSwitchesBetweenCardsAndMapAndOpensTheCreatePopup()
+        {
+            SignIn();
+            OpenList("Sites");
+            Do("tap AutomationId_ListPage_HeaderPopupButton", "tap AutomationId_SwitchListViewButton", "wait 500");
+            Assert.Contains("/index.html?component=ListPageView&listId=list9300", Screen);
+            Assert.DoesNotContain("VelbeRaMapView", Screen);
+
+            Do("tap AutomationId_ListPage_HeaderPopupButton");
+            Assert.Contains("[AutomationId_SwitchListViewButton] \"\\uF009 Cards\" color=Black", Screen);
+            Do("tap AutomationId_SwitchMapViewButton", "wait 500");
+            Assert.Contains("VelbeRaMapView [map] pins: \"9301\", \"9302\"", Screen);
+
+            Do("tap AutomationId_ListPage_HeaderPopupButton", "tap AutomationId_Listpage_CreateNewItemButton", "wait 1000");
+            Assert.Contains("=== popup CreateItemPopup ===", Screen);
+            Assert.Contains("\"Create new Sites Item\"", Screen);
+        }
+
+        [Fact]
+        public void TheWebListsSettingsFilterAndSortItsItemsAndResetClearsThem()
+        {
+            SignIn();
+            OpenList("Work orders");
+            var set = Api("/api/navigate/list/list1/collection-settings", null,
+                "wait 1500", "type AutomationId_Field_Title e", "tap AutomationId_SortingButton", "back");
+            Assert.Equal("SetNewSettings", (string)JObject.Parse(set)["Data"]);
+            Assert.Equal(new[] { "Replace pump seal", "Lubricate conveyor", "Check fire extinguishers" }, Titles("list1"));
+            Assert.True((bool)JObject.Parse(Api("/api/items/list/list1?page=1"))["IsFiltered"]);
+
+            var reset = Api("/api/navigate/list/list1/collection-settings", null, "wait 1500", "tap AutomationId_ResetSettingsButton");
+            Assert.Equal("ResetSettings", (string)JObject.Parse(reset)["Data"]);
+            Assert.Equal(4, Titles("list1").Length);
+            Assert.Equal("Check fire extinguishers", Titles("list1")[0]);
+        }
+
+        [Fact]
+        public void TheWebApiGivesResourcesScansOpensTheTappedItemAndShowsTheErrorOfACode()
+        {
+            SignIn();
+            OpenList("Work orders");
+            var resources = JObject.Parse(Api("/api/navigate/getResources"));
+            Assert.True((bool)resources["IsConnectionAvailable"]);
+            Assert.Equal("Search items on the server", (string)resources["SearchPlaceholder"]);
+
+            Do("camera PUMP-101");
+            Assert.Equal("PUMP-101", (string)JObject.Parse(Api("/api/navigate/list/barcode-scan"))["Data"]);
+
+            Api("/api/navigate/error-dialog", "\"ScanBarcode\"", "wait 500");
+            Assert.Contains("\"The barcode could not be read.\"", Do("wait 500"));
+            Do("tap OK");
+
+            var card = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"].First(i => (string)i["Title"] == "Replace pump seal");
+            Assert.Equal("\"OK\"", Api($"/api/navigate/item-details/{card["ServerId"]}/{card["LocalId"]}"));
+            Assert.Contains("=== ItemDetailsPage ===", WaitFor("Replace pump seal"));
+            Assert.Contains("Replace pump seal", Screen);
+
+            // Opening an item turns the controls off: a scan then answers without a code.
+            Assert.Null((string)JObject.Parse(Api("/api/navigate/list/barcode-scan"))["Data"]);
+        }
+    }
+}
