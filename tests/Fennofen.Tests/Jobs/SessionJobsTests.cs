@@ -38,7 +38,7 @@ namespace Fennofen.Tests.Jobs
             Assert.DoesNotContain("!! app error", Screen);
         }
 
-        [Fact(Skip = "Blocked: ProfileLoading hands the new QR profile to ProfilesList with IsNavigatingBetweenPopups=true, which ProfilesList answers by skipping the PIN setup")]
+        [Fact]
         public void ScanningTheRegistrationQrCodeCreatesTheProfileAndAsksForItsPin()
         {
             Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "camera " + ServerUrl + "profile?token=demo-qr-1", "wait 2500");
@@ -47,6 +47,7 @@ namespace Fennofen.Tests.Jobs
 
             Do("type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234", "wait 2000", "back");
             Assert.Contains("=== WelcomePage ===", Screen);
+            Assert.Contains(Card, Restart());
         }
 
         [Fact]

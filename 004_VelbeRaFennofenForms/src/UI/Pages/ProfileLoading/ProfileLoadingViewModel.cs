@@ -154,7 +154,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading
             {
                 _isNavigating = true;
 
-                await NavigateTo<ProfilesListViewModel>(new ProfileRequest(profile, ProfileRequestType.NewProfile));
+                await NavigateTo<ProfilesListViewModel>(new ProfileRequest(profile, ProfileRequestType.NewProfile), true);
             }
             else
             {

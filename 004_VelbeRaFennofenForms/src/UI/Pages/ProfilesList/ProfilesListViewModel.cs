@@ -152,6 +152,12 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList
         /// </summary>
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
+            var profileRequest = parameters.GetData<ProfileRequest>();
+            if (profileRequest != null)
+            {
+                NavigateToPinSetup(profileRequest);
+            }
+
             // Returning between popups keeps the overlay up and skips all refresh and link
             // handling.
             if (parameters["IsNavigatingBetweenPopups"] is bool isNavigatingBetweenPopups)
@@ -163,12 +169,6 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList
             }
             
             IsOverlayVisible = false;
-
-            var profileRequest = parameters.GetData<ProfileRequest>();
-            if (profileRequest != null)
-            {
-                NavigateToPinSetup(profileRequest);
-            }
 
             // A plain back navigation with no parameters keeps the current list; any other arrival
             // reloads it and rereads the link.
