@@ -18,8 +18,10 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 {
     /// <summary>
     /// Base of the popup view models. A popup hands its result to whoever opened it with
-    /// NavigateToAndGetResult through SetPopupResult, which also closes it.
+    /// NavigateToAndGetResult through SetPopupResult, which also closes it. The weaving adds no
+    /// equality check to its setters, so setting the same error message again still shows it.
     /// </summary>
+    [PropertyChanged.DoNotCheckEquality]
     public class BasePopupViewModel : NavigationViewModel
     {
         /// <summary>Wrong PINs in a row after which PIN entry is blocked for one minute.</summary>
