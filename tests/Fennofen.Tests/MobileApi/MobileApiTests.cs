@@ -230,5 +230,19 @@ namespace Fennofen.Tests.MobileApi
             service.ClearCurrentAppLink();
             Assert.False(service.AppLinkIsInitialized());
         }
+
+        [Fact]
+        public async Task A_link_that_came_before_any_sign_in_takes_the_scheme_of_the_profile_signed_in_when_it_runs()
+        {
+            Profile current = null;
+            var service = new AppLinksService(Double<IProfileService>.Of((name, args) => current));
+            service.InitializeAppLink(new Uri("velbera://127.0.0.1:5080/item/102"));
+            service.SetAppLinkAction(new RecordingAction());
+
+            current = new Profile { ApiInfo = new ApiInfo { ApiUrl = "http://127.0.0.1:5080/" } };
+            await service.ProceedWithExecutingAppLinkAction();
+
+            Assert.Equal("http://127.0.0.1:5080/item/102", service.CurrentAppLink.Uri.AbsoluteUri);
+        }
     }
 }

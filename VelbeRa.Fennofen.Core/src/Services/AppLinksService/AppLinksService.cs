@@ -11,9 +11,10 @@ using Xamarin.Essentials;
 namespace VelbeRa.Fennofen.Core.Services.AppLinksService
 {
     /// <summary>
-    /// Holds the one app link being handled and its action until the action clears it. A link
-    /// "velbera://host/{domain}/{route}/{id}" becomes the installation's web address (the
-    /// current profile's scheme for its own server, https otherwise) and is typed by its route:
+    /// Holds the one app link being handled, as it came, and its action until the action clears it.
+    /// A link "velbera://host/{domain}/{route}/{id}" becomes the installation's web address when
+    /// its action runs (the scheme of the profile signed in then for its own server, https
+    /// otherwise) and is typed by its route:
     /// item/{id}, workspace/{id}, …/collection/{listId}, profile (a sign-in link carrying its
     /// one-time token), login, or a bare dashboard (kept, but nothing runs for it).
     /// </summary>
@@ -23,6 +24,7 @@ namespace VelbeRa.Fennofen.Core.Services.AppLinksService
 
         private readonly IProfileService _profileService;
         private IAppLinkAction _appLinkAction;
+        private Uri _link;
 
         public AppLinksService(IProfileService profileService)
         {
@@ -36,6 +38,7 @@ namespace VelbeRa.Fennofen.Core.Services.AppLinksService
         {
             ClearCurrentAppLink();
             CurrentAppLink = Parse(uri) ?? throw new FennofenException(AppResources.InvalidAppLink);
+            _link = uri;
         }
 
         public bool AppLinkIsInitialized() => CurrentAppLink != null;
@@ -44,17 +47,29 @@ namespace VelbeRa.Fennofen.Core.Services.AppLinksService
 
         public void SetAppLinkAction(IAppLinkAction appLinkAction) => _appLinkAction = appLinkAction;
 
-        public Task ExecuteAppLinkAction() => _appLinkAction?.ExecuteAppLink() ?? Task.CompletedTask;
+        public Task ExecuteAppLinkAction() => UseSignedInScheme()?.ExecuteAppLink() ?? Task.CompletedTask;
 
-        public Task ProceedWithExecutingAppLinkAction() => _appLinkAction?.ProceedExecutingAppLinkAction() ?? Task.CompletedTask;
+        public Task ProceedWithExecutingAppLinkAction() => UseSignedInScheme()?.ProceedExecutingAppLinkAction() ?? Task.CompletedTask;
 
         public void ClearCurrentAppLink()
         {
             CurrentAppLink = null;
             _appLinkAction = null;
+            _link = null;
         }
 
         public Task NavigateToExternalBrowser(string url) => Browser.OpenAsync(url, BrowserLaunchMode.External);
+
+        /// <summary>The link read again from how it came, so its web scheme is the current profile's; the action to run.</summary>
+        private IAppLinkAction UseSignedInScheme()
+        {
+            if (_appLinkAction != null)
+            {
+                CurrentAppLink = Parse(_link);
+            }
+
+            return _appLinkAction;
+        }
 
         private IAppLink Parse(Uri uri)
         {
