@@ -37,6 +37,7 @@ namespace LocalizationResources
         public static string Clear => ResourceManager.GetString("Clear", Culture);
         public static string Completed => ResourceManager.GetString("Completed", Culture);
         public static string ConfirmCancellation => ResourceManager.GetString("ConfirmCancellation", Culture);
+        public static string ConfirmLogout => ResourceManager.GetString("ConfirmLogout", Culture);
         public static string ConfirmProfileRemove => ResourceManager.GetString("ConfirmProfileRemove", Culture);
         public static string ConfirmRemove => ResourceManager.GetString("ConfirmRemove", Culture);
         public static string ConfirmationTitle => ResourceManager.GetString("ConfirmationTitle", Culture);

@@ -32,10 +32,17 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("=== WelcomePage ===", Screen);
             Assert.Contains("\"Good ", Screen);
 
-            Do("tap AutomationId_AppHeader_LogoutButton", "tap Yes");
+            Assert.Contains("Do you want to log out?", Do("tap AutomationId_AppHeader_LogoutButton"));
+            Do("tap Yes");
             Assert.Contains("=== ProfilesListPage ===", Screen);
             Assert.Contains(Card, Screen);
             Assert.DoesNotContain("!! app error", Screen);
+
+            // The session ended: a link waits for the profile's PIN.
+            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1", "wait 500");
+            Assert.Contains("=== ProfilesListPage ===", Screen);
+            Do("tap demo", "type AutomationId_ProfileMGMT_ValidationPage_PIN 1234");
+            Assert.Contains("=== WorkspaceCoverPage", WaitFor("=== WorkspaceCoverPage"));
         }
 
         [Fact]

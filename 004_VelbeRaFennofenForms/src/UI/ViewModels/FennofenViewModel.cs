@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -8,6 +9,7 @@ using Prism.Events;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using VelbeRa.Fennofen.Core.Analytics;
+using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Entities;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
@@ -16,6 +18,7 @@ using VelbeRa.Fennofen.Core.Services.Feedback;
 using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
+using VelbeRa.Fennofen.Core.Services.SignalRService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
 using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Extensions;
@@ -197,7 +200,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 
         private async Task ShowLogoutPopup()
         {
-            if (await DialogService.ShowConfirmAsync(AppResources.ConfirmationTitle, AppResources.ConfirmCancellation,
+            if (await DialogService.ShowConfirmAsync(AppResources.ConfirmationTitle, AppResources.ConfirmLogout,
                     AppResources.Yes, AppResources.No))
             {
                 CompleteLogout(null);
@@ -205,13 +208,17 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         }
 
         /// <summary>
-        /// Ends the session: pending toasts are dropped, popups closed and the profiles list becomes
+        /// Ends the session: the current profile is deactivated, the background synchronisation and the
+        /// hub connection stop, pending toasts are dropped, popups closed and the profiles list becomes
         /// the only page. With a profile (its session or token expired) the list asks it to sign in again.
         /// </summary>
         public async void CompleteLogout(Profile profile)
         {
             await ErrorCatcher.WrapAsync(async () =>
             {
+                await AppContainer.Resolve<IProfileService>().DeactivateCurrentProfile();
+                MessagingCenter.Send<string>("StopSynchronization", "StopLongRunningTaskMessage");
+                AppContainer.Resolve<ISignalRService>().CheckConnection();
                 _messagingService?.ClearMessageQueue();
                 _messagingService?.ClearMessageHistory();
                 if (PopupNavigation.Instance.PopupStack.Count > 0)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -9,6 +10,8 @@ using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using VelbeRa.Fennofen.Core.Models;
+using VelbeRa.Fennofen.Core.RestClient;
+using VelbeRa.Fennofen.Core.Services.ApplicationSettingsService;
 using VelbeRa.Fennofen.Core.Services.Feedback;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Dto;
@@ -59,8 +62,9 @@ namespace VelbeRa.Fennofen.Core.Services.SignalRService
 {
     /// <summary>
     /// The connection to the feedback hub of the current profile's server (WebSockets, signed in
-    /// with the profile's token); what the hub pushes goes to the feedback service. CheckConnection
-    /// connects when there is no live connection to that server.
+    /// with the profile's token, through the proxy and stored proxy credentials the REST client uses);
+    /// what the hub pushes goes to the feedback service. CheckConnection connects when there is no
+    /// live connection to that server, and closes the connection when no one is signed in.
     /// </summary>
     public class SignalRService : ISignalRService
     {
@@ -69,14 +73,19 @@ namespace VelbeRa.Fennofen.Core.Services.SignalRService
 
         private readonly IProfileService _profileService;
         private readonly FeedbackService _feedback;
+        private readonly IHttpClientSettings _httpClientSettings;
+        private readonly IApplicationSettingsService _applicationSettings;
         private readonly SemaphoreSlim _lock = new SemaphoreSlim(1, 1);
         private HubConnection _connection;
         private string _url;
 
-        public SignalRService(IProfileService profileService, IFeedbackServiceBase feedback)
+        public SignalRService(IProfileService profileService, IFeedbackServiceBase feedback, IHttpClientSettings httpClientSettings,
+            IApplicationSettingsService applicationSettings)
         {
             _profileService = profileService;
             _feedback = (FeedbackService)feedback;
+            _httpClientSettings = httpClientSettings;
+            _applicationSettings = applicationSettings;
         }
 
         public bool IsConnected => _connection?.State == HubConnectionState.Connected;
@@ -88,13 +97,11 @@ namespace VelbeRa.Fennofen.Core.Services.SignalRService
         /// <summary>Connects to the hub unless connected to it already; a failed try is repeated at the next check.</summary>
         public async Task Connect()
         {
+            // After a logout no one is signed in: the connection is closed and no new one made.
             var profile = _profileService.CurrentProfile;
-            if (string.IsNullOrEmpty(profile?.ApiInfo?.ApiUrl) || string.IsNullOrEmpty(profile.ProfileInfo?.Token))
-            {
-                return;
-            }
-
-            var url = profile.ApiInfo.ApiUrl.TrimEnd('/') + "/" + HubPath;
+            var url = _profileService.UserIsLoggedIn && !string.IsNullOrEmpty(profile.ApiInfo?.ApiUrl)
+                ? profile.ApiInfo.ApiUrl.TrimEnd('/') + "/" + HubPath
+                : null;
             await _lock.WaitAsync().ConfigureAwait(false);
             try
             {
@@ -106,11 +113,27 @@ namespace VelbeRa.Fennofen.Core.Services.SignalRService
                 if (_connection != null)
                 {
                     await _connection.DisposeAsync().ConfigureAwait(false);
+                    _connection = null;
+                }
+
+                if (url == null)
+                {
+                    return;
+                }
+
+                var proxy = _httpClientSettings?.ProxySettings;
+                if (proxy != null && _applicationSettings.HasProxyCredentials)
+                {
+                    proxy.Credentials = new NetworkCredential(_applicationSettings.ProxyUsername, _applicationSettings.ProxyPassword);
                 }
 
                 _url = url;
                 _connection = new HubConnectionBuilder()
-                    .WithUrl(url, HttpTransportType.WebSockets, o => o.AccessTokenProvider = () => Task.FromResult(_profileService.CurrentProfile?.ProfileInfo?.Token))
+                    .WithUrl(url, HttpTransportType.WebSockets, o =>
+                    {
+                        o.AccessTokenProvider = () => Task.FromResult(_profileService.CurrentProfile?.ProfileInfo?.Token);
+                        o.Proxy = proxy;
+                    })
                     .WithAutomaticReconnect()
                     .Build();
                 _connection.On<string>(FeedbackMethod, json =>
