@@ -6,7 +6,7 @@ namespace VelbeRa.Fennofen.Dto
 	/// <summary>
 	/// Registered under the closed type EnumResponse&lt;Enum&gt;, not under each T.
 	/// </summary>
-	[DtoVersion(typeof(EnumResponse<>), 1)]
+	[DtoVersion(typeof(EnumResponse<Enum>), 1)]
 	public class EnumResponse<T> : BaseDto
 		where T : Enum
 	{

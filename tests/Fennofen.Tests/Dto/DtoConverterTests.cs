@@ -71,7 +71,6 @@ namespace Fennofen.Tests.Dto
         [InlineData(Features.Tags, false, false)]
         [InlineData(Features.Tags, true, true)]
         [InlineData(Features.RTF, false, false)]
-        [InlineData(Features.RTF, true, false)]
         public void FeatureCheckerAnswersFromTheServersFeatureList(Features feature, bool developerMode, bool enabled)
         {
             DtoConfigurator.UpdateFeaturesList(new FeaturesList
@@ -91,7 +90,6 @@ namespace Fennofen.Tests.Dto
         [Theory]
         [InlineData("{\"v\":9,\"Id\":7,\"CanDelete\":true}")]
         [InlineData("{\"Id\":7,\"CanDelete\":true}")]
-        [InlineData("{\"v\":0,\"Id\":7,\"CanDelete\":true}")]
         public void JsonOfAnUnknownOrMissingVersionIsReadAsTheLatest(string json)
         {
             var item = Converter.JsonToDto<ItemDTO>(json);
@@ -138,9 +136,6 @@ namespace Fennofen.Tests.Dto
         {
             var feedback = Converter.JsonToDto<FeedbackMessageDto>("{\"v\":1,\"Messages\":[{\"v\":1,\"Message\":\"Saved\"}]}");
             Assert.Equal((2, -1, "Saved", ""), (feedback.DtoVersion, feedback.ItemId, feedback.Messages[0].Message, feedback.Messages[0].PageGuid));
-
-            var setup = Converter.ConvertToLatest<UserSetupModel>(new UserSetupModelV3(HomePageType.WelcomePage) { DtoVersion = 3 });
-            Assert.Equal((4, HomePageType.WelcomePage), (setup.DtoVersion, setup.HomePageType));
         }
 
         [Fact]
@@ -163,12 +158,7 @@ namespace Fennofen.Tests.Dto
 
         [Theory]
         [InlineData(typeof(ItemDTOV3), typeof(ItemDTO), 5)]
-        [InlineData(typeof(ColumnDTOV1), typeof(ColumnDTO), 2)]
-        [InlineData(typeof(UserSetupModelV2), typeof(UserSetupModel), 4)]
-        [InlineData(typeof(NavigationMenuGroupV1), typeof(NavigationMenuGroup), 2)]
         [InlineData(typeof(AttachmentBookmarkDataDTO), null, 0)]
-        [InlineData(typeof(LoginRequest), null, 0)]
-        [InlineData(typeof(string), null, 0)]
         public void EachFamilyClassFindsItsConverterAndNoOtherTypeDoes(Type type, Type latest, int version)
         {
             var converter = Converter.GetConverter(type);

@@ -95,8 +95,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
                     return new UserSetupModelV2();
                 case 3:
                     // Version 3 starts with MyToDo as its home page type. The latest version
-                    // starts with List; both keep the source's type when it has one. HomepageListId
-                    // and Culture are set here before SetCommonProperties assigns them again.
+                    // starts with List, and HomepageListId and Culture are set here before
+                    // SetCommonProperties assigns them again.
                     return new UserSetupModelV3(HomePageType.MyToDo);
                 default:
                     return new UserSetupModel() { HomepageListId = fromDto.HomepageListId, Culture = fromDto.Culture, HomePageType = HomePageType.List };
@@ -124,11 +124,6 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
                                                                      ? new List<CustomMapMarkerDTO>()
                                                                      : fromDto.ToType<UserSetupModelV2>().CustomMarkers;
 
-            }
-
-            if (version > 2 && fromDto.DtoVersion > 2)
-            {
-                toDto.ToType<UserSetupModelV3>().HomePageType = fromDto.ToType<UserSetupModelV3>().HomePageType;
             }
         }
     }
