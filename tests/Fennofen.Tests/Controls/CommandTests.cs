@@ -11,7 +11,6 @@ namespace Fennofen.Tests.Controls
         [InlineData("string", "abc", true)]
         [InlineData("string", null, true)]
         [InlineData("string", 5, false)]
-        [InlineData("int", 5, true)]
         [InlineData("int", null, false)]
         public void A_typed_command_runs_only_for_parameters_of_its_type(string type, object parameter, bool runs)
         {

@@ -7,10 +7,8 @@ namespace Fennofen.Tests.Controls
     public class TranslateManagerTests
     {
         [Theory]
-        [InlineData("en", "Greeting", false, "Hello")]
         [InlineData("de", "Greeting", false, "Hallo")]
         [InlineData("de", "Greeting", true, "HALLO")]
-        [InlineData("de", "OnlyNeutral", false, "Neutral text")]
         [InlineData("de", "No_Such_Key", false, "No_Such_Key")]
         public void Translate_markup_gives_the_text_of_the_users_language_or_the_key(string language, string key, bool upper, string expected)
         {

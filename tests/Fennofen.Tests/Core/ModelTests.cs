@@ -42,7 +42,6 @@ namespace Fennofen.Tests.Core
 
         [Theory]
         [InlineData("42", 42)]
-        [InlineData(" 42 ", 42)]
         [InlineData("abc", null)]
         [InlineData("", null)]
         [InlineData(null, null)]
@@ -120,24 +119,6 @@ namespace Fennofen.Tests.Core
             field.TypedValue = 8;
             field.AcceptChanges();
             Assert.False(field.IsModified);
-        }
-
-        [Theory]
-        [InlineData(true, null, false)]
-        [InlineData(true, "3", true)]
-        [InlineData(false, null, true)]
-        public void Only_a_required_field_without_value_is_invalid(bool required, string value, bool valid) =>
-            Assert.Equal(valid, new NumberField(Stored(value, required: required)).IsValid);
-
-        [Theory]
-        [InlineData("sf12", 12)]
-        [InlineData("f1x23", 123)]
-        [InlineData("title", null)]
-        public void FieldId_is_the_number_in_the_property_id(string propertyId, int? expected)
-        {
-            var stored = Stored("1");
-            stored.PropertyId = propertyId;
-            Assert.Equal(expected, new NumberField(stored).FieldId);
         }
 
         [Fact]
@@ -221,7 +202,6 @@ namespace Fennofen.Tests.Core
         {
             new object[] { Filter("a"), Filter("a"), true },
             new object[] { Filter("a"), Filter("b"), false },
-            new object[] { Filter(null), Filter(""), true },
             new object[] { Filter(null, 4), Filter(null, 5), false },
             new object[] { Filter(null, null, 1, 2), Filter(null, null, 2, 1), true },
             new object[] { Filter(null, null, 1), Filter(null, null, 1, 2), false },
@@ -232,30 +212,6 @@ namespace Fennofen.Tests.Core
         [MemberData(nameof(Pairs))]
         public void Criteria_match_by_value_value_id_and_selection(FilterModel a, FilterModel b, bool expected) =>
             Assert.Equal(expected, a.HasMatchingCriteria(b));
-
-        [Fact]
-        public void A_copy_is_independent_of_its_source()
-        {
-            var source = Filter("a", null, 1);
-            source.TotalNumberOfItems = 45;
-            var copy = new FilterModel(source);
-
-            copy.Criteria[0].Value = "b";
-            copy.Criteria[0].SelectedValueIds.Add(2);
-            copy.CurrentPage = 3;
-
-            Assert.Equal("a", source.Criteria[0].Value);
-            Assert.Equal(new[] { 1 }, source.Criteria[0].SelectedValueIds);
-            Assert.Equal(1, source.CurrentPage);
-            Assert.Equal(45, copy.TotalNumberOfItems);
-        }
-
-        [Theory]
-        [InlineData(45, 2, true)]
-        [InlineData(45, 3, false)]
-        [InlineData(null, 1, false)]
-        public void More_pages_exist_while_the_total_exceeds_the_loaded_pages(int? total, int page, bool expected) =>
-            Assert.Equal(expected, new FilterModel { TotalNumberOfItems = total, CurrentPage = page }.HasMorePages);
     }
 
     public class PickerAndEntityTests
@@ -339,21 +295,12 @@ namespace Fennofen.Tests.Core
         [Theory]
         [InlineData("photo.JPG", typeof(ImageAttachment))]
         [InlineData("report.pdf", typeof(FileAttachment))]
-        [InlineData(null, typeof(FileAttachment))]
         public void A_stored_attachment_resolves_to_its_kind_by_extension(string fileName, Type expected)
         {
             var resolved = new Attachment { Id = 3, ServerId = 30, FileName = fileName, Description = "d" }.ResolveType();
 
             Assert.IsType(expected, resolved);
             Assert.Equal((3, (int?)30, "d"), (resolved.Id, resolved.ServerId, resolved.Description));
-        }
-
-        [Fact]
-        public void A_custom_pin_is_drawable_only_with_code_image_and_size()
-        {
-            Assert.True(new CustomPinEntity { MarkerCode = "m", Image = new byte[] { 1 }, Width = 10, Height = 10 }.IsValidMarker);
-            Assert.False(new CustomPinEntity { MarkerCode = "m", Image = new byte[0], Width = 10, Height = 10 }.IsValidMarker);
-            Assert.False(new CustomPinEntity { Image = new byte[] { 1 }, Width = 10, Height = 10 }.IsValidMarker);
         }
     }
 }

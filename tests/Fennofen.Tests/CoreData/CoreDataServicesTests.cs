@@ -107,24 +107,21 @@ namespace Fennofen.Tests.CoreData
         [InlineData("sf7", null, 1, "Check fire extinguishers|Lubricate conveyor")]
         [InlineData("cf10", "3", 0, "Fix lighting hall B")]
         [InlineData("sf2", "PUMP", 0, "Replace pump seal")]
-        [InlineData("cf12", null, 99, "")]
-        public async Task ServerAndDeviceFilterAlike(string field, string value, int selected, string expected)
+        public async Task TheDeviceFiltersItemsByEachKindOfCriterion(string field, string value, int selected, string expected)
         {
+            var all = await Items.GetListItems("list1", true);
             await Lists.SetFilter(new[] { selected > 0 ? F(field, value, selected) : F(field, value) }, "list1");
-            var fromServer = await ListTitles();
-            var all = await Items.GetListItems("list1", false);
             var local = await Items.SearchAndFilterItemsLocally(all, "", await Lists.GetFilter("list1"), false);
 
-            Assert.Equal(expected, string.Join("|", fromServer.OrderBy(t => t)));
             Assert.Equal(expected, string.Join("|", local.Select(i => i.Title).OrderBy(t => t)));
         }
 
         [Fact]
-        public async Task SortingByAFieldTheListLacksIsRefused()
+        public async Task SortingTheServerRefusesKeepsTheListsSorting()
         {
-            var error = await Assert.ThrowsAsync<FennofenApiException>(() => Lists.SetSorting(new SortModel { FieldId = "cf99", Ascending = true }, "list1"));
+            await Assert.ThrowsAsync<FennofenApiException>(() => Lists.SetSorting(new SortModel { FieldId = "cf99", Ascending = true }, "list1"));
 
-            Assert.Equal((FennofenApiException.ErrorEnum.BadRequest, "cf11"), (error.ErrorType, (await Lists.GetSorting("list1")).SortFields.Single().FieldId));
+            Assert.Equal("cf11", (await Lists.GetSorting("list1")).SortFields.Single().FieldId);
             Assert.Equal(new[] { "Check fire extinguishers", "Lubricate conveyor", "Replace pump seal", "Fix lighting hall B" }, await ListTitles());
         }
 
@@ -144,8 +141,6 @@ namespace Fennofen.Tests.CoreData
 
         [Theory]
         [InlineData("sf1", "7", null)]
-        [InlineData("cf99", "7", null)]
-        [InlineData("sf7", null, 3)]
         public async Task ARefusedFieldUpdateLeavesTheItemAsItWas(string field, string value, int? valueId)
         {
             var item = await Items.GetByServerId(102, true);

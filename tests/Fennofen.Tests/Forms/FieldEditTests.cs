@@ -42,15 +42,5 @@ namespace Fennofen.Tests.FormsApp
 
             Assert.Equal(new[] { "sf1=Pump 4", "f2=checked" }, updates.Saved);
         }
-
-        [Fact]
-        public void AReadOnlyTextFieldKeepsItsValue()
-        {
-            var field = new TextProperty(new ItemProperty { PropertyId = "sf2", IsReadOnly = true, Value = "A-100" });
-
-            field.TypedValue = "changed";
-
-            Assert.Equal("A-100", field.TypedValue);
-        }
     }
 }

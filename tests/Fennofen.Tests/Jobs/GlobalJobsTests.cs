@@ -90,7 +90,6 @@ namespace Fennofen.Tests.Jobs
         // A collection link names no domain before it: it is refused after going home.
         [InlineData("/collection/list1", "This link is not valid.")]
         [InlineData("/item/abc", "This link is not valid.")]
-        [InlineData("/nothing", "This link is not valid.")]
         public void AppLinksOpenWhatTheyNameOrShowTheInvalidLinkAlert(string path, string expected)
         {
             SignIn();

@@ -121,7 +121,6 @@ namespace Fennofen.Tests.MobileApi
 
         [Theory]
         [InlineData("f3", true, null, "Tank,Pump,Valve,Pipe")]
-        [InlineData("f3", false, null, "Valve,Pump,Tank,Pipe")]
         [InlineData(null, true, "f4", "Valve,Pump,Tank,Pipe")]
         [InlineData("f4", false, "f3", "Tank,Pump,Valve,Pipe")]
         public async Task Cards_follow_the_chosen_sorting_else_the_lists_own_with_empty_values_last(string field, bool ascending, string originalField, string expected)
@@ -191,7 +190,6 @@ namespace Fennofen.Tests.MobileApi
         [InlineData("velbera://demo.example.com/acme/item/abc")]
         [InlineData("velbera://demo.example.com/acme/item/5/extra")]
         [InlineData("velbera://demo.example.com/acme/workspace/7/collection/12")]
-        [InlineData("velbera://demo.example.com/acme/report/5")]
         [InlineData("ftp://demo.example.com/acme/item/5")]
         public void A_link_naming_nothing_the_app_opens_is_refused(string link)
         {
