@@ -8,7 +8,7 @@ namespace VelbeRa.UIFramework.Controls
     /// A date field that may be empty: shows NullableDate in DateFormat (or the placeholder), a
     /// tap opens the date picker, and the clear button (ClearCaption) empties it.
     /// </summary>
-    public class Date : FieldControl
+    public class Date : PickerFieldControl
     {
         public static readonly BindableProperty NullableDateProperty = BindableProperty.Create(nameof(NullableDate), typeof(DateTime?), typeof(Date), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Date)b).OnFieldStateChanged());
@@ -16,30 +16,40 @@ namespace VelbeRa.UIFramework.Controls
         public static readonly BindableProperty DateFormatProperty = BindableProperty.Create(nameof(DateFormat), typeof(string), typeof(Date), "d",
             propertyChanged: (b, o, n) => ((Date)b).OnFieldStateChanged());
 
-        public static readonly BindableProperty OkCaptionProperty = BindableProperty.Create(nameof(OkCaption), typeof(string), typeof(Date), "OK");
-
-        public static readonly BindableProperty ClearCaptionProperty = BindableProperty.Create(nameof(ClearCaption), typeof(string), typeof(Date), "Clear",
-            propertyChanged: (b, o, n) => ((Date)b).OnFieldStateChanged());
-
-        public static readonly BindableProperty IsPlaceholderVisibleProperty = BindableProperty.Create(nameof(IsPlaceholderVisible), typeof(bool), typeof(Date), true,
-            propertyChanged: (b, o, n) => ((Date)b).OnFieldStateChanged());
-
-        public static readonly BindableProperty IsFieldClickedProperty = BindableProperty.Create(nameof(IsFieldClicked), typeof(bool), typeof(Date), false, BindingMode.TwoWay);
-
-        private readonly PickerField _field;
+        private readonly DatePicker _picker = new DatePicker();
 
         public Date()
         {
-            var picker = new DatePicker { Opacity = 0, WidthRequest = 1, HorizontalOptions = LayoutOptions.Start };
-            picker.DateSelected += (s, e) => NullableDate = e.NewDate;
-            _field = new PickerField(picker, OnTapped, () => NullableDate = null);
-            Content = _field;
-            TrackFocus(picker);
-            OnFieldStateChanged();
+            _picker.DateSelected += (s, e) => NullableDate = e.NewDate;
+            SetPicker(_picker, () => NullableDate = null);
         }
 
         public DateTime? NullableDate { get => (DateTime?)GetValue(NullableDateProperty); set => SetValue(NullableDateProperty, value); }
         public string DateFormat { get => (string)GetValue(DateFormatProperty); set => SetValue(DateFormatProperty, value); }
+
+        /// <summary>The date in DateFormat; null without a date.</summary>
+        protected override string ValueText => NullableDate?.ToString(string.IsNullOrEmpty(DateFormat) ? "d" : DateFormat, TranslateManager.GetLocaleCultureInfo());
+
+        protected override void ShowValueInPicker() => _picker.Date = NullableDate ?? DateTime.Today;
+    }
+
+    /// <summary>
+    /// Base of Date and Time: the value as text over a hidden picker, with a clear button
+    /// (ClearCaption); a tap, or IsFocused, opens the picker when the field is editable.
+    /// </summary>
+    public abstract class PickerFieldControl : FieldControl
+    {
+        public static readonly BindableProperty OkCaptionProperty = BindableProperty.Create(nameof(OkCaption), typeof(string), typeof(PickerFieldControl), "OK");
+
+        public static readonly BindableProperty ClearCaptionProperty = BindableProperty.Create(nameof(ClearCaption), typeof(string), typeof(PickerFieldControl), "Clear",
+            propertyChanged: (b, o, n) => ((PickerFieldControl)b).OnFieldStateChanged());
+
+        public static readonly BindableProperty IsPlaceholderVisibleProperty = BindableProperty.Create(nameof(IsPlaceholderVisible), typeof(bool), typeof(PickerFieldControl), true,
+            propertyChanged: (b, o, n) => ((PickerFieldControl)b).OnFieldStateChanged());
+
+        public static readonly BindableProperty IsFieldClickedProperty = BindableProperty.Create(nameof(IsFieldClicked), typeof(bool), typeof(PickerFieldControl), false, BindingMode.TwoWay);
+
+        private PickerField _field;
 
         /// <summary>Caption of the picker's confirm button.</summary>
         public string OkCaption { get => (string)GetValue(OkCaptionProperty); set => SetValue(OkCaptionProperty, value); }
@@ -49,14 +59,31 @@ namespace VelbeRa.UIFramework.Controls
         /// <summary>Set true when the user taps the field, so the card around it can tell a field tap from its own.</summary>
         public bool IsFieldClicked { get => (bool)GetValue(IsFieldClickedProperty); set => SetValue(IsFieldClickedProperty, value); }
 
-        /// <summary>The text the field shows: the date in DateFormat, else the placeholder when it is visible.</summary>
-        public string DisplayText => NullableDate.HasValue
-            ? NullableDate.Value.ToString(string.IsNullOrEmpty(DateFormat) ? "d" : DateFormat, TranslateManager.GetLocaleCultureInfo())
-            : IsPlaceholderVisible ? Placeholder : string.Empty;
+        /// <summary>The text the field shows: its value, else the placeholder when it is visible.</summary>
+        public string DisplayText => ValueText ?? (IsPlaceholderVisible ? Placeholder : string.Empty);
+
+        /// <summary>The value as the field shows it; null when the field is empty.</summary>
+        protected abstract string ValueText { get; }
+
+        /// <summary>Puts the value (or a default) into the picker before it opens.</summary>
+        protected abstract void ShowValueInPicker();
+
+        /// <summary>Hides the picker under the value label and lays out the field; onClear empties the value.</summary>
+        protected void SetPicker(View picker, Action onClear)
+        {
+            picker.Opacity = 0;
+            picker.WidthRequest = 1;
+            picker.HorizontalOptions = LayoutOptions.Start;
+            _field = new PickerField(picker, OnTapped, onClear);
+            Content = _field;
+            TrackFocus(picker);
+            OnFieldStateChanged();
+        }
 
         protected override void OnFieldStateChanged()
         {
-            _field?.Update(DisplayText, !NullableDate.HasValue, ClearCaption, NullableDate.HasValue && IsEditable);
+            var valueText = ValueText;
+            _field?.Update(DisplayText, valueText == null, ClearCaption, valueText != null && IsEditable);
         }
 
         protected override void OnIsFocusedChanged(bool isFocused)
@@ -74,7 +101,7 @@ namespace VelbeRa.UIFramework.Controls
 
         private void OpenPicker()
         {
-            ((DatePicker)_field.Picker).Date = NullableDate ?? DateTime.Today;
+            ShowValueInPicker();
             _field.Picker.Focus();
         }
     }

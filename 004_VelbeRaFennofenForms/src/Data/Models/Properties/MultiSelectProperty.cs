@@ -12,7 +12,7 @@ using VelbeRa.Fennofen.Forms.UI.ViewModels;
 namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
 {
     /// <summary>A field with several chosen values (SelectedValueIds, or external ids) out of a picker.</summary>
-    public class MultiSelectProperty : BasePickerProperty
+    public class MultiSelectProperty : SelectProperty
     {
         public MultiSelectProperty(ItemProperty property, IEventAggregator eventAggregator, IDialogService dialogService,
             IAnalytics analytics, ErrorCatcher errorCatcher) : base(property)
@@ -24,17 +24,10 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
         public MultiSelectProperty(ScriptParameterDTO parameter, IEventAggregator eventAggregator, IDialogService dialogService,
             IAnalytics analytics, ErrorCatcher errorCatcher) : base(parameter)
         {
-            PickerStore = parameter.Picker;
             ViewModel = new MultiSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
         }
 
         public MultiSelectPickerViewModel ViewModel { get; }
-
-        public string PlaceholderText => ReadOnly ? string.Empty : LocalizationResources.AppResources.Enter_answer;
-
-        public Xamarin.Forms.Color TextColor => ReadOnly ? Xamarin.Forms.Color.Gray : Xamarin.Forms.Color.Black;
-
-        public bool IsPlaceholderVisible => !IsHasValue;
 
         /// <summary>Shows the chosen labels on one line, cut at the end, instead of wrapping.</summary>
         public bool TruncateLabel { get; set; }

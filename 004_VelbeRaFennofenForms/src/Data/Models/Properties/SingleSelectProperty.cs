@@ -10,7 +10,7 @@ using VelbeRa.Fennofen.Forms.UI.CustomControls.Pickers;
 namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
 {
     /// <summary>A field with one chosen value (ValueId, or an external id) out of a picker.</summary>
-    public class SingleSelectProperty : BasePickerProperty
+    public class SingleSelectProperty : SelectProperty
     {
         public SingleSelectProperty(ItemProperty property, IEventAggregator eventAggregator, IDialogService dialogService,
             IAnalytics analytics, ErrorCatcher errorCatcher) : base(property)
@@ -22,19 +22,12 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
         public SingleSelectProperty(ScriptParameterDTO parameter, IEventAggregator eventAggregator, IDialogService dialogService,
             IAnalytics analytics, ErrorCatcher errorCatcher) : base(parameter)
         {
-            PickerStore = parameter.Picker;
             ViewModel = new SingleSelectPickerViewModel(this, eventAggregator, dialogService, analytics, errorCatcher);
         }
 
         public SingleSelectPickerViewModel ViewModel { get; }
 
         public override bool IsHasValue => (ValueId.HasValue && ValueId != 0) || SelectedExternalIds?.Count > 0 || !string.IsNullOrEmpty(TypedValue);
-
-        public string PlaceholderText => ReadOnly ? string.Empty : LocalizationResources.AppResources.Enter_answer;
-
-        public Xamarin.Forms.Color TextColor => ReadOnly ? Xamarin.Forms.Color.Gray : Xamarin.Forms.Color.Black;
-
-        public bool IsPlaceholderVisible => !IsHasValue;
 
         /// <summary>Takes the value chosen in a picker (all null clears the field) and saves it.</summary>
         public void UpdateValue(string value, int? valueId, string externalValueId)
