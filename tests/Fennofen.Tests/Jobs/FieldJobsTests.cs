@@ -76,13 +76,18 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
-        public void AnnotatingAnImageOpensItOnTheAnnotationPage()
+        public void AnAnnotatedImageReplacesThePhotoOnTheServer()
         {
             OpenFeed();
             SendGalleryPhoto();
             Do("tap pump.png", "wait 3500", "tap AutomationId_AttachmentPopUp_ContextMenuButton", "wait 500", "tap AutomationId_AttachmentPopUp_Annotate");
             Assert.Contains("=== ImageAnnotationPage ===", Screen);
             Assert.Contains("js> setImageSrc('data:image/png;base64," + Png + "'", Screen);
+
+            Do("type HybridWebView ShowSavingIndicator|", "type HybridWebView GetAnnotatedImagePath|" + Png, "wait 5000");
+            Assert.Contains("Label \"pump_Edited.jpg\"", Screen);
+            Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump_Edited.jpg");
+            Assert.DoesNotContain(PumpSeal.Attachments, a => a.Filename == "pump.png");
         }
 
         [Fact]

@@ -168,6 +168,16 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
             {
                 await ErrorCatcher.WrapAsync(async () => await ShowItem(await _itemService.GetById(CurrentItem.Id, true, true) ?? CurrentItem));
             }
+
+            // Back from the annotation page: the edited photo replaces the one it was drawn on.
+            if (parameters.TryGetValue("Data", out AnnotatedAttachmentRequest annotated) && annotated != null)
+            {
+                await ErrorCatcher.WrapAsync(async () =>
+                {
+                    await FeedPanel.SaveAttachment(annotated);
+                    await FeedPanel.LoadAttachmentsThumbnails();
+                });
+            }
         }
 
         public override void OnAppearing()
