@@ -31,11 +31,26 @@ namespace VelbeRa.Fennofen.Core.Navigation
         public Type ViewModel { get; set; }
         public object Parameters { get; set; }
         public bool ClearStack { get; set; }
+
+        private bool _taken;
+
+        /// <summary>True for the first subscriber that asks: a request navigates once.</summary>
+        internal bool Take()
+        {
+            var first = !_taken;
+            _taken = true;
+            return first;
+        }
     }
 
-    /// <summary>Asks the current page's view model to navigate (see NavigationData).</summary>
+    /// <summary>
+    /// Asks the current page's view model to navigate (see NavigationData). A page keeps its
+    /// subscription under the popups it opens, which subscribe too, so one subscriber takes each request.
+    /// </summary>
     public class NavigateToEvent : PubSubEvent<NavigationData>
     {
+        public override SubscriptionToken Subscribe(Action<NavigationData> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive, Predicate<NavigationData> filter) =>
+            base.Subscribe(action, threadOption, keepSubscriberReferenceAlive, data => (filter == null || filter(data)) && data.Take());
     }
 
     public static class NavigationUtils

@@ -105,6 +105,20 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
+        public void AnItemSelectFieldSearchesTheItemsAndSavesThePickedOnesId()
+        {
+            Assert.Contains("[AutomationId_Field_Asset] \"Pump P-101\"", OpenItem());
+
+            Do("tap AutomationId_Field_Asset", "wait 2500", "type AutomationId_SimpleFilter_SearchEntry conv", "wait 2000");
+            Assert.Contains("=== popup SingleSelectItemPickerPopup ===", Screen);
+            Assert.DoesNotContain("Pump P-101", Screen);
+
+            Do("tap Conveyor C-7", "wait 3000");
+            Assert.Contains("[AutomationId_Field_Asset] \"Conveyor C-7\"", Screen);
+            Assert.Equal(202, PumpSeal.Properties.First(p => p.PropertyId == "cf13").ValueId);
+        }
+
+        [Fact]
         public void ASignatureDrawnOnThePadIsSavedWithWhoSigned()
         {
             OpenItem();

@@ -55,14 +55,17 @@ namespace Fennofen.Tests.Jobs
                 "tap AutomationId_Listpage_CreateNewItemButton", "wait 3100", "tap AutomationId_FlowControlButton_Create and open", "wait 1000");
             Assert.Contains("\"Fill in the fields Title\"", Screen);
 
-            Do("wait 2100", "back", "wait 1000", "back", "wait 1000", "type AutomationId_Field_Title Replace filter", "type AutomationId_Field_Priority 4",
-                "wait 500", "tap AutomationId_FlowControlButton_Create and open", "wait 3000");
+            Do("wait 2100", "back", "wait 1000");
+            Assert.Contains("=== popup CreateItemPopup", Screen);
+            Do("type AutomationId_Field_Title Replace filter", "type AutomationId_Field_Priority 4",
+                "wait 500", "tap AutomationId_Field_Status", "wait 2000", "tap In progress", "wait 1000", "tap AutomationId_FlowControlButton_Create and open", "wait 3000");
             Assert.Contains("[AutomationId_ItemDetailPage_Title] \"Replace filter\"", Screen);
 
             Do("back", "wait 1000");
             Assert.Contains("[AutomationId_ListPage_Title] \"Work orders\"", Screen);
             var created = (JArray)ServerJson("lists/1/items?search=Replace filter")["Data"];
             Assert.Equal("4", (string)Field((JObject)Assert.Single(created), "cf10"));
+            Assert.Equal(2, (int)Field((JObject)created[0], "sf7", "ValueId"));
         }
 
         [Fact]
