@@ -14,12 +14,13 @@ namespace FennofenServer
         public static void Map(WebApplication app, ServerData data, ContentData content)
         {
             var api = ServerHost.Api + "/pickers/{pickerId}";
-            app.MapGet(api, (HttpRequest request, string pickerId) => data.Auth(request, content, () => Picker(content, pickerId, null, null, _ => true)));
+            app.MapGet(api, (HttpRequest request, string pickerId, int? listId) =>
+                data.Auth(request, content, () => OfList(content, pickerId, listId) ?? Picker(content, pickerId, null, null, _ => true)));
 
-            app.MapPost(api + "/search", async (HttpRequest request, string pickerId, string searchText) =>
+            app.MapPost(api + "/search", async (HttpRequest request, string pickerId, string searchText, int? listId, string searchFieldId) =>
             {
                 var filter = await request.ReadDto<FilterDTO>() ?? new FilterDTO();
-                return data.Auth(request, content, () => Picker(content, pickerId, searchText, filter, _ => true));
+                return data.Auth(request, content, () => OfList(content, pickerId, listId) ?? Picker(content, pickerId, searchText, filter, _ => true, searchFieldId));
             });
 
             app.MapPost(api + "/selected", async (HttpRequest request, string pickerId) =>
@@ -29,8 +30,17 @@ namespace FennofenServer
             });
         }
 
-        /// <summary>The picker's values (or items) that hold the text, pass the filter and the id test, one page of them.</summary>
-        private static IResult Picker(ContentData content, string pickerId, string search, FilterDTO filter, Func<int, bool> take)
+        /// <summary>A picker opened for a list must be one of that list's fields' pickers; null when it is (or no list is named).</summary>
+        private static IResult OfList(ContentData content, string pickerId, int? listId) =>
+            !listId.HasValue || content.List(listId.Value)?.Fields.Any(f => string.Equals(f.PickerId, pickerId, StringComparison.OrdinalIgnoreCase)) == true
+                ? null
+                : ContentRoutes.NotFound("The picker of the list");
+
+        /// <summary>
+        /// The picker's values (or items) that hold the text (items: in the search field when one is named), pass the
+        /// filter and the id test, one page of them.
+        /// </summary>
+        private static IResult Picker(ContentData content, string pickerId, string search, FilterDTO filter, Func<int, bool> take, string searchField = null)
         {
             var page = Math.Max(filter?.CurrentPage ?? 1, 1);
             var size = filter?.ItemsPerPage > 0 ? filter.ItemsPerPage : 20;
@@ -41,7 +51,9 @@ namespace FennofenServer
                     return ContentRoutes.NotFound("The picker");
                 }
 
-                var items = content.Items.Where(i => i.ListId == listId && take(i.Id) && content.Matches(i, search) && content.Matches(i, filter)).ToList();
+                var items = content.Items.Where(i => i.ListId == listId && take(i.Id) && content.Matches(i, filter)
+                    && (string.IsNullOrEmpty(searchField) ? content.Matches(i, search)
+                        : string.IsNullOrWhiteSpace(search) || content.Text(i.Properties.FirstOrDefault(p => p.PropertyId == searchField)).IndexOf(search.Trim(), StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
                 return ServerHost.Dto(new PickerModel
                 {
                     PickerId = pickerId,

@@ -37,7 +37,8 @@ namespace VelbeRa.Fennofen.Core.Services.PickerService
         {
             try
             {
-                var picker = await _store.Rest.Get<PickerModel>($"pickers/{Uri.EscapeDataString(pickerId)}?itemId={itemId}").ConfigureAwait(false);
+                var picker = await _store.Rest.Get<PickerModel>($"pickers/{Uri.EscapeDataString(pickerId)}?itemId={itemId}{Context(entityId, listId)}"
+                    + $"&useExternalFilteredHandling={useExternalFilteredHandling}&isFilterCriteria={isFilterCriteria}").ConfigureAwait(false);
                 await SavePickersAsync(new List<PickerModel> { picker }).ConfigureAwait(false);
                 return picker;
             }
@@ -58,7 +59,8 @@ namespace VelbeRa.Fennofen.Core.Services.PickerService
             };
             try
             {
-                return await _store.Rest.Post<PickerModel>($"pickers/{Uri.EscapeDataString(pickerId)}/search?searchText={Uri.EscapeDataString(searchText ?? string.Empty)}&itemId={itemId}", request)
+                return await _store.Rest.Post<PickerModel>($"pickers/{Uri.EscapeDataString(pickerId)}/search?searchText={Uri.EscapeDataString(searchText ?? string.Empty)}&itemId={itemId}"
+                        + $"{Context(entityId, listId)}&searchFieldId={Uri.EscapeDataString(searchFieldId ?? string.Empty)}", request)
                     .ConfigureAwait(false);
             }
             catch (FennofenApiException e) when (Offline(e))
@@ -83,6 +85,11 @@ namespace VelbeRa.Fennofen.Core.Services.PickerService
             var entity = await _store.Local<PickerEntity, PickerEntity>(c => c.Find<PickerEntity>(pickerId)).ConfigureAwait(false);
             return entity == null ? null : DtoConfigurator.DtoConverter.JsonToDto<PickerModel>(entity.SerializedPicker);
         }
+
+        /// <summary>The query of what the picker is opened for: the parent entity and the list. The item's field
+        /// values (itemProperties) have no place in these requests: a query carries no fields and the body is the filter.</summary>
+        private static string Context(string entityId, int? listId) =>
+            $"&entityId={Uri.EscapeDataString(entityId ?? string.Empty)}" + (listId.HasValue ? $"&listId={listId}" : string.Empty);
 
         private static bool Offline(FennofenApiException e) =>
             e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout;
