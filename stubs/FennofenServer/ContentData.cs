@@ -85,7 +85,13 @@ namespace FennofenServer
                 ? new List<ActionButtonFieldDTO>()
                 : new List<ActionButtonFieldDTO> { new ActionButtonFieldDTO { FieldId = 90, Title = "Actions", ActionButtons = list.ActionButtons } };
             item.HasChildren = Items.Any(i => i.ParentId == item.Id);
+            CountChildren(item);
         }
+
+        /// <summary>A child-items field counts the items of its child list under the item.</summary>
+        public void CountChildren(ItemDTO item) =>
+            item.Properties.Where(p => p.Type == ItemFieldTypeDTO.ChildItems).ToList()
+                .ForEach(p => p.NumberOfChildItems = Items.Count(i => i.ParentId == item.Id && Convert.ToString(i.ListId) == Convert.ToString(p.Value)));
 
         /// <summary>Writes the field values of the request into the item; unknown fields are refused.</summary>
         public string Update(ItemDTO item, IEnumerable<ItemPropertyDTO> values)
@@ -102,7 +108,7 @@ namespace FennofenServer
                 field.ValueId = value.ValueId;
                 field.SelectedValueIds = value.SelectedValueIds ?? new List<int>();
                 field.LocationValue = value.LocationValue;
-                if ((field.ValueId.HasValue || field.SelectedValueIds.Count > 0) && field.Value == null)
+                if (field.ValueId.HasValue || field.SelectedValueIds.Count > 0)
                 {
                     field.Value = Text(field);
                 }
@@ -125,6 +131,12 @@ namespace FennofenServer
             if (picker != null && ids.Count > 0)
             {
                 return string.Join(", ", picker.Values.Where(v => ids.Contains(v.Id)).Select(v => v.Label));
+            }
+
+            // An item picker ("list2") chooses items: their titles.
+            if (ids.Count > 0 && (property.PickerId ?? "").StartsWith("list", StringComparison.OrdinalIgnoreCase))
+            {
+                return string.Join(", ", Items.Where(i => ids.Contains(i.Id)).Select(i => Text(i.Properties.FirstOrDefault(p => p.PropertyId == TitleField))));
             }
 
             if (property.LocationValue?.Latitude != null)

@@ -57,6 +57,12 @@ namespace FennofenServer
 
                     item.Properties.First(p => p.PropertyId == "sf1").Value = item.Id;
                     content.Items.Add(item);
+                    if (parentItemId.HasValue)
+                    {
+                        content.Item(parentItemId.Value).HasChildren = true;
+                        content.CountChildren(content.Item(parentItemId.Value));
+                    }
+
                     return ServerHost.Dto(item);
                 });
             });

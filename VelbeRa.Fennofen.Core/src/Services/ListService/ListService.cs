@@ -49,7 +49,16 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             var list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(listId)).ConfigureAwait(false);
             if (list == null && listId.IsListId())
             {
-                await GetListByServerListId(listId.ToRemoteListId()).ConfigureAwait(false);
+                try
+                {
+                    await GetListByServerListId(listId.ToRemoteListId()).ConfigureAwait(false);
+                }
+                catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.ItemNotFound)
+                {
+                    // A list the server does not know: none.
+                    return null;
+                }
+
                 list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(listId)).ConfigureAwait(false);
             }
 
@@ -198,9 +207,23 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
         }
 
         /// <summary>The list's sorting as kept on the device; the first time as the server gives it.</summary>
-        public async Task<SortingModel> GetSorting(string listId) =>
-            Serialization.SerializeHelper.Deserialize<SortingModel>((await Settings(listId).ConfigureAwait(false))?.SerializedSorting)
-            ?? await Offline(() => _store.Rest.Get<SortingModel>($"lists/{listId.ToRemoteListId()}/sorting"), new SortingModel()).ConfigureAwait(false);
+        public async Task<SortingModel> GetSorting(string listId)
+        {
+            var stored = Serialization.SerializeHelper.Deserialize<SortingModel>((await Settings(listId).ConfigureAwait(false))?.SerializedSorting);
+            if (stored != null)
+            {
+                return stored;
+            }
+
+            // Kept, or every page of the list's cards asks the server again.
+            var sorting = await Offline(() => _store.Rest.Get<SortingModel>($"lists/{listId.ToRemoteListId()}/sorting"), null).ConfigureAwait(false);
+            if (sorting != null)
+            {
+                await SaveSettings(listId, s => s.SerializedSorting = JsonConvert.SerializeObject(sorting)).ConfigureAwait(false);
+            }
+
+            return sorting ?? new SortingModel();
+        }
 
         /// <summary>The chosen field becomes the list's one sort field; the server gets it when it can.</summary>
         public async Task SetSorting(SortModel sortModel, string listId)
