@@ -115,6 +115,14 @@ namespace Phone
             return true;
         }
 
+        /// <summary>A field's label names its date or time picker: the first input after the label, when it is one.</summary>
+        Element DateOrTimeOfField(Element label)
+        {
+            var next = _targets.Skip(_targets.FindIndex(t => t.Element == label) + 1).Select(t => t.Element)
+                .FirstOrDefault(e => e is InputView || e is Picker || e is DatePicker || e is TimePicker);
+            return next is DatePicker || next is TimePicker ? next : null;
+        }
+
         /// <summary>type &lt;id&gt; &lt;text&gt;: the text into a field (then done), a picker's choice, a value, or a web page's message.</summary>
         bool TypeInto(string argument)
         {
@@ -140,6 +148,8 @@ namespace Phone
             if (target is Layout)
                 target = _targets.Select(t => t.Element).FirstOrDefault(e =>
                     (e is InputView || e is Picker || e is DatePicker || e is TimePicker) && Inside(e, target)) ?? target;
+            if (target is Label)
+                target = DateOrTimeOfField(target) ?? target;
             var number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value);
             switch (target)
             {
