@@ -556,7 +556,8 @@ namespace VelbeRa.Fennofen.Core.Models
             IsExternal = property.IsExternal,
             PickerId = property.PickerId,
             SetDefaultValueByClient = property.SetDefaultValueByClient,
-            LocationValue = property.LocationValue == null ? null : new LocationValue { Latitude = property.LocationValue.Latitude, Longitude = property.LocationValue.Longitude }
+            // The position as edited (Location; a location field's GPS tap sets it), not as loaded.
+            LocationValue = property.Location?.Latitude == null ? null : new LocationValue { Latitude = property.Location.Latitude, Longitude = property.Location.Longitude }
         };
     }
 

@@ -119,6 +119,32 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
+        public void ADateAndATimeTypedIntoTheirFieldsAreSaved()
+        {
+            OpenItem();
+            Do("type Due date 2026-12-24", "wait 2500", "tap AutomationId_Tab_Details", "wait 3500", "type Start time 09:15", "wait 2500");
+            Assert.Contains("TimePicker 09:15", Screen);
+            Assert.StartsWith("2026-12-24", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf11")));
+            Assert.Equal("09:15", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf40")));
+        }
+
+        [Fact]
+        public void ALocationTapSavesThePhonesPositionAndTheMapRtfAndRelationFieldsOpen()
+        {
+            OpenItem();
+            Do("tap AutomationId_LocationField_Location", "wait 3000");
+            Assert.Contains("\"60.1699,24.9384\"", Screen);
+            Assert.Equal("60.1699,24.9384", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf16")));
+
+            Do("tap AutomationId_Tab_Details", "wait 3500", "tap AutomationId_MapField_Site map", "wait 2000");
+            Assert.Contains("=== popup MapPopupView", Screen);
+            Do("back", "wait 1500", "tap AutomationId_RtfField_Instructions", "wait 2000");
+            Assert.Contains("/items/101/fields/cf44.html", Screen);
+            Do("back", "wait 1500", "tap AutomationId_Field_Related order", "wait 2000");
+            Assert.Contains("component=ItemRelationView&parentItemServerId=101", Screen);
+        }
+
+        [Fact]
         public void ASignatureDrawnOnThePadIsSavedWithWhoSigned()
         {
             OpenItem();

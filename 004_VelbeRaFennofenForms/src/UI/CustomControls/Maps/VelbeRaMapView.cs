@@ -341,11 +341,11 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
         private void DrawPins(List<Pin> listPins)
         {
             // Pins are not drawn on UWP. Elsewhere the pin collection is rebuilt from the bound
-            // list on every change, so a null list throws.
+            // list on every change; a null list (the popup's binding context cleared) leaves none.
             if (Device.RuntimePlatform != "UWP")
             {
                 Pins.Clear();
-                listPins.ForEach(pin =>
+                listPins?.ForEach(pin =>
                 {
                     Pins.Add(pin);
                 });

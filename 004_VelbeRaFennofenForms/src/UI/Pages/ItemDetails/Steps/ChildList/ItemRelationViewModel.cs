@@ -92,9 +92,9 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.ChildList
         /// <inheritdoc />
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
-            // Initialization runs here only on back navigation, and only when the parameters carry
-            // an ItemRelationNavigationRequest.
-            if (parameters?.GetNavigationMode() == NavigationMode.Back)
+            // Initialization runs here when the popup opens (a field's tap) and on back navigation,
+            // and only when the parameters carry an ItemRelationNavigationRequest.
+            if (parameters?.GetNavigationMode() == NavigationMode.Back || !_isInitialized)
             {
                 base.OnNavigatedTo(parameters);
 
