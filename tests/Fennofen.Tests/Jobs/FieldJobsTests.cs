@@ -84,8 +84,13 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("=== ImageAnnotationPage ===", Screen);
             Assert.Contains("js> setImageSrc('data:image/png;base64," + Png + "'", Screen);
 
-            Do("type HybridWebView ShowSavingIndicator|", "type HybridWebView GetAnnotatedImagePath|" + Png, "wait 5000");
-            Assert.Contains("Label \"pump_Edited.jpg\"", Screen);
+            Do("type HybridWebView ShowSavingIndicator|", "type HybridWebView GetAnnotatedImagePath|" + Png);
+            Assert.Contains("Label \"pump_Edited.jpg\"", WaitFor("Label \"pump_Edited.jpg\""));
+            for (var i = 0; i < 100 && !PumpSeal.Attachments.Any(a => a.Filename == "pump_Edited.jpg"); i++)
+            {
+                Do("wait 200");
+            }
+
             Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump_Edited.jpg");
             Assert.DoesNotContain(PumpSeal.Attachments, a => a.Filename == "pump.png");
         }

@@ -122,9 +122,6 @@ namespace Fennofen.Tests.Jobs
             Assert.Equal("\"OK\"", Api($"/api/navigate/item-details/{card["ServerId"]}/{card["LocalId"]}"));
             Assert.Contains("=== ItemDetailsPage ===", WaitFor("Replace pump seal"));
             Assert.Contains("Replace pump seal", Screen);
-
-            // Opening an item turns the controls off: a scan then answers without a code.
-            Assert.Null((string)JObject.Parse(Api("/api/navigate/list/barcode-scan"))["Data"]);
         }
     }
 }

@@ -83,7 +83,7 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
                 default(System.Diagnostics.ActivityContext),
                 OpenTelemetryUtils.GetLogProperties("React - Cards View", "User tapped on an item card.")))
             {
-                // Controls are switched off before the page opens; the barcode route checks this
+                // Controls are switched off while the page opens; the barcode route checks this
                 // and does nothing while they are off.
                 _controlsService.DisableControls();
 
@@ -94,6 +94,7 @@ namespace VelbeRa.Fennofen.Forms.MobileApi.FormsControllers
                     LocalId = localId,
                     ServerId = serverId,
                 });
+                _controlsService.EnableControls();
 
                 return "OK";
             }

@@ -154,10 +154,12 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
                 return;
 
             // Back from the header popup: it names the panel to show and whether the item changed.
+            // A deleted item's popup goes back with a refresh (the page leaves); a status
+            // transition's popup clears the popup stack (the page stays on the item).
             if (parameters.TryGetValue("HeaderModel", out HeaderPopupModel headerModel) && headerModel != null)
             {
                 CarouselPosition = headerModel.PanelPosition;
-                if (headerModel.IsItemLocked)
+                if (headerModel.IsItemLocked && parameters.ContainsKey("BackState"))
                 {
                     await NavigateBack(true);
                     return;
