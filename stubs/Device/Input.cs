@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -115,6 +116,15 @@ namespace Phone
             return true;
         }
 
+        /// <summary>A time picker's dialog: it opens (the picker focused), the time is chosen, it closes.</summary>
+        static void PickTime(TimePicker picker, TimeSpan time)
+        {
+            var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).GetValue(null);
+            ((IElementController)picker).SetValueFromRenderer(focused, true);
+            picker.Time = time;
+            ((IElementController)picker).SetValueFromRenderer(focused, false);
+        }
+
         /// <summary>A field's label names its date or time picker: the first input after the label, when it is one.</summary>
         Element DateOrTimeOfField(Element label)
         {
@@ -171,7 +181,7 @@ namespace Phone
                     date.Date = day;
                     return true;
                 case TimePicker time when TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out var at):
-                    time.Time = at;
+                    PickTime(time, at);
                     return true;
                 case Slider slider when number:
                     slider.Value = value;

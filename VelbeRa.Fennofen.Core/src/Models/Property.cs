@@ -171,6 +171,13 @@ namespace VelbeRa.Fennofen.Core.Models
             get => _value;
             set
             {
+                // A control bound to Value with the typed value (a date or time cell) edits the field.
+                if (typeof(T).IsValueType && value is T typed && !EqualityComparer<T>.Default.Equals(_typedValue, typed))
+                {
+                    TypedValue = typed;
+                    return;
+                }
+
                 if (SetProperty(ref _value, value))
                 {
                     NotifyValueChanged();

@@ -128,9 +128,9 @@ namespace Fennofen.Tests.Jobs
         {
             OpenItem();
             Do("type Due date 2026-12-24", "wait 2500", "tap AutomationId_Tab_Details", "wait 3500", "type Start time 09:15", "wait 2500");
-            Assert.Contains("TimePicker 09:15", Screen);
-            Assert.StartsWith("2026-12-24", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf11")));
-            Assert.Equal("09:15", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf40")));
+            Assert.Contains("Label [Control] \"09:15\"", Screen);
+            Assert.Equal(new DateTime(2026, 12, 24), Convert.ToDateTime(PumpSeal.Properties.First(p => p.PropertyId == "cf11").Value, System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal("09:15:00", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf40")));
         }
 
         [Fact]

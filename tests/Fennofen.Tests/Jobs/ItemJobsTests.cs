@@ -45,6 +45,12 @@ namespace Fennofen.Tests.Jobs
             Assert.Equal(3, (int)Field(item, "sf7", "ValueId"));
             Assert.Equal("Seal swapped", (string)Field(item, "cf17"));
             Assert.Contains(item["Comments"], c => (string)c["Description"] == "Complete: Completion note: Seal replaced");
+            Assert.Equal("Done", (string)Field(item, "sf7"));
+            Assert.Contains("=== ItemDetailsPage ===", Screen);
+
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap Delete", "wait 1000", "tap OK", "wait 3000");
+            Assert.Contains("=== WelcomePage ===", Screen);
+            Assert.Empty((JArray)ServerJson("lists/1/items?search=Replace pump seal")["Data"]);
         }
 
         [Fact]

@@ -5,11 +5,12 @@ using VelbeRa.Fennofen.Dto;
 
 namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
 {
-    /// <summary>A time-of-day field, stored as "HH:mm".</summary>
+    /// <summary>A time-of-day field. Its cell binds the time control to Value, so Value holds the TimeSpan.</summary>
     public class TimeProperty : Property<TimeSpan?>
     {
         public TimeProperty(ItemProperty property) : base(property)
         {
+            Value = TypedValue;
         }
 
         public TimeProperty(ScriptParameterDTO parameter) : base(parameter)
@@ -35,7 +36,7 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Properties
                 if (CanUpdateValue(value))
                 {
                     base.TypedValue = value;
-                    Value = DisplayValue;
+                    Value = value;
                 }
                 else
                 {
