@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -115,6 +116,23 @@ namespace Phone
             return true;
         }
 
+        /// <summary>A time picker's dialog: it opens (the picker focused), the time is chosen, it closes.</summary>
+        static void PickTime(TimePicker picker, TimeSpan time)
+        {
+            var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).GetValue(null);
+            ((IElementController)picker).SetValueFromRenderer(focused, true);
+            picker.Time = time;
+            ((IElementController)picker).SetValueFromRenderer(focused, false);
+        }
+
+        /// <summary>A field's label names its date or time picker: the first input after the label, when it is one.</summary>
+        Element DateOrTimeOfField(Element label)
+        {
+            var next = _targets.Skip(_targets.FindIndex(t => t.Element == label) + 1).Select(t => t.Element)
+                .FirstOrDefault(e => e is InputView || e is Picker || e is DatePicker || e is TimePicker);
+            return next is DatePicker || next is TimePicker ? next : null;
+        }
+
         /// <summary>type &lt;id&gt; &lt;text&gt;: the text into a field (then done), a picker's choice, a value, or a web page's message.</summary>
         bool TypeInto(string argument)
         {
@@ -140,6 +158,8 @@ namespace Phone
             if (target is Layout)
                 target = _targets.Select(t => t.Element).FirstOrDefault(e =>
                     (e is InputView || e is Picker || e is DatePicker || e is TimePicker) && Inside(e, target)) ?? target;
+            if (target is Label)
+                target = DateOrTimeOfField(target) ?? target;
             var number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value);
             switch (target)
             {
@@ -161,7 +181,7 @@ namespace Phone
                     date.Date = day;
                     return true;
                 case TimePicker time when TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out var at):
-                    time.Time = at;
+                    PickTime(time, at);
                     return true;
                 case Slider slider when number:
                     slider.Value = value;

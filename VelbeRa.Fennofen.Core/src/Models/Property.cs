@@ -171,6 +171,13 @@ namespace VelbeRa.Fennofen.Core.Models
             get => _value;
             set
             {
+                // A control bound to Value with the typed value (a date or time cell) edits the field.
+                if (typeof(T).IsValueType && value is T typed && !EqualityComparer<T>.Default.Equals(_typedValue, typed))
+                {
+                    TypedValue = typed;
+                    return;
+                }
+
                 if (SetProperty(ref _value, value))
                 {
                     NotifyValueChanged();
@@ -556,7 +563,8 @@ namespace VelbeRa.Fennofen.Core.Models
             IsExternal = property.IsExternal,
             PickerId = property.PickerId,
             SetDefaultValueByClient = property.SetDefaultValueByClient,
-            LocationValue = property.LocationValue == null ? null : new LocationValue { Latitude = property.LocationValue.Latitude, Longitude = property.LocationValue.Longitude }
+            // The position as edited (Location; a location field's GPS tap sets it), not as loaded.
+            LocationValue = property.Location?.Latitude == null ? null : new LocationValue { Latitude = property.Location.Latitude, Longitude = property.Location.Longitude }
         };
     }
 

@@ -76,13 +76,23 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
-        public void AnnotatingAnImageOpensItOnTheAnnotationPage()
+        public void AnAnnotatedImageReplacesThePhotoOnTheServer()
         {
             OpenFeed();
             SendGalleryPhoto();
             Do("tap pump.png", "wait 3500", "tap AutomationId_AttachmentPopUp_ContextMenuButton", "wait 500", "tap AutomationId_AttachmentPopUp_Annotate");
             Assert.Contains("=== ImageAnnotationPage ===", Screen);
             Assert.Contains("js> setImageSrc('data:image/png;base64," + Png + "'", Screen);
+
+            Do("type HybridWebView ShowSavingIndicator|", "type HybridWebView GetAnnotatedImagePath|" + Png);
+            Assert.Contains("Label \"pump_Edited.jpg\"", WaitFor("Label \"pump_Edited.jpg\""));
+            for (var i = 0; i < 100 && !PumpSeal.Attachments.Any(a => a.Filename == "pump_Edited.jpg"); i++)
+            {
+                Do("wait 200");
+            }
+
+            Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump_Edited.jpg");
+            Assert.DoesNotContain(PumpSeal.Attachments, a => a.Filename == "pump.png");
         }
 
         [Fact]
@@ -97,6 +107,46 @@ namespace Fennofen.Tests.Jobs
             Do("tap Safety", "back", "wait 2500");
             Assert.Contains("[AutomationId_Field_Tags] \"Mechanical, Safety, Plumbing\"", Screen);
             Assert.Equal(new[] { 12, 13, 14 }, PumpSeal.Properties.First(p => p.PropertyId == "cf12").SelectedValueIds.OrderBy(i => i));
+        }
+
+        [Fact]
+        public void AnItemSelectFieldSearchesTheItemsAndSavesThePickedOnesId()
+        {
+            Assert.Contains("[AutomationId_Field_Asset] \"Pump P-101\"", OpenItem());
+
+            Do("tap AutomationId_Field_Asset", "wait 2500", "type AutomationId_SimpleFilter_SearchEntry conv", "wait 2000");
+            Assert.Contains("=== popup SingleSelectItemPickerPopup ===", Screen);
+            Assert.DoesNotContain("Pump P-101", Screen);
+
+            Do("tap Conveyor C-7", "wait 3000");
+            Assert.Contains("[AutomationId_Field_Asset] \"Conveyor C-7\"", Screen);
+            Assert.Equal(202, PumpSeal.Properties.First(p => p.PropertyId == "cf13").ValueId);
+        }
+
+        [Fact]
+        public void ADateAndATimeTypedIntoTheirFieldsAreSaved()
+        {
+            OpenItem();
+            Do("type Due date 2026-12-24", "wait 2500", "tap AutomationId_Tab_Details", "wait 3500", "type Start time 09:15", "wait 2500");
+            Assert.Contains("Label [Control] \"09:15\"", Screen);
+            Assert.Equal(new DateTime(2026, 12, 24), Convert.ToDateTime(PumpSeal.Properties.First(p => p.PropertyId == "cf11").Value, System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal("09:15:00", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf40")));
+        }
+
+        [Fact]
+        public void ALocationTapSavesThePhonesPositionAndTheMapRtfAndRelationFieldsOpen()
+        {
+            OpenItem();
+            Do("tap AutomationId_LocationField_Location", "wait 3000");
+            Assert.Contains("\"60.1699,24.9384\"", Screen);
+            Assert.Equal("60.1699,24.9384", Server.Data().Content.Text(PumpSeal.Properties.First(p => p.PropertyId == "cf16")));
+
+            Do("tap AutomationId_Tab_Details", "wait 3500", "tap AutomationId_MapField_Site map", "wait 2000");
+            Assert.Contains("=== popup MapPopupView", Screen);
+            Do("back", "wait 1500", "tap AutomationId_RtfField_Instructions", "wait 2000");
+            Assert.Contains("/items/101/fields/cf44.html", Screen);
+            Do("back", "wait 1500", "tap AutomationId_Field_Related order", "wait 2000");
+            Assert.Contains("component=ItemRelationView&parentItemServerId=101", Screen);
         }
 
         [Fact]
