@@ -2,17 +2,17 @@ using Xamarin.Forms;
 
 namespace VelbeRa.Controls.TabView
 {
-    /// <summary>Kinds of tab the activity center tells apart.</summary>
+    /// <summary>Kinds of tab the activity center tells apart; the popup names its tabs by the first four, its view model by their second names.</summary>
     public enum TabTypes
     {
         All,
         Ongoing,
         Completed,
         Alert,
-        AllNotifications,
-        OnGoingJobs,
-        CompletedJobs,
-        FailedJobs
+        AllNotifications = All,
+        OnGoingJobs = Ongoing,
+        CompletedJobs = Completed,
+        FailedJobs = Alert
     }
 
     /// <summary>One tab of a TabViewControl: its header texts and the view it shows when current.</summary>

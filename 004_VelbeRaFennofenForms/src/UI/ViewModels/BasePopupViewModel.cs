@@ -44,25 +44,13 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         protected PopupPage PopupPage => PopupNavigation.Instance.PopupStack.LastOrDefault(p => p.BindingContext == this);
 
         /// <summary>
-        /// Completes the result the opener awaits and closes the popup. While the popup is already
-        /// closing itself (background tap, back button) it is closed only when forceClose is set.
+        /// Closes the popup and then completes the result the opener awaits, so the opener goes on with
+        /// the popup gone. While the popup is already closing itself (background tap, back button) it
+        /// is closed only when forceClose is set.
         /// </summary>
         public async Task SetPopupResult<TResult>(TResult result, bool forceClose = false) where TResult : class
         {
             var page = PopupPage;
-            switch (page)
-            {
-                case BasePopup<TResult> popup:
-                    popup.SetResult(result);
-                    break;
-                case BaseDialogPopup<TResult> dialogPopup:
-                    dialogPopup.SetResult(result);
-                    break;
-                default:
-                    page?.GetType().GetMethod("SetResult")?.Invoke(page, new object[] { result });
-                    break;
-            }
-
             if (page != null && (forceClose || !_isClosing))
             {
                 _isClosing = true;
@@ -74,6 +62,19 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                     await Task.Delay(50);
                 if (PopupNavigation.Instance.PopupStack.LastOrDefault() == page)
                     await NavigateBack();
+            }
+
+            switch (page)
+            {
+                case BasePopup<TResult> popup:
+                    popup.SetResult(result);
+                    break;
+                case BaseDialogPopup<TResult> dialogPopup:
+                    dialogPopup.SetResult(result);
+                    break;
+                default:
+                    page?.GetType().GetMethod("SetResult")?.Invoke(page, new object[] { result });
+                    break;
             }
         }
 

@@ -176,7 +176,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             }
             else if (jobInfo.Status == JobStatus.Failed || jobInfo.Status == JobStatus.CompletedWithErrors)
             {
-                ShowAlertMessage(new AlertMessage(AppResources.AttachmentDownload, jobInfo.DisplayTitle, MessageType.Error));
+                // A download that failed before it had its file name tells why instead.
+                ShowAlertMessage(new AlertMessage(AppResources.AttachmentDownload, string.IsNullOrEmpty(jobInfo.DisplayTitle) ? jobInfo.ErrorMessage : jobInfo.DisplayTitle, MessageType.Error));
             }
         }
 

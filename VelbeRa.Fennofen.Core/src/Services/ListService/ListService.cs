@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -35,6 +36,7 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
         private readonly IProfileService _profileService;
         private readonly ListScripts _scripts;
         private readonly IItemFieldFactory _fieldFactory;
+        private readonly ConcurrentDictionary<string, bool> _runningScripts = new ConcurrentDictionary<string, bool>();
 
         public ListService(ItemStore store, IProfileService profileService, ListScripts scripts, IItemFieldFactory fieldFactory = null)
         {
@@ -144,12 +146,25 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             return _fieldFactory == null ? new List<IProperty>() : response.Parameters.Select(_fieldFactory.GetScriptParameter).Where(p => p != null).ToList();
         }
 
-        /// <summary>Runs the list's script for the list itself; a script answer naming fields is refused (no item to set them on).</summary>
+        /// <summary>Runs the list's script for the list itself (no item to set fields on); true while a run of it is already in progress.</summary>
         public async Task<bool> TryExecuteListActionButton(string listId, ActionButtonWithParameters actionButtonWithParameters)
         {
-            var list = await GetListById(listId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-            var result = await _scripts.Run(list.ServerListId, actionButtonWithParameters, ("List", list)).ConfigureAwait(false);
-            return result.Count == 0;
+            var key = $"{listId}_{actionButtonWithParameters.ActionButton.ListScriptId}";
+            if (!_runningScripts.TryAdd(key, true))
+            {
+                return true;
+            }
+
+            try
+            {
+                var list = await GetListById(listId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
+                await _scripts.Run(list.ServerListId, actionButtonWithParameters, ("List", list)).ConfigureAwait(false);
+                return false;
+            }
+            finally
+            {
+                _runningScripts.TryRemove(key, out _);
+            }
         }
 
         /// <summary>The list's filter as kept on the device; the first time as the server gives it (its filterable fields).</summary>

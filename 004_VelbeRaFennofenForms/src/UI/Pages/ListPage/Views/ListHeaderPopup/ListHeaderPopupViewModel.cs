@@ -343,8 +343,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage.Views.ListHeaderPopup
                 return;
             }
 
+            // A failed run shows its error as a popup, which the go-back below would close at once.
+            var failed = false;
             var isScriptRunning =
-                await ErrorCatcher.WrapAsync(() => _listService.TryExecuteListActionButton(_list.Id, actionButtonWithParameters));
+                await ErrorCatcher.WrapAsync(() => _listService.TryExecuteListActionButton(_list.Id, actionButtonWithParameters),
+                    catchAction: ex => Task.FromResult(failed = true));
 
             // A true result means a run of this script is already in progress, so the user is told
             // instead of a second run being started.
@@ -356,7 +359,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage.Views.ListHeaderPopup
 
             // Return to the list only after a parameterised run has been started. The list is
             // restored from cache rather than reloaded.
-            if (parameters.Count > 0)
+            if (parameters.Count > 0 && !failed)
             {
                 await NavigationService.GoBackAsync(new NavigationParameters
                 {
