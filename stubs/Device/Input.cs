@@ -115,6 +115,27 @@ namespace Phone
             return true;
         }
 
+        /// <summary>pull &lt;id or text&gt;: a swipe down on the element pulls the refresh view holding it, which starts its refresh.</summary>
+        bool Pull(string key)
+        {
+            var target = Find(key);
+            var refresh = target as RefreshView;
+            for (var element = target?.Parent; refresh == null && element != null; element = element.Parent)
+                refresh = element as RefreshView;
+            if (refresh == null)
+            {
+                _out.WriteLine(target == null ? $"no element '{key}' on this screen" : $"'{key}' is in no refresh view");
+                return false;
+            }
+            if (!refresh.IsEnabled)
+            {
+                _out.WriteLine($"'{key}' is disabled");
+                return false;
+            }
+            refresh.IsRefreshing = true;
+            return true;
+        }
+
         /// <summary>type &lt;id&gt; &lt;text&gt;: the text into a field (then done), a picker's choice, a value, or a web page's message.</summary>
         bool TypeInto(string argument)
         {

@@ -97,12 +97,13 @@ namespace Phone
                 Safely(() =>
                 {
                     // A touch or key reaches the activity first (Android's onUserInteraction).
-                    if (command == "tap" || command == "doubletap" || command == "type" || command == "back")
+                    if (command == "tap" || command == "doubletap" || command == "pull" || command == "type" || command == "back")
                         DeviceHost.Activity?.DispatchUserInteraction();
                     switch (command)
                     {
                         case "tap": show = Tap(argument); break;
                         case "doubletap": show = Tap(argument, 2); break;
+                        case "pull": show = Pull(argument); break;
                         case "type": show = TypeInto(argument); break;
                         case "back":
                             if (_dialogs.Count > 0) Answer(null);
@@ -134,7 +135,7 @@ namespace Phone
                             show = false;
                             break;
                         default:
-                            _out.WriteLine($"unknown command '{command}': tap, doubletap, type, back, camera, sleep, resume, link, show, wait, quit");
+                            _out.WriteLine($"unknown command '{command}': tap, doubletap, pull, type, back, camera, sleep, resume, link, show, wait, quit");
                             show = false;
                             break;
                     }

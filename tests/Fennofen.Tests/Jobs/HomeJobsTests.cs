@@ -61,6 +61,45 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
+        public void AWorkspaceShortcutOpensTheCoverPageOfAWorkspaceThatShowsOne()
+        {
+            SignIn();
+            Do("wait 3100", "tap AutomationId_Tile_Maintenance cover", "wait 1000");
+            Assert.Contains("=== WorkspaceCoverPage", Screen);
+            Assert.Contains("[AutomationId_WorkspaceCover_Maintenance] \"Maintenance\"", Screen);
+        }
+
+        [Fact]
+        public void DownloadTilesSaveTheAttachmentOrTellWhyNot()
+        {
+            SignIn();
+            Do("wait 3100", "tap AutomationId_Tile_Seal specification", "wait 1000", "wait 3100", "tap AutomationId_Tile_Old pump drawing", "wait 1000");
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Phone.DataDir, "files", "Attachments", "seal-spec.txt")));
+
+            // The toasts went by; the activity center keeps them, and its tabs tell jobs and alerts apart.
+            Do("wait 3100", "tap AutomationId_AppHeader_Logo");
+            Assert.Contains("'Download attachment': seal-spec.txt", Screen);
+            Assert.Contains("'Download attachment': The attachment was not found.", Screen);
+            Do("tap AutomationId_Tab_Completed");
+            Assert.Contains("[AutomationId_Tab_Completed] \"Completed (", Screen);
+            Assert.DoesNotContain("'Download attachment'", Screen);
+            Do("tap AutomationId_Tab_Alerts");
+            Assert.Contains("'Download attachment': seal-spec.txt", Screen);
+            Assert.DoesNotContain("Replace pump seal is due tomorrow", Screen);
+        }
+
+        [Fact]
+        public void PullingTheWelcomeGridReloadsItsTiles()
+        {
+            SignIn();
+            Server.Data().Content.Shortcuts.Add(new ServerShortcut { Id = 9260, Title = "Fresh tile", Kind = "OpenList", Data = JObject.Parse("{listId: 1}") });
+            Server.Data().Content.Grids.Single(g => g.GridType == GridType.WelcomePage).ShortcutIds.Add(9260);
+            Assert.DoesNotContain("[AutomationId_Tile_Fresh tile]", Screen);
+            Do("pull AutomationId_Tile_Work orders");
+            Assert.Contains("[AutomationId_Tile_Fresh tile]", WaitFor("[AutomationId_Tile_Fresh tile]", 5000));
+        }
+
+        [Fact]
         public void TheWorkspaceCoverShowsItsTilesAndListsAndOpensAList()
         {
             SignIn();

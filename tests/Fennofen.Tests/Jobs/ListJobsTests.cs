@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using FennofenServer;
 using Newtonsoft.Json.Linq;
 using VelbeRa.Fennofen.Core.MobileApi;
 using Xunit;
@@ -64,6 +65,34 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("VelbeRaMapView [map] pins: \"9301\", \"9302\"", Screen);
             Assert.Contains("[AutomationId_MapView_LayerButton]", Screen);
             Assert.DoesNotContain("!! app error", Screen);
+        }
+
+        private string RunCloseOrder()
+        {
+            OpenList("Work orders");
+            Do("tap AutomationId_ListPage_HeaderPopupButton", "wait 3100", "tap Close order");
+            WaitFor("AutomationId_Field_Remark");
+            return Do("type AutomationId_Field_Remark all done", "wait 3100", "tap EXECUTE", "wait 1000");
+        }
+
+        [Fact]
+        public void AListScriptRunsWithItsParameterAndLeadsBackToTheList()
+        {
+            SignIn();
+            RunCloseOrder();
+            Assert.StartsWith("=== ListPage ===", Screen);
+            Assert.DoesNotContain("The script is already being executed.", Screen);
+        }
+
+        [Fact]
+        public void AListScriptThatThrowsShowsItsError()
+        {
+            Server.Data().Content.List(1).ScriptSource =
+                "function run(context) { throw new Error('Cannot close with ' + context.ScriptParameters.GetParameter('p1')); }";
+            SignIn();
+            RunCloseOrder();
+            Assert.Contains("=== popup AlertMessagePage", Screen);
+            Assert.Contains("\"Cannot close with all done\"", Screen);
         }
 
         [Fact]
