@@ -136,6 +136,28 @@ namespace Phone
             return true;
         }
 
+        /// <summary>swipe &lt;left|right|up|down&gt; &lt;id or text&gt;: a swipe across the element reaches the nearest view holding it that takes swipes that way.</summary>
+        bool Swipe(string argument)
+        {
+            var space = argument.IndexOf(' ');
+            if (space < 0 || !Enum.TryParse<SwipeDirection>(argument.Substring(0, space), true, out var direction))
+            {
+                _out.WriteLine("swipe takes a direction (left, right, up, down) and an element");
+                return false;
+            }
+            var key = argument.Substring(space + 1);
+            var target = Find(key);
+            for (var element = target; element != null; element = element.Parent)
+                if (element is View view && view.GestureRecognizers.OfType<SwipeGestureRecognizer>().Any(g => g.Direction.HasFlag(direction)))
+                {
+                    foreach (var swipe in view.GestureRecognizers.OfType<SwipeGestureRecognizer>().Where(g => g.Direction.HasFlag(direction)).ToList())
+                        swipe.SendSwiped(view, direction);
+                    return true;
+                }
+            _out.WriteLine(target == null ? $"no element '{key}' on this screen" : $"nothing takes a swipe {direction.ToString().ToLowerInvariant()} on '{key}'");
+            return false;
+        }
+
         /// <summary>type &lt;id&gt; &lt;text&gt;: the text into a field (then done), a picker's choice, a value, or a web page's message.</summary>
         bool TypeInto(string argument)
         {

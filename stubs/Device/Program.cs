@@ -27,7 +27,7 @@ namespace Phone
             using (var phone = new TextPhone(Console.Out, data))
             {
                 Console.WriteLine($"[phone] data folder: {phone.DataDir}");
-                Console.WriteLine("[phone] commands: tap <id or text>, doubletap <id or text>, pull <id or text>, type <id> <text>, back, camera [<code text>], sleep, resume, link <uri>, show, wait <ms>, quit");
+                Console.WriteLine("[phone] commands: tap <id or text>, doubletap <id or text>, pull <id or text>, swipe <direction> <id or text>, type <id> <text>, back, camera [<code text>], sleep, resume, link <uri>, show, wait <ms>, quit");
                 phone.Boot(start);
                 phone.Run(Console.In, Console.IsInputRedirected);
             }

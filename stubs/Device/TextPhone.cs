@@ -28,6 +28,8 @@ namespace Phone
         readonly ConditionalWeakTable<WebView, List<string>> _webViews = new ConditionalWeakTable<WebView, List<string>>();
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         List<Page> _appeared = new List<Page>();
+        readonly Stopwatch _uptime = Stopwatch.StartNew();
+        long _lastWork;
         bool _attached;
 
         public TextPhone(TextWriter output, string dataDir = null)
@@ -97,13 +99,14 @@ namespace Phone
                 Safely(() =>
                 {
                     // A touch or key reaches the activity first (Android's onUserInteraction).
-                    if (command == "tap" || command == "doubletap" || command == "pull" || command == "type" || command == "back")
+                    if (command == "tap" || command == "doubletap" || command == "pull" || command == "swipe" || command == "type" || command == "back")
                         DeviceHost.Activity?.DispatchUserInteraction();
                     switch (command)
                     {
                         case "tap": show = Tap(argument); break;
                         case "doubletap": show = Tap(argument, 2); break;
                         case "pull": show = Pull(argument); break;
+                        case "swipe": show = Swipe(argument); break;
                         case "type": show = TypeInto(argument); break;
                         case "back":
                             if (_dialogs.Count > 0) Answer(null);
@@ -135,7 +138,7 @@ namespace Phone
                             show = false;
                             break;
                         default:
-                            _out.WriteLine($"unknown command '{command}': tap, doubletap, pull, type, back, camera, sleep, resume, link, show, wait, quit");
+                            _out.WriteLine($"unknown command '{command}': tap, doubletap, pull, swipe, type, back, camera, sleep, resume, link, show, wait, quit");
                             show = false;
                             break;
                     }
@@ -249,7 +252,10 @@ namespace Phone
             }
         }
 
-        /// <summary>Runs posted work until none came for quietMs (or maxMs passed).</summary>
+        /// <summary>
+        /// Runs posted work until none came for quietMs (or maxMs passed). Animation frames count as work for a second after
+        /// other work: transitions finish, while a longer animation (a toast's progress bar) is shown as it runs, as a phone shows it.
+        /// </summary>
         void Pump(int quietMs, int maxMs)
         {
             var clock = Stopwatch.StartNew();
@@ -259,7 +265,10 @@ namespace Phone
                 if (DeviceHost.MainThread.TryTake(out var work, 10))
                 {
                     Safely(work);
-                    last = clock.ElapsedMilliseconds;
+                    if (!(work.Target is Ticker))
+                        _lastWork = _uptime.ElapsedMilliseconds;
+                    if (_uptime.ElapsedMilliseconds - _lastWork < 1000)
+                        last = clock.ElapsedMilliseconds;
                 }
                 else if (clock.ElapsedMilliseconds - last >= quietMs)
                     break;

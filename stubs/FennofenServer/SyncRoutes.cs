@@ -1,5 +1,6 @@
 // Part of the Fennofen server stand-in: the user's notifications (list, read, acknowledge), analytics uploads, attachment download
-// by id, and the SignalR feedback hub that pushes an UpdateItem message when an item's fields were updated.
+// by id, and the SignalR feedback hub that pushes an UpdateItem message when an item's fields were updated, and an error
+// message when an update or creation was refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,7 @@ namespace FennofenServer
         public const string HubPath = "/fennofen/hubs/feedback";
         public const string FeedbackMethod = "FeedbackMessage";
         private static readonly Regex FieldsUpdate = new Regex(@"^/fennofen/api/items/(\d+)/fields$", RegexOptions.IgnoreCase);
+        private static readonly Regex ItemCreation = new Regex(@"^/fennofen/api/lists/(\d+)/items$", RegexOptions.IgnoreCase);
 
         public static void Map(WebApplication app, ServerData data, ContentData content, string dataPath)
         {
@@ -75,14 +77,40 @@ namespace FennofenServer
                     context.Request.Headers.Authorization = "Bearer " + token;
                 }
 
-                await next();
                 var update = FieldsUpdate.Match(context.Request.Path.Value ?? "");
-                if (HttpMethods.IsPost(context.Request.Method) && update.Success && context.Response.StatusCode == StatusCodes.Status200OK)
+                var creation = ItemCreation.Match(context.Request.Path.Value ?? "");
+                if (!HttpMethods.IsPost(context.Request.Method) || !(update.Success || creation.Success))
+                {
+                    await next();
+                    return;
+                }
+
+                // The answer is kept to read a refusal's reason, then sent on as it is.
+                var body = context.Response.Body;
+                using var answer = new MemoryStream();
+                context.Response.Body = answer;
+                await next();
+                answer.Position = 0;
+                await answer.CopyToAsync(body);
+                context.Response.Body = body;
+                if (update.Success && context.Response.StatusCode == StatusCodes.Status200OK)
                 {
                     await Push(context.RequestServices, new FeedbackMessageDto
                     {
                         ItemId = int.Parse(update.Groups[1].Value),
                         Data = JsonConvert.SerializeObject(new { Type = "UpdateItem", ItemId = int.Parse(update.Groups[1].Value) })
+                    });
+                }
+                else if (context.Response.StatusCode >= StatusCodes.Status400BadRequest && context.Response.StatusCode != StatusCodes.Status401Unauthorized)
+                {
+                    // A refused update or creation: its reason, as an error for the item (the list's for a creation).
+                    var reason = (string)Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(answer.ToArray()))
+                        .GetValue("ErrorMessage", StringComparison.OrdinalIgnoreCase);
+                    var itemId = update.Success ? int.Parse(update.Groups[1].Value) : -1;
+                    await Push(context.RequestServices, new FeedbackMessageDto
+                    {
+                        ItemId = itemId,
+                        Messages = { new FeedbackMessageInfoDto { Level = LogLevel.Error, Message = update.Success ? $"Item {itemId}: {reason}" : reason } }
                     });
                 }
             });

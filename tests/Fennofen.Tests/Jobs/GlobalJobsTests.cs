@@ -52,7 +52,7 @@ namespace Fennofen.Tests.Jobs
             Assert.DoesNotContain("Replace pump seal is due tomorrow", Screen);
         }
 
-        [Fact(Skip = "Passes alone and after the search test; after some other tests of this class the toast comes and goes within one slow step (an earlier app's work still runs on the shared main thread)")]
+        [Fact]
         public void AWarningTheServerPushesShowsAToastThatOpensTheActivityCenter()
         {
             SignIn();
@@ -74,6 +74,27 @@ namespace Fennofen.Tests.Jobs
             Do("tap Pump P-101 runs hot", "wait 500");
             Assert.Contains("=== popup ActivityCenterPopup", Screen);
             Assert.Contains("'Attention': Pump P-101 runs hot", Screen);
+        }
+
+        [Fact]
+        public void AnUpdateTheServerRefusesComesBackAsAnErrorWithTheItemId()
+        {
+            SignIn();
+            Do($"link velbera://{Host}/item/101");
+            WaitFor("Replace pump seal");
+            Server.Data().Content.Items.RemoveAll(i => i.Id == 101);
+            Do("type AutomationId_Field_Remark Seal ordered");
+            Assert.Contains("[AutomationId_Notification_Error] \"Item 101: The item was not found.\"", WaitFor("AutomationId_Notification_Error"));
+        }
+
+        [Fact]
+        public void TheFieldListUiTestPageSwipesFromItsCodeToTheSampleFieldsAndTheirSearch()
+        {
+            SignIn();
+            Do("wait 3100", "doubletap AutomationId_AppHeader_Logo", "wait 1000", "wait 3100", "tap RunUiTestsCommand", "wait 1000");
+            Assert.Contains("[AutomationId_CodeExecutor_Run]", Screen);
+            Assert.Contains("[AutomationId_Field_TextProperty0]", Do("swipe left codeEx"));
+            Assert.Contains("[AID_SearchEntry]", Do("swipe left AutomationId_Field_TextProperty0"));
         }
 
         [Fact]
