@@ -53,9 +53,14 @@ namespace Phone
                 gone.SendDisappearing();
                 changed = true;
             }
+            // The pages fill the phone's screen and their views have renderers: Forms lays them out (and their layouts
+            // raise LayoutChanged) as on a phone.
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
             foreach (var page in shown)
             {
-                PlatformEnabled.SetValue(page, true);
+                Attach(page);
+                if (page.Bounds != screen)
+                    page.Layout(screen);
                 if (!_appeared.Contains(page))
                 {
                     page.SendAppearing();
@@ -64,6 +69,15 @@ namespace Phone
             }
             _appeared = shown;
             return changed;
+        }
+
+        /// <summary>The element and the views below it get their renderers (IsPlatformEnabled), as Forms' platform gives them.</summary>
+        static void Attach(Element element)
+        {
+            if (element is VisualElement visual)
+                PlatformEnabled.SetValue(visual, true);
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Attach(child);
         }
 
         string Render(bool consume)
@@ -122,6 +136,8 @@ namespace Phone
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
+            if (element is VisualElement shown)
+                PlatformEnabled.SetValue(shown, true);
             if (element is WebView webView)
                 Attach(webView);
             var line = Describe(element);

@@ -20,6 +20,12 @@ namespace Fennofen.Tests.Jobs
             Do("tap AutomationId_Tile_Inspections", "wait 1000");
             Assert.Contains("[AutomationId_ListPage_Title] \"Audits\"", Screen);
             Assert.DoesNotContain("!! app error", Screen);
+
+            // The breadcrumbs name the list's workspace and the list; their logo leads home.
+            Do("wait 3100", "tap AutomationId_AppHeader_NavigatorButton");
+            Assert.Contains("[AutomationId_Breadcrumb_Audits]", WaitFor("[AutomationId_Breadcrumb_Audits]"));
+            Do("wait 3100", "tap LogoLabel");
+            Assert.Contains("=== WelcomePage", WaitFor("=== WelcomePage"));
         }
 
         [Theory]
@@ -39,7 +45,7 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("(over WelcomePage)", Screen);
         }
 
-        [Fact(Skip = "Passes alone; after some earlier job tests in the same process the navigator button's tap does not open the drawer (left-over state of an earlier app, not found yet)")]
+        [Fact]
         public void TheNavigatorListsWorkspacesFindsListsBySearchAndOpensAList()
         {
             SignIn();
@@ -58,6 +64,12 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("=== ListPage ===", Screen);
             Assert.Contains("[AutomationId_ListPage_Title] \"Audits\"", Screen);
             Assert.DoesNotContain("!! app error", Screen);
+
+            // The breadcrumbs name the list's workspace and the list; their logo leads home.
+            Do("wait 3100", "tap AutomationId_AppHeader_NavigatorButton");
+            Assert.Contains("[AutomationId_Breadcrumb_Audits]", WaitFor("[AutomationId_Breadcrumb_Audits]"));
+            Do("wait 3100", "tap LogoLabel");
+            Assert.Contains("=== WelcomePage", WaitFor("=== WelcomePage"));
         }
 
         [Fact]

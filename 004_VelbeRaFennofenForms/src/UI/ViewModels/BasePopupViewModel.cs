@@ -44,26 +44,12 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         protected PopupPage PopupPage => PopupNavigation.Instance.PopupStack.LastOrDefault(p => p.BindingContext == this);
 
         /// <summary>
-        /// Closes the popup and then completes the result the opener awaits, so the opener goes on with
-        /// the popup gone. While the popup is already closing itself (background tap, back button) it
-        /// is closed only when forceClose is set.
+        /// Completes the result the opener awaits and closes the popup. While the popup is already
+        /// closing itself (background tap, back button) it is closed only when forceClose is set.
         /// </summary>
         public async Task SetPopupResult<TResult>(TResult result, bool forceClose = false) where TResult : class
         {
             var page = PopupPage;
-            if (page != null && (forceClose || !_isClosing))
-            {
-                _isClosing = true;
-                // A popup closing itself (background tap, back key) may still be leaving the stack;
-                // only a popup still on top is closed here, so the one below is never popped.
-                // A forced close waits a moment for a popup above that is still closing (a menu that chose for it).
-                await Task.Yield();
-                for (var i = 0; forceClose && i < 20 && PopupNavigation.Instance.PopupStack.Contains(page) && PopupNavigation.Instance.PopupStack.LastOrDefault() != page; i++)
-                    await Task.Delay(50);
-                if (PopupNavigation.Instance.PopupStack.LastOrDefault() == page)
-                    await NavigateBack();
-            }
-
             switch (page)
             {
                 case BasePopup<TResult> popup:
@@ -75,6 +61,19 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                 default:
                     page?.GetType().GetMethod("SetResult")?.Invoke(page, new object[] { result });
                     break;
+            }
+
+            if (page != null && (forceClose || !_isClosing))
+            {
+                _isClosing = true;
+                // A popup closing itself (background tap, back key) may still be leaving the stack;
+                // only a popup still on top is closed here, so the one below is never popped.
+                // A forced close waits a moment for a popup above that is still closing (a menu that chose for it).
+                await Task.Yield();
+                for (var i = 0; forceClose && i < 20 && PopupNavigation.Instance.PopupStack.Contains(page) && PopupNavigation.Instance.PopupStack.LastOrDefault() != page; i++)
+                    await Task.Delay(50);
+                if (PopupNavigation.Instance.PopupStack.LastOrDefault() == page)
+                    await NavigateBack();
             }
         }
 
