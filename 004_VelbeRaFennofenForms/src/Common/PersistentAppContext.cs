@@ -30,10 +30,20 @@ namespace VelbeRa.Fennofen.Forms.Common
         private static readonly System.Collections.Generic.Dictionary<string, object> Values =
             new System.Collections.Generic.Dictionary<string, object>();
 
+        // The application whose values Values holds: an app started anew in the same process (the device stand-in's
+        // tests) reads its own store, not the values a former app left.
+        private static Application _owner;
+
         private static T Read<T>(string key, T defaultValue)
         {
             lock (Values)
             {
+                if (_owner != Application.Current)
+                {
+                    Values.Clear();
+                    _owner = Application.Current;
+                }
+
                 if (Values.TryGetValue(key, out var value))
                     return value is T typed ? typed : defaultValue;
             }
