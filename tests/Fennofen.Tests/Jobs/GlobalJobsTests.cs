@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using FennofenServer;
 using Plugin.Connectivity;
@@ -84,7 +85,15 @@ namespace Fennofen.Tests.Jobs
             WaitFor("Replace pump seal");
             Server.Data().Content.Items.RemoveAll(i => i.Id == 101);
             Do("type AutomationId_Field_Remark Seal ordered");
-            Assert.Contains("[AutomationId_Notification_Error] \"Item 101: The item was not found.\"", WaitFor("AutomationId_Notification_Error"));
+            // The toast may show under the app's own error dialog of the failed save: the message history has it.
+            var messages = AppContainer.Resolve<VelbeRa.Fennofen.Forms.Services.MessagingService.IMessagingService>();
+            for (var i = 0; i < 50 && !messages.GetAllMessages().Any(m => m.Message == "Item 101: The item was not found."); i++)
+            {
+                Do("wait 200");
+            }
+
+            Assert.Contains(messages.GetAllMessages(), m => m.Message == "Item 101: The item was not found."
+                && m.MessageType == VelbeRa.Fennofen.Forms.Services.MessagingService.MessageType.Error);
         }
 
         [Fact]
