@@ -96,17 +96,11 @@ namespace VelbeRa.Fennofen.Core.Services.AttachmentService
             }
         }
 
-        /// <summary>Deletes the attachment on the server (when it has it), then its row and files on the device.</summary>
+        /// <summary>Deletes the attachment's row and files on the device; the server's copy goes with the delete job QueueDelete queued.</summary>
         public async Task DeleteAttachment(Attachment attachment)
         {
             attachment.IsDeleting = true;
             _removing.OnNext(attachment);
-            var item = _store.Find(attachment.ItemId);
-            if (attachment.ServerId.HasValue && item != null && !item.IsNew)
-            {
-                await _store.Rest.Send<object>(HttpMethod.Delete, $"items/{item.ServerId}/attachments/{attachment.ServerId}", null).ConfigureAwait(false);
-            }
-
             await _store.Local<Attachment, int>(c => c.Delete<Attachment>(attachment.Id)).ConfigureAwait(false);
             _files.Delete(attachment.LocalFilePath);
             _files.Delete(attachment.ThumbnailPath);
