@@ -134,6 +134,8 @@ namespace Phone
                             break;
                         case "quit":
                             App?.SendSleep();
+                            // The app's properties saved as it sleeps go to its own data folder, before the next phone's.
+                            Pump(100, 3000);
                             Closed = true;
                             show = false;
                             break;

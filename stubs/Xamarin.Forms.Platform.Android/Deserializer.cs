@@ -31,12 +31,15 @@ namespace Xamarin.Forms.Platform.Android
             }
         });
 
-        public Task SerializePropertiesAsync(IDictionary<string, object> properties) => Task.Run(() =>
+        // The folder is taken when the app saves: an app closed as the next phone starts writes to its own folder.
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties) => Serialize(properties, StorePath);
+
+        static Task Serialize(IDictionary<string, object> properties, string storePath) => Task.Run(() =>
         {
-            var temp = StorePath + ".tmp";
+            var temp = storePath + ".tmp";
             using (var stream = File.Create(temp))
                 new DataContractSerializer(typeof(Dictionary<string, object>)).WriteObject(stream, new Dictionary<string, object>(properties));
-            File.Copy(temp, StorePath, true);
+            File.Copy(temp, storePath, true);
             File.Delete(temp);
         });
     }
