@@ -43,15 +43,22 @@ namespace VelbeRa.Fennofen.Core.RestClient
         /// <summary>The address of an API route of the installation at apiUrl.</summary>
         public static string ApiUrl(string apiUrl, string path) => apiUrl.TrimEnd('/') + "/" + ApiPath + path;
 
+        /// <summary>The current proxy with its stored credentials, or null without one.</summary>
+        public static WebProxy Proxy(IHttpClientSettings httpClientSettings, IApplicationSettingsService applicationSettings)
+        {
+            var proxy = httpClientSettings?.ProxySettings;
+            if (proxy != null && applicationSettings.HasProxyCredentials)
+            {
+                proxy.Credentials = new NetworkCredential(applicationSettings.ProxyUsername, applicationSettings.ProxyPassword);
+            }
+
+            return proxy;
+        }
+
         /// <summary>Builds a new client with the current proxy and its stored credentials.</summary>
         public void InitializeHttpClient()
         {
-            var proxy = _httpClientSettings?.ProxySettings;
-            if (proxy != null && _applicationSettings.HasProxyCredentials)
-            {
-                proxy.Credentials = new NetworkCredential(_applicationSettings.ProxyUsername, _applicationSettings.ProxyPassword);
-            }
-
+            var proxy = Proxy(_httpClientSettings, _applicationSettings);
             var handler = new HttpClientHandler { Proxy = proxy, UseProxy = proxy != null, UseCookies = false };
             _httpClient = new HttpClient(handler) { Timeout = Timeout };
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -121,12 +120,7 @@ namespace VelbeRa.Fennofen.Core.Services.SignalRService
                     return;
                 }
 
-                var proxy = _httpClientSettings?.ProxySettings;
-                if (proxy != null && _applicationSettings.HasProxyCredentials)
-                {
-                    proxy.Credentials = new NetworkCredential(_applicationSettings.ProxyUsername, _applicationSettings.ProxyPassword);
-                }
-
+                var proxy = RestClient.RestClient.Proxy(_httpClientSettings, _applicationSettings);
                 _url = url;
                 _connection = new HubConnectionBuilder()
                     .WithUrl(url, HttpTransportType.WebSockets, o =>
