@@ -97,6 +97,27 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
+        public void AChangeMadeWhileTheServerIsDownWaitsInTheOngoingTab()
+        {
+            SignIn();
+            Do($"link velbera://{Host}/item/101");
+            WaitFor("AutomationId_Field_Remark");
+            Server.StopAsync(new System.Threading.CancellationTokenSource(2000).Token).Wait();
+            Do("type AutomationId_Field_Remark Seal ordered", "wait 3100");
+            // The item page asks the server for its state transitions again and tells it can't.
+            if (Screen.Contains("=== popup AlertMessagePage"))
+            {
+                Do("tap OK");
+            }
+
+            Do("tap AutomationId_AppHeader_Logo", "tap AutomationId_Tab_Ongoing");
+            Assert.Contains("[AutomationId_Tab_Ongoing] \"Ongoing (1)\"", Screen);
+            Assert.Contains("\"1 items are synchronising\"", Screen);
+            Do("tap AutomationId_Tab_Completed");
+            Assert.Contains("[AutomationId_Tab_Completed] \"Completed (0)\"", Screen);
+        }
+
+        [Fact]
         public void TheFieldListUiTestPageSwipesFromItsCodeToTheSampleFieldsAndTheirSearch()
         {
             SignIn();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using VelbeRa.Fennofen.Core.Exceptions;
 using VelbeRa.Fennofen.Core.Models.Notification;
 using VelbeRa.Fennofen.Core.RestClient;
 
@@ -15,9 +16,18 @@ namespace VelbeRa.Fennofen.Core.Services.NotificationsAlertService
             _restClient = (ProfileBasedRestClient)restClient;
         }
 
-        /// <summary>The user's notifications, newest first.</summary>
-        public async Task<List<NotificationModel>> GetNotifications() =>
-            await _restClient.Get<List<NotificationModel>>("notifications").ConfigureAwait(false) ?? new List<NotificationModel>();
+        /// <summary>The user's notifications, newest first; none while the server is out of reach (the activity center still shows the device's jobs and alerts).</summary>
+        public async Task<List<NotificationModel>> GetNotifications()
+        {
+            try
+            {
+                return await _restClient.Get<List<NotificationModel>>("notifications").ConfigureAwait(false) ?? new List<NotificationModel>();
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            {
+                return new List<NotificationModel>();
+            }
+        }
 
         /// <summary>Clears the user's notifications on the server.</summary>
         public Task AcknowledgeNotifications() => _restClient.Post<object>("notifications/acknowledge", null);
