@@ -154,6 +154,9 @@ namespace VelbeRa.Fennofen.Core.Exceptions
 
         public ErrorEnum ErrorType { get; }
 
+        /// <summary>The server could not be reached: no connection, or no answer in time.</summary>
+        public bool IsOutOfReach => ErrorType == ErrorEnum.NetworkConnection || ErrorType == ErrorEnum.Timeout;
+
         /// <summary>The status code of the server's answer, when there was one.</summary>
         public int? StatusCode { get; set; }
 

@@ -89,7 +89,7 @@ namespace VelbeRa.Fennofen.Core.Services.MaintenanceService
             {
                 notice = await _restClient.Get<MaintenanceModelDTO>("maintenance").ConfigureAwait(false);
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 return null;
             }

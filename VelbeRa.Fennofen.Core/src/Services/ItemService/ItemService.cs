@@ -175,7 +175,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             {
                 item = await Create(list.ServerListId, null, fields).ConfigureAwait(false);
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 item = await Queue(new Item { ListId = list.ServerListId, ListName = list.Label, WorkspaceName = list.Workspace, Properties = fields }).ConfigureAwait(false);
             }
@@ -225,7 +225,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             {
                 await SendComment(comment.Id).ConfigureAwait(false);
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
             }
         }
@@ -358,7 +358,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             {
                 _store.SaveAudit(await _store.Rest.Post<AuditModel>($"audits/{auditId}/answers", answer.ToDto()).ConfigureAwait(false));
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 var audit = _store.FindAudit(auditId) ?? throw e;
                 var field = Questions(audit.Root).SelectMany(q => q.AnswerFields).FirstOrDefault(f => f.PropertyId == answer.PropertyId) ?? throw e;

@@ -232,8 +232,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
         }
 
         private static bool IsOutOfReach(FennofenApiException e) =>
-            e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout
-            || e.ErrorType == FennofenApiException.ErrorEnum.ProxyAuthenticationRequired || e.ErrorType == FennofenApiException.ErrorEnum.Unauthorized;
+            e.IsOutOfReach || e.ErrorType == FennofenApiException.ErrorEnum.ProxyAuthenticationRequired || e.ErrorType == FennofenApiException.ErrorEnum.Unauthorized;
 
         private void Finish(JobInfo job, JobStatus result, JobStatus end, JobStatus kept, IJobNotification notification)
         {

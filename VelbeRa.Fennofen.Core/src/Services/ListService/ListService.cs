@@ -83,7 +83,7 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
                 })).ConfigureAwait(false);
                 return dto;
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 var list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(serverListId.ToFennofenListId())).ConfigureAwait(false) ?? throw e;
                 return new ListDTO(serverListId, null, list.Label) { ServerListId = serverListId, WorkspaceId = list.WorkspaceId, WorkspaceName = list.Workspace, Columns = list.Columns };
@@ -304,7 +304,7 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             {
                 return await remote().ConfigureAwait(false);
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 return fallback;
             }

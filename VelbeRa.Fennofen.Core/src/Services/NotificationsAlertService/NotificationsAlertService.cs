@@ -23,7 +23,7 @@ namespace VelbeRa.Fennofen.Core.Services.NotificationsAlertService
             {
                 return await _restClient.Get<List<NotificationModel>>("notifications").ConfigureAwait(false) ?? new List<NotificationModel>();
             }
-            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.NetworkConnection || e.ErrorType == FennofenApiException.ErrorEnum.Timeout)
+            catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 return new List<NotificationModel>();
             }
