@@ -31,6 +31,8 @@ namespace Phone
         readonly Stopwatch _uptime = Stopwatch.StartNew();
         long _lastWork;
         bool _attached;
+        List<Page> _stepPopups = new List<Page>();
+        long _popupOpened = -1;
 
         public TextPhone(TextWriter output, string dataDir = null)
         {
@@ -96,6 +98,8 @@ namespace Phone
             using (UiThread())
             {
                 var show = true;
+                _stepPopups = Popups();
+                _popupOpened = -1;
                 Safely(() =>
                 {
                     // A touch or key reaches the activity first (Android's onUserInteraction).
@@ -257,12 +261,13 @@ namespace Phone
         /// <summary>
         /// Runs posted work until none came for quietMs (or maxMs passed). Animation frames count as work for a second after
         /// other work: transitions finish, while a longer animation (a toast's progress bar) is shown as it runs, as a phone shows it.
+        /// A popup that opened during the step ends it once shown (PopupShown), but a wait (no quietMs) runs for its time.
         /// </summary>
         void Pump(int quietMs, int maxMs)
         {
             var clock = Stopwatch.StartNew();
             long last = 0;
-            while (clock.ElapsedMilliseconds < maxMs)
+            while (clock.ElapsedMilliseconds < maxMs && (!PopupShown() || quietMs == int.MaxValue))
             {
                 if (DeviceHost.MainThread.TryTake(out var work, 10))
                 {
@@ -285,10 +290,23 @@ namespace Phone
                 Pump(100, 3000);
                 var changed = SyncPages();
                 Render(false);
-                if (!changed && !_attached)
+                if (!changed && !_attached || PopupShown())
                     break;
                 _attached = false;
             }
+        }
+
+        /// <summary>
+        /// A popup that opened during the step has shown for a second (its appearing animation ran): the step ends, so it is on
+        /// the step's screen, as a person sees a toast before it closes.
+        /// </summary>
+        bool PopupShown()
+        {
+            if (!Popups().Except(_stepPopups).Any())
+                _popupOpened = -1;
+            else if (_popupOpened < 0)
+                _popupOpened = _uptime.ElapsedMilliseconds;
+            return _popupOpened >= 0 && _uptime.ElapsedMilliseconds - _popupOpened >= 1000;
         }
 
         void Print()

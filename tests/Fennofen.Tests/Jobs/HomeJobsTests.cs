@@ -85,7 +85,10 @@ namespace Fennofen.Tests.Jobs
         public void DownloadTilesSaveTheAttachmentOrTellWhyNot()
         {
             SignIn();
-            Do("wait 3100", "tap AutomationId_Tile_Seal specification", "wait 1000", "wait 3100", "tap AutomationId_Tile_Old pump drawing", "wait 1000");
+            Do("wait 3100", "tap AutomationId_Tile_Seal specification");
+            Assert.Contains("[AutomationId_Notification_Info] \"seal-spec.txt\"", WaitFor("AutomationId_Notification_Info"));
+            Do("wait 3100", "tap AutomationId_Tile_Old pump drawing");
+            Assert.Contains("[AutomationId_Notification_Error] \"The attachment was not found.\"", WaitFor("AutomationId_Notification_Error"));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Phone.DataDir, "files", "Attachments", "seal-spec.txt")));
 
             // The toasts went by; the activity center keeps them, and its tabs tell jobs and alerts apart.
