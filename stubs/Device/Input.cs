@@ -154,7 +154,7 @@ namespace Phone
             return true;
         }
 
-        /// <summary>swipe &lt;left|right|up|down&gt; &lt;id or text&gt;: a swipe across the element reaches the nearest view holding it that takes swipes that way.</summary>
+        /// <summary>swipe &lt;left|right|up|down&gt; &lt;id or text&gt;: a swipe across the element draws on the signature pad holding it, else reaches the nearest view holding it that takes swipes that way.</summary>
         bool Swipe(string argument)
         {
             var space = argument.IndexOf(' ');
@@ -166,7 +166,17 @@ namespace Phone
             var key = argument.Substring(space + 1);
             var target = Find(key);
             for (var element = target; element != null; element = element.Parent)
-                if (element is View view && view.GestureRecognizers.OfType<SwipeGestureRecognizer>().Any(g => g.Direction.HasFlag(direction)))
+                if (element is SignaturePad.Forms.SignaturePadView pad)
+                {
+                    // A finger across a signature pad draws one stroke over it, side to side the swipe's way.
+                    var (w, h) = (pad.Width > 0 ? pad.Width : 100, pad.Height > 0 ? pad.Height : 50);
+                    var across = direction == SwipeDirection.Right || direction == SwipeDirection.Left
+                        ? new[] { new Point(w * .1, h * .5), new Point(w * .5, h * .3), new Point(w * .9, h * .6) }
+                        : new[] { new Point(w * .5, h * .1), new Point(w * .3, h * .5), new Point(w * .6, h * .9) };
+                    pad.AddStroke(direction == SwipeDirection.Left || direction == SwipeDirection.Up ? Enumerable.Reverse(across) : across);
+                    return true;
+                }
+                else if (element is View view && view.GestureRecognizers.OfType<SwipeGestureRecognizer>().Any(g => g.Direction.HasFlag(direction)))
                 {
                     foreach (var swipe in view.GestureRecognizers.OfType<SwipeGestureRecognizer>().Where(g => g.Direction.HasFlag(direction)).ToList())
                         swipe.SendSwiped(view, direction);

@@ -332,6 +332,7 @@ namespace Phone
                 case ActivityIndicator busy: return busy.IsRunning ? $"{kind} busy" : null;
                 case Image image: return $"{kind} {Source(image.Source)}";
                 case WebView web: return $"{kind} {Url(web)}";
+                case SignaturePad.Forms.SignaturePadView pad: return $"{kind} strokes: {pad.Strokes.Count()}";
                 case Xamarin.Forms.GoogleMaps.Map map: return $"{kind} pins: {string.Join(", ", map.Pins.Where(p => p.IsVisible).Select(p => Quoted(p.Label)))}";
                 case TextCell cell: return $"{kind} {Quoted(cell.Text)}" + (string.IsNullOrEmpty(cell.Detail) ? "" : $" {Quoted(cell.Detail)}");
                 case SwitchCell cell: return $"{kind} {Quoted(cell.Text)} {(cell.On ? "on" : "off")}";

@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using FennofenServer;
-using Rg.Plugins.Popup.Services;
-using SignaturePad.Forms;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Fennofen.Tests.Jobs
@@ -155,11 +152,7 @@ namespace Fennofen.Tests.Jobs
             OpenItem();
             Do("tap AutomationId_Tab_Evidence", "wait 3500", "tap AutomationId_SignatureField_Signature");
             WaitFor("=== popup SignaturePopUp ===");
-
-            // A finger on the pad: the device has no drawing command, so the stroke goes in through the pad's hook.
-            View Find(Element e) => e as SignaturePadView ?? ((IElementController)e).LogicalChildren.Select(Find).FirstOrDefault(v => v != null);
-            ((SignaturePadView)Find(PopupNavigation.Instance.PopupStack.Last())).AddStroke(new[] { new Point(5, 5), new Point(40, 25), new Point(80, 10) });
-            Do("type SignaturePopup_Person J. Smith", "back", "wait 3000");
+            Do("swipe right SignaturePad_Notsigned", "type SignaturePopup_Person J. Smith", "back", "wait 3000");
             Assert.Contains("=== ItemDetailsPage ===", Screen);
             Assert.Contains("J. Smith", Newtonsoft.Json.JsonConvert.SerializeObject(PumpSeal.Properties.First(p => p.PropertyId == "cf15").Value));
         }
