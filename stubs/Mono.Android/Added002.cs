@@ -1,5 +1,5 @@
 // Stand-in for the Mono.Android members the Android head (002) uses beyond the rest of this stub: picking a photo
-// for a result (the gallery's newest), ClipData, status-bar notifications
+// for a result (copies of the gallery's newest, or all its photos for a multiple pick), ClipData, status-bar notifications
 // (AndroidX.Core.App, printed by the phone), pending intents, Java system properties (the host's proxy) and the
 // secure setting ANDROID_ID (kept in the device's data folder). Members on the stub's own types are C# extension
 // members, so that they give way to the same members added to those types.
@@ -29,6 +29,8 @@ namespace Android.Content
 
     public static class IntentExtensions002
     {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Intent, ClipData> Clips = new System.Runtime.CompilerServices.ConditionalWeakTable<Intent, ClipData>();
+
         extension(Intent)
         {
             public static string ActionGetContent => "android.intent.action.GET_CONTENT";
@@ -37,8 +39,8 @@ namespace Android.Content
 
         extension(Intent intent)
         {
-            /// <summary>The phone's picker hands back one item, as the intent's Data: there is never clip data.</summary>
-            public ClipData ClipData => null;
+            /// <summary>The items of a multiple pick, as the phone's picker hands them back; null for a single item (the intent's Data).</summary>
+            public ClipData ClipData { get => Clips.TryGetValue(intent, out var clip) ? clip : null; set { Clips.Remove(intent); Clips.Add(intent, value); } }
         }
     }
 }
@@ -53,24 +55,33 @@ namespace Android.App
         {
             /// <summary>
             /// The phone's picker answers an image GET_CONTENT with the gallery's newest photo (&lt;data&gt;/sdcard/DCIM
-            /// and /Pictures) as a file URI; any other intent, or an empty gallery, comes back Canceled.
+            /// and /Pictures), or every photo of the gallery when it allows multiple, each copied into the app's cache and
+            /// handed back as a file URI; any other intent, or an empty gallery, comes back Canceled.
             /// </summary>
             public void StartActivityForResult(Intent intent, int requestCode)
             {
-                var photo = intent.Action == Intent.ActionGetContent && (intent.Type ?? "").StartsWith("image/")
+                var photos = intent.Action == Intent.ActionGetContent && (intent.Type ?? "").StartsWith("image/")
                     ? new[] { OS.Environment.DirectoryDcim, OS.Environment.DirectoryPictures }
                         .SelectMany(d => Directory.EnumerateFiles(OS.Environment.GetExternalStoragePublicDirectory(d).AbsolutePath, "*", SearchOption.AllDirectories))
                         .Where(f => ImageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
-                        .OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault()
-                    : null;
-                if (photo == null)
+                        .OrderByDescending(File.GetLastWriteTimeUtc).Take(intent.GetBooleanExtra(Intent.ExtraAllowMultiple, false) ? int.MaxValue : 1).ToList()
+                    : new List<string>();
+                if (photos.Count == 0)
                 {
                     Application.Say($"opens {intent} for a result: nothing picked");
                     activity.DeliverActivityResult(requestCode, Result.Canceled, null);
                     return;
                 }
-                Application.Say("gallery: picked " + Path.GetFileName(photo));
-                activity.DeliverActivityResult(requestCode, Result.Ok, new Intent().SetData(Net.Uri.FromFile(new Java.IO.File(photo))));
+                Application.Say("gallery: picked " + string.Join(", ", photos.Select(Path.GetFileName)));
+                var uris = photos.Select(photo =>
+                {
+                    var copy = Path.Combine(Directory.CreateDirectory(Path.Combine(activity.CacheDir.AbsolutePath, Guid.NewGuid().ToString("N"))).FullName, Path.GetFileName(photo));
+                    File.Copy(photo, copy);
+                    return Net.Uri.FromFile(new Java.IO.File(copy));
+                }).ToList();
+                var result = new Intent().SetData(uris[0]);
+                if (uris.Count > 1) result.ClipData = new ClipData(uris.Select(u => new ClipData.Item(u)).ToArray());
+                activity.DeliverActivityResult(requestCode, Result.Ok, result);
             }
         }
     }

@@ -52,7 +52,7 @@ namespace Xamarin.Essentials
         public string Title { get; set; }
     }
 
-    /// <summary>The phone's gallery is &lt;data&gt;/sdcard/DCIM and /Pictures; its camera saves into the app's cache.</summary>
+    /// <summary>The phone's gallery is &lt;data&gt;/sdcard/DCIM and /Pictures; its picker and camera hand out files in the app's cache.</summary>
     public static class MediaPicker
     {
         internal static readonly string[] ImageExtensions = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" };
@@ -67,12 +67,15 @@ namespace Xamarin.Essentials
                 .Where(f => ImageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
                 .OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault();
 
-        /// <summary>The newest photo of the gallery; none (the user backs out) when the gallery is empty.</summary>
+        /// <summary>The newest photo of the gallery, copied into the app's cache as a phone's picker hands it out; none (the user backs out) when the gallery is empty.</summary>
         public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
         {
             var photo = NewestPhoto();
             Application.Say(photo == null ? "gallery is empty: nothing picked" : "gallery: picked " + Path.GetFileName(photo));
-            return Task.FromResult(photo == null ? null : new FileResult(photo));
+            if (photo == null) return Task.FromResult<FileResult>(null);
+            var copy = Path.Combine(Directory.CreateDirectory(Path.Combine(FileSystem.CacheDirectory, Guid.NewGuid().ToString("N"))).FullName, Path.GetFileName(photo));
+            File.Copy(photo, copy);
+            return Task.FromResult(new FileResult(copy));
         }
 
         /// <summary>Takes a photo: a new file in the cache (a copy of the gallery's newest photo, else a blank image).</summary>

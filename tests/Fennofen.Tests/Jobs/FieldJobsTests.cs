@@ -53,6 +53,12 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("Label \"pump.png\"", Screen);
             Assert.Contains("Seal kit ordered, arrives Tuesday.", Screen);
             Assert.DoesNotContain("!! app error", Screen);
+
+            // A multiple pick sends every photo of the gallery.
+            File.WriteAllBytes(Path.Combine(Phone.DataDir, "sdcard", "DCIM", "valve.png"), Convert.FromBase64String(Png));
+            Do("tap AutomationId_FeedPanel_SelectImage", "tap Select multiple pictures", "wait 3500");
+            Assert.Contains(PumpSeal.Attachments, a => a.Filename == "valve.png");
+            Assert.Equal(2, PumpSeal.Attachments.Count(a => a.Filename == "pump.png"));
         }
 
         [Fact]
@@ -90,6 +96,7 @@ namespace Fennofen.Tests.Jobs
 
             Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump_Edited.jpg");
             Assert.DoesNotContain(PumpSeal.Attachments, a => a.Filename == "pump.png");
+            Assert.True(File.Exists(Path.Combine(Phone.DataDir, "sdcard", "DCIM", "pump.png")));
         }
 
         [Fact]
