@@ -1,11 +1,14 @@
 // Part of the Fennofen server stand-in: list definitions, the navigation menu, a workspace's lists, create-item
-// fields, the filter and sorting per list, a list's items (filtered, searched, sorted, paged) and list scripts.
+// fields, the filter and sorting per list, a list's items (filtered, searched, sorted, paged) and list scripts (run here on
+// the scripting part's runner for each item of the list).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
 using VelbeRa.Fennofen.Dto;
+using VelbeRa.Mobile.Scripting;
 
 namespace FennofenServer
 {
@@ -107,6 +110,57 @@ namespace FennofenServer
                     ? ServerHost.Dto(new ScriptParameterResponse { Title = script.Title, Parameters = script.Parameters })
                     : ContentRoutes.NotFound("The script")));
 
+            // Runs the list's script for each of its items with the parameters, saves the fields each run returns and pushes the changed items.
+            app.MapPost(api + "/lists/{id:int}/scripts/{scriptId:int}/execute", async (HttpRequest request, int id, int scriptId) =>
+            {
+                var body = await request.ReadDto<ExecuteScriptRequest>() ?? new ExecuteScriptRequest();
+                var changed = new List<int>();
+                var answer = data.Auth(request, content, () =>
+                {
+                    var list = content.List(id);
+                    if (list?.Scripts.Any(s => s.ListScriptId == scriptId) != true)
+                    {
+                        return ContentRoutes.NotFound("The script");
+                    }
+
+                    var runner = new ScriptRunner { ScriptStorage = new ListScriptStorage(list) };
+                    foreach (var item in content.Items.Where(i => i.ListId == id).ToList())
+                    {
+                        var context = new ScriptContext { ListId = id };
+                        context.ScriptParameters.SetParameter("Item", item).SetParameter("listScriptId", scriptId);
+                        body.Parameters.ForEach(p => context.ScriptParameters.SetParameter(p.ParameterId, p.Value is JToken token ? token.ToObject<object>() : p.Value));
+                        var run = runner.RunScript(context);
+                        var fields = (run.Result as IDictionary<string, object> ?? new Dictionary<string, object>()).Select(f => new ItemPropertyDTO
+                        {
+                            PropertyId = f.Key, Value = f.Value,
+                            ValueId = item.Properties.FirstOrDefault(p => p.PropertyId == f.Key)?.Type == ItemFieldTypeDTO.SingleSelect ? Convert.ToInt32(f.Value) : (int?)null,
+                            SelectedValueIds = f.Value is IEnumerable<object> many && !(f.Value is string) ? many.Select(Convert.ToInt32).ToList() : null
+                        }).ToList();
+                        var error = run.HasError ? run.Error.Message : content.Update(item, fields);
+                        if (error != null)
+                        {
+                            return ServerHost.Error(StatusCodes.Status400BadRequest, error);
+                        }
+
+                        if (fields.Count > 0)
+                        {
+                            changed.Add(item.Id);
+                        }
+                    }
+
+                    return ServerHost.Dto(new ExecuteScriptResponse { Message = $"{changed.Count} items changed." });
+                });
+                foreach (var itemId in changed)
+                {
+                    await SyncRoutes.Push(request.HttpContext.RequestServices, new FeedbackMessageDto
+                    {
+                        ItemId = itemId, Data = Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "UpdateItem", ItemId = itemId })
+                    });
+                }
+
+                return answer;
+            });
+
             // The sources the device's script runner runs, one per list.
             app.MapGet(api + "/scripts", (HttpRequest request) => data.Auth(request, content, () =>
                 ServerHost.Dto(content.Lists.Where(l => !string.IsNullOrEmpty(l.ScriptSource))
@@ -187,6 +241,18 @@ namespace FennofenServer
         public int TotalNumberOfItems { get; set; }
         public bool HasFilteringCriteria { get; set; }
         public List<ItemPropertyDTO> Criterias { get; set; }
+    }
+
+    /// <summary>The list's own script for the runner.</summary>
+    public class ListScriptStorage : IScriptStorage
+    {
+        private readonly ServerList _list;
+
+        public ListScriptStorage(ServerList list) => _list = list;
+
+        public System.Threading.Tasks.Task Init() => System.Threading.Tasks.Task.CompletedTask;
+
+        public ScriptSource GetScript(int listId) => string.IsNullOrEmpty(_list.ScriptSource) ? null : new ScriptSource { ListId = listId, Source = _list.ScriptSource };
     }
 
     public class ScriptSourceDto

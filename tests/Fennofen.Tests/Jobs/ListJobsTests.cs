@@ -82,6 +82,18 @@ namespace Fennofen.Tests.Jobs
             RunCloseOrder();
             Assert.StartsWith("=== ListPage ===", Screen);
             Assert.DoesNotContain("The script is already being executed.", Screen);
+
+            // The server runs the script for each work order; the cards read again show what it set, and the activity center the job.
+            var orders = Server.Data().Content.Items.Where(i => i.ListId == 1).ToList();
+            var clock = Stopwatch.StartNew();
+            while (orders.Any(i => (string)i.Properties.First(p => p.PropertyId == "cf17").Value != "Closed: all done") && clock.ElapsedMilliseconds < 20000)
+            {
+                Do("wait 200");
+            }
+
+            var cards = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"];
+            Assert.All(cards, c => Assert.Equal("Done", (string)c["Fields"].First(f => (string)f["Label"] == "Status")["Value"]));
+            Assert.Contains("[AutomationId_Tab_All] \"All (3)\"", Do("wait 3100", "tap AutomationId_AppHeader_Logo", "wait 1000"));
         }
 
         [Fact]
@@ -91,8 +103,9 @@ namespace Fennofen.Tests.Jobs
                 "function run(context) { throw new Error('Cannot close with ' + context.ScriptParameters.GetParameter('p1')); }";
             SignIn();
             RunCloseOrder();
-            Assert.Contains("=== popup AlertMessagePage", Screen);
-            Assert.Contains("\"Cannot close with all done\"", Screen);
+            // The job's error shows as a toast, and stays under the activity center's alerts.
+            Do("wait 3100", "tap AutomationId_AppHeader_Logo");
+            Assert.Contains("\"'Info': Close order: Cannot close with all done\"", WaitFor("Cannot close with all done"));
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
             _jobs = new Job[]
             {
                 new ItemSynchronizationJob(), new CreateItemJob(), new UploadAttachmentJob(), new DownloadAttachmentJob(storage),
-                new DeleteAttachmentJob(), new DeleteItemJob()
+                new DeleteAttachmentJob(), new DeleteItemJob(), new ListScriptJob()
             }.SelectMany(j => j.Types.Select(t => (t, j))).ToDictionary(p => p.t, p => p.j.Use(client, _database));
             _network.ServerStatusChanged += (s, e) =>
             {

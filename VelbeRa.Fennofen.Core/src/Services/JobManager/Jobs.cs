@@ -273,4 +273,20 @@ namespace VelbeRa.Fennofen.Core.Synchronization.Jobs
             return new DeleteItemJobNotification { Item = item };
         }
     }
+
+    /// <summary>
+    /// Runs a list's script on the server (AlternativeId: the list's id; SerializedData: the
+    /// ExecuteScriptRequest): the server sets the fields of the list's items and pushes their updates.
+    /// </summary>
+    public class ListScriptJob : Job
+    {
+        public override JobType[] Types => new[] { JobType.Action };
+
+        public override async Task<IJobNotification> Execute(JobInfo job)
+        {
+            var request = JsonConvert.DeserializeObject<ExecuteScriptRequest>(job.SerializedData);
+            await Rest.Post<ExecuteScriptResponse>($"lists/{request.ListId}/scripts/{request.ListScriptId}/execute", request).ConfigureAwait(false);
+            return null;
+        }
+    }
 }

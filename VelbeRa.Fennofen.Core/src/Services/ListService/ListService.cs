@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -34,15 +33,12 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
     {
         private readonly ItemStore _store;
         private readonly IProfileService _profileService;
-        private readonly ListScripts _scripts;
         private readonly IItemFieldFactory _fieldFactory;
-        private readonly ConcurrentDictionary<string, bool> _runningScripts = new ConcurrentDictionary<string, bool>();
 
-        public ListService(ItemStore store, IProfileService profileService, ListScripts scripts, IItemFieldFactory fieldFactory = null)
+        public ListService(ItemStore store, IProfileService profileService, IItemFieldFactory fieldFactory = null)
         {
             _store = store;
             _profileService = profileService;
-            _scripts = scripts;
             _fieldFactory = fieldFactory;
         }
 
@@ -155,25 +151,27 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
             return _fieldFactory == null ? new List<IProperty>() : response.Parameters.Select(_fieldFactory.GetScriptParameter).Where(p => p != null).ToList();
         }
 
-        /// <summary>Runs the list's script for the list itself (no item to set fields on); true while a run of it is already in progress.</summary>
+        /// <summary>Queues the run of the list's script on the server; true while a run of it for the list waits or runs.</summary>
         public async Task<bool> TryExecuteListActionButton(string listId, ActionButtonWithParameters actionButtonWithParameters)
         {
-            var key = $"{listId}_{actionButtonWithParameters.ActionButton.ListScriptId}";
-            if (!_runningScripts.TryAdd(key, true))
+            var button = actionButtonWithParameters.ActionButton;
+            if (_store.Jobs.GetAllJobs().Any(j => j.JobType == JobType.Action && j.AlternativeId == listId && !j.IsFinished
+                                                  && JsonConvert.DeserializeObject<ExecuteScriptRequest>(j.SerializedData).ListScriptId == button.ListScriptId))
             {
                 return true;
             }
 
-            try
+            await _store.Jobs.Add(new JobInfo
             {
-                var list = await GetListById(listId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-                await _scripts.Run(list.ServerListId, actionButtonWithParameters, ("List", list)).ConfigureAwait(false);
-                return false;
-            }
-            finally
-            {
-                _runningScripts.TryRemove(key, out _);
-            }
+                JobType = JobType.Action, AlternativeId = listId, DisplayTitle = button.ButtonCaption,
+                SerializedData = JsonConvert.SerializeObject(new ExecuteScriptRequest
+                {
+                    ListId = listId.ToRemoteListId(), FennofenListId = listId, ListScriptId = button.ListScriptId,
+                    Parameters = (actionButtonWithParameters.ScriptParameters ?? new List<ScriptParameter>())
+                        .Select(p => new ScriptParameterDTOV1 { ParameterId = p.Code ?? p.ParameterId, Type = p.Type, Value = p.Value }).ToList()
+                })
+            }).ConfigureAwait(false);
+            return false;
         }
 
         /// <summary>The list's filter as kept on the device; the first time as the server gives it (its filterable fields).</summary>

@@ -663,6 +663,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage
       IsBusy = jobInfo.Status == JobStatus.Pending ||
                jobInfo.Status == JobStatus.QueuedToRun ||
                jobInfo.Status == JobStatus.Executing;
+      // A list script run on the server changed the list's items: the cards are read again.
+      if (jobInfo.JobType == JobType.Action && jobInfo.AlternativeId == ListId && jobInfo.IsFinished && !jobInfo.IsFailed)
+      {
+        Reload();
+      }
     }
 
     private async Task OnJobCompleted(JobInfo jobInfo)

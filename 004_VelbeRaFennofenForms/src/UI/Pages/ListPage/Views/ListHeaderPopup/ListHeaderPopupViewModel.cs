@@ -343,28 +343,24 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage.Views.ListHeaderPopup
                 return;
             }
 
-            // A failed run shows its error as a popup, which the go-back below would close at once.
-            var failed = false;
+            // Return to the list before a parameterised run is queued: the go-back closes the top popup, which
+            // would be the alert of a run that failed at once. The list is restored from cache rather than reloaded.
+            if (parameters.Count > 0)
+            {
+                await NavigationService.GoBackAsync(new NavigationParameters
+                {
+                    {NavigationParameterKeys.BackState, BackState.RestoreFromCache}
+                });
+            }
+
             var isScriptRunning =
-                await ErrorCatcher.WrapAsync(() => _listService.TryExecuteListActionButton(_list.Id, actionButtonWithParameters),
-                    catchAction: ex => Task.FromResult(failed = true));
+                await ErrorCatcher.WrapAsync(() => _listService.TryExecuteListActionButton(_list.Id, actionButtonWithParameters));
 
             // A true result means a run of this script is already in progress, so the user is told
             // instead of a second run being started.
             if (isScriptRunning)
             {
                 await DialogService.ShowErrorAsync(AppResources.ScriptIsAlreadyBeingExecuted, "");
-                return;
-            }
-
-            // Return to the list only after a parameterised run has been started. The list is
-            // restored from cache rather than reloaded.
-            if (parameters.Count > 0 && !failed)
-            {
-                await NavigationService.GoBackAsync(new NavigationParameters
-                {
-                    {NavigationParameterKeys.BackState, BackState.RestoreFromCache}
-                });
             }
         }
 
