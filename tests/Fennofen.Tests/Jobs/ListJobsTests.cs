@@ -161,6 +161,8 @@ namespace Fennofen.Tests.Jobs
             Do("tap OK");
 
             var card = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"].First(i => (string)i["Title"] == "Replace pump seal");
+            var unknownList = Assert.Throws<AggregateException>(() => Api($"/api/items/child-list/77?parentItemLocalId={card["LocalId"]}&parentItemServerId={card["ServerId"]}"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, ((HttpRequestException)unknownList.InnerException).StatusCode);
             Assert.Equal("\"OK\"", Api($"/api/navigate/item-details/{card["ServerId"]}/{card["LocalId"]}"));
             Assert.Contains("=== ItemDetailsPage ===", WaitFor("Replace pump seal"));
             Assert.Contains("Replace pump seal", Screen);

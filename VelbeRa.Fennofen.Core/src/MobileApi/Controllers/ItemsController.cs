@@ -62,7 +62,7 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
         {
             var parent = await _itemService.GetByAvailableId(parentItemLocalId, parentItemServerId)
                          ?? throw HttpException.NotFound($"No item {parentItemLocalId}/{parentItemServerId}.");
-            var list = await _listService.GetListById(listId.ToFennofenListId());
+            var list = await _listService.GetListById(listId.ToFennofenListId()) ?? throw HttpException.NotFound($"No list {listId}.");
             var items = await _itemService.GetChildItems(parent, listId, fromServer, false) ?? new List<Item>();
             var response = await ToPage(items, listId.ToFennofenListId(), list?.Columns, search, page, pageSize);
             response.ListName = list?.Label;
