@@ -134,13 +134,13 @@ namespace FennofenServer
                 ServerHost.Dto((Open(content, item).FirstOrDefault(t => t.ToStatusId == toStatusId)?.RequiredFields ?? new List<string>())
                     .Where(f => !Filled(item.Properties.FirstOrDefault(p => p.PropertyId == f))).ToList()))));
 
-            // A text field as a page for the app's web view, which carries the token in the query (btoken "Bearer  x" or ctoken "x").
+            // A text field as a page for the app's web view (a rich-text field's value as it is stored), which carries the token in the query (btoken "Bearer  x" or ctoken "x").
             app.MapGet(api + "/fields/{field}.html", (HttpRequest request, int id, string field, string btoken, string ctoken) =>
             {
                 request.Headers.Authorization = "Bearer " + (ctoken ?? btoken?.Substring(Math.Min(btoken.Length, "Bearer".Length)).Trim());
                 return data.Auth(request, content, () => WithItem(content, id, item =>
                     item.Properties.FirstOrDefault(p => string.Equals(p.PropertyId, field, StringComparison.OrdinalIgnoreCase)) is ItemPropertyDTO p
-                        ? Results.Content($"<html><body><h3>{WebUtility.HtmlEncode(p.ScreenLabel)}</h3><div>{WebUtility.HtmlEncode(content.Text(p)).Replace("\n", "<br/>")}</div></body></html>", "text/html")
+                        ? Results.Content($"<html><body><h3>{WebUtility.HtmlEncode(p.ScreenLabel)}</h3><div>{(p.Type == ItemFieldTypeDTO.Rtf ? p.Value?.ToString() : WebUtility.HtmlEncode(content.Text(p)).Replace("\n", "<br/>"))}</div></body></html>", "text/html")
                         : ContentRoutes.NotFound("The field")));
             });
 

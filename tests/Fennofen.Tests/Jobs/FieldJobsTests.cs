@@ -145,6 +145,8 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("=== popup MapPopupView", Screen);
             Do("back", "wait 1500", "tap AutomationId_RtfField_Instructions", "wait 2000");
             Assert.Contains("/items/101/fields/cf44.html", Screen);
+            var rtf = System.Text.RegularExpressions.Regex.Match(Screen, @"http\S+/items/101/fields/cf44\.html\S*").Value;
+            Assert.Contains("<div><p>Close the valve before opening the pump.</p></div>", new System.Net.Http.HttpClient().GetStringAsync(rtf).Result);
             Do("back", "wait 1500", "tap AutomationId_Field_Related order", "wait 2000");
             Assert.Contains("component=ItemRelationView&parentItemServerId=101", Screen);
         }
