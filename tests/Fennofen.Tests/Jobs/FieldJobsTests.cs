@@ -148,7 +148,16 @@ namespace Fennofen.Tests.Jobs
             var rtf = System.Text.RegularExpressions.Regex.Match(Screen, @"http\S+/items/101/fields/cf44\.html\S*").Value;
             Assert.Contains("<div><p>Close the valve before opening the pump.</p></div>", new System.Net.Http.HttpClient().GetStringAsync(rtf).Result);
             Do("back", "wait 1500", "tap AutomationId_Field_Related order", "wait 2000");
-            Assert.Contains("component=ItemRelationView&parentItemServerId=101", Screen);
+            Assert.Contains("component=ItemRelationView&parentItemServerId=101&fieldId=45", Screen);
+
+            // The relation view's page reads the field's items from the app's web server while the phone works on.
+            var related = new System.Net.Http.HttpClient().GetStringAsync(VelbeRa.Fennofen.Core.MobileApi.MobileApiParameters.BaseUrl + "/api/items/relation/101/45");
+            while (!related.IsCompleted)
+            {
+                Do("wait 100");
+            }
+
+            Assert.Equal("Lubricate conveyor", (string)Newtonsoft.Json.Linq.JObject.Parse(related.Result)["Items"].Single()["Title"]);
         }
 
         [Fact]

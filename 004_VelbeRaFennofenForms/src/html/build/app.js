@@ -1,4 +1,4 @@
-// The app's web list: cards of a list's items from the app's own server (/api/items), native
+// The app's web list: cards of a list's items (or of an item relation field's items) from the app's own server (/api/items), native
 // screens through /api/navigate. The app posts {Action, Data} messages to window.receiveMessage.
 (function () {
   'use strict';
@@ -6,6 +6,7 @@
   var component = query.get('component') || 'ListPageView';
   var listId = query.get('listId');
   var isChildList = component === 'ChildListView';
+  var isRelation = component === 'ItemRelationView';
   var parentItemLocalId = query.get('parentItemLocalId');
   var parentItemServerId = query.get('parentItemServerId');
   var state = { page: 0, hasMore: false, loading: false, search: '', fromServer: false, noResult: '', generation: 0 };
@@ -27,6 +28,9 @@
 
   function itemsUrl(page) {
     var q = new URLSearchParams({ page: page, search: state.search, fromServer: state.fromServer });
+    if (isRelation) {
+      return '/api/items/relation/' + encodeURIComponent(parentItemServerId) + '/' + encodeURIComponent(query.get('fieldId'));
+    }
     if (isChildList) {
       q.set('parentItemLocalId', parentItemLocalId || 0);
       q.set('parentItemServerId', parentItemServerId || 0);
@@ -125,7 +129,7 @@
     searchTimer = setTimeout(function () { state.search = searchBox.value.trim(); load(1); }, 400);
   });
 
-  el('filter').hidden = isChildList;
+  el('filter').hidden = isChildList || isRelation;
   el('filter').addEventListener('click', function () {
     get('/api/navigate/list/' + encodeURIComponent(listId) + '/collection-settings').then(function (response) {
       if (response && response.Data && response.Data !== 'None') { load(1); }
@@ -156,6 +160,6 @@
     state.noResult = resources.NoSearchResultMessage || '';
     state.fromServer = !!resources.IsConnectionAvailable;
   }).catch(function () { }).then(function () {
-    if (listId) { load(1); }
+    if (listId || isRelation) { load(1); }
   });
 })();

@@ -69,6 +69,29 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
             return response;
         }
 
+        /// <summary>The items a relation field of an item points to (the item's relation view shows them), with their list's columns.</summary>
+        [Route(HttpVerbs.Get, "/relation/{parentItemServerId}/{fieldId}")]
+        public async Task<ItemsPageResponse> GetRelationItems(int parentItemServerId, int fieldId)
+        {
+            var parent = await _itemService.GetByServerId(parentItemServerId) ?? throw HttpException.NotFound($"No item {parentItemServerId}.");
+            LoadProperties(parent);
+            var field = parent.Properties.FirstOrDefault(p => new string(p.PropertyId.Where(char.IsDigit).ToArray()) == fieldId.ToString(CultureInfo.InvariantCulture))
+                        ?? throw HttpException.NotFound($"No field {fieldId}.");
+            var items = new List<Item>();
+            foreach (var id in Text(field.Value).Split(',').Select(v => int.TryParse(v.Trim(), out var n) ? n : 0).Where(n => n > 0))
+            {
+                items.Add(await _itemService.GetByServerId(id));
+            }
+
+            var list = string.IsNullOrEmpty(field.PickerId) ? null : await _listService.GetListById(field.PickerId);
+            items.ForEach(LoadProperties);
+            return new ItemsPageResponse
+            {
+                ListId = field.PickerId, ListName = list?.Label, Page = 1, PageSize = items.Count, TotalCount = items.Count,
+                Items = items.Select(i => ToCard(i, list?.Columns)).ToList()
+            };
+        }
+
         /// <summary>One card again, e.g. after the item was synchronised.</summary>
         [Route(HttpVerbs.Get, "/item/{localId}")]
         public async Task<ItemCard> GetItemCard(int localId, [QueryField] string listId)
