@@ -163,6 +163,9 @@ namespace Fennofen.Tests.Jobs
             var card = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"].First(i => (string)i["Title"] == "Replace pump seal");
             var unknownList = Assert.Throws<AggregateException>(() => Api($"/api/items/child-list/77?parentItemLocalId={card["LocalId"]}&parentItemServerId={card["ServerId"]}"));
             Assert.Equal(System.Net.HttpStatusCode.NotFound, ((HttpRequestException)unknownList.InnerException).StatusCode);
+            Api("/api/navigate/item-details/999/999");
+            Assert.Contains("=== popup AlertMessagePage === (over ListPage)", WaitFor("\"The item could not be opened.\""));
+            Do("tap OK");
             Assert.Equal("\"OK\"", Api($"/api/navigate/item-details/{card["ServerId"]}/{card["LocalId"]}"));
             Assert.Contains("=== ItemDetailsPage ===", WaitFor("Replace pump seal"));
             Assert.Contains("Replace pump seal", Screen);

@@ -138,13 +138,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
                 var item = await LoadItem(parameters.GetData());
                 if (item == null)
                 {
+                    // Thrown on (silently), so the navigation stops before the page is pushed and the alert stays on the page the tap came from.
                     await DialogService.ShowErrorAsync(AppResources.NavigatingToItemError);
-                    await NavigateBack();
-                    return;
+                    throw new OperationCanceledException(AppResources.NavigatingToItemError);
                 }
 
                 await ShowItem(item);
-            }, () => IsPageLoading = false);
+            }, () => IsPageLoading = false, true);
         }
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
