@@ -82,6 +82,18 @@ namespace Fennofen.Tests.Jobs
             RunCloseOrder();
             Assert.StartsWith("=== ListPage ===", Screen);
             Assert.DoesNotContain("The script is already being executed.", Screen);
+
+            // The server runs the script for each work order; the cards read again show what it set, and the activity center the job.
+            var orders = Server.Data().Content.Items.Where(i => i.ListId == 1).ToList();
+            var clock = Stopwatch.StartNew();
+            while (orders.Any(i => (string)i.Properties.First(p => p.PropertyId == "cf17").Value != "Closed: all done") && clock.ElapsedMilliseconds < 20000)
+            {
+                Do("wait 200");
+            }
+
+            var cards = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"];
+            Assert.All(cards, c => Assert.Equal("Done", (string)c["Fields"].First(f => (string)f["Label"] == "Status")["Value"]));
+            Assert.Contains("[AutomationId_Tab_All] \"All (3)\"", Do("wait 3100", "tap AutomationId_AppHeader_Logo", "wait 1000"));
         }
 
         [Fact]
@@ -91,8 +103,9 @@ namespace Fennofen.Tests.Jobs
                 "function run(context) { throw new Error('Cannot close with ' + context.ScriptParameters.GetParameter('p1')); }";
             SignIn();
             RunCloseOrder();
-            Assert.Contains("=== popup AlertMessagePage", Screen);
-            Assert.Contains("\"Cannot close with all done\"", Screen);
+            // The job's error shows as a toast, and stays under the activity center's alerts.
+            Do("wait 3100", "tap AutomationId_AppHeader_Logo");
+            Assert.Contains("\"'Info': Close order: Cannot close with all done\"", WaitFor("Cannot close with all done"));
         }
 
         [Fact]
@@ -148,6 +161,11 @@ namespace Fennofen.Tests.Jobs
             Do("tap OK");
 
             var card = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"].First(i => (string)i["Title"] == "Replace pump seal");
+            var unknownList = Assert.Throws<AggregateException>(() => Api($"/api/items/child-list/77?parentItemLocalId={card["LocalId"]}&parentItemServerId={card["ServerId"]}"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, ((HttpRequestException)unknownList.InnerException).StatusCode);
+            Api("/api/navigate/item-details/999/999");
+            Assert.Contains("=== popup AlertMessagePage === (over ListPage)", WaitFor("\"The item could not be opened.\""));
+            Do("tap OK");
             Assert.Equal("\"OK\"", Api($"/api/navigate/item-details/{card["ServerId"]}/{card["LocalId"]}"));
             Assert.Contains("=== ItemDetailsPage ===", WaitFor("Replace pump seal"));
             Assert.Contains("Replace pump seal", Screen);
