@@ -18,12 +18,14 @@ namespace Fennofen.Tests.Jobs
         protected WebApplication Server { get; private set; }
         protected TextPhone Phone { get; private set; }
         protected string Screen => Phone.LastScreen;
+        /// <summary>All the phone printed, app errors included (they come before the screen they left).</summary>
+        protected StringWriter Output { get; private set; }
         protected string ServerUrl => Server.BaseUrl();
 
         public async Task InitializeAsync()
         {
             Server = await ServerHost.StartAsync("http://127.0.0.1:0");
-            Phone = new TextPhone(new StringWriter(), Path.Combine(Path.GetTempPath(), "fennofen-job-" + Guid.NewGuid().ToString("N")));
+            Phone = new TextPhone(Output = new StringWriter(), Path.Combine(Path.GetTempPath(), "fennofen-job-" + Guid.NewGuid().ToString("N")));
             // A new app process: the three-second single-click guards (statics) start unset.
             VelbeRa.Fennofen.Forms.UI.Commands.SingleClickCommand.ResetLastClick();
             VelbeRa.Fennofen.Forms.UI.Commands.SingleClickCommandAsync.ResetLastClick();
@@ -74,7 +76,7 @@ namespace Fennofen.Tests.Jobs
             var dataDir = Phone.DataDir;
             Do("quit");
             Phone.Dispose();
-            Phone = new TextPhone(new StringWriter(), dataDir);
+            Phone = new TextPhone(Output = new StringWriter(), dataDir);
             Phone.Boot(Apps.Fennofen);
             return Screen;
         }

@@ -89,6 +89,7 @@ namespace Fennofen.Tests.Jobs
             var child = (JObject)Assert.Single((JArray)ServerJson("items/102/children?listId=4"));
             Assert.Equal("Refill extinguisher 3", (string)child["Title"]);
             Assert.DoesNotContain("=== popup CreateChildItemPopup", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
         }
 
         private JObject ServerItem(int id) => (JObject)ServerJson("items/" + id);

@@ -172,7 +172,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
             }
 
             // Back from the annotation page: the edited photo replaces the one it was drawn on.
-            if (parameters.TryGetValue("Data", out AnnotatedAttachmentRequest annotated) && annotated != null)
+            if (parameters.GetData<AnnotatedAttachmentRequest>() is AnnotatedAttachmentRequest annotated)
             {
                 await ErrorCatcher.WrapAsync(async () =>
                 {
