@@ -78,16 +78,20 @@ namespace Fennofen.Tests.Jobs
         public void AChildListStepCreatesAChildItemUnderTheItem()
         {
             SignIn();
-            Do("tap AutomationId_Tile_Fire extinguishers", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 1000",
+            Do("tap AutomationId_Tile_Replace pump seal");
+            // The server holds one task of it, not yet stored on the device.
+            const string oneTask = "[AutomationId_InlineField_Tasks_NrOfChildItems] \"1\"";
+            Assert.Contains(oneTask, WaitFor(oneTask));
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "wait 1000",
                 "tap AutomationId_HeaderView_Steps", "wait 3100", "tap AutomationId_Steps_Tasks", "wait 3100");
             Assert.Contains("component=ChildListView&listId=4", Screen);
 
             Do("tap AutomationId_ItemDetailPage_CreateNewItemButton", "wait 3100");
-            Assert.Contains("\"New Tasks of Check fire extinguishers\"", Screen);
-            Do("type AutomationId_Field_Title Refill extinguisher 3", "wait 500", "tap AutomationId_FlowControlButton_Create", "wait 3000");
+            Assert.Contains("\"New Tasks of Replace pump seal\"", Screen);
+            Do("type AutomationId_Field_Title Fit new seal", "wait 500", "tap AutomationId_FlowControlButton_Create", "wait 3000");
 
-            var child = (JObject)Assert.Single((JArray)ServerJson("items/102/children?listId=4"));
-            Assert.Equal("Refill extinguisher 3", (string)child["Title"]);
+            var children = (JArray)ServerJson("items/101/children?listId=4");
+            Assert.Equal(new[] { "Order seal kit", "Fit new seal" }, children.Select(c => (string)c["Title"]));
             Assert.DoesNotContain("=== popup CreateChildItemPopup", Screen);
             Assert.DoesNotContain("!! app error", Output.ToString());
         }
