@@ -287,6 +287,8 @@ namespace Fennofen.Tests.CoreData
             };
 
             Assert.True(await Items.TryExecuteActionButton(item, button));
+            // Until the server answers, the device holds the chosen status with its label, as a picker stores it.
+            Assert.Equal("Done", ItemStore.Text((await Items.GetById(item.Id)).GetProperty("sf7").Value));
             await Settled();
 
             var fresh = await Items.GetUpdatedItemByServerId(101);

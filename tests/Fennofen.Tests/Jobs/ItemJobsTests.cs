@@ -48,7 +48,9 @@ namespace Fennofen.Tests.Jobs
             Assert.Equal("Done", (string)Field(item, "sf7"));
             Assert.Contains("=== ItemDetailsPage ===", Screen);
 
-            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap Delete", "wait 1000", "tap OK", "wait 3000");
+            // The header shows the status the transition's job brought back.
+            Assert.Contains("[AutomationId_Field_Status] \"Done\"", Do("tap AutomationId_ItemDetail_HeaderPopupButton"));
+            Do("wait 3100", "tap Delete", "wait 1000", "tap OK", "wait 3000");
             Assert.Contains("=== WelcomePage ===", Screen);
             Assert.Empty((JArray)ServerJson("lists/1/items?search=Replace pump seal")["Data"]);
         }

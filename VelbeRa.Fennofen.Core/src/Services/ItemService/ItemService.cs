@@ -13,6 +13,7 @@ using VelbeRa.Fennofen.Core.Models.StateTransitions;
 using VelbeRa.Fennofen.Core.Models.Synchronization;
 using VelbeRa.Fennofen.Core.Services.AttachmentService;
 using VelbeRa.Fennofen.Core.Services.ListService;
+using VelbeRa.Fennofen.Core.Services.PickerService;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Mobile.Scripting;
 
@@ -30,14 +31,16 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         private readonly AttachmentService.AttachmentService _attachments;
         private readonly IItemFieldFactory _fieldFactory;
         private readonly ListScripts _scripts;
+        private readonly IPickerService _pickers;
         private readonly ConcurrentDictionary<string, bool> _runningScripts = new ConcurrentDictionary<string, bool>();
 
-        public ItemService(ItemStore store, IListService listService, IAttachmentService attachmentService, ListScripts scripts, IItemFieldFactory fieldFactory = null)
+        public ItemService(ItemStore store, IListService listService, IAttachmentService attachmentService, ListScripts scripts, IPickerService pickers, IItemFieldFactory fieldFactory = null)
         {
             _store = store;
             _listService = listService;
             _attachments = (AttachmentService.AttachmentService)attachmentService;
             _scripts = scripts;
+            _pickers = pickers;
             _fieldFactory = fieldFactory;
         }
 
@@ -302,7 +305,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
                 var changes = await _scripts.Run(item.ListId, actionButtonWithParameters, ("Item", item)).ConfigureAwait(false);
                 if (changes.Count > 0)
                 {
-                    await _store.UpdateFields(item, changes.Select(c => Change(item, c.Key, c.Value)).ToList()).ConfigureAwait(false);
+                    await _store.UpdateFields(item, await Task.WhenAll(changes.Select(c => Change(item, c.Key, c.Value))).ConfigureAwait(false)).ConfigureAwait(false);
                 }
 
                 return true;
@@ -407,15 +410,15 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             PropertyId = request.PropertyId, ItemId = request.ItemId, Value = request.Value, ValueId = request.ValueId, SelectedValueIds = request.SelectedValueIds
         };
 
-        /// <summary>A script's answer for a field: a number for a select field is the value id, a list the selected ids.</summary>
-        private static ItemProperty Change(Item item, string propertyId, object value)
+        /// <summary>A script's answer for a field: a number for a select field is the value id (its value the picker's label, as a picker stores it), a list the selected ids.</summary>
+        private async Task<ItemProperty> Change(Item item, string propertyId, object value)
         {
             var field = item.GetProperty(propertyId) ?? throw new ValidationException($"The script set the unknown field {propertyId}.");
             var change = new ItemProperty { PropertyId = field.PropertyId, ItemId = item.Id, Value = value };
             if (field.ItemFieldType == ItemFieldTypeDTO.SingleSelect && value is IConvertible number && !(value is string))
             {
                 change.ValueId = Convert.ToInt32(number);
-                change.Value = null;
+                change.Value = (await _pickers.GetPickerModelAsync(field.PickerId, item.Id).ConfigureAwait(false)).Values.FirstOrDefault(v => v.Id == change.ValueId)?.Label;
             }
             else if (value is IEnumerable<object> many && !(value is string))
             {

@@ -22,6 +22,8 @@ using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
+using VelbeRa.Fennofen.Core.Synchronization.JobManager;
+using VelbeRa.Fennofen.Core.Synchronization.Jobs.Notifications;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
@@ -89,6 +91,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
                          .ObserveOn(scheduler.Dispatcher)
                          .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
                          .DisposeWith(Disposables);
+
+            // The header reads CurrentItem: a completed status job of the item reloads it.
+            containerProvider.Resolve<IJobManager>().JobCompletedNotifications.OfType<ItemStatusJobNotification>()
+                             .Where(n => n.Item?.Id == CurrentItem?.Id)
+                             .ObserveOn(scheduler.Dispatcher)
+                             .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
+                             .DisposeWith(Disposables);
 
             OpenHeaderPopupButtonCommand = new SingleClickCommandAsync(OpenHeaderPopup);
             NavigationDrawerView = new NavigationListDrawerView
