@@ -32,7 +32,14 @@ namespace Fennofen.Tests.Jobs
         public void ChoosingAStatusInTheHeaderMenuRunsItsTransitionWithTheAnsweredParametersAndRequiredFields()
         {
             SignIn();
-            Do("tap AutomationId_Tile_Replace pump seal", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100");
+            // The order is reached from its task (found by the global search) through the header's parent link.
+            Do("wait 3100", "tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField order seal");
+            WaitFor("[AutomationId_ListItemView_Order seal kit]");
+            Do("wait 3100", "tap AutomationId_ListItemView_Order seal kit");
+            WaitFor("[AutomationId_ItemDetailPage_Title] \"Order seal kit\"");
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap AutomationId_ItemDetailPage_ParentItemTitle");
+            WaitFor("[AutomationId_ItemDetailPage_Title] \"Replace pump seal\"");
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100");
             Assert.Contains("[AutomationId_Field_Status] \"In progress\"", Screen);
 
             Do("tap AutomationId_Field_Status", "wait 1500", "tap Done", "wait 2000");
@@ -50,8 +57,9 @@ namespace Fennofen.Tests.Jobs
 
             // The header shows the status the transition's job brought back.
             Assert.Contains("[AutomationId_Field_Status] \"Done\"", Do("tap AutomationId_ItemDetail_HeaderPopupButton"));
-            Do("wait 3100", "tap Delete", "wait 1000", "tap OK", "wait 3000");
-            Assert.Contains("=== WelcomePage ===", Screen);
+            // The deleted order's task is gone with it: back goes past its page.
+            Do("wait 3100", "tap Delete", "wait 1000", "tap OK");
+            Assert.Contains("=== WelcomePage ===", WaitFor("=== WelcomePage ==="));
             Assert.Empty((JArray)ServerJson("lists/1/items?search=Replace pump seal")["Data"]);
         }
 

@@ -177,7 +177,12 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
 
             if (parameters.TryGetValue("BackState", out BackState backState) && backState == BackState.Refresh && CurrentItem != null)
             {
-                await ErrorCatcher.WrapAsync(async () => await ShowItem(await _itemService.GetById(CurrentItem.Id, true, true) ?? CurrentItem));
+                // An item no longer there (deleted with its parent) goes back further.
+                await ErrorCatcher.WrapAsync(async () =>
+                {
+                    var item = await _itemService.GetById(CurrentItem.Id, true, true);
+                    await (item == null ? NavigateBack(true) : ShowItem(item));
+                });
             }
 
             // Back from the annotation page: the edited photo replaces the one it was drawn on.
