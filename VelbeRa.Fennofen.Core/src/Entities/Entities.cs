@@ -311,4 +311,12 @@ namespace VelbeRa.Fennofen.Core.Entities
         public int Id { get; set; }
         public string SerializedQuestions { get; set; }
     }
+
+    /// <summary>An item's state transitions (Id: its server id) as last read from the server, for offline use.</summary>
+    public class StateTransitionsEntity
+    {
+        [PrimaryKey]
+        public int Id { get; set; }
+        public string SerializedTransitions { get; set; }
+    }
 }

@@ -103,18 +103,16 @@ namespace Fennofen.Tests.Jobs
             Do($"link velbera://{Host}/item/101");
             WaitFor("AutomationId_Field_Remark");
             Server.StopAsync(new System.Threading.CancellationTokenSource(2000).Token).Wait();
-            Do("type AutomationId_Field_Remark Seal ordered", "wait 3100");
-            // The item page asks the server for its state transitions again and tells it can't.
-            if (Screen.Contains("=== popup AlertMessagePage"))
-            {
-                Do("tap OK");
-            }
-
-            Do("tap AutomationId_AppHeader_Logo", "tap AutomationId_Tab_Ongoing");
-            Assert.Contains("[AutomationId_Tab_Ongoing] \"Ongoing (1)\"", Screen);
+            // The wait passes the single-click guard of the logo.
+            Do("type AutomationId_Field_Remark Seal ordered", "wait 3100", "tap AutomationId_AppHeader_Logo");
+            WaitFor("[AutomationId_Tab_Ongoing]");
+            Do("tap AutomationId_Tab_Ongoing");
+            Assert.Contains("[AutomationId_Tab_Ongoing] \"Ongoing (1)\"", WaitFor("\"Ongoing (1)\""));
             Assert.Contains("\"1 items are synchronising\"", Screen);
             Do("tap AutomationId_Tab_Completed");
-            Assert.Contains("[AutomationId_Tab_Completed] \"Completed (0)\"", Screen);
+            Assert.Contains("[AutomationId_Tab_Completed] \"Completed (0)\"", WaitFor("\"Completed (0)\""));
+            // The item page gave the transitions it kept: no alert told that the server can't be reached.
+            Assert.DoesNotContain("AlertMessagePage", Output.ToString());
         }
 
         [Fact]

@@ -333,9 +333,21 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             }
         }
 
+        /// <summary>The item's transitions from the server, kept on the device; while the server is out of reach, the kept ones (none for an item never read).</summary>
         public async Task<ItemStateTransitions> GetStateTransitions(Item item)
         {
-            var dto = await _store.Rest.Get<ItemTransitionsDTO>($"items/{item.ServerId}/transitions").ConfigureAwait(false);
+            ItemTransitionsDTO dto;
+            try
+            {
+                dto = await _store.Rest.Get<ItemTransitionsDTO>($"items/{item.ServerId}/transitions").ConfigureAwait(false);
+                await _store.Local<StateTransitionsEntity, int>(c => c.InsertOrReplace(new StateTransitionsEntity { Id = item.ServerId, SerializedTransitions = DtoConfigurator.DtoConverter.DtoToJson(dto) })).ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (e.IsOutOfReach)
+            {
+                var kept = await _store.Local<StateTransitionsEntity, StateTransitionsEntity>(c => c.Find<StateTransitionsEntity>(item.ServerId)).ConfigureAwait(false);
+                dto = kept == null ? new ItemTransitionsDTO() : DtoConfigurator.DtoConverter.JsonToDto<ItemTransitionsDTO>(kept.SerializedTransitions);
+            }
+
             return new ItemStateTransitions
             {
                 StateTransitions = (dto.StateTransitionDTOs ?? Enumerable.Empty<StateTransitionDTO>()).Where(t => t.ActionType != StateTransitionActionTypeDTO.Hidden).Select(t => new StateTransition
