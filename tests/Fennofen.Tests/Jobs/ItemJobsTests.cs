@@ -32,7 +32,14 @@ namespace Fennofen.Tests.Jobs
         public void ChoosingAStatusInTheHeaderMenuRunsItsTransitionWithTheAnsweredParametersAndRequiredFields()
         {
             SignIn();
-            Do("tap AutomationId_Tile_Replace pump seal", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100");
+            // The order is reached from its task (found by the global search) through the header's parent link.
+            Do("wait 3100", "tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField order seal");
+            WaitFor("[AutomationId_ListItemView_Order seal kit]");
+            Do("wait 3100", "tap AutomationId_ListItemView_Order seal kit");
+            WaitFor("[AutomationId_ItemDetailPage_Title] \"Order seal kit\"");
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap AutomationId_ItemDetailPage_ParentItemTitle");
+            WaitFor("[AutomationId_ItemDetailPage_Title] \"Replace pump seal\"");
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100");
             Assert.Contains("[AutomationId_Field_Status] \"In progress\"", Screen);
 
             Do("tap AutomationId_Field_Status", "wait 1500", "tap Done", "wait 2000");
@@ -48,8 +55,11 @@ namespace Fennofen.Tests.Jobs
             Assert.Equal("Done", (string)Field(item, "sf7"));
             Assert.Contains("=== ItemDetailsPage ===", Screen);
 
-            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap Delete", "wait 1000", "tap OK", "wait 3000");
-            Assert.Contains("=== WelcomePage ===", Screen);
+            // The header shows the status the transition's job brought back.
+            Assert.Contains("[AutomationId_Field_Status] \"Done\"", Do("tap AutomationId_ItemDetail_HeaderPopupButton"));
+            // The deleted order's task is gone with it: back goes past its page.
+            Do("wait 3100", "tap Delete", "wait 1000", "tap OK");
+            Assert.Contains("=== WelcomePage ===", WaitFor("=== WelcomePage ==="));
             Assert.Empty((JArray)ServerJson("lists/1/items?search=Replace pump seal")["Data"]);
         }
 
@@ -78,17 +88,22 @@ namespace Fennofen.Tests.Jobs
         public void AChildListStepCreatesAChildItemUnderTheItem()
         {
             SignIn();
-            Do("tap AutomationId_Tile_Fire extinguishers", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 1000",
+            Do("tap AutomationId_Tile_Replace pump seal");
+            // The server holds one task of it, not yet stored on the device.
+            const string oneTask = "[AutomationId_InlineField_Tasks_NrOfChildItems] \"1\"";
+            Assert.Contains(oneTask, WaitFor(oneTask));
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "wait 1000",
                 "tap AutomationId_HeaderView_Steps", "wait 3100", "tap AutomationId_Steps_Tasks", "wait 3100");
             Assert.Contains("component=ChildListView&listId=4", Screen);
 
             Do("tap AutomationId_ItemDetailPage_CreateNewItemButton", "wait 3100");
-            Assert.Contains("\"New Tasks of Check fire extinguishers\"", Screen);
-            Do("type AutomationId_Field_Title Refill extinguisher 3", "wait 500", "tap AutomationId_FlowControlButton_Create", "wait 3000");
+            Assert.Contains("\"New Tasks of Replace pump seal\"", Screen);
+            Do("type AutomationId_Field_Title Fit new seal", "wait 500", "tap AutomationId_FlowControlButton_Create", "wait 3000");
 
-            var child = (JObject)Assert.Single((JArray)ServerJson("items/102/children?listId=4"));
-            Assert.Equal("Refill extinguisher 3", (string)child["Title"]);
+            var children = (JArray)ServerJson("items/101/children?listId=4");
+            Assert.Equal(new[] { "Order seal kit", "Fit new seal" }, children.Select(c => (string)c["Title"]));
             Assert.DoesNotContain("=== popup CreateChildItemPopup", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
         }
 
         private JObject ServerItem(int id) => (JObject)ServerJson("items/" + id);

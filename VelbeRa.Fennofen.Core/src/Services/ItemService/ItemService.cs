@@ -13,6 +13,7 @@ using VelbeRa.Fennofen.Core.Models.StateTransitions;
 using VelbeRa.Fennofen.Core.Models.Synchronization;
 using VelbeRa.Fennofen.Core.Services.AttachmentService;
 using VelbeRa.Fennofen.Core.Services.ListService;
+using VelbeRa.Fennofen.Core.Services.PickerService;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Mobile.Scripting;
 
@@ -30,14 +31,16 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         private readonly AttachmentService.AttachmentService _attachments;
         private readonly IItemFieldFactory _fieldFactory;
         private readonly ListScripts _scripts;
+        private readonly IPickerService _pickers;
         private readonly ConcurrentDictionary<string, bool> _runningScripts = new ConcurrentDictionary<string, bool>();
 
-        public ItemService(ItemStore store, IListService listService, IAttachmentService attachmentService, ListScripts scripts, IItemFieldFactory fieldFactory = null)
+        public ItemService(ItemStore store, IListService listService, IAttachmentService attachmentService, ListScripts scripts, IPickerService pickers, IItemFieldFactory fieldFactory = null)
         {
             _store = store;
             _listService = listService;
             _attachments = (AttachmentService.AttachmentService)attachmentService;
             _scripts = scripts;
+            _pickers = pickers;
             _fieldFactory = fieldFactory;
         }
 
@@ -128,8 +131,18 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             return children;
         }
 
-        public Task<int> GetChildItemsCount(int parentItemId, int childListId) =>
-            _store.Local<Item, int>(c => c.Table<Item>().Count(i => i.ParentId == parentItemId && i.ListId == childListId));
+        /// <summary>The children the server holds for a synced parent (as GetTabInfo loads them); offline or for a deleted parent, those stored on the device.</summary>
+        public async Task<int> GetChildItemsCount(int parentItemId, int childListId)
+        {
+            try
+            {
+                return (await GetTabInfo(parentItemId, childListId).ConfigureAwait(false)).NumberOfChildItems;
+            }
+            catch (FennofenApiException e) when (e.IsOutOfReach || e.ErrorType == FennofenApiException.ErrorEnum.ItemNotFound)
+            {
+                return await _store.Local<Item, int>(c => c.Table<Item>().Count(i => i.ParentId == parentItemId && i.ListId == childListId)).ConfigureAwait(false);
+            }
+        }
 
         public async Task<TabInfo> GetTabInfo(int itemId, int listId)
         {
@@ -292,7 +305,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
                 var changes = await _scripts.Run(item.ListId, actionButtonWithParameters, ("Item", item)).ConfigureAwait(false);
                 if (changes.Count > 0)
                 {
-                    await _store.UpdateFields(item, changes.Select(c => Change(item, c.Key, c.Value)).ToList()).ConfigureAwait(false);
+                    await _store.UpdateFields(item, await Task.WhenAll(changes.Select(c => Change(item, c.Key, c.Value))).ConfigureAwait(false)).ConfigureAwait(false);
                 }
 
                 return true;
@@ -320,9 +333,21 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             }
         }
 
+        /// <summary>The item's transitions from the server, kept on the device; while the server is out of reach, the kept ones (none for an item never read).</summary>
         public async Task<ItemStateTransitions> GetStateTransitions(Item item)
         {
-            var dto = await _store.Rest.Get<ItemTransitionsDTO>($"items/{item.ServerId}/transitions").ConfigureAwait(false);
+            ItemTransitionsDTO dto;
+            try
+            {
+                dto = await _store.Rest.Get<ItemTransitionsDTO>($"items/{item.ServerId}/transitions").ConfigureAwait(false);
+                await _store.Local<StateTransitionsEntity, int>(c => c.InsertOrReplace(new StateTransitionsEntity { Id = item.ServerId, SerializedTransitions = DtoConfigurator.DtoConverter.DtoToJson(dto) })).ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (e.IsOutOfReach)
+            {
+                var kept = await _store.Local<StateTransitionsEntity, StateTransitionsEntity>(c => c.Find<StateTransitionsEntity>(item.ServerId)).ConfigureAwait(false);
+                dto = kept == null ? new ItemTransitionsDTO() : DtoConfigurator.DtoConverter.JsonToDto<ItemTransitionsDTO>(kept.SerializedTransitions);
+            }
+
             return new ItemStateTransitions
             {
                 StateTransitions = (dto.StateTransitionDTOs ?? Enumerable.Empty<StateTransitionDTO>()).Where(t => t.ActionType != StateTransitionActionTypeDTO.Hidden).Select(t => new StateTransition
@@ -397,15 +422,15 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             PropertyId = request.PropertyId, ItemId = request.ItemId, Value = request.Value, ValueId = request.ValueId, SelectedValueIds = request.SelectedValueIds
         };
 
-        /// <summary>A script's answer for a field: a number for a select field is the value id, a list the selected ids.</summary>
-        private static ItemProperty Change(Item item, string propertyId, object value)
+        /// <summary>A script's answer for a field: a number for a select field is the value id (its value the picker's label, as a picker stores it), a list the selected ids.</summary>
+        private async Task<ItemProperty> Change(Item item, string propertyId, object value)
         {
             var field = item.GetProperty(propertyId) ?? throw new ValidationException($"The script set the unknown field {propertyId}.");
             var change = new ItemProperty { PropertyId = field.PropertyId, ItemId = item.Id, Value = value };
             if (field.ItemFieldType == ItemFieldTypeDTO.SingleSelect && value is IConvertible number && !(value is string))
             {
                 change.ValueId = Convert.ToInt32(number);
-                change.Value = null;
+                change.Value = (await _pickers.GetPickerModelAsync(field.PickerId, item.Id).ConfigureAwait(false)).Values.FirstOrDefault(v => v.Id == change.ValueId)?.Label;
             }
             else if (value is IEnumerable<object> many && !(value is string))
             {

@@ -22,6 +22,8 @@ using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
+using VelbeRa.Fennofen.Core.Synchronization.JobManager;
+using VelbeRa.Fennofen.Core.Synchronization.Jobs.Notifications;
 using VelbeRa.Fennofen.Dto;
 using VelbeRa.Fennofen.Dto.Features;
 using VelbeRa.Fennofen.Forms.Data.Models.Properties;
@@ -89,6 +91,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
                          .ObserveOn(scheduler.Dispatcher)
                          .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
                          .DisposeWith(Disposables);
+
+            // The header reads CurrentItem: a completed status job of the item reloads it.
+            containerProvider.Resolve<IJobManager>().JobCompletedNotifications.OfType<ItemStatusJobNotification>()
+                             .Where(n => n.Item?.Id == CurrentItem?.Id)
+                             .ObserveOn(scheduler.Dispatcher)
+                             .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
+                             .DisposeWith(Disposables);
 
             OpenHeaderPopupButtonCommand = new SingleClickCommandAsync(OpenHeaderPopup);
             NavigationDrawerView = new NavigationListDrawerView
@@ -168,11 +177,16 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
 
             if (parameters.TryGetValue("BackState", out BackState backState) && backState == BackState.Refresh && CurrentItem != null)
             {
-                await ErrorCatcher.WrapAsync(async () => await ShowItem(await _itemService.GetById(CurrentItem.Id, true, true) ?? CurrentItem));
+                // An item no longer there (deleted with its parent) goes back further.
+                await ErrorCatcher.WrapAsync(async () =>
+                {
+                    var item = await _itemService.GetById(CurrentItem.Id, true, true);
+                    await (item == null ? NavigateBack(true) : ShowItem(item));
+                });
             }
 
             // Back from the annotation page: the edited photo replaces the one it was drawn on.
-            if (parameters.TryGetValue("Data", out AnnotatedAttachmentRequest annotated) && annotated != null)
+            if (parameters.GetData<AnnotatedAttachmentRequest>() is AnnotatedAttachmentRequest annotated)
             {
                 await ErrorCatcher.WrapAsync(async () =>
                 {
