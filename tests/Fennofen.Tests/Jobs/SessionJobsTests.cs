@@ -55,6 +55,12 @@ namespace Fennofen.Tests.Jobs
             Do("type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234", "wait 2000", "back");
             Assert.Contains("=== WelcomePage ===", Screen);
             Assert.Contains(Card, Restart());
+
+            // A failed scan returns to the list as the root: back leaves the app, not for the loading spinner.
+            Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "camera hello world");
+            WaitFor("AutomationId_FlowControlButton_OK");
+            Do("tap OK", "back");
+            Assert.True(Phone.Closed);
         }
 
         [Fact]

@@ -193,7 +193,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading
             {
                 await _profileService.DeactivateProfile(profile);
 
-                await NavigateTo<ProfilesListViewModel>();
+                await NavigateTo<ProfilesListViewModel>(true);
 
                 return;
             }
@@ -256,7 +256,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading
                 }
                 else
                 {
-                    await NavigateTo<ProfilesListViewModel>(ex);
+                    await NavigateTo<ProfilesListViewModel>(ex, true);
                 }
             }
             else if (!ex.Message.Equals("Unauthorized"))
@@ -265,7 +265,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfileLoading
                 // it reaches the list.
                 var exception = ex.Message.Equals("Invalid one time token.") ? new Exception(LocalizationResources.AppResources.QRCodeExpiredErrorMessage) : ex;
 
-                await NavigateTo<ProfilesListViewModel>(exception);
+                await NavigateTo<ProfilesListViewModel>(exception, true);
             }
         }
     }
