@@ -27,6 +27,10 @@ namespace Fennofen.Tests.Jobs
         public void ANewProfileSignsInToTheWelcomePageAndLoggingOutReturnsToTheProfiles()
         {
             Assert.Contains("[AutomationId_ProfileMGMT_CreateNewProfile] \"NEW PROFILE\"", Screen);
+            // With no profile a link asks for its server.
+            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1");
+            Assert.Contains("\"https://" + new Uri(ServerUrl).Authority + "/\"", WaitFor("ProfileUrlValidationPopup"));
+            Do("back");
 
             SignIn();
             Assert.Contains("=== WelcomePage ===", Screen);
@@ -38,10 +42,10 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains(Card, Screen);
             Assert.DoesNotContain("!! app error", Screen);
 
-            // The session ended: a link waits for the profile's PIN.
-            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1", "wait 500");
-            Assert.Contains("=== ProfilesListPage ===", Screen);
-            Do("tap demo", "type AutomationId_ProfileMGMT_ValidationPage_PIN 1234");
+            // The session ended: a link asks for the profile's PIN.
+            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1");
+            Assert.Contains("=== popup PinValidationPopup ===", WaitFor("PinValidationPopup"));
+            Do("type AutomationId_ProfileMGMT_ValidationPage_PIN 1234");
             Assert.Contains("=== WorkspaceCoverPage", WaitFor("=== WorkspaceCoverPage"));
         }
 
