@@ -153,12 +153,12 @@ namespace VelbeRa.Fennofen.Core.Entities
         QueuedToRun,
         Executing,
         Done,
-        Complete,
-        Completed,
-        CompletedWithErrors,
         Failed,
-        JobFinished,
-        JobFailed
+        Complete = Done,
+        Completed = Done,
+        JobFinished = Done,
+        CompletedWithErrors = Failed,
+        JobFailed = Failed
     }
 
     /// <summary>A queued synchronisation job.</summary>
@@ -182,11 +182,9 @@ namespace VelbeRa.Fennofen.Core.Entities
         /// <summary>When the job last changed state.</summary>
         public DateTime Time { get; set; } = DateTime.Now;
 
-        public bool IsFinished => Status == JobStatus.Done || Status == JobStatus.Complete || Status == JobStatus.Completed
-                                  || Status == JobStatus.CompletedWithErrors || Status == JobStatus.Failed
-                                  || Status == JobStatus.JobFinished || Status == JobStatus.JobFailed;
+        public bool IsFinished => Status == JobStatus.Done || Status == JobStatus.Failed;
 
-        public bool IsFailed => Status == JobStatus.Failed || Status == JobStatus.JobFailed || Status == JobStatus.CompletedWithErrors;
+        public bool IsFailed => Status == JobStatus.Failed;
     }
 
     public class CreateItemInfo

@@ -123,15 +123,16 @@ namespace Fennofen.Tests.CoreSync
             Jobs.Start();
             var item = await StoreItem(101);
             var failed = Next(Jobs.JobCompletedNotifications.OfType<UpdatePropertyFailedJobNotification>());
-            var statuses = Jobs.JobStatusChanged.Where(j => j.IsFinished).Take(2).Select(j => j.Status).ToList().Timeout(Wait).ToTask();
+            var statuses = new List<JobStatus>();
+            using var finished = Jobs.JobStatusChanged.Where(j => j.IsFinished).Subscribe(j => statuses.Add(j.Status));
             var message = Next(Jobs.SyncMessage);
 
             await ChangeField(item, "sf1", 999L);
 
             var original = (await failed).OriginalItem;
             Assert.Equal(("sf1", 101L), ((await failed).PropertyId, original.GetProperty("sf1").Value));
-            Assert.Equal(new[] { JobStatus.Failed, JobStatus.JobFailed }, await statuses);
             Assert.Contains("read-only", await message);
+            Assert.Equal(new[] { JobStatus.Failed }, statuses);
             var stored = Database.Run<Item, Item>(c => c.Find<Item>(item.Id));
             stored.DeserializeProperties();
             Assert.Equal(101L, stored.GetProperty("sf1").Value);

@@ -94,6 +94,16 @@ namespace Fennofen.Tests.Jobs
 
             Assert.Contains(messages.GetAllMessages(), m => m.Message == "Item 101: The item was not found."
                 && m.MessageType == VelbeRa.Fennofen.Forms.Services.MessagingService.MessageType.Error);
+
+            // The failed job is under Completed with its failed text.
+            Do("wait 3100");
+            for (var i = 0; i < 5 && Screen.Contains("=== popup AlertMessagePage"); i++)
+            {
+                Do("tap OK");
+            }
+
+            Do("tap AutomationId_AppHeader_Logo", "tap AutomationId_Tab_Completed");
+            Assert.Contains("\"1 items failed to synchronise\"", Screen);
         }
 
         [Fact]

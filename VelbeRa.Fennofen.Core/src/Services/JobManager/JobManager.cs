@@ -22,9 +22,8 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
     /// The queue of synchronisation jobs, kept in the active profile's database. Once started (when
     /// a profile has loaded) it runs the waiting jobs one at a time in the order they were added,
     /// whenever the server is reachable; a job that cannot reach the server waits for the network
-    /// to come back. A job's changes of state are published as snapshots: on success it reports
-    /// Complete and then JobFinished and is kept as Completed; refused by the server it reports
-    /// Failed and then JobFailed and is kept as CompletedWithErrors.
+    /// to come back. A job's changes of state are published as snapshots: it finishes Done, or
+    /// Failed when refused by the server, once.
     /// </summary>
     public class JobManager : IJobManager
     {
@@ -193,7 +192,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
             {
                 var handler = Handler(job) ?? throw new FennofenException($"Jobs of type {job.JobType} cannot run on this device.");
                 var notification = await handler.Execute(job).ConfigureAwait(false);
-                Finish(job, JobStatus.Complete, JobStatus.JobFinished, JobStatus.Completed, notification);
+                Finish(job, JobStatus.Done, notification);
                 return true;
             }
             catch (FennofenApiException e) when (IsOutOfReach(e))
@@ -209,7 +208,7 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
             {
                 job.ErrorMessage = e.Message;
                 var notification = await SafeOnFailed(job, e).ConfigureAwait(false);
-                Finish(job, JobStatus.Failed, JobStatus.JobFailed, JobStatus.CompletedWithErrors, notification);
+                Finish(job, JobStatus.Failed, notification);
                 _syncMessage.OnNext(string.IsNullOrEmpty(job.DisplayTitle) ? e.Message : $"{job.DisplayTitle}: {e.Message}");
                 return true;
             }
@@ -234,13 +233,9 @@ namespace VelbeRa.Fennofen.Core.Synchronization.JobManager
         private static bool IsOutOfReach(FennofenApiException e) =>
             e.IsOutOfReach || e.ErrorType == FennofenApiException.ErrorEnum.ProxyAuthenticationRequired || e.ErrorType == FennofenApiException.ErrorEnum.Unauthorized;
 
-        private void Finish(JobInfo job, JobStatus result, JobStatus end, JobStatus kept, IJobNotification notification)
+        private void Finish(JobInfo job, JobStatus status, IJobNotification notification)
         {
-            job.Status = kept;
-            job.Time = DateTime.Now;
-            WithJobs((c, jobs) => c.Update(job));
-            _jobStatusChanged.OnNext(Snapshot(job, result));
-            _jobStatusChanged.OnNext(Snapshot(job, end));
+            Save(job, status);
             if (notification != null)
             {
                 _notifications.OnNext(notification);
