@@ -104,6 +104,11 @@ namespace Fennofen.Tests.Jobs
 
             Do("tap AutomationId_AppHeader_Logo", "tap AutomationId_Tab_Completed");
             Assert.Contains("\"1 items failed to synchronise\"", Screen);
+
+            // The pushed error keeps its item: tapping its alert opens the item.
+            Do("tap AutomationId_Tab_Alerts", "wait 3100", "tap 'Attention': Item 101: The item was not found.", "wait 1000");
+            Assert.DoesNotContain("=== popup ActivityCenterPopup", Screen);
+            Assert.Contains("=== ItemDetailsPage", Screen);
         }
 
         [Fact]

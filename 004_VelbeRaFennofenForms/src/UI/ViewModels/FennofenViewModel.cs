@@ -15,6 +15,7 @@ using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.Services.Feedback;
+using VelbeRa.Fennofen.Core.Services.ItemService;
 using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
@@ -138,7 +139,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         {
             if (message != null && (message.Type == FeedbackMessageType.error || message.Type == FeedbackMessageType.warning))
             {
-                ShowAlertMessage(new AlertMessage(AppResources.Attention, message.Message, message.Type.GetMessageType()));
+                // With the item kept on the device for the message's item id, so that tapping the alert opens it.
+                ShowAlertMessage(new AlertMessage(AppResources.Attention, message.Message, AppContainer.Resolve<ItemStore>().FindByServerId(message.ItemId), null, message.Type.GetMessageType()));
             }
 
             return Task.CompletedTask;
