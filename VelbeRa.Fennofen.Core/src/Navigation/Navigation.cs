@@ -71,9 +71,11 @@ namespace VelbeRa.Fennofen.Core.Navigation
             throw new InvalidOperationException($"No page is registered for {viewModelType.Name}.");
         }
 
-        /// <summary>The URI to navigate to: on top of the stack it replaces the stack with a navigation page holding the page.</summary>
+        /// <summary>The URI to navigate to: on top of the stack it replaces the stack with a navigation page holding the page;
+        /// a popup is pushed over the current page whatever the flag.</summary>
         public static string GetNavigationUri(Type viewModelType, bool putOnTopOfTheNavigationStack) =>
-            putOnTopOfTheNavigationStack ? "/NavigationPage/" + GetPageName(viewModelType) : GetPageName(viewModelType);
+            putOnTopOfTheNavigationStack && !typeof(Rg.Plugins.Popup.Pages.PopupPage).IsAssignableFrom(PageNavigationRegistry.GetPageType(GetPageName(viewModelType)))
+                ? "/NavigationPage/" + GetPageName(viewModelType) : GetPageName(viewModelType);
 
         /// <summary>The parameters a navigation carries: given parameters as they are, any other object under "Data".</summary>
         public static INavigationParameters ToNavigationParameters(object parameters)

@@ -75,6 +75,9 @@ namespace Fennofen.Tests.Jobs
             Do("tap Pump P-101 runs hot", "wait 500");
             Assert.Contains("=== popup ActivityCenterPopup", Screen);
             Assert.Contains("'Attention': Pump P-101 runs hot", Screen);
+
+            // Closed, the centre leaves the user on the page where the toast showed.
+            Assert.Contains("=== WelcomePage ===", Do("back", "sleep", "resume"));
         }
 
         [Fact]
