@@ -128,8 +128,10 @@ namespace Fennofen.Tests.Jobs
             SignIn();
             Do("tap AutomationId_AppHeader_NavigatorButton", "tap AutomationId_WorkSpace_Navigator_Maintenance", "tap Work orders", "wait 1000");
             Server.Data().ExpireTokens();
-            Do("tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField pump", "wait 3000");
-            Assert.Contains("=== popup ManualProfileAuthenticationPopup === (over ProfilesListPage)", Screen);
+            Do("tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField pump");
+            // The reason shows over the profiles list, then the sign-in.
+            Assert.Contains("\"Authentication failed.\"", WaitFor("=== popup AlertMessagePage === (over ProfilesListPage)"));
+            Assert.Contains("=== popup ManualProfileAuthenticationPopup === (over ProfilesListPage)", Do("tap OK", "wait 500"));
 
             Do("type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen", "wait 2000");
             Assert.Contains("WelcomePage", Screen);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -213,7 +214,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         /// <summary>
         /// Ends the session: the current profile is deactivated, the background synchronisation and the
         /// hub connection stop, pending toasts are dropped, popups closed and the profiles list becomes
-        /// the only page. With a profile (its session or token expired) the list asks it to sign in again.
+        /// the only page, an open alert message shown again over it. With a profile (its session or
+        /// token expired) the list asks it to sign in again.
         /// </summary>
         public async void CompleteLogout(Profile profile)
         {
@@ -224,6 +226,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                 AppContainer.Resolve<ISignalRService>().CheckConnection();
                 _messagingService?.ClearMessageQueue();
                 _messagingService?.ClearMessageHistory();
+                // An open alert message (e.g. why the session ended) shows again over the profiles list, whose navigation closes every popup.
+                var alert = PopupNavigation.Instance.PopupStack.Select(p => p.BindingContext).OfType<AlertMessageViewModel>().LastOrDefault();
                 if (PopupNavigation.Instance.PopupStack.Count > 0)
                 {
                     await PopupNavigation.Instance.PopAllAsync(false);
@@ -233,6 +237,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                     await NavigationService.NavigateTo<ProfilesListViewModel>(profile, true);
                 else
                     await NavigationService.NavigateTo<ProfilesListViewModel>(true);
+                if (alert != null)
+                    await DialogService.ShowDialogAsync(alert.SubHeader, alert.BackgroundColor, alert.Header);
             });
         }
     }
