@@ -75,6 +75,9 @@ namespace Fennofen.Tests.Jobs
             Do("tap Pump P-101 runs hot", "wait 500");
             Assert.Contains("=== popup ActivityCenterPopup", Screen);
             Assert.Contains("'Attention': Pump P-101 runs hot", Screen);
+
+            // Closed, the centre leaves the user on the page where the toast showed.
+            Assert.Contains("=== WelcomePage ===", Do("back", "sleep", "resume"));
         }
 
         [Fact]
@@ -94,6 +97,21 @@ namespace Fennofen.Tests.Jobs
 
             Assert.Contains(messages.GetAllMessages(), m => m.Message == "Item 101: The item was not found."
                 && m.MessageType == VelbeRa.Fennofen.Forms.Services.MessagingService.MessageType.Error);
+
+            // The failed job is under Completed with its failed text.
+            Do("wait 3100");
+            for (var i = 0; i < 5 && Screen.Contains("=== popup AlertMessagePage"); i++)
+            {
+                Do("tap OK");
+            }
+
+            Do("tap AutomationId_AppHeader_Logo", "tap AutomationId_Tab_Completed");
+            Assert.Contains("\"1 items failed to synchronise\"", Screen);
+
+            // The pushed error keeps its item: tapping its alert opens the item.
+            Do("tap AutomationId_Tab_Alerts", "wait 3100", "tap 'Attention': Item 101: The item was not found.", "wait 1000");
+            Assert.DoesNotContain("=== popup ActivityCenterPopup", Screen);
+            Assert.Contains("=== ItemDetailsPage", Screen);
         }
 
         [Fact]

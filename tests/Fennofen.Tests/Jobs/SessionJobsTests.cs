@@ -27,6 +27,10 @@ namespace Fennofen.Tests.Jobs
         public void ANewProfileSignsInToTheWelcomePageAndLoggingOutReturnsToTheProfiles()
         {
             Assert.Contains("[AutomationId_ProfileMGMT_CreateNewProfile] \"NEW PROFILE\"", Screen);
+            // With no profile a link asks for its server.
+            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1");
+            Assert.Contains("\"https://" + new Uri(ServerUrl).Authority + "/\"", WaitFor("ProfileUrlValidationPopup"));
+            Do("back");
 
             SignIn();
             Assert.Contains("=== WelcomePage ===", Screen);
@@ -38,10 +42,10 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains(Card, Screen);
             Assert.DoesNotContain("!! app error", Screen);
 
-            // The session ended: a link waits for the profile's PIN.
-            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1", "wait 500");
-            Assert.Contains("=== ProfilesListPage ===", Screen);
-            Do("tap demo", "type AutomationId_ProfileMGMT_ValidationPage_PIN 1234");
+            // The session ended: a link asks for the profile's PIN.
+            Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1");
+            Assert.Contains("=== popup PinValidationPopup ===", WaitFor("PinValidationPopup"));
+            Do("type AutomationId_ProfileMGMT_ValidationPage_PIN 1234");
             Assert.Contains("=== WorkspaceCoverPage", WaitFor("=== WorkspaceCoverPage"));
         }
 
@@ -55,6 +59,12 @@ namespace Fennofen.Tests.Jobs
             Do("type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234", "wait 2000", "back");
             Assert.Contains("=== WelcomePage ===", Screen);
             Assert.Contains(Card, Restart());
+
+            // A failed scan returns to the list as the root: back leaves the app, not for the loading spinner.
+            Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "camera hello world");
+            WaitFor("AutomationId_FlowControlButton_OK");
+            Do("tap OK", "back");
+            Assert.True(Phone.Closed);
         }
 
         [Fact]
@@ -118,8 +128,10 @@ namespace Fennofen.Tests.Jobs
             SignIn();
             Do("tap AutomationId_AppHeader_NavigatorButton", "tap AutomationId_WorkSpace_Navigator_Maintenance", "tap Work orders", "wait 1000");
             Server.Data().ExpireTokens();
-            Do("tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField pump", "wait 3000");
-            Assert.Contains("=== popup ManualProfileAuthenticationPopup === (over ProfilesListPage)", Screen);
+            Do("tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField pump");
+            // The reason shows over the profiles list, then the sign-in.
+            Assert.Contains("\"Authentication failed.\"", WaitFor("=== popup AlertMessagePage === (over ProfilesListPage)"));
+            Assert.Contains("=== popup ManualProfileAuthenticationPopup === (over ProfilesListPage)", Do("tap OK", "wait 500"));
 
             Do("type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen", "wait 2000");
             Assert.Contains("WelcomePage", Screen);

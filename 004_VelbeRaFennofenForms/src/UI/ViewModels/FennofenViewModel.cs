@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -15,6 +16,7 @@ using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Core.Navigation;
 using VelbeRa.Fennofen.Core.Reactive;
 using VelbeRa.Fennofen.Core.Services.Feedback;
+using VelbeRa.Fennofen.Core.Services.ItemService;
 using VelbeRa.Fennofen.Core.Services.ListService;
 using VelbeRa.Fennofen.Core.Services.NetworkStateService;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
@@ -138,7 +140,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         {
             if (message != null && (message.Type == FeedbackMessageType.error || message.Type == FeedbackMessageType.warning))
             {
-                ShowAlertMessage(new AlertMessage(AppResources.Attention, message.Message, message.Type.GetMessageType()));
+                // With the item kept on the device for the message's item id, so that tapping the alert opens it.
+                ShowAlertMessage(new AlertMessage(AppResources.Attention, message.Message, AppContainer.Resolve<ItemStore>().FindByServerId(message.ItemId), null, message.Type.GetMessageType()));
             }
 
             return Task.CompletedTask;
@@ -211,7 +214,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         /// <summary>
         /// Ends the session: the current profile is deactivated, the background synchronisation and the
         /// hub connection stop, pending toasts are dropped, popups closed and the profiles list becomes
-        /// the only page. With a profile (its session or token expired) the list asks it to sign in again.
+        /// the only page, an open alert message shown again over it. With a profile (its session or
+        /// token expired) the list asks it to sign in again.
         /// </summary>
         public async void CompleteLogout(Profile profile)
         {
@@ -222,6 +226,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                 AppContainer.Resolve<ISignalRService>().CheckConnection();
                 _messagingService?.ClearMessageQueue();
                 _messagingService?.ClearMessageHistory();
+                // An open alert message (e.g. why the session ended) shows again over the profiles list, whose navigation closes every popup.
+                var alert = PopupNavigation.Instance.PopupStack.Select(p => p.BindingContext).OfType<AlertMessageViewModel>().LastOrDefault();
                 if (PopupNavigation.Instance.PopupStack.Count > 0)
                 {
                     await PopupNavigation.Instance.PopAllAsync(false);
@@ -231,6 +237,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                     await NavigationService.NavigateTo<ProfilesListViewModel>(profile, true);
                 else
                     await NavigationService.NavigateTo<ProfilesListViewModel>(true);
+                if (alert != null)
+                    await DialogService.ShowDialogAsync(alert.SubHeader, alert.BackgroundColor, alert.Header);
             });
         }
     }
