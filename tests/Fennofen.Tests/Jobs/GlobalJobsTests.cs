@@ -53,8 +53,8 @@ namespace Fennofen.Tests.Jobs
             Assert.DoesNotContain("Replace pump seal is due tomorrow", Screen);
         }
 
-        [Fact]
-        public void AWarningTheServerPushesShowsAToastThatOpensTheActivityCenter()
+        /// <summary>Signs in and lets the app connect to the server's hub, which carries what the server pushes.</summary>
+        private void SignInWithTheHubConnected()
         {
             SignIn();
             var hub = AppContainer.Resolve<ISignalRService>();
@@ -62,7 +62,12 @@ namespace Fennofen.Tests.Jobs
             {
                 Do("wait 200");
             }
+        }
 
+        [Fact]
+        public void AWarningTheServerPushesShowsAToastThatOpensTheActivityCenter()
+        {
+            SignInWithTheHubConnected();
             SyncRoutes.Push(Server.Services, new FeedbackMessageDto
             {
                 Messages = { new FeedbackMessageInfoDto { Level = LogLevel.Warning, Message = "Pump P-101 runs hot" } }
@@ -83,7 +88,7 @@ namespace Fennofen.Tests.Jobs
         [Fact]
         public void AnUpdateTheServerRefusesComesBackAsAnErrorWithTheItemId()
         {
-            SignIn();
+            SignInWithTheHubConnected();
             Do($"link velbera://{Host}/item/101");
             WaitFor("Replace pump seal");
             Server.Data().Content.Items.RemoveAll(i => i.Id == 101);
