@@ -363,7 +363,7 @@ namespace Fennofen.Tests.CoreData
             var cover = await _container.Resolve<IGridService>().GetOrCreateWorkspaceCoverPageGrid(2);
             var shortcuts = await _container.Resolve<IShortcutService>().GetShortcutsByWorkspaceId(1, true);
 
-            Assert.Equal((801, 8), (welcome.GridId, welcome.Tiles.Count()));
+            Assert.Equal((801, 9), (welcome.GridId, welcome.Tiles.Count()));
             Assert.Equal(new[] { GridTileType.BookmarkGridTile, GridTileType.ShortcutGridTile }, cover.Tiles.Select(t => t.Type));
             Assert.Equal(101, shortcuts.Select(s => s.Data).OfType<VelbeRa.Fennofen.Core.Models.Shortcut.ActionButtonShortcut>().Single().ItemId);
         }
