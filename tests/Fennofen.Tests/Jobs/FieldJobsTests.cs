@@ -52,7 +52,7 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump.png");
             Assert.Contains("Label \"pump.png\"", Screen);
             Assert.Contains("Seal kit ordered, arrives Tuesday.", Screen);
-            Assert.DoesNotContain("!! app error", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
 
             // A multiple pick sends every photo of the gallery.
             File.WriteAllBytes(Path.Combine(Phone.DataDir, "sdcard", "DCIM", "valve.png"), Convert.FromBase64String(Png));

@@ -19,7 +19,7 @@ namespace Fennofen.Tests.Jobs
 
             Do("tap AutomationId_Tile_Inspections", "wait 1000");
             Assert.Contains("[AutomationId_ListPage_Title] \"Audits\"", Screen);
-            Assert.DoesNotContain("!! app error", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
 
             // The breadcrumbs name the list's workspace and the list; their logo leads home.
             Do("wait 3100", "tap AutomationId_AppHeader_NavigatorButton");
@@ -63,7 +63,7 @@ namespace Fennofen.Tests.Jobs
             WaitFor("[AutomationId_ListPage_Title] \"Audits\"");
             Assert.Contains("=== ListPage ===", Screen);
             Assert.Contains("[AutomationId_ListPage_Title] \"Audits\"", Screen);
-            Assert.DoesNotContain("!! app error", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
 
             // The breadcrumbs name the list's workspace and the list; their logo leads home.
             Do("wait 3100", "tap AutomationId_AppHeader_NavigatorButton");

@@ -25,7 +25,7 @@ namespace Fennofen.Tests.Jobs
             Do("tap AutomationId_ItemDetail_HeaderPopupButton", "tap AutomationId_HeaderView_Steps");
             Assert.Contains("[AutomationId_Steps_Overview]", Screen);
             Assert.Contains("[AutomationId_Steps_Tasks]", Screen);
-            Assert.DoesNotContain("!! app error", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace Fennofen.Tests.Jobs
             OpenList("Sites");
             Assert.Contains("VelbeRaMapView [map] pins: \"9301\", \"9302\"", Screen);
             Assert.Contains("[AutomationId_MapView_LayerButton]", Screen);
-            Assert.DoesNotContain("!! app error", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
         }
 
         private string RunCloseOrder()

@@ -40,7 +40,7 @@ namespace Fennofen.Tests.Jobs
             Do("tap Yes");
             Assert.Contains("=== ProfilesListPage ===", Screen);
             Assert.Contains(Card, Screen);
-            Assert.DoesNotContain("!! app error", Screen);
+            Assert.DoesNotContain("!! app error", Output.ToString());
 
             // The session ended: a link asks for the profile's PIN.
             Do("link velbera://" + new Uri(ServerUrl).Authority + "/workspace/1");
