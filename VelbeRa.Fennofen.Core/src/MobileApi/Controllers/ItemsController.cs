@@ -64,8 +64,8 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
                          ?? throw HttpException.NotFound($"No item {parentItemLocalId}/{parentItemServerId}.");
             var list = await _listService.GetListById(listId.ToFennofenListId()) ?? throw HttpException.NotFound($"No list {listId}.");
             var items = await _itemService.GetChildItems(parent, listId, fromServer, false) ?? new List<Item>();
-            var response = await ToPage(items, listId.ToFennofenListId(), list?.Columns, search, page, pageSize);
-            response.ListName = list?.Label;
+            var response = await ToPage(items, listId.ToFennofenListId(), list.Columns, search, page, pageSize);
+            response.ListName = list.Label;
             return response;
         }
 
