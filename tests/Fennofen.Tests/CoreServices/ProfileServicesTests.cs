@@ -35,6 +35,8 @@ namespace Fennofen.Tests.CoreServices
         private string _url;
 
         private IProfileService Profiles => _container.Resolve<IProfileService>();
+        // GetAll hands its profiles to the UI thread, which no device drains here: the stored rows are read directly.
+        private System.Collections.Generic.List<Profile> Stored => ((ProfilesDatabaseService)_container.Resolve<IProfilesDatabaseService>()).GetProfiles();
 
         public async Task InitializeAsync()
         {
@@ -65,7 +67,7 @@ namespace Fennofen.Tests.CoreServices
         {
             await SignIn();
 
-            var stored = (await Profiles.GetAll()).Single();
+            var stored = Stored.Single();
             Assert.False(string.IsNullOrEmpty(stored.ProfileInfo.Token));
             Assert.Equal(("demo", "en-GB", "1234", _url), (stored.UserInfo.Name, stored.UserInfo.LocaleCode, stored.ProfileInfo.Pin, stored.ApiInfo.ApiUrl));
             Assert.Equal((ProfileType.Manual, AuthenticationType.Forms), (stored.ProfileType, stored.ApiInfo.AuthenticationType));
@@ -78,7 +80,7 @@ namespace Fennofen.Tests.CoreServices
             var error = await Assert.ThrowsAsync<FennofenApiException>(() => SignIn("wrong"));
 
             Assert.Equal((FennofenApiException.ErrorEnum.Unauthorized, "Invalid user name or password."), (error.ErrorType, error.Message));
-            Assert.Empty(await Profiles.GetAll());
+            Assert.Empty(Stored);
         }
 
         [Fact]
@@ -190,7 +192,7 @@ namespace Fennofen.Tests.CoreServices
 
             Assert.Equal(stored.Id, error.Profile.Id);
             Assert.NotEqual(stored.ProfileInfo.Token, error.Profile.ProfileInfo.Token);
-            Assert.Single(await Profiles.GetAll());
+            Assert.Single(Stored);
         }
 
         [Theory]

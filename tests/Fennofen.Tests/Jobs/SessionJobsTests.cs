@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using FennofenServer;
 using Prism;
 using Prism.Ioc;
+using VelbeRa.Fennofen.Core.Entities;
+using VelbeRa.Fennofen.Core.Services.Database;
 using VelbeRa.Fennofen.Core.Services.ProfileService;
 using VelbeRa.Fennofen.Core.Services.UserActivityService;
 using Xunit;
@@ -22,6 +24,8 @@ namespace Fennofen.Tests.Jobs
         const string Card = "[AutomationId_ProfileMGMT_ProfileCard_demo] \"demo\"";
 
         static T Resolve<T>() => PrismApplicationBase.Current.Container.Resolve<T>();
+        // The stored profiles, read without blocking the phone's UI thread (GetAll hands them to it).
+        static System.Collections.Generic.List<Profile> StoredProfiles() => ((ProfilesDatabaseService)Resolve<IProfilesDatabaseService>()).GetProfiles();
 
         [Fact]
         public void ANewProfileSignsInToTheWelcomePageAndLoggingOutReturnsToTheProfiles()
@@ -92,7 +96,7 @@ namespace Fennofen.Tests.Jobs
         {
             SignIn();
             var profiles = Resolve<IProfileService>();
-            var profile = profiles.GetAll().Wait().Single();
+            var profile = StoredProfiles().Single();
             profile.ProfileInfo.IncorrectPinAttempts = wrongPinsBefore;
             profiles.Save(profile).Wait();
             Restart();
@@ -100,7 +104,7 @@ namespace Fennofen.Tests.Jobs
             Do("tap demo", "type AutomationId_ProfileMGMT_ValidationPage_PIN 9999", "wait 2000");
             Assert.Contains(message, Screen);
             Assert.DoesNotContain("AutomationId_ProfileMGMT_ValidationPage_PIN", Screen);
-            Assert.Equal(wrongPinsBefore < 5, Resolve<IProfileService>().GetAll().Wait().Any());
+            Assert.Equal(wrongPinsBefore < 5, StoredProfiles().Any());
         }
 
         [Fact]
