@@ -6,6 +6,7 @@ using SkiaSharp;
 using VelbeRa.Fennofen.Core.Analytics;
 using VelbeRa.Fennofen.Core.Models;
 using VelbeRa.Fennofen.Forms.Services.DialogService;
+using VelbeRa.UIFramework.Controls;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using ZXing;
@@ -59,6 +60,8 @@ namespace VelbeRa.Fennofen.Forms.Common
 
             if (target is InputView inputView)
                 inputView.Text = code;
+            else if (target is SingleLineEditor editor)
+                editor.Text = code;
             if (property is IProperty<string> textProperty)
                 textProperty.TypedValue = code;
 

@@ -26,7 +26,10 @@ namespace Fennofen.Tests.Jobs
             }
 
             SignIn();
-            Do("tap AutomationId_AppHeader_GlobalSearchButton", "type AutomationId_GlobalSearchPopup_SearchField valve");
+            // The scanned code becomes the search text.
+            Do("tap AutomationId_AppHeader_GlobalSearchButton", "camera SN-4471", "tap \uF022");
+            Assert.Contains("[AutomationId_ListItemView_Pump P-101]", WaitFor("Pump P-101"));
+            Do("type AutomationId_GlobalSearchPopup_SearchField valve");
             WaitFor("Valve V-9625");
             // The server sends 20 a page: the last five came with the page the list asked for when its placeholders showed.
             Assert.Equal(25, Regex.Matches(Screen, @"\[AutomationId_ListItemView_Valve V-96\d\d\]").Count);

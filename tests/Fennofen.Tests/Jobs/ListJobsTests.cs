@@ -147,6 +147,7 @@ namespace Fennofen.Tests.Jobs
         [Fact]
         public void TheWebApiGivesResourcesScansOpensTheTappedItemAndShowsTheErrorOfACode()
         {
+            Server.Data().Content.Items.First(i => i.Id == 101).Properties.First(p => p.PropertyId == "cf45").Value = "104,999,102";
             SignIn();
             OpenList("Work orders");
             var resources = JObject.Parse(Api("/api/navigate/getResources"));
@@ -163,6 +164,14 @@ namespace Fennofen.Tests.Jobs
             var card = JObject.Parse(Api("/api/items/list/list1?page=1&search=&fromServer=true"))["Items"].First(i => (string)i["Title"] == "Replace pump seal");
             var unknownList = Assert.Throws<AggregateException>(() => Api($"/api/items/child-list/77?parentItemLocalId={card["LocalId"]}&parentItemServerId={card["ServerId"]}"));
             Assert.Equal(System.Net.HttpStatusCode.NotFound, ((HttpRequestException)unknownList.InnerException).StatusCode);
+            // Unknown items and a field that is no relation are not found; related ids the server doesn't know are skipped.
+            foreach (var path in new[] { "relation/999/45", "relation/101/10", "child-list/4?parentItemServerId=999" })
+            {
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, ((HttpRequestException)Assert.Throws<AggregateException>(() => Api("/api/items/" + path)).InnerException).StatusCode);
+            }
+
+            Assert.True((bool)JObject.Parse(Api("/api/items/relation/101/45?page=1&pageSize=1"))["HasMore"]);
+            Assert.Equal("Check fire extinguishers", (string)JObject.Parse(Api("/api/items/relation/101/45?search=fire"))["Items"].Single()["Title"]);
             Api("/api/navigate/item-details/999/999");
             Assert.Contains("=== popup AlertMessagePage === (over ListPage)", WaitFor("\"The item could not be opened.\""));
             Do("tap OK");

@@ -29,7 +29,7 @@
   function itemsUrl(page) {
     var q = new URLSearchParams({ page: page, search: state.search, fromServer: state.fromServer });
     if (isRelation) {
-      return '/api/items/relation/' + encodeURIComponent(parentItemServerId) + '/' + encodeURIComponent(query.get('fieldId'));
+      return '/api/items/relation/' + encodeURIComponent(parentItemServerId) + '/' + encodeURIComponent(query.get('fieldId')) + '?' + q;
     }
     if (isChildList) {
       q.set('parentItemLocalId', parentItemLocalId || 0);

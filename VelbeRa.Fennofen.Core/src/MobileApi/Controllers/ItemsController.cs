@@ -8,6 +8,7 @@ using EmbedIO.Routing;
 using EmbedIO.WebApi;
 using LocalizationResources;
 using Newtonsoft.Json.Linq;
+using VelbeRa.Fennofen.Core.Exceptions;
 using VelbeRa.Fennofen.Core.Extensions;
 using VelbeRa.Fennofen.Core.MobileApi.Controllers.Interfaces;
 using VelbeRa.Fennofen.Core.MobileApi.Models;
@@ -60,7 +61,7 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
         public async Task<ItemsPageResponse> GetChildListItems(int listId, [QueryField] int parentItemLocalId, [QueryField] int parentItemServerId,
             [QueryField] int page, [QueryField] int pageSize, [QueryField] string search, [QueryField] bool fromServer)
         {
-            var parent = await _itemService.GetByAvailableId(parentItemLocalId, parentItemServerId)
+            var parent = await Known(_itemService.GetByAvailableId(parentItemLocalId, parentItemServerId))
                          ?? throw HttpException.NotFound($"No item {parentItemLocalId}/{parentItemServerId}.");
             var list = await _listService.GetListById(listId.ToFennofenListId()) ?? throw HttpException.NotFound($"No list {listId}.");
             var items = await _itemService.GetChildItems(parent, listId, fromServer, false) ?? new List<Item>();
@@ -71,25 +72,38 @@ namespace VelbeRa.Fennofen.Core.MobileApi.Controllers
 
         /// <summary>The items a relation field of an item points to (the item's relation view shows them), with their list's columns.</summary>
         [Route(HttpVerbs.Get, "/relation/{parentItemServerId}/{fieldId}")]
-        public async Task<ItemsPageResponse> GetRelationItems(int parentItemServerId, int fieldId)
+        public async Task<ItemsPageResponse> GetRelationItems(int parentItemServerId, int fieldId, [QueryField] int page, [QueryField] int pageSize, [QueryField] string search)
         {
-            var parent = await _itemService.GetByServerId(parentItemServerId) ?? throw HttpException.NotFound($"No item {parentItemServerId}.");
+            var parent = await Known(_itemService.GetByServerId(parentItemServerId)) ?? throw HttpException.NotFound($"No item {parentItemServerId}.");
             LoadProperties(parent);
             var field = parent.Properties.FirstOrDefault(p => new string(p.PropertyId.Where(char.IsDigit).ToArray()) == fieldId.ToString(CultureInfo.InvariantCulture))
                         ?? throw HttpException.NotFound($"No field {fieldId}.");
             var items = new List<Item>();
             foreach (var id in Text(field.Value).Split(',').Select(v => int.TryParse(v.Trim(), out var n) ? n : 0).Where(n => n > 0))
             {
-                items.Add(await _itemService.GetByServerId(id));
+                if (await Known(_itemService.GetByServerId(id)) is Item item)
+                {
+                    items.Add(item);
+                }
             }
 
-            var list = string.IsNullOrEmpty(field.PickerId) ? null : await _listService.GetListById(field.PickerId);
-            items.ForEach(LoadProperties);
-            return new ItemsPageResponse
+            var list = await _listService.GetListById(field.PickerId) ?? throw HttpException.NotFound($"No list {field.PickerId}.");
+            var response = await ToPage(items, field.PickerId, list.Columns, search, page, pageSize);
+            response.ListName = list.Label;
+            return response;
+        }
+
+        /// <summary>The item found; null for one the server doesn't know (it answers ItemNotFound).</summary>
+        private static async Task<Item> Known(Task<Item> find)
+        {
+            try
             {
-                ListId = field.PickerId, ListName = list?.Label, Page = 1, PageSize = items.Count, TotalCount = items.Count,
-                Items = items.Select(i => ToCard(i, list?.Columns)).ToList()
-            };
+                return await find;
+            }
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.ItemNotFound)
+            {
+                return null;
+            }
         }
 
         /// <summary>One card again, e.g. after the item was synchronised.</summary>
