@@ -25,6 +25,12 @@ namespace Fennofen.Tests.Jobs
             Do("tap AutomationId_ItemDetail_HeaderPopupButton", "tap AutomationId_HeaderView_Steps");
             Assert.Contains("[AutomationId_Steps_Overview]", Screen);
             Assert.Contains("[AutomationId_Steps_Tasks]", Screen);
+
+            // With the server out of reach the stored item opens again from its tile.
+            Server.StopAsync(new System.Threading.CancellationTokenSource(2000).Token).Wait();
+            Assert.StartsWith("=== WelcomePage", Do("back", "back", "wait 3100"));
+            Do("tap AutomationId_Tile_Fire extinguishers");
+            Assert.Contains("\"Check fire extinguishers\"", WaitFor("=== ItemDetailsPage"));
             Assert.DoesNotContain("!! app error", Output.ToString());
         }
 

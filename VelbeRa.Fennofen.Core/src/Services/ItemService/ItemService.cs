@@ -61,6 +61,10 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
                 _store.Delete(item);
                 return null;
             }
+            catch (FennofenApiException e) when (e.IsOutOfReach)
+            {
+                return item;
+            }
         }
 
         public async Task<Item> GetByServerId(int? serverId, bool fromRemote = false)
@@ -71,7 +75,15 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             }
 
             var item = fromRemote ? null : await Task.Run(() => _store.FindByServerId(serverId.Value)).ConfigureAwait(false);
-            return item ?? await _store.Fetch(serverId.Value).ConfigureAwait(false);
+            try
+            {
+                return item ?? await _store.Fetch(serverId.Value).ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (fromRemote && (e.IsOutOfReach || e.ErrorType == FennofenApiException.ErrorEnum.ItemNotFound))
+            {
+                // Out of reach: the item as stored on the device (or null); unknown to the server: null.
+                return e.IsOutOfReach ? _store.FindByServerId(serverId.Value) : null;
+            }
         }
 
         public async Task<Item> GetByAvailableId(int id, int serverId) =>
