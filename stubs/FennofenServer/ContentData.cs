@@ -74,10 +74,10 @@ namespace FennofenServer
                 // A child-items field holds the id of its child list.
                 field.Value = value?.Value ?? (f.Type == ItemFieldTypeDTO.ChildItems ? Lists.FirstOrDefault(l => l.ParentListId == list.Id)?.Id.ToString() : null);
                 field.ValueId = value?.ValueId;
-                field.SelectedValueIds = value?.SelectedValueIds ?? new List<int>();
+                field.SelectedValueIds = value?.SelectedValueIds?.Count > 0 ? value.SelectedValueIds : null;
                 field.LocationValue = value?.LocationValue;
                 // A selection's value is its picker label, as Update stores it.
-                field.Value = field.Value ?? (field.ValueId.HasValue || field.SelectedValueIds.Count > 0 ? Text(field) : null);
+                field.Value = field.Value ?? (field.ValueId.HasValue || field.SelectedValueIds?.Count > 0 ? Text(field) : null);
                 return field;
             }).ToList();
             item.Title = Text(item.Properties.FirstOrDefault(p => p.PropertyId == TitleField));
@@ -106,9 +106,9 @@ namespace FennofenServer
 
                 field.Value = value.Value is JToken token ? token.ToObject<object>() : value.Value;
                 field.ValueId = value.ValueId;
-                field.SelectedValueIds = value.SelectedValueIds ?? new List<int>();
+                field.SelectedValueIds = value.SelectedValueIds?.Count > 0 ? value.SelectedValueIds : null;
                 field.LocationValue = value.LocationValue;
-                if (field.ValueId.HasValue || field.SelectedValueIds.Count > 0)
+                if (field.ValueId.HasValue || field.SelectedValueIds?.Count > 0)
                 {
                     field.Value = Text(field);
                 }

@@ -219,7 +219,7 @@ namespace FennofenServer
                         return ServerHost.Error(StatusCodes.Status400BadRequest, $"The audit has no answer {answer?.PropertyId}.");
                     }
 
-                    (field.Value, field.ValueId, field.SelectedValueIds) = (answer.Value, answer.ValueId, answer.SelectedValueIds ?? new List<int>());
+                    (field.Value, field.ValueId, field.SelectedValueIds) = (answer.Value, answer.ValueId, answer.SelectedValueIds);
                     return ServerHost.Dto(item.Audit);
                 });
             });

@@ -504,7 +504,7 @@ namespace VelbeRa.Fennofen.Core.Models
                 IsExternal = dto.IsExternal,
                 PickerId = dto.PickerId,
                 SetDefaultValueByClient = dto.SetDefaultValueByClient,
-                SelectedValueIds = dto.SelectedValueIds?.ToList() ?? new List<int>(),
+                SelectedValueIds = dto.SelectedValueIds?.ToList(),
                 SelectedExternalIds = dto.SelectedExternalIds?.ToList() ?? new List<string>(),
                 LocationValue = dto.LocationValue,
                 ToggleButtonOptions = dto.ToggleButtonOptions

@@ -111,7 +111,7 @@ namespace VelbeRa.Fennofen.Core.Models
             IsExternal = property.IsExternal;
             PickerId = property.PickerId;
             SetDefaultValueByClient = property.SetDefaultValueByClient;
-            _selectedValueIds = property.SelectedValueIds?.ToList() ?? new List<int>();
+            _selectedValueIds = property.SelectedValueIds?.ToList();
             _selectedExternalIds = property.SelectedExternalIds?.ToList() ?? new List<string>();
             if (property.LocationValue != null)
             {

@@ -118,7 +118,9 @@ namespace Fennofen.Tests.Jobs
         {
             Assert.Contains("[AutomationId_Field_Asset] \"Pump P-101\"", OpenItem());
 
-            Do("tap AutomationId_Field_Asset", "wait 2500", "type AutomationId_SimpleFilter_SearchEntry conv", "wait 2000");
+            // The current value is marked.
+            Assert.Contains("\"Pump P-101\"\n          Label [AutomationId_PickerValue_0_SelectionIcon] \"\\uF192\"", Do("tap AutomationId_Field_Asset", "wait 2500"));
+            Do("type AutomationId_SimpleFilter_SearchEntry conv", "wait 2000");
             Assert.Contains("=== popup SingleSelectItemPickerPopup ===", Screen);
             Assert.DoesNotContain("Pump P-101", Screen);
 

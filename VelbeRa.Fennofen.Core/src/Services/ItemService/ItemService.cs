@@ -399,7 +399,7 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             {
                 var audit = _store.FindAudit(auditId) ?? throw e;
                 var field = Questions(audit.Root).SelectMany(q => q.AnswerFields).FirstOrDefault(f => f.PropertyId == answer.PropertyId) ?? throw e;
-                (field.Value, field.ValueId, field.SelectedValueIds) = (answer.Value, answer.ValueId, answer.SelectedValueIds ?? new List<int>());
+                (field.Value, field.ValueId, field.SelectedValueIds) = (answer.Value, answer.ValueId, answer.SelectedValueIds);
                 _store.SaveAudit(audit);
             }
         }
