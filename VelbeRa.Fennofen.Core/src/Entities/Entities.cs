@@ -228,6 +228,9 @@ namespace VelbeRa.Fennofen.Core.Entities
         public string SerializedActionButtons { get; set; }
         public string SerializedCreateItemInfo { get; set; }
 
+        /// <summary>The server's whole list definition (tabs and fields too), for offline use.</summary>
+        public string SerializedDefinition { get; set; }
+
         public bool IsSmartList => Extensions.ListExtensions.IsSmartListId(Id);
 
         [Ignore]

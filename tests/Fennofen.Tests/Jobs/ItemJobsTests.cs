@@ -26,11 +26,12 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("[AutomationId_Steps_Overview]", Screen);
             Assert.Contains("[AutomationId_Steps_Tasks]", Screen);
 
-            // With the server out of reach the stored item opens again from its tile.
+            // With the server out of reach the stored item opens again from its tile, with its stored list's fields.
             Server.StopAsync(new System.Threading.CancellationTokenSource(2000).Token).Wait();
             Assert.StartsWith("=== WelcomePage", Do("back", "back", "wait 3100"));
             Do("tap AutomationId_Tile_Fire extinguishers");
             Assert.Contains("\"Check fire extinguishers\"", WaitFor("=== ItemDetailsPage"));
+            Assert.Contains("[AutomationId_Field_Remark]", WaitFor("[AutomationId_Field_Remark]"));
             Assert.DoesNotContain("!! app error", Output.ToString());
         }
 

@@ -75,14 +75,15 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
                     CanCreateItem = dto.CreateItemInfo?.HideCreateButton != true, ShowAttachmentsOnCni = dto.AreAttachmentsAvailableOnCni, Columns = dto.Columns,
                     ActionButtons = dto.ToolBarActionButtons?.Select(b => new ListActionButton { ScriptId = b.ListScriptId, ButtonCaption = b.ButtonCaption, HasParameters = b.HasParameters }).ToList(),
                     CreateItemInfo = new CreateItemInfo { HideCreateButton = dto.CreateItemInfo?.HideCreateButton },
-                    LastUpdateDateTime = c.Find<ListEntity>(serverListId.ToFennofenListId())?.LastUpdateDateTime
+                    LastUpdateDateTime = c.Find<ListEntity>(serverListId.ToFennofenListId())?.LastUpdateDateTime,
+                    SerializedDefinition = DtoConfigurator.DtoConverter.DtoToJson(dto)
                 })).ConfigureAwait(false);
                 return dto;
             }
             catch (FennofenApiException e) when (e.IsOutOfReach)
             {
                 var list = await _store.Local<ListEntity, ListEntity>(c => c.Find<ListEntity>(serverListId.ToFennofenListId())).ConfigureAwait(false) ?? throw e;
-                return new ListDTO(serverListId, null, list.Label) { ServerListId = serverListId, WorkspaceId = list.WorkspaceId, WorkspaceName = list.Workspace, Columns = list.Columns };
+                return DtoConfigurator.DtoConverter.JsonToDto<ListDTO>(list.SerializedDefinition);
             }
         }
 
