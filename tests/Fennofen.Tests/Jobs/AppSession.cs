@@ -81,11 +81,11 @@ namespace Fennofen.Tests.Jobs
             return Screen;
         }
 
-        /// <summary>A new profile for the server with user demo and PIN 1234, up to the welcome page (its maintenance notice closed).</summary>
-        protected string SignIn()
+        /// <summary>A new profile for the server (at url, if given) with user demo and PIN 1234, up to the welcome page (its maintenance notice closed).</summary>
+        protected string SignIn(string url = null)
         {
             Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "tap AutomationId_ProfileMGMT_CreateProfileManually",
-                "type AutomationId_ProfileMGMT_SettingsPage_URL " + ServerUrl, "tap NEXT");
+                "type AutomationId_ProfileMGMT_SettingsPage_URL " + (url ?? ServerUrl), "tap NEXT");
             WaitFor("AutomationId_ProfileMGMT_CustomLogin_UserName");
             Do("type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen",
                 "type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234");

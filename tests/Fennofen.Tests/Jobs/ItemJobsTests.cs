@@ -61,6 +61,13 @@ namespace Fennofen.Tests.Jobs
             Do("wait 3100", "tap Delete", "wait 1000", "tap OK");
             Assert.Contains("=== WelcomePage ===", WaitFor("=== WelcomePage ==="));
             Assert.Empty((JArray)ServerJson("lists/1/items?search=Replace pump seal")["Data"]);
+
+            // An action with a parameter on an open order: the server refuses the status it sets, and its alert shows with the menu closed.
+            Do("wait 3100", "tap AutomationId_Tile_Fire extinguishers", "wait 2000", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap Close order");
+            WaitFor("AutomationId_Field_Remark");
+            Do("type AutomationId_Field_Remark all done", "wait 3100", "tap EXECUTE");
+            Assert.Contains("Item 102: The item cannot move to that status.", WaitFor("cannot move to that status"));
+            Assert.Contains("=== ItemDetailsPage ===", WaitFor("=== ItemDetailsPage ==="));
         }
 
         [Fact]
@@ -103,6 +110,9 @@ namespace Fennofen.Tests.Jobs
             var children = (JArray)ServerJson("items/101/children?listId=4");
             Assert.Equal(new[] { "Order seal kit", "Fit new seal" }, children.Select(c => (string)c["Title"]));
             Assert.DoesNotContain("=== popup CreateChildItemPopup", Screen);
+            // The steps panel counts the new task too.
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "wait 1000", "tap AutomationId_HeaderView_Steps");
+            Assert.Contains("[CountLabel] \"2\"", WaitFor("[CountLabel] \"2\""));
             Assert.DoesNotContain("!! app error", Output.ToString());
         }
 

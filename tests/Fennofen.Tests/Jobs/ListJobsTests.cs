@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using FennofenServer;
@@ -75,13 +77,50 @@ namespace Fennofen.Tests.Jobs
             return Do("type AutomationId_Field_Remark all done", "wait 3100", "tap EXECUTE", "wait 1000");
         }
 
+        /// <summary>An address of the server whose script runs are held until release completes.</summary>
+        private string HoldingScriptRuns(Task release)
+        {
+            var front = new TcpListener(IPAddress.Loopback, 0);
+            front.Start();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var app = (await front.AcceptTcpClientAsync()).GetStream();
+                    var server = new TcpClient();
+                    await server.ConnectAsync(IPAddress.Loopback, new Uri(ServerUrl).Port);
+                    _ = Pipe(app, server.GetStream(), release);
+                    _ = Pipe(server.GetStream(), app, Task.CompletedTask);
+                }
+            });
+            return "http://" + front.LocalEndpoint;
+        }
+
+        private static async Task Pipe(NetworkStream from, NetworkStream to, Task release)
+        {
+            var buffer = new byte[65536];
+            for (int n; (n = await from.ReadAsync(buffer)) > 0;)
+            {
+                if (Encoding.ASCII.GetString(buffer, 0, n).Contains("/execute"))
+                    await release;
+                await to.WriteAsync(buffer.AsMemory(0, n));
+            }
+        }
+
         [Fact]
         public void AListScriptRunsWithItsParameterAndLeadsBackToTheList()
         {
-            SignIn();
+            var release = new TaskCompletionSource<bool>();
+            SignIn(HoldingScriptRuns(release.Task));
             RunCloseOrder();
             Assert.StartsWith("=== ListPage ===", Screen);
             Assert.DoesNotContain("The script is already being executed.", Screen);
+
+            // A second run while the first waits is not queued: its alert shows over the list, the header closed.
+            RunCloseOrder();
+            Assert.StartsWith("=== popup AlertMessagePage === (over ListPage)", WaitFor("The script is already being executed."));
+            Do("tap OK");
+            release.SetResult(true);
 
             // The server runs the script for each work order; the cards read again show what it set, and the activity center the job.
             var orders = Server.Data().Content.Items.Where(i => i.ListId == 1).ToList();

@@ -48,6 +48,9 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            // Back from its menu (closed before its choice comes back) the popup keeps its attachment.
+            if (parameters.GetNavigationMode() == NavigationMode.Back)
+                return;
             var request = parameters?.GetData<AttachmentNavigationRequest>();
             _attachment = request?.Attachment ?? parameters?.GetData<Attachment>();
             _property = request?.Property;
@@ -74,7 +77,6 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             }
             else if (chosen == annotate)
             {
-                // Closing navigates back to this view model too, which clears _attachment.
                 var attachment = _attachment;
                 await SetPopupResult(attachment, forceClose: true);
                 await NavigateTo<ImageAnnotationPageViewModel>(attachment);

@@ -46,25 +46,13 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         protected PopupPage PopupPage => PopupNavigation.Instance.PopupStack.LastOrDefault(p => p.BindingContext == this);
 
         /// <summary>
-        /// Completes the result the opener awaits and closes the popup. While the popup is already
+        /// Closes the popup and then completes the result the opener awaits, so the opener goes on with
+        /// the popup gone (its go-back closes the opener, not this popup). While the popup is already
         /// closing itself (background tap, back button) it is closed only when forceClose is set.
         /// </summary>
         public async Task SetPopupResult<TResult>(TResult result, bool forceClose = false) where TResult : class
         {
             var page = PopupPage;
-            switch (page)
-            {
-                case BasePopup<TResult> popup:
-                    popup.SetResult(result);
-                    break;
-                case BaseDialogPopup<TResult> dialogPopup:
-                    dialogPopup.SetResult(result);
-                    break;
-                default:
-                    page?.GetType().GetMethod("SetResult")?.Invoke(page, new object[] { result });
-                    break;
-            }
-
             if (page != null && (forceClose || !_isClosing))
             {
                 _isClosing = true;
@@ -76,6 +64,19 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                     await Task.Delay(50);
                 if (PopupNavigation.Instance.PopupStack.LastOrDefault() == page)
                     await NavigateBack();
+            }
+
+            switch (page)
+            {
+                case BasePopup<TResult> popup:
+                    popup.SetResult(result);
+                    break;
+                case BaseDialogPopup<TResult> dialogPopup:
+                    dialogPopup.SetResult(result);
+                    break;
+                default:
+                    page?.GetType().GetMethod("SetResult")?.Invoke(page, new object[] { result });
+                    break;
             }
         }
 

@@ -40,6 +40,7 @@ using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.StepWiseControl;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps;
 using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 using VelbeRa.Fennofen.Forms.UI.Pages.ListPage;
+using VelbeRa.Fennofen.Forms.UI.Popups.CreateItem;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using Xamarin.Forms;
 
@@ -183,6 +184,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
                     var item = await _itemService.GetById(CurrentItem.Id, true, true);
                     await (item == null ? NavigateBack(true) : ShowItem(item));
                 });
+            }
+
+            // Back from a create popup that made an item (a child): the steps read their counts again.
+            if (parameters.GetData<CreateItemPopupResult>()?.IsItemCreated == true)
+            {
+                foreach (var step in Steps)
+                    step.RefreshItemInfo(CurrentItem);
             }
 
             // Back from the annotation page: the edited photo replaces the one it was drawn on.
