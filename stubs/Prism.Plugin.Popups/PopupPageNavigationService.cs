@@ -74,12 +74,6 @@ namespace Prism.Plugin.Popups
         protected override async Task GoBackInternal(INavigationParameters parameters)
         {
             var popup = PopupNavigation.PopupStack.LastOrDefault();
-            // A popup already closing goes on its own; going back then leaves the one beneath it.
-            if (popup != null && PopupNavigation is PopupNavigationImpl stack && stack.IsRemoving(popup))
-            {
-                await PopupNavigation.RemovePageAsync(popup);
-                popup = PopupNavigation.PopupStack.LastOrDefault();
-            }
             if (popup == null)
             {
                 await base.GoBackInternal(parameters);

@@ -8,8 +8,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Prism.Plugin.Popups")]
-
 namespace Rg.Plugins.Popup.Events
 {
     public class PopupNavigationEventArgs : EventArgs
@@ -57,9 +55,6 @@ namespace Rg.Plugins.Popup.Services
         public event EventHandler<PopupNavigationEventArgs> Popped;
 
         public IReadOnlyList<PopupPage> PopupStack => _stack.AsReadOnly();
-
-        /// <summary>The page is on its way out (its disappearing animation runs).</summary>
-        internal bool IsRemoving(PopupPage page) => _removing.ContainsKey(page);
 
         public async Task PushAsync(PopupPage page, bool animate = true)
         {
