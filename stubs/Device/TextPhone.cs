@@ -46,6 +46,8 @@ namespace Phone
             ZXing.Mobile.ScannerCamera.FrameSource = null;
             // A phone start is a new process: no popups of an app started before.
             Rg.Plugins.Popup.Services.PopupNavigation.SetInstance(null);
+            // ... nor apps listening to its network.
+            Plugin.Connectivity.CrossConnectivity.Device.Reset();
             DeviceHost.ApplicationLoaded = Show;
             DeviceHost.Report = line => _out.WriteLine("[phone] " + line);
             DeviceHost.QuitRequested = () => Closed = true;

@@ -58,6 +58,14 @@ namespace Plugin.Connectivity
             ConnectivityTypeChanged?.Invoke(this, new ConnectivityTypeChangedEventArgs { IsConnected = isConnected, ConnectionTypes = ConnectionTypes });
         }
 
+        /// <summary>A new phone process: the network is up and no app listens to it yet.</summary>
+        public void Reset()
+        {
+            _isConnected = true;
+            ConnectivityChanged = null;
+            ConnectivityTypeChanged = null;
+        }
+
         public Task<bool> IsReachable(string host, int msTimeout = 5000) => IsRemoteReachable(host, 80, msTimeout);
 
         /// <summary>True when a TCP connection to host:port opens within the timeout (host may also be a URL).</summary>

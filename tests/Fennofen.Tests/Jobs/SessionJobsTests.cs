@@ -62,7 +62,8 @@ namespace Fennofen.Tests.Jobs
 
             Do("type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234", "wait 2000", "back");
             Assert.Contains("=== WelcomePage ===", Screen);
-            Assert.Contains(Card, Restart());
+            Restart();
+            Assert.Contains(Card, WaitFor(Card));
 
             // A failed scan returns to the list as the root: back leaves the app, not for the loading spinner.
             Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "camera hello world");
@@ -76,7 +77,7 @@ namespace Fennofen.Tests.Jobs
         {
             SignIn();
             Restart();
-            Assert.Contains(Card, Screen);
+            Assert.Contains(Card, WaitFor(Card));
 
             Do("tap demo", "type AutomationId_ProfileMGMT_ValidationPage_PIN 9999");
             Assert.Contains("\"Incorrect PIN\"", Screen);
@@ -101,6 +102,7 @@ namespace Fennofen.Tests.Jobs
             profiles.Save(profile).Wait();
             Restart();
 
+            WaitFor(Card);
             Do("tap demo", "type AutomationId_ProfileMGMT_ValidationPage_PIN 9999", "wait 2000");
             Assert.Contains(message, Screen);
             Assert.DoesNotContain("AutomationId_ProfileMGMT_ValidationPage_PIN", Screen);
