@@ -84,11 +84,16 @@ namespace Fennofen.Tests.Jobs
         /// <summary>A new profile for the server (at url, if given) with user demo and PIN 1234, up to the welcome page (its maintenance notice closed).</summary>
         protected string SignIn(string url = null)
         {
-            Do("tap AutomationId_ProfileMGMT_CreateNewProfile", "tap AutomationId_ProfileMGMT_CreateProfileManually",
-                "type AutomationId_ProfileMGMT_SettingsPage_URL " + (url ?? ServerUrl), "tap NEXT");
+            // Each popup is waited for: on a slow machine it can come after the step that opened it.
+            Do("tap AutomationId_ProfileMGMT_CreateNewProfile");
+            WaitFor("AutomationId_ProfileMGMT_CreateProfileManually");
+            Do("tap AutomationId_ProfileMGMT_CreateProfileManually");
+            WaitFor("AutomationId_ProfileMGMT_SettingsPage_URL");
+            Do("type AutomationId_ProfileMGMT_SettingsPage_URL " + (url ?? ServerUrl), "tap NEXT");
             WaitFor("AutomationId_ProfileMGMT_CustomLogin_UserName");
-            Do("type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen",
-                "type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234");
+            Do("type AutomationId_ProfileMGMT_CustomLogin_UserName demo", "type AutomationId_ProfileMGMT_CustomLogin_Password fennofen");
+            WaitFor("AutomationId_ProfileMGMT_PINSetupPage_PIN1");
+            Do("type AutomationId_ProfileMGMT_PINSetupPage_PIN1 1234", "type AutomationId_ProfileMGMT_PINSetupPage_PIN2 1234");
             WaitFor("WelcomePage");
             return Do("wait 500", "back");
         }

@@ -43,7 +43,7 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("Do you want to log out?", Do("tap AutomationId_AppHeader_LogoutButton"));
             Do("tap Yes");
             Assert.Contains("=== ProfilesListPage ===", Screen);
-            Assert.Contains(Card, Screen);
+            Assert.Contains(Card, WaitFor(Card));
             Assert.DoesNotContain("!! app error", Output.ToString());
 
             // The session ended: a link asks for the profile's PIN.
@@ -125,7 +125,7 @@ namespace Fennofen.Tests.Jobs
             clock = clock.AddMinutes(31);
             Do("sleep", "resume", "wait 500");
             Assert.Contains("=== ProfilesListPage ===", Screen);
-            Assert.Contains(Card, Screen);
+            Assert.Contains(Card, WaitFor(Card));
         }
 
         [Fact]
