@@ -75,6 +75,8 @@ namespace Fennofen.Tests.Jobs
             Do("type AutomationId_Field_Remark all done", "wait 3100", "tap EXECUTE");
             Assert.Contains("Item 102: The item cannot move to that status.", WaitFor("cannot move to that status"));
             Assert.Contains("=== ItemDetailsPage ===", WaitFor("=== ItemDetailsPage ==="));
+            // The header shows the status the server kept.
+            Assert.Contains("[AutomationId_Field_Status] \"Open\"", Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton"));
         }
 
         [Fact]

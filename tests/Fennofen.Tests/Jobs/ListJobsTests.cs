@@ -66,6 +66,14 @@ namespace Fennofen.Tests.Jobs
             OpenList("Sites");
             Assert.Contains("VelbeRaMapView [map] pins: \"9301\", \"9302\"", Screen);
             Assert.Contains("[AutomationId_MapView_LayerButton]", Screen);
+
+            // Out of reach, an item listed but never opened opens with its fields, and its Steps panel counts its stored tasks.
+            Server.StopAsync(new System.Threading.CancellationTokenSource(2000).Token).Wait();
+            Do("back", "back");
+            Do("tap AutomationId_Tile_Fire extinguishers");
+            Assert.Contains("[AutomationId_Field_Remark]", WaitFor("[AutomationId_Field_Remark]"));
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap AutomationId_HeaderView_Steps");
+            Assert.Contains("[AutomationId_Steps_Tasks] \"Tasks\"\n                TenLabel [CountLabel] \"0\"", Screen);
             Assert.DoesNotContain("!! app error", Output.ToString());
         }
 

@@ -109,10 +109,11 @@
       case 'itemsync':
         reloadCard(msg.Data);
         break;
-      case 'network': // {IsConnected, Placeholder}, or {ServerReachable, parent} from the relation view
+      case 'network': // {IsConnected, Placeholder}, {ServerReachable, parent} from the relation view, or {Online, Message} from the list page
         var data = msg.Data || {};
-        state.fromServer = !!(data.IsConnected || data.ServerReachable);
-        if (data.Placeholder || data.parent) { searchBox.placeholder = data.Placeholder || data.parent; }
+        state.fromServer = !!(data.IsConnected || data.ServerReachable || data.Online);
+        var placeholder = data.Placeholder || data.parent || data.Message;
+        if (placeholder) { searchBox.placeholder = placeholder; }
         break;
       case 'parentitemsynced':
         parentItemServerId = msg.Data;

@@ -159,7 +159,17 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
         public async Task<TabInfo> GetTabInfo(int itemId, int listId)
         {
             var parent = await GetById(itemId).ConfigureAwait(false) ?? throw new FennofenApiException(FennofenApiException.ErrorEnum.ItemNotFound);
-            var children = await GetChildItems(parent, listId, !parent.IsNew, false).ConfigureAwait(false);
+            List<Item> children;
+            try
+            {
+                children = await GetChildItems(parent, listId, !parent.IsNew, false).ConfigureAwait(false);
+            }
+            catch (FennofenApiException e) when (e.IsOutOfReach)
+            {
+                // Out of reach: the children stored on the device, as GetChildItemsCount counts them.
+                children = await GetChildItems(parent, listId, false, false).ConfigureAwait(false);
+            }
+
             return new TabInfo { ListId = listId, NumberOfChildItems = children.Count };
         }
 

@@ -78,6 +78,13 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
                     LastUpdateDateTime = c.Find<ListEntity>(serverListId.ToFennofenListId())?.LastUpdateDateTime,
                     SerializedDefinition = DtoConfigurator.DtoConverter.DtoToJson(dto)
                 })).ConfigureAwait(false);
+
+                // The item page loads its child lists' definitions too, so they are stored with it for offline use.
+                foreach (var nested in dto.NestedLists ?? new List<NestedListInfo>())
+                {
+                    await GetListByServerListId(nested.ListId).ConfigureAwait(false);
+                }
+
                 return dto;
             }
             catch (FennofenApiException e) when (e.IsOutOfReach)

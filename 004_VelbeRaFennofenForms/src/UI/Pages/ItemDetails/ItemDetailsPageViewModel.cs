@@ -93,12 +93,14 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
                          .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
                          .DisposeWith(Disposables);
 
-            // The header reads CurrentItem: a completed status job of the item reloads it.
-            containerProvider.Resolve<IJobManager>().JobCompletedNotifications.OfType<ItemStatusJobNotification>()
-                             .Where(n => n.Item?.Id == CurrentItem?.Id)
-                             .ObserveOn(scheduler.Dispatcher)
-                             .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
-                             .DisposeWith(Disposables);
+            // The header reads CurrentItem: a completed status job of the item, or a refused change of it, reloads it.
+            var jobs = containerProvider.Resolve<IJobManager>().JobCompletedNotifications;
+            jobs.OfType<ItemStatusJobNotification>().Select(n => n.Item?.Id)
+                .Merge(jobs.OfType<UpdatePropertyFailedJobNotification>().Select(n => n.OriginalItem?.Id))
+                .Where(id => id == CurrentItem?.Id)
+                .ObserveOn(scheduler.Dispatcher)
+                .SafeSubscribe(_ => RefreshInfoFields(), ErrorCatcher)
+                .DisposeWith(Disposables);
 
             OpenHeaderPopupButtonCommand = new SingleClickCommandAsync(OpenHeaderPopup);
             NavigationDrawerView = new NavigationListDrawerView
