@@ -14,16 +14,18 @@ namespace Fennofen.Tests.Jobs
         public void AnItemOpensWithItsStepsAndFieldsAndAnEditedFieldIsSavedOnTheServer()
         {
             SignIn();
-            Do("tap AutomationId_Tile_Fire extinguishers", "wait 2000");
-            Assert.Contains("[AutomationId_ItemDetailPage_Title] \"Check fire extinguishers\"", Screen);
+            Do("tap AutomationId_Tile_Fire extinguishers");
+            Assert.Contains("[AutomationId_ItemDetailPage_Title] \"Check fire extinguishers\"", WaitFor("[AutomationId_Field_Priority]"));
             Assert.Contains("[AutomationId_Tab_Evidence]", Screen);
             Assert.Contains("[AutomationId_Field_Priority]\n                    Entry \"1\"", Screen);
 
             Do("type AutomationId_Field_Remark Checked all floors", "wait 2000");
             Assert.Equal("Checked all floors", (string)Field(ServerItem(102), "cf17"));
 
-            Do("tap AutomationId_ItemDetail_HeaderPopupButton", "tap AutomationId_HeaderView_Steps");
-            Assert.Contains("[AutomationId_Steps_Overview]", Screen);
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton");
+            WaitFor("[AutomationId_HeaderView_Steps]");
+            Do("tap AutomationId_HeaderView_Steps");
+            Assert.Contains("[AutomationId_Steps_Overview]", WaitFor("[AutomationId_Steps_Overview]"));
             Assert.Contains("[AutomationId_Steps_Tasks]", Screen);
 
             // With the server out of reach the stored item opens again from its tile, with its stored list's fields.
@@ -63,7 +65,8 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("=== ItemDetailsPage ===", Screen);
 
             // The header shows the status the transition's job brought back.
-            Assert.Contains("[AutomationId_Field_Status] \"Done\"", Do("tap AutomationId_ItemDetail_HeaderPopupButton"));
+            Do("tap AutomationId_ItemDetail_HeaderPopupButton");
+            Assert.Contains("[AutomationId_Field_Status] \"Done\"", WaitFor("[AutomationId_Field_Status]"));
             // The deleted order's task is gone with it: back goes past its page.
             Do("wait 3100", "tap Delete", "wait 1000", "tap OK");
             Assert.Contains("=== WelcomePage ===", WaitFor("=== WelcomePage ==="));
@@ -76,7 +79,8 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("Item 102: The item cannot move to that status.", WaitFor("cannot move to that status"));
             Assert.Contains("=== ItemDetailsPage ===", WaitFor("=== ItemDetailsPage ==="));
             // The header shows the status the server kept.
-            Assert.Contains("[AutomationId_Field_Status] \"Open\"", Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton"));
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton");
+            Assert.Contains("[AutomationId_Field_Status] \"Open\"", WaitFor("[AutomationId_Field_Status]"));
         }
 
         [Fact]

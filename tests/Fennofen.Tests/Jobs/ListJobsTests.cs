@@ -70,10 +70,14 @@ namespace Fennofen.Tests.Jobs
             // Out of reach, an item listed but never opened opens with its fields, and its Steps panel counts its stored tasks.
             Server.StopAsync(new System.Threading.CancellationTokenSource(2000).Token).Wait();
             Do("back", "back");
+            WaitFor("=== WelcomePage");
             Do("tap AutomationId_Tile_Fire extinguishers");
             Assert.Contains("[AutomationId_Field_Remark]", WaitFor("[AutomationId_Field_Remark]"));
-            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton", "wait 3100", "tap AutomationId_HeaderView_Steps");
-            Assert.Contains("[AutomationId_Steps_Tasks] \"Tasks\"\n                TenLabel [CountLabel] \"0\"", Screen);
+            Do("wait 3100", "tap AutomationId_ItemDetail_HeaderPopupButton");
+            WaitFor("[AutomationId_HeaderView_Steps]");
+            Do("tap AutomationId_HeaderView_Steps");
+            var tasksCounted = "[AutomationId_Steps_Tasks] \"Tasks\"\n                TenLabel [CountLabel] \"0\"";
+            Assert.Contains(tasksCounted, WaitFor(tasksCounted));
             Assert.DoesNotContain("!! app error", Output.ToString());
         }
 
