@@ -143,14 +143,14 @@ namespace VelbeRa.Fennofen.Core.Services.ItemService
             return children;
         }
 
-        /// <summary>The children the server holds for a synced parent (as GetTabInfo loads them); offline or for a deleted parent, those stored on the device.</summary>
+        /// <summary>The children the server holds for a synced parent (as GetTabInfo loads them; offline GetTabInfo counts those stored); for a deleted parent, those stored on the device.</summary>
         public async Task<int> GetChildItemsCount(int parentItemId, int childListId)
         {
             try
             {
                 return (await GetTabInfo(parentItemId, childListId).ConfigureAwait(false)).NumberOfChildItems;
             }
-            catch (FennofenApiException e) when (e.IsOutOfReach || e.ErrorType == FennofenApiException.ErrorEnum.ItemNotFound)
+            catch (FennofenApiException e) when (e.ErrorType == FennofenApiException.ErrorEnum.ItemNotFound)
             {
                 return await _store.Local<Item, int>(c => c.Table<Item>().Count(i => i.ParentId == parentItemId && i.ListId == childListId)).ConfigureAwait(false);
             }
