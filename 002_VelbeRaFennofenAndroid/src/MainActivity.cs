@@ -59,7 +59,9 @@ namespace VelbeRa.Fennofen.Android
 
             CrossCurrentActivity.Current.Init(this, bundle);
             global::ZXing.Net.Mobile.Forms.Android.Platform.Init();
+#if DEBUG
             global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
             base.OnCreate(bundle);
 
             global::Xamarin.Forms.Forms.SetFlags("CollectionView_Experimental");
