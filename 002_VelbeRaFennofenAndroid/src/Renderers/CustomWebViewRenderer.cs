@@ -55,7 +55,7 @@ namespace VelbeRa.Fennofen.Android.Renderers
                 var url = "https://docs.google.com/viewer?url=" + WebUtility.UrlEncode(customWebView.PDFUri) + "&embedded=true";
                 Control.LoadUrl(url);
                 // A single reload is scheduled two seconds after loading starts.
-                Task.Delay(2000).ContinueWith(task => { Control.Reload(); });
+                Task.Delay(2000).ContinueWith(task => { Control.Reload(); }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
     }
