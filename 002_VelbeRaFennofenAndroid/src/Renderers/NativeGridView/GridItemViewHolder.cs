@@ -130,13 +130,17 @@ namespace VelbeRa.Fennofen.Android.Renderers.NativeGridView
             Header.SetTextColor(HeaderTextColor.ToAndroid());
             _fontManager.SetFontToControl(Header, "TF-Bold.ttf");
 
-            // Nothing hides the checkbox or restores the header colour for a non-selectable item,
-            // so a reused card keeps the state set by an earlier selectable item.
+            // A non-selectable item hides the checkbox, so a reused card does not keep the state
+            // set by an earlier selectable item.
             if (Item.IsSelectable)
             {
                 Header.SetTextColor(ItemPickerHeaderTextColor.ToAndroid());
                 CheckboxIcon.Visibility = ViewStates.Visible;
                 CheckboxIcon.Text = Item.SelectionIcon;
+            }
+            else
+            {
+                CheckboxIcon.Visibility = ViewStates.Gone;
             }
 
             // An error while filling the property rows is reported to analytics instead of
