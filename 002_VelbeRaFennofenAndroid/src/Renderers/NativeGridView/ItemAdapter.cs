@@ -39,9 +39,9 @@ namespace VelbeRa.Fennofen.Android.Renderers.NativeGridView
         {
             _items = items;
 
-            // The second argument is a count, but here it is the number of items plus the start
-            // index.
-            NotifyItemRangeChanged(firstItemIndex, items.Count + firstItemIndex);
+            // The new collection may differ in size from the previous one, so the whole set is
+            // reported as changed.
+            NotifyDataSetChanged();
         }
 
         #region RecyclerView.Adapter
