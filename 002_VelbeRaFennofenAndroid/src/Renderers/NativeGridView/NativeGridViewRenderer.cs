@@ -80,6 +80,10 @@ namespace VelbeRa.Fennofen.Android.Renderers.NativeGridView
         {
             base.OnElementChanged(e);
             VelbeRa.Controls.NativeGridView element = e.NewElement;
+            if (element == null)
+            {
+                return;
+            }
             // The header is built before the element's flags are read into it, so InitHeaderView
             // must run after Element is set and before the adapter gets the header.
             var view = _inflater.Inflate(Resource.Layout.native_gridview, null);
@@ -402,9 +406,9 @@ namespace VelbeRa.Fennofen.Android.Renderers.NativeGridView
                 }
             }
 
-            // Positions are shifted by the header offset; with a header and 10 items this notifies
-            // from 1 with a count of 11.
-            _adapter.NotifyItemRangeChanged(_firstItemIndex, originalSource.Count + _firstItemIndex);
+            // Adds, removes and moves change the item count and shift positions past the header,
+            // so the whole adapter is rebound.
+            _adapter.NotifyDataSetChanged();
         }
 
         private void OnRefresh(object sender, EventArgs e)
