@@ -48,9 +48,8 @@ namespace VelbeRa.Fennofen.Android.Renderers.NativeGridView
             set
             {
                 base.Text = value;
-                // Keeps the cursor after the last character when text is set in code; a null value
-                // throws here.
-                SetSelection(value.Length);
+                // Keeps the cursor after the last character when text is set in code.
+                SetSelection(base.Text?.Length ?? 0);
             }
 
             get => base.Text;
