@@ -10,9 +10,10 @@ namespace VelbeRa.Fennofen.Android.Services
         /// </summary>
         public bool OpenUrl(string url)
         {
-            // Started from the application context, so this depends on the platform allowing
-            // launches outside an activity.
+            // Started from the application context, so the intent carries the new-task flag
+            // needed for launches outside an activity.
             var intent = new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(url));
+            intent.AddFlags(ActivityFlags.NewTask);
             global::Android.App.Application.Context.StartActivity(intent);
 
             return true;
