@@ -94,8 +94,8 @@ namespace VelbeRa.Fennofen.Dto
     }
 
     /// <summary>
-    /// Version 2 hides CreateItemInfo with another type. The converter never copies the version 1
-    /// CreateItemInfo, so that value is lost across every conversion.
+    /// Version 2 hides CreateItemInfo with another type. The converter copies the version 1
+    /// CreateItemInfo separately from the version 2 one.
     /// </summary>
     [ConverterKey("listDTO")]
     public class ListDTOV2 : ListDTOV1
@@ -244,11 +244,12 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
         }
 
         /// <summary>
-        /// Only the version 1 fields are copied here. CreateItemInfo is left to the version block
-        /// above.
+        /// Only the version 1 fields are copied here, including the version 1 CreateItemInfo.
+        /// The version 2 CreateItemInfo is left to the version block above.
         /// </summary>
         internal override void SetCommonProperties(ListDTOV1 fromDto, ListDTOV1 toDto)
         {
+            toDto.CreateItemInfo = fromDto.CreateItemInfo;
             toDto.ServerListId = fromDto.ServerListId;
             toDto.TemplateListId = fromDto.TemplateListId;
             toDto.Id = fromDto.Id;
