@@ -32,16 +32,19 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Scripting
             set => _attachmentDto.CreatedBy = value.ToString();
         }
 
+        private DateTime? _modified;
+        private int? _modifier;
+
         public DateTime Modified
         {
-            get => _attachmentDto.CreationDate;
-            set => _attachmentDto.CreationDate = value;
+            get => _modified ?? _attachmentDto.CreationDate;
+            set => _modified = value;
         }
 
         public int Modifier
         {
-            get => int.Parse(_attachmentDto.CreatedBy);
-            set => _attachmentDto.CreatedBy = value.ToString();
+            get => _modifier ?? int.Parse(_attachmentDto.CreatedBy);
+            set => _modifier = value;
         }
 
         public string Filename
