@@ -12,7 +12,7 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Scripting
         /// Equality and the hash code use only Id, so two instances with the same Id count as
         /// equal.
         /// </summary>
-        public bool Equals(T other) => !ReferenceEquals(other, null) && (ReferenceEquals(this, other) || other.Id == Id);
+        public virtual bool Equals(T other) => !ReferenceEquals(other, null) && (ReferenceEquals(this, other) || other.Id == Id);
 
         public override bool Equals(object obj) =>
             ReferenceEquals(this, obj) || obj is T item && Equals(item);

@@ -32,6 +32,9 @@ namespace VelbeRa.Fennofen.Forms.Data.Models.Scripting
         /// </summary>
         public override int GetHashCode() => $"({ItemId}#{FieldId})".GetHashCode();
 
+        public override bool Equals(ItemField other) =>
+            !ReferenceEquals(other, null) && ItemId == other.ItemId && FieldId == other.FieldId;
+
         public ItemField()
         {
         }
