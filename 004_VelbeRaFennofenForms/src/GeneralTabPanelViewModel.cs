@@ -74,14 +74,9 @@ namespace
         {
             return _errorCatcher.WrapAsync(async () =>
             {
-                // RefreshTabTasks is lazy, so FirstOrDefault starts only the first tab's refresh;
-                // the later tabs are never refreshed here. On an empty tab list nothing runs and
-                // the call completes.
-                var tabTask = RefreshTabTasks(fetchFromServer, newItem).FirstOrDefault();
-                if (tabTask != null)
-                {
-                    await tabTask;
-                }
+                // Every tab's refresh is started and all of them are awaited together. On an empty
+                // tab list nothing runs and the call completes.
+                await Task.WhenAll(RefreshTabTasks(fetchFromServer, newItem));
             });
         }
 
@@ -95,9 +90,8 @@ namespace
             var childTab = childTabs.FirstOrDefault(t => t.NavigationRequest.TabModel.ListId == childListId);
             if (childTab != null)
             {
-                // The returned task is not awaited, so the count read below can run before this
-                // refresh finishes.
-                childTab.Refresh(false);
+                // The refresh is awaited before the count is read.
+                await childTab.Refresh(false);
                 // The tab item is matched by header text, ignoring case, so two tabs with the same
                 // header resolve to the first one.
                 var childTabItem = Tabs.FirstOrDefault(t => t.HeaderText.Equals(childTab.TabName, StringComparison.OrdinalIgnoreCase));
