@@ -163,6 +163,7 @@ namespace VelbeRa.Fennofen.Forms.Services.MessagingService
             catch(Exception ex)
             {
                 _analytics.Exception(ex);
+                _canShowMessage.Set();
             }
         }
 
