@@ -80,9 +80,12 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls
         /// <param name="collection"></param>
         private void UpdateLoadMoreFunctionality(List<GridItem> collection)
         {
-            // An empty source returns here, so DisplayedItemsSource keeps its previous items.
+            // An empty source clears DisplayedItemsSource and returns here.
             if(collection.IsNullOrEmpty())
+            {
+                DisplayedItemsSource = collection;
                 return;
+            }
                 
             // Check if user must use load more
             if (collection.Count < ItemsSource.Count())
