@@ -74,9 +74,12 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls
 
             if (TappedCommand != null)
             {
-                // Adding again after a command change can leave the same recognizer in the
-                // collection more than once, since Add does not check for an existing entry.
-                GestureRecognizers.Add(_tapGestureRecognizer);
+                // Add does not check for an existing entry, so the recognizer is only added
+                // when it is not already in the collection.
+                if (!GestureRecognizers.Contains(_tapGestureRecognizer))
+                {
+                    GestureRecognizers.Add(_tapGestureRecognizer);
+                }
                 return;
             }
 
