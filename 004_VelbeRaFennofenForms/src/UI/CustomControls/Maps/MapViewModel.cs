@@ -497,7 +497,8 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
             }
 
             // This stops a second popup from opening while one is being built. On the AbdKveri
-            // path the flag is reset only in SetPinData, after navigation finishes.
+            // path the flag is reset in SetPinData, after navigation finishes, or when loading
+            // the pin items fails.
             if (_isPopupShown)
             {
                 return;
@@ -538,6 +539,11 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
                     }
 
                     _mapService.LoadPinItems(markers, ListId)
+                        .Do(_ => { }, _ =>
+                        {
+                            _isPinClicked = false;
+                            _isPopupShown = false;
+                        })
                         .SafeSubscribe(SetPinData, ErrorCatcher);
                 }
             }
