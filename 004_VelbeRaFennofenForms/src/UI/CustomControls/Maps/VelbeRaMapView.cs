@@ -37,8 +37,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
                 propertyChanged: (bindable, value, newValue) =>
                 {
                     var map = (VelbeRaMapView)bindable;
-                    // Any new VisibleAreaOnMap value moves the camera, including the default
-                    // location assigned when permission is missing or the list is empty.
+                    // Any new VisibleAreaOnMap value moves the camera.
                     map.MoveToCurrentPosition();
                 });
 
@@ -311,12 +310,11 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
         {
             if (VisibleAreaOnMap != null)
             {
-                // An empty list is replaced with a one-item list holding the default location.
-                // That assignment raises the property change again, which comes back here and
-                // takes the single-position branch.
+                // An empty list moves the camera to a 1 km radius region around the default
+                // location.
                 if (VisibleAreaOnMap.Count == 0)
                 {
-                    VisibleAreaOnMap = new List<Position>() { Config.DefaultLocation.ToPosition() };
+                    MoveToRegion(MapSpan.FromCenterAndRadius(Config.DefaultLocation.ToPosition(), Distance.FromKilometers(1)));
                 }
                 else if (VisibleAreaOnMap.Count == 1)
                 {
@@ -429,7 +427,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Maps
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        VisibleAreaOnMap = new List<Position>() { Config.DefaultLocation.ToPosition() };
+                        MoveToRegion(MapSpan.FromCenterAndRadius(Config.DefaultLocation.ToPosition(), Distance.FromKilometers(1)));
                     });
                 }
             });
