@@ -262,7 +262,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Navigator
                           // that follows.
                           UpdateNavigationDrawerColors();
                           GroupViewModel = groups;
-                      });
+                      }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private void OnLogoTapped()
