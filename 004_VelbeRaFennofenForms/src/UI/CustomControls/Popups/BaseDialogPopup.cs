@@ -303,19 +303,21 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Popups
 
         public async Task<TResult> GetResult()
         {
-            // Completes only after SetResult, or after OnClosePopup runs with setNullResult true.
+            // Completes only after SetResult, or after OnClosePopup closes the popup with setNullResult true.
             return await _tsc.Task;
         }
 
         public override bool OnClosePopup(bool setNullResult = true)
         {
+            var closed = base.OnClosePopup(setNullResult);
+
             // If SetResult already ran, this null is ignored and the caller keeps the real value.
-            if (setNullResult)
+            if (closed && setNullResult)
             {
                 _tsc.TrySetResult(null);
             }
 
-            return base.OnClosePopup(setNullResult);
+            return closed;
         }
 
         /// <summary>
