@@ -238,12 +238,13 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Popups
         /// </summary>
         public override bool OnClosePopup(bool setNullResult = true)
         {
-            if (setNullResult)
+            var closed = base.OnClosePopup(setNullResult);
+            if (closed && setNullResult)
             {
                 _tsc.TrySetResult(null);
             }
 
-            return base.OnClosePopup(setNullResult);
+            return closed;
         }
 
         /// <summary>
