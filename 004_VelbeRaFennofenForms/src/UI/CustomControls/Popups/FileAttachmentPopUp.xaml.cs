@@ -80,7 +80,7 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Popups
             base.OnDisappearing();
             // Not awaited: the popup is leaving and only needs the pulse halted.
             StopAnimation();
-            Model.PropertyChanged -= OnPropertyChange;
+            Model?.PropertyChanged -= OnPropertyChange;
         }
     }
 }
