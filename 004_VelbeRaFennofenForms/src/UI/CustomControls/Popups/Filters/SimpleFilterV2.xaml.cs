@@ -117,8 +117,8 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.Popups.Filters
       // A disabled box shows no placeholder, so an empty disabled field reads as blank.
       SearchEntry.Placeholder = IsEnabled ? PlaceholderText : string.Empty;
       // Color.White is also the field's initial value and the SearchFrameColor default, so a white
-      // frame is re-read from the frame on every update.
-      if (_originalFrameColor == Color.White)
+      // frame is re-read from the frame on every unfocused update.
+      if (_originalFrameColor == Color.White && !_isFocused)
       {
         _originalFrameColor = SearchEntryFrame.BackgroundColor;
       }
