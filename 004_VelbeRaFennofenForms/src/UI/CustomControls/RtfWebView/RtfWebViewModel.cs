@@ -132,9 +132,12 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.RtfWebView
         private void PopulatePDFUriString(string htmlContent)
         {
             // Skips the seven-character marker data="~ plus the character after it. The path then
-            // runs up to the first '#' in the HTML.
-            var tokenIndex = htmlContent.IndexOf("data=\"~") + 8;
-            var tfHashtagIndex = htmlContent.IndexOf("#");
+            // runs up to the first '#' after that point.
+            var markerIndex = htmlContent.IndexOf("data=\"~");
+            if (markerIndex < 0 || markerIndex + 8 > htmlContent.Length) return;
+            var tokenIndex = markerIndex + 8;
+            var tfHashtagIndex = htmlContent.IndexOf("#", tokenIndex);
+            if (tfHashtagIndex < 0) return;
             string uriString = htmlContent.Substring(tokenIndex, tfHashtagIndex - tokenIndex);
             // The path is taken from HTML, so "&amp;" is turned back into '&' for a usable query
             // string.
