@@ -311,6 +311,16 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts.Templates
             (_appHeaderView as AppHeaderView).OnAppearing();
             (_navigationListsView.BindingContext as IPageLifecycleAware)?.OnAppearing();
 
+            // Handlers are detached in OnDisappearing, so they are attached again here. Removing
+            // first keeps the first appearance after InitPanels from adding duplicates.
+            _panelGrid.PositionSelected -= _panelGrid_PositionSelected;
+            _panelGrid.PositionSelected += _panelGrid_PositionSelected;
+            if (Device.RuntimePlatform == "Android" && _panelGrid.IsSwipeEnabled)
+            {
+                _panelGrid.Scrolled -= _panelGrid_Scrolled;
+                _panelGrid.Scrolled += _panelGrid_Scrolled;
+            }
+
 
             // Long-pressing back is routed through the same logic as a normal back press. The
             // subscription is removed in OnDisappearing so repeated appearances do not add
@@ -490,9 +500,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Layouts.Templates
             MessagingCenter.Unsubscribe<string>(this, "LongPressBackEvent");
             _navigationListsView.NavigationListsViewModel.OnDisappearing();
 
-            // Handlers are detached on disappearing but are only attached in InitPanels. A page
-            // that appears again without another InitPanels no longer tracks swipes or position
-            // changes.
+            // Handlers are detached on disappearing and attached again in OnAppearing, so a page
+            // that appears again still tracks swipes and position changes.
             _panelGrid.Scrolled -= _panelGrid_Scrolled;
             _panelGrid.PositionSelected -= _panelGrid_PositionSelected;
             // The menu is always closed when leaving, so the page reappears with the menu hidden.
