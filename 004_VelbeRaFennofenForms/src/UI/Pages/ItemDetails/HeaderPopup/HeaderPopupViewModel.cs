@@ -65,6 +65,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.HeaderPopup
         private Item _parentItem;
         private IEnumerable<StateTransition> _stateTransitions;
         private bool _canDelete;
+        private IDisposable _statusSubscription;
 
         #endregion
 
@@ -250,10 +251,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.HeaderPopup
             var statusProperty = item.Properties.FirstOrDefault(p => p.PropertyId.EqualsIgnoreCase("sf7"));
             Status = (SingleSelectProperty) ItemFieldFactory.GetItemField(statusProperty, NavigationService, _eventAggregator);
             
-            // Disposing the shared collection also ends the job notification subscriptions made in
-            // OnNavigatingTo, not just the old status subscription.
-            Disposables.Dispose();
-            (await Status.OnChanged().SafeSubscribeAsync(OnStatusUpdated, ErrorCatcher)).DisposeWith(Disposables);
+            // Only the old status subscription is ended; the job notification subscriptions made in
+            // OnNavigatingTo stay active.
+            _statusSubscription?.Dispose();
+            _statusSubscription = await Status.OnChanged().SafeSubscribeAsync(OnStatusUpdated, ErrorCatcher);
+            _statusSubscription.DisposeWith(Disposables);
         }
         
         #endregion
@@ -287,8 +289,9 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.HeaderPopup
                 await InitHierarchicalLocation();
             }
          
-            (await Status.OnChanged().SafeSubscribeAsync(OnStatusUpdated, ErrorCatcher))
-                    .DisposeWith(Disposables);
+            _statusSubscription?.Dispose();
+            _statusSubscription = await Status.OnChanged().SafeSubscribeAsync(OnStatusUpdated, ErrorCatcher);
+            _statusSubscription.DisposeWith(Disposables);
         }
 
         private async Task InitHierarchicalLocation()
