@@ -34,7 +34,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails
         protected override async void OnSizeAllocated(double width, double height)
         {
             // On iOS the header thickness is set in every orientation except LandscapeRight.
-            if (Device.RuntimePlatform == Device.iOS && Device.info.CurrentOrientation != DeviceOrientation.LandscapeRight)
+            if (Device.RuntimePlatform == Device.iOS && Device.Info.CurrentOrientation != DeviceOrientation.LandscapeRight)
             {
                 await PlatformSpecificUiManipulation.SetPageHeaderThickness(MainContent);
             }
