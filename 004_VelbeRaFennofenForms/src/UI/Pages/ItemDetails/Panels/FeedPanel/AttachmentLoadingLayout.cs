@@ -44,9 +44,9 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel
             }
             else
             {
-                // Throws if no child was added before the context changes, since the animator is
-                // only created in OnAdded.
-                _animator.Stop();
+                // The animator may be absent if no child was added before the context changes,
+                // since it is only created in OnAdded.
+                _animator?.Stop();
                 if(_model != null)
                     _model.PropertyChanged-= _model_PropertyChanged;
             }
@@ -56,11 +56,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel
         {
             if (_model.IsDeleting)
             {
-                _animator.Start();
+                _animator?.Start();
             }
             else
             {
-                _animator.Stop();
+                _animator?.Stop();
             }
         }
 
@@ -80,7 +80,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel
         }
 
         /// <summary>
-        /// After this, a later IsDeleting change would reach a null animator.
+        /// After this, a later IsDeleting change leaves the view unanimated.
         /// </summary>
         public void Destroy()
         {
