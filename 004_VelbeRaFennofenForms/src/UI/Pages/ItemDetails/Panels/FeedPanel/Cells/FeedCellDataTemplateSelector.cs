@@ -31,7 +31,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel.Cells
         {
             { typeof(VelbeRa.Fennofen.Core.Models.ImageAttachment), new DataTemplate(typeof(ImageViewCell)) },
             { typeof(VelbeRa.Fennofen.Core.Models.FileAttachment), new DataTemplate(typeof(FileViewCell)) },
-            { typeof(VelbeRa.Fennofen.Core.Models.CommentAttachment), new DataTemplate(typeof(CommentViewCell)) }
+            { typeof(VelbeRa.Fennofen.Core.Models.CommentAttachment), new DataTemplate(typeof(CommentViewCell)) },
+            { typeof(UnknownProperty), new DataTemplate(typeof(ViewCell)) }
         };
     }
 }
