@@ -639,6 +639,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel
             // platforms skip it.
             if (Device.RuntimePlatform == Device.Android && DeviceInfo.Version.Major < 13 && !await CheckStoragePermission())
             {
+                IsImageIndicatorVisible = false;
                 return;
             }
 
@@ -647,11 +648,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DialogService.ShowAlertAsync(AppResources.NoCamera, AppResources.NoCameraAvailable, AppResources.OK);
+                IsImageIndicatorVisible = false;
                 return;
             }
 
             if (!await CheckCameraPermission())
             {
+                IsImageIndicatorVisible = false;
                 return;
             }
 
