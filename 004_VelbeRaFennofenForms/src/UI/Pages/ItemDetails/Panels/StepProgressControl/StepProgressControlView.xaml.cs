@@ -265,13 +265,18 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.StepProgressControl
         {
             IsRefreshingInfoFields = true;
 
-            if (CurrentStep?.Item != null && !CurrentStep.Item.IsNew)
+            try
             {
-                var item = await _itemService.GetByServerId(CurrentStep.Item.ServerId, true);
-                SetInfoFields(item);
+                if (CurrentStep?.Item != null && !CurrentStep.Item.IsNew)
+                {
+                    var item = await _itemService.GetByServerId(CurrentStep.Item.ServerId, true);
+                    SetInfoFields(item);
+                }
             }
-
-            IsRefreshingInfoFields = false;
+            finally
+            {
+                IsRefreshingInfoFields = false;
+            }
         }
 
         /// <summary>
