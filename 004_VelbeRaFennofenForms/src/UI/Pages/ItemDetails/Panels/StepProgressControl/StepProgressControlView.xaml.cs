@@ -81,7 +81,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.StepProgressControl
         /// </summary>
         private void InitViews()
         {
-            _stepIndicatorView.SetBinding(_stepIndicatorView.CurrentStepProperty, "CurrentStep");
+            _stepIndicatorView.SetBinding(StepIndicatorView.CurrentStepProperty, "CurrentStep");
             
             var stepIndicatorTab = new TabItem
             {

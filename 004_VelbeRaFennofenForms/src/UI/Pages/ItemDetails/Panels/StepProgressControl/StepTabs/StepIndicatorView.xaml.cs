@@ -11,7 +11,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.StepProgressControl
         /// <summary>
         /// Two-way by default, so a value set on this view also updates the bound source.
         /// </summary>
-        public readonly BindableProperty CurrentStepProperty = BindableProperty.Create(
+        public static readonly BindableProperty CurrentStepProperty = BindableProperty.Create(
             propertyName: nameof(CurrentStep),
             returnType: typeof(StepItemViewModel),
             declaringType: typeof(StepIndicatorView),
