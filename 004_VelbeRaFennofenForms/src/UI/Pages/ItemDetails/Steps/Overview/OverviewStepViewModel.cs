@@ -322,10 +322,10 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
         private bool HasInlineChildItem(Item item, TabModel tab)
         {
             // The tab is treated as inline when a List-type property's value equals the tab's
-            // ListId as text. w.Value is dereferenced without a null check.
+            // ListId as text. A null value never matches.
             return item.Properties.Any(w =>
                 w.ItemFieldType == ItemFieldTypeDTO.List &&
-                tab.ListId.ToString().Equals(w.Value.ToString()) &&
+                tab.ListId.ToString().Equals(w.Value?.ToString()) &&
                 tab.TabType == TabType.List);
         }
 
@@ -391,7 +391,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
                 {
                     // A custom tab with no fields starts hidden, and UpdateTabsVisibility decides
                     // its visibility later.
-                    tabItem.IsHidden = tab.TabType == TabType.Custom && tab.FieldIds.Count == 0;
+                    tabItem.IsHidden = tab.TabType == TabType.Custom && tab.FieldIds?.Count == 0;
                     var navParameter = tab.TabType != TabType.List
                         ? new TabNavigationRequest
                         {
@@ -454,9 +454,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
         {
             base.RefreshItemInfo(item);
 
-            // Only the overview tab's buttons are kept, which drops those of the other tabs. If no
-            // overview tab exists, OverviewTabModel is null.
-            ActionButtons = ExtractVisibleActionButtons(item, OverviewTabModel).ToObservableCollection();
+            // The overview tab's buttons and those of the other tabs are rebuilt.
+            ActionButtons = GetActionButtons(item, _otherTabs);
         }
 
         public override void OnAppearing()
