@@ -257,8 +257,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.List
         }
 
         /// <summary>
-        /// Runs the action only on leaves; a topic with children is never passed to it, while an
-        /// empty topic is passed with null Data.
+        /// Runs the action only on leaves; a topic with children is never passed to it, while a
+        /// childless topic is passed with its topic model, and an empty root with null Data.
         /// </summary>
         private void ExecuteActionOnChildNode(List<TreeViewNode> treeViewNodes, Action<TreeViewNode> action)
         {
@@ -327,14 +327,14 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.List
                 var rootNodes = new List<TreeViewNode>() { RootNode };
                 ExecuteActionOnChildNode(rootNodes, node =>
                 {
-                    // Empty topic leaves carry no data. The cast assumes every other leaf holds a
-                    // question.
-                    if (node.Data == null)
+                    // Empty topic leaves carry no data or a topic model; only question leaves are
+                    // handled.
+                    if (!(node.Data is AuditQuestionViewModel questionViewModel))
                     {
                         return;
                     }
 
-                    foreach (var answer in (node.Data as AuditQuestionViewModel).Answers)
+                    foreach (var answer in questionViewModel.Answers)
                     {
                         answer.ValueChanged -= SaveQuestion;
                         answer.Dispose();
@@ -372,18 +372,20 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.List
             var rootNodeList = new List<TreeViewNode>() { RootNode };
             ExecuteActionOnChildNode(rootNodeList, node =>
             {
-                if (node.Data == null)
+                if (!(node.Data is AuditQuestionViewModel questionViewModel))
                 {
                     return;
                 }
 
-                foreach (var answer in (node.Data as AuditQuestionViewModel).Answers)
+                foreach (var answer in questionViewModel.Answers)
                 {
                     // Handlers are attached only after construction so the initial values do not
                     // trigger saves.
                     answer.ValueChanged += SaveQuestion;
                 }
             });
+
+            _allQuestions = null;
 
             // SetProperty already fired when RootNode was assigned empty; this repeat makes the
             // view rebind to the now filled FlatList.
