@@ -162,10 +162,10 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Questions.List.Tree
             tappedNode.IsExpanded = false;
 
             // Descendants sit right after the node in FlatList and end at the first node no deeper
-            // than it. Collapsing a node with no visible descendants would index past the end.
+            // than it. A node with no visible descendants may be the last one in the list.
             var index = FlatList.IndexOf(tappedNode) + 1;
-            var node = FlatList[index];
-            while (node.Depth > tappedNode.Depth)
+            var node = index < FlatList.Count ? FlatList[index] : null;
+            while (node != null && node.Depth > tappedNode.Depth)
             {
                 if (node.IsParent)
                 {
