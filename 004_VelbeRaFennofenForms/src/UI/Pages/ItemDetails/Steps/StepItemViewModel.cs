@@ -175,7 +175,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
         {
             // Only view models implementing IRefreshable are refreshed.
             var refreshableViewModel = ViewModel as IRefreshable;
-            return refreshableViewModel?.Refresh(fetchFromServer);
+            return refreshableViewModel?.Refresh(fetchFromServer) ?? Task.CompletedTask;
         }
 
         /// <summary>
