@@ -92,6 +92,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
             // Steps are rebuilt from scratch on every Init. The order is overview, audit, custom
             // tabs, child tabs, then summary.
             Clear();
+            _overviewStepViewModel = null;
             StepItemViewModel auditStep = null;
             // The overview step is created only when the list has a tab with id "sf3" shown as a
             // Panel. Because it is added before any other step, it is always first when present.
@@ -138,7 +139,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
                 // child step below, so every custom tab lands in exactly one of the two groups.
                 if (itemRelationProperties.ToList().Where(prop => IsIncludedInTab(step.Tab, prop)).Count() != 1)
                     _updatedCustomTabSteps.Add(step);
-                else if (step.Tab?.FieldIds?.Count != 1 && itemRelationProperties.FirstOrDefault(w => step.Tab.FieldIds.Contains(w.PropertyId)).ItemFieldType == ItemFieldTypeDTO.Item)
+                else if (step.Tab?.FieldIds?.Count != 1 && itemRelationProperties.FirstOrDefault(w => IsIncludedInTab(step.Tab, w)).ItemFieldType == ItemFieldTypeDTO.Item)
                     _updatedCustomTabSteps.Add(step);
             });
 
@@ -167,10 +168,10 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
                     item, summaryTab, _errorCatcher));
             }
             // With no tabs producing steps, an overview is still added so the indexing below has
-            // at least one element. This step is not stored in _overviewStepViewModel.
+            // at least one element. This step is stored in _overviewStepViewModel.
             if (Count == 0)
             {
-                await CreateOverviewStep(item, list);
+                _overviewStepViewModel = await CreateOverviewStep(item, list);
             }
 
             // The first step can never navigate back, whatever its type.
