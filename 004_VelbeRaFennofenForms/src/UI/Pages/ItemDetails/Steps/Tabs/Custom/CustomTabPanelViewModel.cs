@@ -223,10 +223,12 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Tabs.Custom
                 .Subscribe(OnPropertyUpdateFailed)
                 .DisposeWith(OnAppearingDisposables);
             
-            // This subscription has no ObserveOn, unlike the other three, so OnItemStatusChanged
-            // runs on whatever thread publishes the notification.
+            // Like the other three, this subscription observes on the dispatcher, so
+            // OnItemStatusChanged runs on the same thread as the other handlers.
             _jobManager.JobCompletedNotifications
                 .OfType<ItemStatusJobNotification>()
+                .SubscribeOn(_fennofenScheduler.TaskPool)
+                .ObserveOn(_fennofenScheduler.Dispatcher)
                 .Subscribe(OnItemStatusChanged)
                 .DisposeWith(OnAppearingDisposables);
 
@@ -329,6 +331,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Tabs.Custom
 
         private void OnItemStatusChanged(ItemStatusJobNotification jobNotification)
         {
+            if (jobNotification?.Item?.Id != CurrentItem?.Id) return;
             Refresh(false);
         }
 
@@ -515,11 +518,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Tabs.Custom
         {
             using (_analytics.GetTimeMetric())
             {
+                // Can't refresh a tab that hasn't initialised, have been asked to show up in the UI,
+                // or is already in the middle of refreshing.
+                if (!IsInitalized || IsRefreshInProgress) return;
                 try
                 {
-                    // Can't refresh a tab that hasn't initialised, have been asked to show up in the UI,
-                    // or is already in the middle of refreshing.
-                    if (!IsInitalized || IsRefreshInProgress) return;
                     IsRefreshInProgress = true;
 
                     // Source order: a supplied item wins. Otherwise fetchFromServer reloads the
