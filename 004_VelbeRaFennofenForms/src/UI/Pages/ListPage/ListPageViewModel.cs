@@ -584,6 +584,12 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ListPage
         name: "User interacted with UI."))
       {
         // List must already be loaded; the header popup is built from its action buttons.
+        if (List == null)
+        {
+          SingleClickCommandAsync.ResetLastClick();
+          return;
+        }
+
         var navigationParameters = new ListHeaderModel()
         {
           List = List,
