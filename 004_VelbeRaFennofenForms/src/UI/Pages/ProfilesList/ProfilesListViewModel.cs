@@ -211,7 +211,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesList
             // the query has been unchanged for ThrottleSeconds.
             OnChanged(nameof(SearchQuery))
                 .Throttle(TimeSpan.FromSeconds(ThrottleSeconds))
-                .Subscribe(_ => FilterProfiles())
+                .Subscribe(_ => Device.BeginInvokeOnMainThread(FilterProfiles))
                 .DisposeWith(Disposables);
         }
 
