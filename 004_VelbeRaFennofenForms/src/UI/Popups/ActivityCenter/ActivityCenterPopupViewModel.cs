@@ -338,6 +338,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.ActivityCenter
 
                     _messagingService.ClearMessageHistory();
                     _jobManager.ClearActiveJobsForSession();
+                    Jobs = _jobManager.GetAllJobs();
                     MessagesToDisplay = new ObservableCollection<MessageToDisplay>();
                 }
             }
@@ -381,10 +382,9 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.ActivityCenter
 
         private void OnNewMessageReceived(object sender, EventArgs e)
         {
-            // A new message rebuilds the FailedJobs view whatever tab is current, so the list can
-            // show alerts while another tab is selected. AlertMessages itself is not reloaded
-            // here.
-            ErrorCatcher.Wrap(() => ActivateTab(TabTypes.FailedJobs));
+            // AlertMessages is the messaging service's live list, so it already holds the new
+            // message; the tab the user is on is rebuilt.
+            ErrorCatcher.Wrap(() => ActivateTab(CurrentTab.TabType));
         }
 
         private void ActivateTab(TabTypes tabType)
