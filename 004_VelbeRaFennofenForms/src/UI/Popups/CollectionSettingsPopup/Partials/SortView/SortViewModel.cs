@@ -220,6 +220,11 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CollectionSettingsPopup.Partials.Sort
 
         private async Task ShowSortPopup()
         {
+            if (_columns == null || _model == null)
+            {
+                return;
+            }
+
             List<PickerValueModelCore> items = _columns.Select(m =>
                 new PickerValueModelCore
                 {
