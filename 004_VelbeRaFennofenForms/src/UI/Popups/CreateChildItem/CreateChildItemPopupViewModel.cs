@@ -230,11 +230,10 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateChildItem
             else if (tappedButton.ActionButtonType == ActionButtonType.Cancel)
             {
                 await NavigateBack(new CreateItemPopupResult() { IsItemCreated = false });
+                // Fields are disposed only once the popup has been left, after a cancel or a
+                // successful creation.
+                DisposeFields();
             }
-
-            // Fields are disposed after either button has been handled, whether creation went
-            // ahead or the user cancelled.
-            DisposeFields();
         }
 
         private void DisposeFields()
@@ -314,6 +313,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateChildItem
                 // Navigating back with IsItemCreated true and the child list id tells the caller
                 // which list gained a record.
                 await NavigateBack(new CreateItemPopupResult() { IsItemCreated = true, ChildListServerId = _childListServerId });
+                DisposeFields();
 
             }, () =>
             {
