@@ -218,16 +218,18 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateItem
             await Task.Delay(500); //Hack to fix navigation exceptions caused by XF bugs
             // NavigateBack can ask for confirmation when data has changed, so an error may leave
             // the popup open if the user chooses No.
-            await NavigateBack();
+            var navigationResult = await NavigateBack();
 
-            if (ex is FennofenApiException fennofenApiException &&
-                fennofenApiException.ErrorType == FennofenApiException.ErrorEnum.InvalidFeedback)
+            if (navigationResult == null ||
+                (ex is FennofenApiException fennofenApiException &&
+                fennofenApiException.ErrorType == FennofenApiException.ErrorEnum.InvalidFeedback))
             {
-                // The busy state is cleared only for invalid-feedback API errors. For other errors
-                // the popup is closed, so the animation state no longer matters.
+                // The busy state is cleared for invalid-feedback API errors and when the popup
+                // stays open. Otherwise the popup is closed, so the animation state no longer matters.
                 IsBusyAnimating = false;
             }
 
+            _controlsService.EnableControls();
             return Task.CompletedTask;
         }
 
@@ -289,8 +291,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateItem
                 SingleClickCommandAsync.ResetLastClick();
                 if (tappedButton.ActionButtonType == ActionButtonType.CreateItem)
                 {
-                    // Controls stay disabled until the load's FinallyAction or another path
-                    // enables them again. This stops a second create while the first is running.
+                    // Controls stay disabled until the create succeeds or fails. This stops a
+                    // second create while the first is running.
                     _controlsService.DisableControls();
                     await CreateCommandInternal();
                 }
@@ -349,6 +351,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateItem
                         item.IsNewItemCreated = true;
                         await RefreshAndGoToItem(item);
                         IsBusyAnimating = false;
+                        _controlsService.EnableControls();
                     }, ErrorCatcher, null, CatchAction, null, true))
                 .DisposeWith(Disposables);
         }
@@ -369,6 +372,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateItem
             if (!result.IsValid)
             {
                 IsBusyAnimating = false;
+                _controlsService.EnableControls();
                 // An invalid model does not return false to the caller; it throws instead. The
                 // busy flag is cleared first because the exception skips the rest of
                 // CreateCommandInternal.
