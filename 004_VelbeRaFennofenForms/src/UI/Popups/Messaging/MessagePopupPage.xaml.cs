@@ -15,8 +15,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.Messaging
     public partial class MessagePopupPage : PopupPage
     {
         /// <summary>
-        /// Timer callbacks arrive on a thread-pool thread; OnTimerElapse closes the popup from
-        /// there. Set in OnAppearing, so it stays null until the page has appeared.
+        /// Timer callbacks arrive on a thread-pool thread; OnTimerElapse hands the close to the
+        /// main thread. Set in OnAppearing, so it stays null until the page has appeared.
         /// </summary>
         public Timer _timer;
 
@@ -115,9 +115,9 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.Messaging
             Content.TranslateTo(0, 0, 500, Easing.CubicOut);
         }
 
-        private async void OnTimerElapse(object sender, EventArgs eventArgs)
+        private void OnTimerElapse(object sender, EventArgs eventArgs)
         {
-            await Close();
+            Device.BeginInvokeOnMainThread(async () => await Close());
         }
     }
 }
