@@ -166,8 +166,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.SignaturePopup
         {
             if (imageBytes.Length > 0)
             {
-                // An empty image leaves any earlier data in place rather than clearing it.
+                // An empty image clears drawn data but leaves loaded data in place.
                 _signatureData = "data:image/png;base64," + Convert.ToBase64String(imageBytes);
+            }
+            else if (_isSignatureAdded)
+            {
+                _signatureData = null;
+                _isSignatureAdded = false;
             }
         }
 
