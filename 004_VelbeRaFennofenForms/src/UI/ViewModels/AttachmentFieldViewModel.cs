@@ -136,6 +136,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             }
             catch (PermissionException)
             {
+                IsLocked = false;
                 var isSettingButtonClicked = await DialogService.ShowConfirmAsync(AppResources.NoPermissionsTitle,
                     AppResources.NoPermissionsBody, AppResources.OpenSettings, AppResources.Back);
                 if (isSettingButtonClicked)
@@ -167,11 +168,10 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 
         public async Task RefreshAttachments()
         {
-            // Without a saved item there is nothing to load, so the field is cleared. A locked
-            // field is cleared as well rather than reloaded.
+            // Without a saved item there is nothing to load, so the field is left as it is. A
+            // locked field is left as it is as well rather than reloaded.
             if (IsLocked || _property.ItemId == 0)
             {
-                MediaStore = new ObservableCollection<Attachment>();
                 return;
             }
 
