@@ -405,8 +405,6 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                 return;
             }
 
-            bool hasExistingJob = false;
-
             if (actionButtonShortcut.ItemId != 0)
             {
                 var item = await _itemService.GetUpdatedItemByServerId(actionButtonShortcut.ItemId);
@@ -420,8 +418,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 
                 {
 #pragma warning disable 4014
-                    // This is started without being awaited, so the method continues to the
-                    // hasExistingJob check before the popup and the execution have finished.
+                    // This is started without being awaited; an existing job is reported from
+                    // inside once the check has run.
                     ErrorCatcher.WrapAsync(async () =>
                     {
                         var actionButtonWithParameters =
@@ -452,8 +450,11 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 
                         bool result = await _itemService.TryExecuteActionButton(item, actionButtonWithParameters);
                         // On the item path a false result from TryExecuteActionButton marks an
-                        // existing job.
-                        hasExistingJob = !result;
+                        // existing job, which is reported here once the execution has finished.
+                        if (!result)
+                        {
+                            await DialogService.ShowErrorAsync(AppResources.ScriptIsAlreadyBeingExecuted);
+                        }
                     });
                 }
             }
@@ -492,16 +493,14 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                             return await ListService.TryExecuteListActionButton(listId,
                                 actionButtonWithParameters);
                         });
-                        // On the list path the result of TryExecuteListActionButton is stored in
-                        // hasExistingJob directly, without negation.
-                        hasExistingJob = result;
+                        // On the list path a true result from TryExecuteListActionButton marks an
+                        // existing job, without negation; it is reported here once the check has run.
+                        if (result)
+                        {
+                            await DialogService.ShowErrorAsync(AppResources.ScriptIsAlreadyBeingExecuted);
+                        }
                     });
                 }
-            }
-
-            if (hasExistingJob)
-            {
-                DialogService.ShowErrorAsync(AppResources.ScriptIsAlreadyBeingExecuted);
             }
         }
 
