@@ -353,9 +353,9 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             
             if (obj is ListItemViewModel vm)
             {
-                // Rows match on server id or on external id; two rows that both lack a server id
-                // (0) compare equal.
-                return ValueId.Equals(vm.ValueId) || ExternalValueId?.Equals(vm.ExternalValueId) == true;
+                // Rows match on server id or on external id; a row without a server id (0) only
+                // matches itself or a row with the same external id.
+                return ReferenceEquals(this, vm) || (ValueId != 0 && ValueId.Equals(vm.ValueId)) || ExternalValueId?.Equals(vm.ExternalValueId) == true;
             }
 
             // GetHashCode is not overridden here, so hashed collections keep the default hash for
