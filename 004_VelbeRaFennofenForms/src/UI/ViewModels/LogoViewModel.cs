@@ -43,7 +43,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
         private readonly ErrorCatcher _errorCatcher;
         private readonly Color _blueColor = Color.FromHex("#00B3FD");
         private readonly Color _redColor = Color.FromHex("#E61616");
-        private readonly Timer _timer = new Timer(1000);
+        private Timer _timer = new Timer(1000);
         private bool _isTimerDisposed;
         private int _seconds = 0;
         private FadeInAnimator _fadeInAnimator;
@@ -131,6 +131,12 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
                 .DisposeWith(_disposables);
             // Only the handler is attached here; the timer itself starts when a sync job reports
             // JobSyncInProgress.
+            if (_isTimerDisposed)
+            {
+                _timer = new Timer(1000);
+                _isTimerDisposed = false;
+                _seconds = 0;
+            }
             _timer.Elapsed += _timer_Elapsed;
         }
 
@@ -150,8 +156,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
             }
             _timer.Elapsed -= _timer_Elapsed;
             _timer.Stop();
-            // The timer is disposed here and never recreated, so after the first disappearance
-            // StartTimer is a no-op on every later appearance of this instance.
+            // The timer is disposed here; OnAppearing recreates it on the next appearance of this
+            // instance.
             _timer.Dispose();
             // StartTimer checks this flag because starting a disposed System.Timers.Timer throws.
             _isTimerDisposed = true;
