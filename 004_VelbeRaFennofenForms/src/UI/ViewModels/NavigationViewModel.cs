@@ -495,7 +495,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels
 
             // If the response has no Parameters the null check makes the condition false, so no
             // popup is shown and answeredParameters stays null.
-            if (parametersResponse?.Parameters.Count > 0)
+            if (parametersResponse?.Parameters?.Count > 0)
             {
                 answeredParameters = await GetScriptParametersFromPopup(parametersResponse.Parameters);
 
