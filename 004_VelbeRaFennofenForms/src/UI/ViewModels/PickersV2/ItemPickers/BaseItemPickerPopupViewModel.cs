@@ -178,8 +178,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
         {
             Disposable = OnChanged(nameof(SearchText))
                 .SubscribeOn(_fennofenScheduler.TaskPool)
-                .ObserveOn(_fennofenScheduler.Dispatcher)
                 .Throttle(ORIGINAL_SEARCH_DELAY)
+                .ObserveOn(_fennofenScheduler.Dispatcher)
                 .Subscribe(async args => { await FilterItemsByTitle();});
         }
 
@@ -316,7 +316,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
             });
 
             //Add Button to load more
-            if (Model.ItemValues.Count % 20 == 0)
+            if (Model.ItemValues?.Count % 20 == 0)
             {
                 ForceTableModels.Add(new LoadMoreModel());
             }
@@ -469,8 +469,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
             _currentlyExpandingItems.Add(listItemViewModel.ValueId);
 
             // The flag is toggled before the request. If GetChildItems throws, the exception is
-            // only reported to analytics, and the item stays expanded with no child rows. The
-            // placeholders are then not removed, because that step sits inside the try.
+            // reported to analytics, the placeholders are removed and the item is collapsed again.
             listItemViewModel.IsExpanded = !listItemViewModel.IsExpanded;
 
             try
@@ -494,6 +493,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
             catch (Exception e)
             {
                 Analytics.Exception(e);
+                RemoveLoadingItemPlaceholdersFromItemHierarchy(listItemViewModel);
+                listItemViewModel.IsExpanded = false;
             }
 
             AddOrRemoveChildItemsInForceTableModels(listItemViewModel);
