@@ -408,9 +408,9 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
             Parallel.ForEach(items, item =>
             {
                 var matchedByTag = PickerProperty.IsExternal && item.ExternalValueId.Equals(tappedItem.ExternalValueId);
-                // A tapped item with a ValueId of 1 or less is never matched by ValueId, so its
+                // A tapped item with a ValueId of 0 or less is never matched by ValueId, so its
                 // copy in the all-items tree keeps its old selection state.
-                var matchesByValueId = !PickerProperty.IsExternal && tappedItem.ValueId > 1 && item.ValueId.Equals(tappedItem.ValueId);
+                var matchesByValueId = !PickerProperty.IsExternal && tappedItem.ValueId > 0 && item.ValueId.Equals(tappedItem.ValueId);
                 if (matchedByTag || matchesByValueId)
                 {
                     _matchedItem = item;
