@@ -207,8 +207,9 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2
             // the last character.
             Disposable = OnChanged(nameof(SearchText))
                 .SubscribeOn(_fennofenScheduler.TaskPool)
+                .Throttle(ORIGINAL_SEARCH_DELAY)
                 .ObserveOn(_fennofenScheduler.Dispatcher)
-                .Throttle(ORIGINAL_SEARCH_DELAY).Subscribe(args => FilterValues());
+                .Subscribe(args => FilterValues());
         }
 
         private void FilterValues()
