@@ -246,8 +246,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ValuePickers
         {
             Disposable = OnChanged(nameof(SearchText))
                 .SubscribeOn(_fennofenScheduler.TaskPool)
-                .ObserveOn(_fennofenScheduler.Dispatcher)
                 .Throttle(ORIGINAL_SEARCH_DELAY)
+                .ObserveOn(_fennofenScheduler.Dispatcher)
                 .Subscribe(args =>
                 {
                     FilterValues();
