@@ -200,7 +200,10 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ValuePickers
             
             // The filtered group is a separate copy, so its selection flag has to be copied from
             // the original group by hand.
-            filteredGroup.IsSelected = tappedValueParentGroup.IsSelected;
+            if (filteredGroup != null)
+            {
+                filteredGroup.IsSelected = tappedValueParentGroup.IsSelected;
+            }
             
             UpdateSelectionIconColors();
             AddOrRemoveValueInSelectedPickerGroups(tappedValue, tappedValueParentGroup);
@@ -239,7 +242,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ValuePickers
         protected override void GroupSelectionIconTapped(ForceTableGroupModel<IPickerValue> group)
         {
             var originalGroup = AllPickerGroups.First(x => x.GroupId == group.GroupId);
-            var filteredGroup = AllFilteredPickerGroups.First(x => x.GroupId == group.GroupId);
+            var filteredGroup = AllFilteredPickerGroups.FirstOrDefault(x => x.GroupId == group.GroupId) ?? originalGroup;
 
             originalGroup.IsSelected = filteredGroup.IsSelected = !filteredGroup.IsSelected;
             originalGroup.GroupItems.ForEach(x => x.IsSelected = originalGroup.IsSelected);
