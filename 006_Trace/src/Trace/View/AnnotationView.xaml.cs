@@ -313,9 +313,10 @@ namespace Trace.View
                 new ButtonModel { Text = TextMarkerIcon, Type = "TextMarker" }
             };
 
-            // _selectedMarkerType stays null until a marker is tapped, so a UWP undo before that
-            // sends selectMarker with "null".
+            // _selectedMarkerType follows the initially selected pencil, so a UWP undo before any
+            // tap re-selects it.
             SelectedMarkerButton = MarkerButtons[1];
+            _selectedMarkerType = SelectedMarkerButton.Type;
         }
 
         private void SelectDefaultButton(string info)
