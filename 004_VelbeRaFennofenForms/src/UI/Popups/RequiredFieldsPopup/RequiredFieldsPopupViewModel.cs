@@ -274,7 +274,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.RequiredFieldsPopup
             // Info tabs are never shown, even when they list a required field.
             bool isInfoTab = tab.TabType.Equals(TabType.Info);
             // Field ids are matched without regard to case.
-            bool isIncluded = tab.FieldIds.Any(fieldId => fieldId.EqualsIgnoreCase(property.PropertyId));
+            bool isIncluded = tab.FieldIds?.Any(fieldId => fieldId.EqualsIgnoreCase(property.PropertyId)) == true;
 
             return !isInfoTab && isIncluded;
         }

@@ -295,8 +295,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps
         /// </summary>
         private bool IsIncludedInTab(TabModel tab, ItemProperty property)
         {
-            return tab.FieldIds.Any(f => f.EqualsIgnoreCase(property.PropertyId) &&
-                !Constants.InfoProperties.Any(ip => ip.EqualsIgnoreCase(f)));
+            return tab.FieldIds?.Any(f => f.EqualsIgnoreCase(property.PropertyId) &&
+                !Constants.InfoProperties.Any(ip => ip.EqualsIgnoreCase(f))) == true;
         }
 
         /// <summary>

@@ -300,7 +300,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
             var overview = list.Tabs.FirstOrDefault(IsOverviewTab);
             // The overview tab is built only if it holds fields other than
             // Constants.InfoProperties. A tab with info fields alone yields null.
-            if (overview != null && overview.FieldIds.Except(Constants.InfoProperties).Any())
+            if (overview?.FieldIds?.Except(Constants.InfoProperties).Any() == true)
             {
                 var view = _containerProvider.Resolve<CustomTabPanel>();
                 var viewModel = ResolveTabViewModel(TabType.Custom);

@@ -476,8 +476,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Tabs.Custom
             // A field is in the tab when the tab's FieldIds contain its id, compared ignoring
             // case, and that id is not one of Constants.InfoProperties. An empty FieldIds gives an
             // empty tab.
-            return _tab.FieldIds.Any(f => f.EqualsIgnoreCase(property.PropertyId) &&
-                                          !Constants.InfoProperties.Any(ip => ip.EqualsIgnoreCase(f)));
+            return _tab.FieldIds?.Any(f => f.EqualsIgnoreCase(property.PropertyId) &&
+                                          !Constants.InfoProperties.Any(ip => ip.EqualsIgnoreCase(f))) == true;
         }
 
         /// <summary>
