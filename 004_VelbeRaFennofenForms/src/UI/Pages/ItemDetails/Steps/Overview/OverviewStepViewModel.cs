@@ -212,7 +212,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
 
         private bool TabIsHidden(TabModel tab, Item item)
         {
-            var fieldsFound = item.Properties.Where(w => tab.FieldIds.Contains(w.PropertyId)).ToList();
+            var fieldsFound = item.Properties.Where(w => tab.FieldIds.Any(f => f.EqualsIgnoreCase(w.PropertyId))).ToList();
 
             // A new item with none of the tab's fields keeps the tab, because All() on an empty
             // list is true and would otherwise hide it. An existing item with no matching fields
@@ -352,13 +352,13 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Steps.Overview
 
                 if (tab?.FieldIds?.Count == 1)
                 {
-                    var relation = item.Properties.FirstOrDefault(w => tab.FieldIds.Contains(w.PropertyId));
+                    var relation = item.Properties.FirstOrDefault(w => tab.FieldIds.Any(f => f.EqualsIgnoreCase(w.PropertyId)));
                     if (relation?.ItemFieldType == ItemFieldTypeDTO.ItemRelation)
                     {
                         // Setting TabType mutates the shared TabModel from list.Tabs, so later
                         // checks treat this tab as a List tab.
                         tab.TabType = TabType.List;
-                        itemRelation = item.Properties.FirstOrDefault(w => tab.FieldIds.Contains(w.PropertyId));
+                        itemRelation = item.Properties.FirstOrDefault(w => tab.FieldIds.Any(f => f.EqualsIgnoreCase(w.PropertyId)));
                         var itemRelationViewModel = new ItemRelationViewModel(NavigationService, Analytics, NetworkStateService, DialogService, ErrorCatcher)
                         {
                             Step = this
