@@ -374,14 +374,14 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Panels.FeedPanel
         /// </summary>
         public async Task LoadAttachmentsThumbnails()
         {
+            if (IsRefreshInProgress)
+            {
+                return;
+            }
+
             await ErrorCatcher.WrapAsync(
             async () =>
             {
-                if (IsRefreshInProgress)
-                {
-                    return;
-                }
-
                 IsRefreshInProgress = true;
 
                 var attachments = await _attachmentService.GetAttachmentThumbnails(CurrentItem);
