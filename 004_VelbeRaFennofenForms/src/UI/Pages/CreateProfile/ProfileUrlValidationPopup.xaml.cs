@@ -34,7 +34,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.CreateProfile
 
         protected override void OnDisappearing()
         {
-            _viewModel.ScrollToTop -= ScrollToTop;
+            _viewModel?.ScrollToTop -= ScrollToTop;
 
             base.OnDisappearing();
         }

@@ -35,7 +35,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesPinManagement
         protected override void OnDisappearing()
         {
             // Detached on each disappear, so reappearing does not attach a second scroll handler.
-            _viewModel.ScrollToTop -= ScrollToTop;
+            _viewModel?.ScrollToTop -= ScrollToTop;
             base.OnDisappearing();
         }
 

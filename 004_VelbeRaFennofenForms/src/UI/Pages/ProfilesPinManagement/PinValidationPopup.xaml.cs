@@ -27,7 +27,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ProfilesPinManagement
         {
             // Mirrors the subscription in OnAppearing, which runs on every appearance; without it
             // handlers pile up and the view model keeps this popup referenced.
-            _viewModel.ScrollToTop -= ScrollToTop;
+            _viewModel?.ScrollToTop -= ScrollToTop;
             base.OnDisappearing();
         }
 
