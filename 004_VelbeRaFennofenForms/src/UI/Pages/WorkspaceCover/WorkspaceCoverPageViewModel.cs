@@ -33,6 +33,7 @@ using VelbeRa.Fennofen.Forms.Services.NavigationHandler;
 using VelbeRa.Fennofen.Forms.UI.Commands;
 using VelbeRa.Fennofen.Forms.UI.Pages.ListPage;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
+using Xam.Reactive.Concurrency;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using VelbeRa.Fennofen.Core.Analytics.Utils;
@@ -161,6 +162,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.WorkspaceCover
 
             (await OnChanged(nameof(ListSearchText))
                 .Throttle(TimeSpan.FromSeconds(1))
+                .ObserveOn(XamarinDispatcherScheduler.Current)
                 .SafeSubscribeAsync(async _ => await FetchFilteredItems(), ErrorCatcher))
                 .DisposeWith(Disposables);
 
