@@ -150,8 +150,8 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.GlobalSearch
                 Search();
                 OnChanged(nameof(SearchText))
                     .SubscribeOn(FennofenScheduler.TaskPool)
-                    .ObserveOn(FennofenScheduler.Dispatcher)
                     .Throttle(TimeSpan.FromSeconds(1))
+                    .ObserveOn(FennofenScheduler.Dispatcher)
                     .SafeSubscribe(_ => Search(), ErrorCatcher)
                     .DisposeWith(Disposables);
             }
