@@ -4,7 +4,7 @@ using VelbeRa.Fennofen.Dto.Attributes;
 namespace VelbeRa.Fennofen.Dto
 {
 	/// <summary>
-	/// Version 2; its members come from V1 and CompatibilityCheckResponse.2.cs, and this
+	/// Version 2; its members come from V1 and CompatibilityCheckResponse.Versions.cs, and this
 	/// constructor takes the authentication type as the enum.
 	/// </summary>
 	[DtoVersion(typeof(CompatibilityCheckResponse), 2)]
