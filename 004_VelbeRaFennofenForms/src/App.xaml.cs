@@ -85,7 +85,7 @@ namespace VelbeRa.Fennofen.Forms
 
             // Must be assigned before any Resolve call; every later lookup in this class goes
             // through this container.
-            AppContainer.Container = new PrisamProxy();
+            AppContainer.Container = new PrismProxy();
             _notificationService = AppContainer.Container.Resolve<INotificationService>();
             _dialogService = AppContainer.Container.Resolve<IDialogService>();
 

@@ -8,7 +8,7 @@ namespace VelbeRa.Fennofen.Forms.DI
     /// Forwards every resolve to the container of the current Prism application, which is looked up
     /// on each call.
     /// </summary>
-    public class PrisamProxy : IContainer
+    public class PrismProxy : IContainer
     {
         public T Resolve<T>()
         {
