@@ -3,7 +3,6 @@ using Android.Graphics;
 using AFWebView = Android.Webkit.WebView;
 using VelbeRa.Fennofen.Forms.UI.CustomControls;
 using Xamarin.Forms.Platform.Android;
-using FSCWebView = Xamarin.Forms.Platform.Android.WebViewRenderer;
 using FormsWebView = Xamarin.Forms.WebView;
 using System.Net;
 using VelbeRa.Fennofen.Android.Renderers.WebView;
@@ -15,7 +14,7 @@ namespace VelbeRa.Fennofen.Android.Renderers
     /// Renderer that enables pinch zoom without on-screen buttons, routes authentication challenges
     /// through ProxyWebClient and shows PDFs through an external web viewer.
     /// </summary>
-    public class CustomWebViewRenderer : FSCWebView
+    public class CustomWebViewRenderer : WebViewRenderer
     {
         public CustomWebViewRenderer(Context context) : base(context)
         {

@@ -2,8 +2,6 @@ using Android.Graphics;
 using Android.Webkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using FSCWebView = Xamarin.Forms.Platform.Android.WebViewRenderer;
-using FSCWebView2 = Xamarin.Forms.Platform.Android.FormsWebViewClient;
 using VelbeRa.Fennofen.Core;
 using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Services.ApplicationSettingsService;
@@ -16,7 +14,7 @@ namespace VelbeRa.Fennofen.Android.Renderers
     /// </summary>
     public class ProxyWebClient : FormsWebViewClient
     {
-        public ProxyWebClient(FSCWebView renderer) : base(renderer)
+        public ProxyWebClient(WebViewRenderer renderer) : base(renderer)
         {
 
         }

@@ -7,11 +7,6 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Text;
 using Android.Widget;
-using FSCEntry = Android.Widget.EditText;
-using FSCPicker = Android.Widget.NumberPicker;
-using FSCSearchView = Android.Widget.SearchView;
-using FSCView = Xamarin.Forms.ListView;
-using FSCTextView = Xamarin.Forms.ListView;
 using VelbeRa.Fennofen.Forms.UI.CustomControls;
 using AView = Android.Views.View;
 using Android.Views;
@@ -34,7 +29,7 @@ namespace VelbeRa.Fennofen.Android.Renderers
 
         public SaferListViewRenderer(Context context) : base(context) { }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<FSCView> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
         {
             base.OnElementChanged(e);
 
