@@ -136,9 +136,9 @@ namespace VelbeRa.Fennofen.Forms.UI.CustomControls.RtfWebView
             var markerIndex = htmlContent.IndexOf("data=\"~");
             if (markerIndex < 0 || markerIndex + 8 > htmlContent.Length) return;
             var tokenIndex = markerIndex + 8;
-            var tfHashtagIndex = htmlContent.IndexOf("#", tokenIndex);
-            if (tfHashtagIndex < 0) return;
-            string uriString = htmlContent.Substring(tokenIndex, tfHashtagIndex - tokenIndex);
+            var hashIndex = htmlContent.IndexOf("#", tokenIndex);
+            if (hashIndex < 0) return;
+            string uriString = htmlContent.Substring(tokenIndex, hashIndex - tokenIndex);
             // The path is taken from HTML, so "&amp;" is turned back into '&' for a usable query
             // string.
             uriString = uriString.Replace("&amp;", "&");
