@@ -1,4 +1,4 @@
-// Stand-in for the Mono.Android members the Android head (002) uses beyond the rest of this stub: picking a photo
+// Stand-in for the Mono.Android members the Android head uses beyond the rest of this stub: picking a photo
 // for a result (copies of the gallery's newest, or all its photos for a multiple pick), ClipData, status-bar notifications
 // (AndroidX.Core.App, printed by the phone), pending intents, Java system properties (the host's proxy) and the
 // secure setting ANDROID_ID (kept in the device's data folder). Members on the stub's own types are C# extension
@@ -27,7 +27,7 @@ namespace Android.Content
         }
     }
 
-    public static class IntentExtensions002
+    public static class IntentExtensions
     {
         private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Intent, ClipData> Clips = new System.Runtime.CompilerServices.ConditionalWeakTable<Intent, ClipData>();
 
@@ -47,7 +47,7 @@ namespace Android.Content
 
 namespace Android.App
 {
-    public static class ActivityExtensions002
+    public static class ActivityExtensions
     {
         private static readonly string[] ImageExtensions = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" };
 
