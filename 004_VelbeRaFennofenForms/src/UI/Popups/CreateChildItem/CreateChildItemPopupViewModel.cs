@@ -31,7 +31,7 @@ using VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.Utils;
 using VelbeRa.Fennofen.Forms.UI.Popups.CreateItem;
 using VelbeRa.Fennofen.Forms.UI.ViewModels;
 using VelbeRa.Fennofen.Forms.Validation;
-using ItemDetailsExtensions = VelbeRa.Fennofen.Forms.Extensions.PropertyExtensions;
+using FormsPropertyExtensions = VelbeRa.Fennofen.Forms.Extensions.PropertyExtensions;
 
 namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateChildItem
 {
@@ -265,7 +265,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateChildItem
                 // Wait until attachments that are still locked have finished before the properties
                 // are read. Otherwise the create request and the uploads below could see
                 // half-finished attachment values.
-                await ItemDetailsExtensions.WaitForLockedAttachmentsToComplete(CurrentListItem.Properties);
+                await FormsPropertyExtensions.WaitForLockedAttachmentsToComplete(CurrentListItem.Properties);
 
                 // SF33 is the attachments field added during initialization. It stays out of the
                 // create request because its files can only be uploaded once the new item id
