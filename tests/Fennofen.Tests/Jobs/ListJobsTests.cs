@@ -120,6 +120,26 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
+        public void AListScriptShortcutTellsOnlyWhenARunAlreadyWaits()
+        {
+            var release = new TaskCompletionSource<bool>();
+            SignIn(HoldingScriptRuns(release.Task));
+            Do("tap AutomationId_Tile_Close all orders");
+            WaitFor("AutomationId_Field_Remark");
+            Do("type AutomationId_Field_Remark all done", "wait 3100", "tap EXECUTE");
+            WaitFor("=== WelcomePage");
+            Do("wait 1000");
+            Assert.DoesNotContain("The script is already being executed.", Screen);
+
+            Do("wait 3100", "tap AutomationId_Tile_Close all orders");
+            WaitFor("AutomationId_Field_Remark");
+            Do("type AutomationId_Field_Remark all done", "wait 3100", "tap EXECUTE");
+            Assert.Contains("(over WelcomePage)", WaitFor("The script is already being executed."));
+            Do("tap OK");
+            release.SetResult(true);
+        }
+
+        [Fact]
         public void AListScriptRunsWithItsParameterAndLeadsBackToTheList()
         {
             var release = new TaskCompletionSource<bool>();
