@@ -167,6 +167,17 @@ namespace Fennofen.Tests.Jobs
         }
 
         [Fact]
+        public void AnRtfFieldWithAPdfObjectThatHasNoPdfAddressOpens()
+        {
+            PumpSeal.Properties.First(p => p.PropertyId == "cf44").Value = "<object type=\"application/pdf\" data=\"manual.pdf\"></object>";
+            OpenItem();
+            Do("tap AutomationId_Tab_Details", "wait 3500", "tap AutomationId_RtfField_Instructions");
+            Assert.Contains("/items/101/fields/cf44.html", WaitFor("/items/101/fields/cf44.html"));
+            Do("wait 1000");
+            Assert.DoesNotContain("!! app error", Output.ToString());
+        }
+
+        [Fact]
         public void ASignatureDrawnOnThePadIsSavedWithWhoSigned()
         {
             OpenItem();
