@@ -15,7 +15,7 @@ namespace Phone
         }
 
         /// <summary>
-        /// The default: the Fennofen app, started as Android starts it: the system creates 002's MainActivity and
+        /// The default: the Fennofen app, started as Android starts it: the system creates the Android head's MainActivity and
         /// runs its OnCreate, whose Forms.Init and LoadApplication(new App(new Setup())) reach this device through
         /// DeviceHost.
         /// </summary>

@@ -11,7 +11,7 @@ namespace Fennofen.Tests.Jobs
 {
     /// <summary>
     /// The app as a user meets it: the server stand-in on a free loopback port, and the device stand-in starting
-    /// 002's MainActivity (Apps.Fennofen) with a fresh data folder. Tests drive it with the device's commands.
+    /// the Android head's MainActivity (Apps.Fennofen) with a fresh data folder. Tests drive it with the device's commands.
     /// </summary>
     public abstract class AppSession : IAsyncLifetime
     {
