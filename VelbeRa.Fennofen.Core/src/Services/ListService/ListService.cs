@@ -156,7 +156,7 @@ namespace VelbeRa.Fennofen.Core.Services.ListService
         public async Task<IReadOnlyCollection<IProperty>> GetListScriptParameters(string listId, int listScriptId)
         {
             var response = await _store.Rest.Get<ScriptParameterResponse>($"lists/{listId.ToRemoteListId()}/scripts/{listScriptId}/parameters").ConfigureAwait(false);
-            return _fieldFactory == null ? new List<IProperty>() : response.Parameters.Select(_fieldFactory.GetScriptParameter).Where(p => p != null).ToList();
+            return _fieldFactory == null ? new List<IProperty>() : (response.Parameters ?? new List<ScriptParameterDTO>()).Select(_fieldFactory.GetScriptParameter).Where(p => p != null).ToList();
         }
 
         /// <summary>Queues the run of the list's script on the server; true while a run of it for the list waits or runs.</summary>
