@@ -97,8 +97,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
 
         internal override void SetVersionSpecificProperties(int version, ColumnDTOV1 fromDto, ColumnDTOV1 toDto)
         {
-            // FieldType is always reset to Text, even when the source already carried a FieldType.
-            // A round trip from version 2 to version 2 therefore loses the original field type.
+            // Only a version 1 source gets here (a conversion to the source's own version returns it
+            // unchanged), and version 1 has no FieldType, so it is set to Text.
             if (version > 1)
             {
                 var toDtoV2 = BaseDtoExtension.ToType<ColumnDTO>(toDto);

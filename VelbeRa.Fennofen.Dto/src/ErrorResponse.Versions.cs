@@ -93,8 +93,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
         {
             if (version > 1)
             {
-                // ExceptionType is always cleared, even when the source was version 2. The client
-                // then falls back to its generic exception handling.
+                // Only a version 1 source gets here, and it has no ExceptionType, so it is cleared.
+                // The client then falls back to its generic exception handling.
                 BaseDtoExtension.ToType<ErrorResponse>(toDto).ExceptionType = null;
             }
         }

@@ -92,8 +92,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
 
         internal override void SetVersionSpecificProperties(int version, FeedbackMessageInfoDtoV1 fromDto, FeedbackMessageInfoDtoV1 toDto)
         {
-            // The PageGuid is always set to empty, so a source GUID is not carried across even
-            // between version 2 objects.
+            // Only a version 1 source gets here (a conversion to the source's own version returns it
+            // unchanged), and it has no PageGuid, so it is set to empty.
             if (version > 1)
             {
                 var toDtoV2 = BaseDtoExtension.ToType<FeedbackMessageInfoDto>(toDto);

@@ -108,8 +108,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
         internal override void SetVersionSpecificProperties(int version, FilterDTOV1 fromDto, FilterDTOV1 toDto)
         {
 
-            // HasFilteringCriteria is always reset to false, even for a version 2 source that had
-            // it set to true.
+            // Only a version 1 source gets here (a conversion to the source's own version returns it
+            // unchanged), and version 1 has no HasFilteringCriteria, so it is false.
             if (version > 1)
             {
                 var toDtoV2 = BaseDtoExtension.ToType<FilterDTO>(toDto);

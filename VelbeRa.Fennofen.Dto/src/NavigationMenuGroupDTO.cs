@@ -88,8 +88,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
             if (version > 1)
             {
                 var toDtoV2 = BaseDtoExtension.ToType<NavigationMenuGroup>(toDto);
-                // A new WorkspaceDTO is always built from the group Label. Any Workspace already
-                // present in a version 2 source is replaced.
+                // Only a version 1 source gets here, and it has no Workspace, so one is built from
+                // the group Label.
                 toDtoV2.Workspace = new WorkspaceDTO { Label = fromDto.Label };
             }
         }

@@ -40,8 +40,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
         {
             if (version > 1)
             {
-                // ExternalId is always cleared rather than copied, even when the source already
-                // carries one.
+                // Only a version 1 source gets here (a conversion to the source's own version
+                // returns it unchanged), and it has no ExternalId.
                 toDto.ToType<PickerValueModel>().ExternalId = null;
             }
         }

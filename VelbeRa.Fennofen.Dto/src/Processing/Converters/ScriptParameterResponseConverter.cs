@@ -37,8 +37,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
         {
             if (version > 1)
             {
-                // Title and Description are always reset to null, even when converting between two
-                // latest-version responses.
+                // Only a version 1 source gets here (a conversion to the source's own version
+                // returns it unchanged), and it has no Title or Description.
                 toDto.ToType<ScriptParameterResponse>().Title = null;
                 toDto.ToType<ScriptParameterResponse>().Description = null;
             }

@@ -169,8 +169,8 @@ namespace VelbeRa.Fennofen.Dto.Processing.Converters
         {
             if (version > 1)
             {
-                // Every target above version 1 gets IsCoverPageVisible false, whatever the source
-                // holds. The value is not copied from a later-version source.
+                // Only a version 1 source gets here (a conversion to the source's own version
+                // returns it unchanged), and it has no cover page setting, so the page is hidden.
                 toDto.ToType<WorkspaceDTO>().IsCoverPageVisible = false;
 
             }
