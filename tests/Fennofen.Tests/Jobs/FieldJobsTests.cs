@@ -111,6 +111,16 @@ namespace Fennofen.Tests.Jobs
             Do("tap Safety", "back", "wait 2500");
             Assert.Contains("[AutomationId_Field_Tags] \"Mechanical, Safety, Plumbing\"", Screen);
             Assert.Equal(new[] { 12, 13, 14 }, PumpSeal.Properties.First(p => p.PropertyId == "cf12").SelectedValueIds.OrderBy(i => i));
+
+            // A value cleared in the selected view while the search hides its group in the all view.
+            Do("wait 3100", "tap AutomationId_Field_Tags");
+            WaitFor("=== popup MultiSelectValuePickerPopup");
+            Do("type AutomationId_SimpleFilter_SearchEntry saf", "wait 1500", "tap AutomationId_PopupHeader_ActionButton");
+            WaitFor("[AutomationId_CurrentView] \"SELECTED\"");
+            Do("tap Mechanical", "back", "wait 2500");
+            Assert.Contains("[AutomationId_Field_Tags] \"Safety, Plumbing\"", WaitFor("[AutomationId_Field_Tags] \"Safety, Plumbing\""));
+            Assert.Equal(new[] { 13, 14 }, PumpSeal.Properties.First(p => p.PropertyId == "cf12").SelectedValueIds.OrderBy(i => i));
+            Assert.DoesNotContain("!! app error", Output.ToString());
         }
 
         [Fact]
