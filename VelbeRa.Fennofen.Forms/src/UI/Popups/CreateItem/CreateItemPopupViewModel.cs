@@ -229,7 +229,6 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateItem
                 IsBusyAnimating = false;
             }
 
-            _controlsService.EnableControls();
             return Task.CompletedTask;
         }
 
@@ -351,8 +350,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Popups.CreateItem
                         item.IsNewItemCreated = true;
                         await RefreshAndGoToItem(item);
                         IsBusyAnimating = false;
-                        _controlsService.EnableControls();
-                    }, ErrorCatcher, null, CatchAction, null, true))
+                    }, ErrorCatcher, FinallyAction, CatchAction, null, true))
                 .DisposeWith(Disposables);
         }
 
