@@ -251,11 +251,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.HeaderPopup
             var statusProperty = item.Properties.FirstOrDefault(p => p.PropertyId.EqualsIgnoreCase("sf7"));
             Status = (SingleSelectProperty) ItemFieldFactory.GetItemField(statusProperty, NavigationService, _eventAggregator);
             
-            // Only the old status subscription is ended; the job notification subscriptions made in
-            // OnNavigatingTo stay active.
-            _statusSubscription?.Dispose();
-            _statusSubscription = await Status.OnChanged().SafeSubscribeAsync(OnStatusUpdated, ErrorCatcher);
-            _statusSubscription.DisposeWith(Disposables);
+            await SubscribeToStatus();
         }
         
         #endregion
@@ -289,6 +285,15 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ItemDetails.HeaderPopup
                 await InitHierarchicalLocation();
             }
          
+            await SubscribeToStatus();
+        }
+
+        /// <summary>
+        /// Only the old status subscription is ended; the job notification subscriptions made in
+        /// OnNavigatingTo stay active.
+        /// </summary>
+        private async Task SubscribeToStatus()
+        {
             _statusSubscription?.Dispose();
             _statusSubscription = await Status.OnChanged().SafeSubscribeAsync(OnStatusUpdated, ErrorCatcher);
             _statusSubscription.DisposeWith(Disposables);
