@@ -5,12 +5,13 @@ using Xamarin.Forms.Platform.Android;
 using VelbeRa.Fennofen.Core;
 using VelbeRa.Fennofen.Core.DI;
 using VelbeRa.Fennofen.Core.Services.ApplicationSettingsService;
+using VelbeRa.Fennofen.Core.RestClient;
 
 namespace VelbeRa.Fennofen.Android.Renderers
 {
     /// <summary>
-    /// Web view client that answers HTTP authentication challenges, such as a proxy's, with
-    /// credentials stored in application settings.
+    /// Web view client that answers the HTTP authentication challenges of the phone's proxy with
+    /// the proxy credentials stored in application settings.
     /// </summary>
     public class ProxyWebClient : FormsWebViewClient
     {
@@ -28,8 +29,10 @@ namespace VelbeRa.Fennofen.Android.Renderers
             //Read in of stored proxy credentials to authenticate the web request with the proxy.
             IApplicationSettingsService settings = AppContainer.Resolve<IApplicationSettingsService>();
 
-            // Without stored credentials or a handler, the base client handles the challenge.
-            if (settings.HasProxyCredentials && handler != null)
+            // Only the phone's proxy gets the stored proxy credentials; without them, a handler or
+            // a proxy, and for any other server, the base client handles the challenge.
+            var proxy = AppContainer.Resolve<IHttpClientSettings>().ProxySettings;
+            if (settings.HasProxyCredentials && handler != null && string.Equals(proxy?.Address?.Host, host, System.StringComparison.OrdinalIgnoreCase))
             {
                 handler.Proceed(settings.ProxyUsername, settings.ProxyPassword);
             }

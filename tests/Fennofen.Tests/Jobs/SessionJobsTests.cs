@@ -171,7 +171,18 @@ namespace Fennofen.Tests.Jobs
                     "type AutomationId_ProfileMGMT_SettingsPage_URL http://fennofen.example", "wait 1000");
                 Assert.Contains("=== popup ProxyAuthenticationPopup ===", Screen);
 
-                Do("type AutomationId_ProfileMGMT_CustomLogin_UserName proxyuser", "type AutomationId_ProfileMGMT_CustomLogin_Password secret", "tap NEXT", "tap NEXT", "wait 1000");
+                Do("type AutomationId_ProfileMGMT_CustomLogin_UserName proxyuser", "type AutomationId_ProfileMGMT_CustomLogin_Password secret");
+
+                // A web view answers the proxy's challenge with them, and no other server's.
+                var client = new VelbeRa.Fennofen.Android.Renderers.ProxyWebClient(new VelbeRa.Fennofen.Android.Renderers.CustomWebViewRenderer(Android.App.Application.Context));
+                var fromProxy = new Android.Webkit.HttpAuthHandler();
+                var fromSite = new Android.Webkit.HttpAuthHandler();
+                client.OnReceivedHttpAuthRequest(null, fromProxy, "127.0.0.1", "corp");
+                client.OnReceivedHttpAuthRequest(null, fromSite, "fennofen.example", "corp");
+                Assert.Equal("proceed as proxyuser", fromProxy.Answer);
+                Assert.Equal("cancel", fromSite.Answer);
+
+                Do("tap NEXT", "tap NEXT", "wait 1000");
                 Assert.Contains("Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("proxyuser:secret")), seen);
             }
             finally
