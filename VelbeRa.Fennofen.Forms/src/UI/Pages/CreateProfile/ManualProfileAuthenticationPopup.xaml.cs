@@ -24,7 +24,7 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.CreateProfile
 
             // Paired with the unsubscribe in OnDisappearing, so the view model stops calling this
             // popup once it closes.
-            _viewModel.ScrollToTop += ScrollToTop;
+            _viewModel?.ScrollToTop += ScrollToTop;
 
             if (_viewModel != null)
             {
