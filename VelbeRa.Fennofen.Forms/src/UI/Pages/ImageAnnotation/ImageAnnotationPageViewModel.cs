@@ -96,16 +96,6 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ImageAnnotation
 
         public async Task SaveAnnotatedImage()
         {
-            // delete old
-            if (_attachment.ItemId > 0)
-            {
-                // if attachment item is existing in DB, we need to remove the attachment from the item itself and also delete the attachment itself
-                await _itemService.TriggerDeleteAttachment((int)_attachment.ItemId, _attachment, _attachment.CustomFieldId);
-                // Runs after the item has dropped the attachment so the item never points at a
-                // deleted record.
-                await _attachmentService.DeleteAttachment(_attachment);
-            }
-
             // The view returns the drawing as a data URI; only the PNG prefix is stripped, so any
             // other prefix would make FromBase64String throw.
             var convertedBinaryImage = Convert.FromBase64String(Base64Image.Replace("data:image/png;base64,", ""));
@@ -127,6 +117,16 @@ namespace VelbeRa.Fennofen.Forms.UI.Pages.ImageAnnotation
             using (var fileStream = new FileStream(newLocalFilePath, FileMode.CreateNew, FileAccess.Write))
             {
                 await fileStream.WriteAsync(convertedBinaryImage, 0, convertedBinaryImage.Length);
+            }
+
+            // delete old, only once the edited file is written, so a failed save keeps the original
+            if (_attachment.ItemId > 0)
+            {
+                // if attachment item is existing in DB, we need to remove the attachment from the item itself and also delete the attachment itself
+                await _itemService.TriggerDeleteAttachment((int)_attachment.ItemId, _attachment, _attachment.CustomFieldId);
+                // Runs after the item has dropped the attachment so the item never points at a
+                // deleted record.
+                await _attachmentService.DeleteAttachment(_attachment);
             }
 
             // delete old => add new file
