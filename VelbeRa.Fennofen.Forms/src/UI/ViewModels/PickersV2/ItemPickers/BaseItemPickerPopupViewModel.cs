@@ -135,9 +135,9 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
 
             InitializeAllFilteredPickerItems();
 
-            // Preselected values are fetched only for non-external pickers. The check runs after
-            // the items are created, because creating an external item sets IsExternal.
-            if (!(PickerProperty?.IsExternal ?? false))
+            // Preselected values are fetched only for a picker property that is not external. The
+            // check runs after the items are created, because creating an external item sets IsExternal.
+            if (!(PickerProperty?.IsExternal ?? true))
             {
                 await InitializeSelectedPickerItems();
             }
@@ -411,7 +411,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
 
         #region Properties
         private Color _selectionIconColor =>
-            (PickerProperty.IsRequired && PickerProperty is SingleSelectProperty)
+            (PickerProperty?.IsRequired == true && PickerProperty is SingleSelectProperty)
                 ? Color.Black
                 : (Color)Application.Current.Resources["ActionColor"];
         protected string SelectedIcon =>
@@ -668,7 +668,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
 
             // Child items are created in the object initializer before this check runs, so
             // children get their mock ids before their parent.
-            if (listItemViewModel.IsExternal)
+            if (listItemViewModel.IsExternal && PickerProperty != null)
             {
                 PickerProperty.IsExternal = true;
             }
@@ -676,7 +676,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
             // Once any external item is seen, the whole picker is marked external. Every item
             // created after that gets a sequential local ServerId starting at 1 and NotSynced
             // status, so ServerId values are unique only within this popup instance.
-            if (PickerProperty.IsExternal)
+            if (PickerProperty?.IsExternal == true)
             {
                 listItemViewModel.Item.ServerId = _mostRecentMockServerId;
                 _mostRecentMockServerId++;
@@ -690,7 +690,7 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2.ItemPickers
         {
             // External pickers skip id-based selection syncing, since their ServerIds are local
             // counters and cannot match stored value ids.
-            if (PickerProperty.IsExternal)
+            if (PickerProperty?.IsExternal == true)
             {
                 return;
             }
