@@ -47,7 +47,12 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains($"[TitleLabel] \"{Host} ", Screen);
             Assert.Contains("\"Replace pump seal is due tomorrow\"", Screen);
 
-            Do("wait 3100", "tap \uF01A", "tap Acknowledge all");
+            // The action picker's search hides what does not match, and clearing it shows the actions again.
+            Do("wait 3100", "tap \uF01A", "type AutomationId_SimpleFilter_SearchEntry delete");
+            WaitFor("Nothing found with this search");
+            Do("tap AutomationId_SimpleFilter_ClearButton");
+            Assert.Contains("\"Acknowledge all\"", WaitFor("\"Acknowledge all\""));
+            Do("tap Acknowledge all");
             Assert.Contains("[AutomationId_Tab_All] \"All (0)\"", Screen);
 
             // The server forgot them: the centre opened again lists none.

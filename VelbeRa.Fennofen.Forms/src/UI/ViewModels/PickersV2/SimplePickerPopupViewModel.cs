@@ -97,6 +97,8 @@ namespace VelbeRa.Fennofen.Forms.UI.ViewModels.PickersV2
                         Values = values
                     };
                     ForceTableModels = ForceTableViewV2Utils.BuildForceFlatTableModels(values);
+                    // One unnamed group holds the values, so the search filters them as it does grouped ones.
+                    AllPickerGroups.Add(new ForceTableGroupModel<IPickerValue> { Label = string.Empty, GroupItems = new ObservableCollection<IPickerValue>(values) });
                 }
             }
             else
