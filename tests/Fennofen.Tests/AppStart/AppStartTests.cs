@@ -21,9 +21,23 @@ namespace Fennofen.Tests.AppStart
                 RedirectStandardOutput = true,
             };
             using var device = Process.Start(start);
+            // On a loaded machine the first screen can come before the app's first page: the phone runs on until it shows.
+            var screen = "";
+            var clock = Stopwatch.StartNew();
+            for (string line; (line = device.StandardOutput.ReadLine()) != null;)
+            {
+                screen += line + "\n";
+                if (line.StartsWith("=== "))
+                {
+                    if (line == "=== ProfilesListPage ===" || clock.ElapsedMilliseconds > 60000)
+                        break;
+                    device.StandardInput.WriteLine("wait 200");
+                }
+            }
+
             device.StandardInput.WriteLine("quit");
             device.StandardInput.Close();
-            var screen = device.StandardOutput.ReadToEnd();
+            screen += device.StandardOutput.ReadToEnd();
             Assert.True(device.WaitForExit(60000));
 
             Assert.DoesNotContain("!! app error", screen);

@@ -59,10 +59,13 @@ namespace Fennofen.Tests.Jobs
         }
 
         /// <summary>Lets the app work until the screen shows the text (or the time is up); the screen then.</summary>
-        protected string WaitFor(string text, int milliseconds = 20000)
+        protected string WaitFor(string text, int milliseconds = 60000) => WaitUntil(() => Screen.Contains(text), milliseconds);
+
+        /// <summary>Lets the app work until the condition holds (or the time is up); the screen then.</summary>
+        protected string WaitUntil(Func<bool> done, int milliseconds = 60000)
         {
             var clock = Stopwatch.StartNew();
-            while (!Screen.Contains(text) && clock.ElapsedMilliseconds < milliseconds)
+            while (!done() && clock.ElapsedMilliseconds < milliseconds)
             {
                 Phone.Execute("wait 200");
             }

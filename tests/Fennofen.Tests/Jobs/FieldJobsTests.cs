@@ -89,10 +89,7 @@ namespace Fennofen.Tests.Jobs
 
             Do("type HybridWebView ShowSavingIndicator|", "type HybridWebView GetAnnotatedImagePath|" + Png);
             Assert.Contains("Label \"pump_Edited.jpg\"", WaitFor("Label \"pump_Edited.jpg\""));
-            for (var i = 0; i < 100 && !PumpSeal.Attachments.Any(a => a.Filename == "pump_Edited.jpg"); i++)
-            {
-                Do("wait 200");
-            }
+            WaitUntil(() => PumpSeal.Attachments.Any(a => a.Filename == "pump_Edited.jpg"));
 
             Assert.Contains(PumpSeal.Attachments, a => a.Filename == "pump_Edited.jpg");
             Assert.DoesNotContain(PumpSeal.Attachments, a => a.Filename == "pump.png");

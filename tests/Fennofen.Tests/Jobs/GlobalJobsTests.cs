@@ -35,7 +35,7 @@ namespace Fennofen.Tests.Jobs
             Assert.Equal(25, Regex.Matches(Screen, @"\[AutomationId_ListItemView_Valve V-96\d\d\]").Count);
 
             Do("tap AutomationId_ListItemView_Valve V-9603");
-            Assert.Contains("=== ItemDetailsPage", WaitFor("Valve V-9603\""));
+            Assert.Contains("=== ItemDetailsPage", WaitFor("[AutomationId_ItemDetailPage_Title] \"Valve V-9603\""));
         }
 
         [Fact]
@@ -66,10 +66,7 @@ namespace Fennofen.Tests.Jobs
         {
             SignIn();
             var hub = AppContainer.Resolve<ISignalRService>();
-            for (var i = 0; i < 50 && !hub.IsConnected; i++)
-            {
-                Do("wait 200");
-            }
+            WaitUntil(() => hub.IsConnected);
         }
 
         [Fact]
@@ -98,17 +95,15 @@ namespace Fennofen.Tests.Jobs
         {
             SignInWithTheHubConnected();
             Do($"link velbera://{Host}/item/101");
-            WaitFor("Replace pump seal");
-            Server.Data().Content.Items.RemoveAll(i => i.Id == 101);
+            WaitFor("AutomationId_Field_Remark");
+            // Refused for a field made read-only on the server meanwhile; the item stays (one gone would leave the device too).
+            Server.Data().Content.Items.First(i => i.Id == 101).Properties.First(p => p.PropertyId == "cf17").IsReadOnly = true;
             Do("type AutomationId_Field_Remark Seal ordered");
             // The toast may show under the app's own error dialog of the failed save: the message history has it.
             var messages = AppContainer.Resolve<VelbeRa.Fennofen.Forms.Services.MessagingService.IMessagingService>();
-            for (var i = 0; i < 50 && !messages.GetAllMessages().Any(m => m.Message == "Item 101: The item was not found."); i++)
-            {
-                Do("wait 200");
-            }
+            WaitUntil(() => messages.GetAllMessages().Any(m => m.Message == "Item 101: cf17 is read-only."));
 
-            Assert.Contains(messages.GetAllMessages(), m => m.Message == "Item 101: The item was not found."
+            Assert.Contains(messages.GetAllMessages(), m => m.Message == "Item 101: cf17 is read-only."
                 && m.MessageType == VelbeRa.Fennofen.Forms.Services.MessagingService.MessageType.Error);
 
             // The failed job is under Completed with its failed text.
@@ -122,7 +117,7 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("\"1 items failed to synchronise\"", Screen);
 
             // The pushed error keeps its item: tapping its alert opens the item.
-            Do("tap AutomationId_Tab_Alerts", "wait 3100", "tap 'Attention': Item 101: The item was not found.", "wait 1000");
+            Do("tap AutomationId_Tab_Alerts", "wait 3100", "tap 'Attention': Item 101: cf17 is read-only.", "wait 1000");
             Assert.DoesNotContain("=== popup ActivityCenterPopup", Screen);
             Assert.Contains("=== ItemDetailsPage", Screen);
         }
@@ -161,7 +156,7 @@ namespace Fennofen.Tests.Jobs
         {
             SignIn();
             Do($"link velbera://{Host}/item/101");
-            Assert.Contains("=== ItemDetailsPage", WaitFor("Replace pump seal"));
+            Assert.Contains("=== ItemDetailsPage", WaitFor("[AutomationId_ItemDetailPage_Title] \"Replace pump seal\""));
         }
 
         [Theory]

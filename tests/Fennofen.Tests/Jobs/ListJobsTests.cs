@@ -247,7 +247,7 @@ namespace Fennofen.Tests.Jobs
             Assert.Contains("=== popup AlertMessagePage === (over ListPage)", WaitFor("\"The item could not be opened.\""));
             Do("tap OK");
             Assert.Equal("\"OK\"", Api($"/api/navigate/item-details/{card["ServerId"]}/{card["LocalId"]}"));
-            Assert.Contains("=== ItemDetailsPage ===", WaitFor("Replace pump seal"));
+            Assert.Contains("=== ItemDetailsPage ===", WaitFor("[AutomationId_ItemDetailPage_Title] \"Replace pump seal\""));
             Assert.Contains("Replace pump seal", Screen);
         }
     }

@@ -21,7 +21,8 @@ namespace Fennofen.Tests.TraceDroid
             Assert.Equal("file:///android_asset/index.html", renderer.Control.Url);
             // index.html sends its messages as window.jsBridge.invokeAction("Method|data").
             Assert.True(renderer.Control.InvokeFromPage("jsBridge", "invokeAction", "ShowSavingIndicator|"));
-            while (DeviceHost.MainThread.TryTake(out var action, 50))
+            // Up to the indicator: an earlier app's timers may go on posting to the main thread.
+            while (!view.FindByName<Grid>("SavingIndicator").IsVisible && DeviceHost.MainThread.TryTake(out var action, 50))
                 action();
 
             Assert.True(view.FindByName<Grid>("SavingIndicator").IsVisible);
